@@ -1,0 +1,17 @@
+using System;
+
+namespace TaxonomyReader
+{
+    /// <summary>
+    /// A linkbaseRef from a schema, with its resolved path and type.
+    /// </summary>
+    [Serializable]
+    public class LinkBaseRefBO
+    {
+        public string Href { get; set; }
+        public string ActualPath { get; set; }
+        public XLinkType LinkType { get; set; }
+        public LinkBaseType LinkBaseType { get; set; }
+        public ArcRole ArcRole { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace TaxonomyReader
+{
+    /// <summary>
+    /// Settings for a proxy server, including credentials.
+    /// </summary>
+    public class ProxySettings
+    {
+        public string Server { get; set; }
+        public int Port { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string Domain { get; set; }
+    }
+}

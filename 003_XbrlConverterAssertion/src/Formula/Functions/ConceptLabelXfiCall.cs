@@ -1,0 +1,41 @@
+using System.Collections;
+using System.Collections.Generic;
+using Saxon.Api;
+using XbrlConverter.Assertion.Instance;
+using XbrlConverter.Assertion.Taxonomy;
+
+namespace XbrlConverter.Assertion.Formula.Functions
+{
+    /// <summary>
+    /// Per-call object for concept-label. The lookup lives in ConceptLabelXfiCallCommon so that
+    /// concept-label-string behaves identically.
+    /// </summary>
+    public class ConceptLabelXfiCall : ExtensionFunctionCall
+    {
+        public DTS DTS { get; set; }
+
+        public ConceptLabelXfiCall(DTS dts)
+        {
+            DTS = dts;
+        }
+
+        public override void CopyLocalData(ExtensionFunctionCall destination)
+        {
+            base.CopyLocalData(destination);
+        }
+
+        public override void SupplyStaticContext(StaticContext context)
+        {
+            base.SupplyStaticContext(context);
+        }
+
+        /// <summary>
+        /// Returns Label for concept like: concept-label(MonetaryDataType,default,en,std)
+        /// </summary>
+        public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
+        {
+            // The common code accepts the first argument either as an atomic value or as a node.
+            return ConceptLabelXfiCallCommon.Call(arguments, context, DTS);
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections;
+using Saxon.Api;
+
+namespace XbrlConverter.Assertion.Formula.Functions;
+
+public class UnitDenominatorXfiCall : ExtensionFunctionCall
+{
+    public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
+    {
+        XdmNode item = new XdmNode();
+        if (arguments[0].MoveNext())
+        {
+            var unit = (XdmNode)arguments[0].Current;
+            // A unit without divide returns its first direct measure, the same as unit-numerator
+            // does.
+            var unitMeasure = unit.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+            if (unitMeasure.MoveNext())
+            {
+                item = (XdmNode)unitMeasure.Current;
+                return (item).GetEnumerator();
+            }
+
+            var divide = unit.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+            var unitDenominator = new XdmNode();
+            if (divide.MoveNext())
+            {
+                var unitDivide = ((XdmNode)divide.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitDenominator"));
+                if (unitDivide.MoveNext())
+                {
+                    unitMeasure = ((XdmNode)unitDivide.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+                    // Keeps only the last measure inside unitDenominator, whereas unit-numerator
+                    // keeps the first one.
+                    while (unitMeasure.MoveNext())
+                    {
+                        item = (XdmNode)unitMeasure.Current;
+                    }
+                }
+            }
+
+            if (item == null)
+            {
+                return EmptyEnumerator<XdmItem>.INSTANCE;
+            }
+            else
+            {
+                return (item).GetEnumerator();
+            }
+        }
+        else
+        {
+            return EmptyEnumerator<XdmItem>.INSTANCE;
+        }
+    }
+}

@@ -1,0 +1,91 @@
+using Saxon.Api;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace XbrlConverter.Assertion.Formula
+{
+    namespace Functions
+    {
+        /// <summary>
+        /// Defines items-in-tuple: one optional element argument, returning the item children of
+        /// that tuple.
+        /// </summary>
+        public class ItemsInTupleXfi : ExtensionFunctionDefinition
+        {
+            public override QName FunctionName
+            {
+                get { return new QName("http://www.xbrl.org/2008/function/instance", "items-in-tuple"); }
+            }
+
+            public override int MinimumNumberOfArguments
+            {
+                get { return 1; }
+            }
+
+            public override int MaximumNumberOfArguments
+            {
+                get { return 1; }
+            }
+
+            public override XdmSequenceType[] ArgumentTypes
+            {
+                get
+                {
+                    XdmSequenceType[] types = new XdmSequenceType[1];
+                    types[0] = new XdmSequenceType(XdmNodeKind.Element, '?');
+                    return types;
+                }
+            }
+
+            public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+            {
+                return new XdmSequenceType(XdmNodeKind.Element, '?');
+            }
+
+            public override bool TrustResultType
+            {
+                get { return true; }
+            }
+
+            public override ExtensionFunctionCall MakeFunctionCall()
+            {
+                return new ItemsInTupleXfiCall();
+            }
+        }
+
+        /// <summary>
+        /// Returns the direct children of the tuple that carry an xbrli:contextRef attribute.
+        /// </summary>
+        public class ItemsInTupleXfiCall : ExtensionFunctionCall
+        {
+            public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>?[] arguments, DynamicContext context)
+            {
+                // An empty argument yields an empty sequence.
+                if (arguments[0].MoveNext())
+                {
+                    XdmNode arg1 = (XdmNode)arguments[0].Current;
+                    IEnumerator items = arg1.EnumerateAxis(XdmAxis.Child);
+                    
+                    List<XdmItem> itemsWithContext = new List<XdmItem>();
+
+                    while (items.MoveNext())
+                    {
+                        XdmNode current = (XdmNode)items.Current;
+
+                        // Items nested more deeply inside child tuples are not included.
+                        if (current.NodeKind == System.Xml.XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+                        {
+                            itemsWithContext.Add(current);
+                        }
+                    }
+
+                    return new XdmValue(itemsWithContext).GetEnumerator();
+                }
+
+                return EmptyEnumerator<XdmItem>.INSTANCE;
+
+            }
+        }
+    }
+}

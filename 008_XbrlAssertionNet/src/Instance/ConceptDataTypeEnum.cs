@@ -1,0 +1,64 @@
+namespace XbrlAssertionNet.Instance
+{
+    /// <summary>
+    /// Data types of concepts; UnknownType stays first, so it is the default value of zero.
+    /// </summary>
+    public enum ConceptDataTypeEnum
+    {
+        /// <summary>
+        /// Пустой тип данных
+        /// </summary>
+        UnknownType,
+
+        /// <summary>
+        /// Числовой 
+        /// </summary>
+        PureItemType,
+ 
+        /// <summary>
+        /// Денежный
+        /// </summary>
+        MonetaryItemType,
+
+        /// <summary>
+        /// Долевой
+        /// </summary>
+        SharesItemType,
+
+        /// <summary>
+        /// Ненулевое число
+        /// </summary>
+        NonZeroDecimalItemType,
+
+        /// <summary>
+        /// Число
+        /// </summary>
+        DecimalItemType,
+
+        /// <summary>
+        /// The string, QName and enumeration types carry no numeric value.
+        /// </summary>
+        StringItemType,
+
+        QNameItemType,
+
+        EnumerationItemType,
+
+        Enum2EnumerationItemType,
+
+        Enum2EnumerationSetItemType,
+
+        /// <summary>
+        /// Целое число
+        /// </summary>
+        IntegerItemType,
+        /// <summary>
+        /// Дата
+        /// </summary>
+        DateItemType,
+        /// <summary>
+        /// Дата и время
+        /// </summary>
+        DateTimeItemType
+    }
+}

@@ -1,0 +1,10 @@
+namespace XbrlAssertionNet.Log
+{
+    /// <summary>
+    /// Outcome of one assertion evaluation.
+    /// </summary>
+    public enum EvaluationResultEnum
+    {
+        OK, FAIL, ERROR, NOT_EVALUATED
+    }
+}

@@ -1,0 +1,10 @@
+namespace XbrlAssertionNet.Log
+{
+    /// <summary>
+    /// Which part of the context the logged dimensions came from.
+    /// </summary>
+    public enum SegmentScenarioEnum
+    {
+        SCENARIO, SEGMENT
+    }
+}

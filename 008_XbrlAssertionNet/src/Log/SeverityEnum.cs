@@ -1,0 +1,10 @@
+namespace XbrlAssertionNet.Log
+{
+    /// <summary>
+    /// Log severity of a check.
+    /// </summary>
+    public enum SeverityEnum
+    {
+        OK, WARNING, ERROR
+    }
+}

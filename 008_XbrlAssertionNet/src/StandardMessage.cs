@@ -1,0 +1,15 @@
+using XbrlTaxonomyNet;
+using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
+
+namespace XbrlAssertionNet
+{
+    /// <summary>
+    /// A message with the standard message role, created through Message.CreateMessage.
+    /// </summary>
+    public class StandardMessage : Message
+    {
+        public StandardMessage(ITaxonomyXBRL taxonomy, Resource resource, IParentChild parent) : base(taxonomy, resource, parent)
+        {
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace ru.xbrl.xbrlcore.xbrlassertion.expression.xfi
+{
+}

@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace XbrlConverter.App.Model.Forms
+{
+    /// <summary>
+    /// Ипотечные покрытия (Отчеты типа ДОГ)
+    /// </summary>
+    public class DisclosureForm0420526 : DisclosureFormIdDog
+    {
+        /// <summary>Наиментование отчетной формы</summary>
+        public override string Label
+        {
+            get { return "0420526"; }
+        }
+
+        /// <summary>Код отчетной формы</summary>
+        public override string Code
+        {
+            get { return "0420526"; }
+        }
+        /// <summary>
+        /// Возвращает, совместим ли текущий модуль с остальными модулями
+        /// </summary>
+        /// <param name="forms">Сравниваемые модули</param>
+        public override bool IsCompatible(ICollection<DisclosureForm> forms)
+        {
+            // May share a set only with the open-axis forms 0420512 and 0420513.
+            return !forms.Where(p => p != this && p is DisclosureFormOpenAxis && p.Code != "0420512" && p.Code != "0420513").Any();
+        }
+    }
+}

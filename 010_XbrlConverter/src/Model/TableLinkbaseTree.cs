@@ -1,0 +1,17 @@
+using System.Collections.Concurrent;
+using System.Xml.Serialization;
+using XbrlTaxonomyNet;
+using XbrlConverter.Models.Data;
+using XbrlConverter.Services;
+using XbrlTaxonomyNet.Table;
+namespace XbrlConverter.Model;
+
+/// <summary>
+/// Has no members.
+/// </summary>
+public class TableLinkbaseTree
+{
+    public TableLinkbaseTree()
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using XbrlTaxonomyNet.Base;
+using XbrlTaxonomyNet.Aspect;
+using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
+using XbrlTaxonomyNet.XML.www_w3_org_2001.XMLSchema.schema;
+using System.Xml;
+
+namespace XbrlTaxonomyNet.Dimension;
+
+/// <summary>
+/// Typed member, holding the name it was given.
+/// </summary>
+public class DimensionTypedMember : DimensionMember
+    {
+        public string Name;
+
+        public DimensionTypedMember(XmlQualifiedName dimensionQname, string name) : base(dimensionQname)
+        {
+            Name = name;
+        }
+    }

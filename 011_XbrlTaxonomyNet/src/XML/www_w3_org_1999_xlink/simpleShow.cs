@@ -1,0 +1,18 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Xml.Serialization;
+
+namespace XbrlTaxonomyNet.XML.www_w3_org_1999_xlink
+{
+	[Serializable]
+	[GeneratedCode("xsd", "4.6.1055.0")]
+	[XmlType(AnonymousType = true, Namespace = "http://www.w3.org/1999/xlink")]
+	public enum simpleShow
+	{
+		@new,
+		replace,
+		embed,
+		other,
+		none
+	}
+}

@@ -1,0 +1,12 @@
+using Saxon.Api;
+
+namespace XBRLConverter.Expression
+{
+  /// <summary>
+  /// Exposes the shared Saxon Processor instance.
+  /// </summary>
+  public interface IProcessor
+  {
+    Processor Processor { get; }
+  }
+}
