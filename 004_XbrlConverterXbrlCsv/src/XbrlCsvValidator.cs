@@ -81,8 +81,7 @@ namespace XbrlConverter.XbrlCsv
 
         /// <summary>
         /// Sends the start request up to 10 times, one second apart, while the checker's web server
-        /// comes up. The request is not awaited, so only errors thrown synchronously count as
-        /// failures and trigger a retry.
+        /// comes up.
         /// </summary>
         public void ValidationStart()
         {
@@ -91,7 +90,7 @@ namespace XbrlConverter.XbrlCsv
             {
                 try
                 {
-                    client.GetStringAsync(("http://127.0.0.1:" + httpPort + "/xbrl-csv/start"));
+                    client.GetStringAsync(("http://127.0.0.1:" + httpPort + "/xbrl-csv/start")).GetAwaiter().GetResult();
                     break;
                 } 
                 catch (Exception e) {

@@ -1,0 +1,34 @@
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using XbrlConverter.XbrlCsv;
+using Xunit;
+
+namespace XbrlConverter.Tests.XbrlCsv
+{
+    public class XbrlCsvValidatorTests
+    {
+        [Fact]
+        public void Validate_WithoutCheckerProgram_FailsWithProcessNotStarted()
+        {
+            // A "java" that exits at once: the checker's web server never comes up.
+            var dir = Directory.CreateTempSubdirectory("xbrlcsv").FullName;
+            Directory.CreateDirectory(Path.Combine(dir, "jdk", "bin"));
+            var java = Path.Combine(dir, "jdk", "bin", "java");
+            File.WriteAllText(java, "#!/bin/sh\nexit 1\n");
+            File.SetUnixFileMode(java, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var validator = new XbrlCsvValidator(port);
+            var config = XbrlCsvValidatorConfig.GetBuilder().build();
+
+            Assert.Throws<ValidationProcessNotStartedException>(() =>
+                validator.Validate("package.zip", "schema.json", "taxonomy.zip", config, dir, dir));
+            Assert.False(validator.IsRunning);
+        }
+    }
+}
