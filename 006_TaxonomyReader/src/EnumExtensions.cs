@@ -9,7 +9,7 @@ namespace TaxonomyReader
         /// Returns the member of enum type T whose Description equals role; when none matches it
         /// returns ArcRole.Linkbase, whatever T is.
         /// </summary>
-        public static object GetEnumValue(string role,Type T)
+        public static object GetEnumValue(this string role,Type T)
         {
             string[] Names = Enum.GetNames(T);
             foreach (string str in Names)

@@ -85,10 +85,10 @@ namespace TaxonomyReader
             SerializedFilesPath = serializedFilesPath;
 
             _mSrDr = new SerializeDeserialize();
-            // PartPathTaxonomies has the form "\folder\version\", with a backslash on each side.
-            // GetActualPath looks for this exact marker inside every resolved path. A path that
-            // lacks it is rejected there, so the separators must stay as they are.
-            PartPathTaxonomies = "\\" + taxonomiesNameFolder + "\\" + version + "\\";
+            // PartPathTaxonomies has the form "\folder\version\", with the system's directory
+            // separator on each side. GetActualPath looks for this exact marker inside every resolved
+            // path. A path that lacks it is rejected there.
+            PartPathTaxonomies = ("\\" + taxonomiesNameFolder + "\\" + version + "\\").Replace('\\', Path.DirectorySeparatorChar);
             Version = version;
 			
             _mProxyObj = proxObj;
@@ -116,8 +116,8 @@ namespace TaxonomyReader
         {
             OnActionDelegate("Генерируются метассылки " + catalogPath);
 
-            string pathToCatalog = pathToTaxonomiesFolder + "\\" + taxonomiesNameFolder + "\\" +
-                version + catalogPath;
+            string pathToCatalog = (pathToTaxonomiesFolder + "\\" + taxonomiesNameFolder + "\\" +
+                version + catalogPath).Replace('\\', Path.DirectorySeparatorChar);
             // Without a catalog file the map stays empty. Any http address later passed to
             // ChangeHttpAddressesToLocalFromMetaInfo then throws.
             if (!File.Exists(pathToCatalog))
@@ -144,7 +144,7 @@ namespace TaxonomyReader
                         }
 
 
-                        fullVal = Path.Combine(fullVal, prefVal).Replace("/", "\\");
+                        fullVal = Path.Combine(fullVal, prefVal).Replace('/', Path.DirectorySeparatorChar);
 
 
                         XAttribute attrUri = el.Attributes().FirstOrDefault(a => a.Name.LocalName == "uriStartString");
@@ -420,7 +420,7 @@ namespace TaxonomyReader
                             if (string.IsNullOrEmpty(refCalPath))
                                 continue;
 
-                            refPathItems = refCalPath.Split('\\');
+                            refPathItems = refCalPath.Split(Path.DirectorySeparatorChar);
                             logMessage = refPathItems[refPathItems.Length - 1];
                             // The log name gets the parent folder as a prefix, for example
                             // "pres\x.xml" becomes "pres_x.xml". This tells apart same-named files
@@ -471,7 +471,7 @@ namespace TaxonomyReader
                             if (string.IsNullOrEmpty(defLinPath))
                                 continue;
 
-                            refPathItems = defLinPath.Split('\\');
+                            refPathItems = defLinPath.Split(Path.DirectorySeparatorChar);
                             logMessage = refPathItems[refPathItems.Length - 1];
 
                             OnActionDelegate(logMessage);
@@ -509,7 +509,7 @@ namespace TaxonomyReader
                         if (string.IsNullOrEmpty(labLinPath))
                             continue;
 
-                        refPathItems = labLinPath.Split('\\');
+                        refPathItems = labLinPath.Split(Path.DirectorySeparatorChar);
                         logMessage = refPathItems[refPathItems.Length - 1];
 
                         OnActionDelegate(logMessage);
@@ -645,8 +645,8 @@ namespace TaxonomyReader
                 #endregion
             }
 
-            // From here on only backslashes are used, to match the marker in PartPathTaxonomies.
-            xsdPath = xsdPath.Replace('/', '\\');
+            // From here on only the system's separator is used, to match the marker in PartPathTaxonomies.
+            xsdPath = xsdPath.Replace('/', '\\').Replace('\\', Path.DirectorySeparatorChar);
 
             // The first occurrence of the marker is used. Everything before it is discarded,
             // whatever drive or download folder it named.
@@ -657,7 +657,7 @@ namespace TaxonomyReader
             // marker. For example, with the marker "\tax\5.2\", the path "D:\dl\tax\5.2\a.xsd"
             // becomes "<taxonomies folder>\tax\5.2\a.xsd". Any trailing backslash on the folder is
             // trimmed first, so the join never doubles it.
-            xsdPath = _pathToTaxonomiesFolder.TrimEnd('\\') + '\\' + xsdPath.Substring(separator_idx).TrimStart('\\');
+            xsdPath = _pathToTaxonomiesFolder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar + xsdPath.Substring(separator_idx).TrimStart(Path.DirectorySeparatorChar);
 
             // The file must exist after rebasing, and its full path is reported in the exception.
             if (!File.Exists(xsdPath))
@@ -675,7 +675,7 @@ namespace TaxonomyReader
                 // they were added.
                 if (xsdPath.StartsWith(mil.Key))
                 {
-                    xsdPath = xsdPath.Replace(mil.Key, mil.Value).Replace("/", "\\");
+                    xsdPath = xsdPath.Replace(mil.Key, mil.Value).Replace('/', Path.DirectorySeparatorChar);
                     break;
                 }
             }
@@ -738,7 +738,7 @@ namespace TaxonomyReader
 
         }
         //Получить аттрибуты в цепочке ElementBOs<-www.w3.org/2001/XMLSchema:simpleType[@name=...]<-www.w3.org/2001/XMLSchema:restriction[base=...]
-        private void GetTypeAttributesForElement(ElementBO temp, IEnumerable<XElement> elements)
+        internal static void GetTypeAttributesForElement(ElementBO temp, IEnumerable<XElement> elements)
         {
             //рекурсый вызов получения требуемых аттрибутов
             foreach (XElement t in elements)
@@ -1021,7 +1021,7 @@ namespace TaxonomyReader
         public CalculationLinkbaseBO ReadCalculationLinkbase(string calcLinPath, BackgroundWorker worker)
         {
             var calcLink = new CalculationLinkbaseBO();
-            var path = calcLinPath.Split('\\');
+            var path = calcLinPath.Split(Path.DirectorySeparatorChar);
             calcLink.Href = path[path.Length - 1];
             calcLink.CalculationLinks = new List<CalculationLinkBO>();
 

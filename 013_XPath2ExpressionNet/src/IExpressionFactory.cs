@@ -10,7 +10,7 @@ namespace XPath2ExpressionNet
         /// calling GetExpression.
         /// </summary>
         XmlNamespaceManager Namespaces { get; set; }
-        IExpression GetExpression(string expression);
+        IExpression GetExpression(string expression, string baseUri = "");
         void Clear();
     }
     /// <summary>

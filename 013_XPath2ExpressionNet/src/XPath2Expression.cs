@@ -22,15 +22,17 @@ namespace XPath2ExpressionNet
 
 		protected XPathCompiler _compiler;
 		protected XmlNamespaceManager _namespaces;
+		protected string _baseUri;
 
 		/// <summary>
 		/// Keyed by context instance, so a context counts as a cache hit only when the same object
 		/// is passed again.
 		/// </summary>
 		protected Dictionary<IExpressionContext, XPath2Value> _results = new Dictionary<IExpressionContext, XPath2Value>();
-		public XPath2Expression(Processor processor, XmlNamespaceManager namespaces, string expression)
+		public XPath2Expression(Processor processor, XmlNamespaceManager namespaces, string expression, string baseUri = "")
 		{
 			_expression = expression;
+			_baseUri = baseUri;
 			_namespaces = namespaces;
 			_processor = processor;
 
@@ -43,6 +45,8 @@ namespace XPath2ExpressionNet
 			// A fresh compiler per compile, so namespaces and variables must be declared on it
 			// before Compile or the expression fails to resolve them.
 			_compiler = _processor.NewXPathCompiler();
+			if (!string.IsNullOrEmpty(_baseUri))
+				_compiler.BaseUri = _baseUri;
 			DeclareVariables();
 			try
 			{

@@ -17,6 +17,11 @@ namespace XPath2ExpressionNet
 
 		}
 
+		public XPath2ExpressionContext(Saxon.Api.XdmItem context)
+		{
+			_xdmItem = context;
+		}
+
 		/// <summary>
 		/// The node is converted once, and its first child of the built document is reused
 		/// afterwards.

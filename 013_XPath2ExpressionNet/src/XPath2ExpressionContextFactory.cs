@@ -44,6 +44,11 @@ namespace XPath2ExpressionNet
 		public XPath2ExpressionContextFactory()
 		{
 		}
+
+		public XPath2ExpressionContextFactory(Saxon.Api.Processor processor)
+		{
+			_processor = processor;
+		}
 		
 		/// <summary>
 		/// Keeps one context per node object, built with the Processor in effect at its first
@@ -65,6 +70,14 @@ namespace XPath2ExpressionNet
 			}
 		}
 		
+		/// <summary>
+		/// A context over an item already built: a new one for each call, nothing cached.
+		/// </summary>
+		public IExpressionContext GetExpressionContext(Saxon.Api.XdmItem context)
+		{
+			return new XPath2ExpressionContext(context);
+		}
+
 		/// <summary>
 		/// Also empties the expression cache of XPath2ExpressionFactory.Instance, not of any other
 		/// expression factory.

@@ -80,12 +80,17 @@ namespace XPath2ExpressionNet
 		{
 		}
 
+		public XPath2ExpressionFactory(Saxon.Api.Processor processor)
+		{
+			_processor = processor;
+		}
+
 		/// <summary>
 		/// Cached by exact expression text, so texts that differ only in whitespace are built
 		/// separately. The Processor and Namespaces in effect at the first request are the ones
 		/// passed in. A null text throws.
 		/// </summary>
-		public virtual IExpression GetExpression(string expression)
+		public virtual IExpression GetExpression(string expression, string baseUri = "")
 		{
 			IExpression ex=null;
 			if(_expressions.TryGetValue(expression, out ex))
@@ -95,7 +100,7 @@ namespace XPath2ExpressionNet
 			else
 			{
 				
-				ex=new XPath2Expression(Processor,Namespaces,expression);
+				ex=new XPath2Expression(Processor,Namespaces,expression,baseUri);
 				_expressions.Add(expression,ex);
 				return ex;
 			}

@@ -23,7 +23,7 @@ namespace XPath2ExpressionNet
 		}
 
 		private XdmValue _value;
-		internal XPath2Value(XdmValue value) 
+		public XPath2Value(XdmValue value) 
 		{
 			_value = value;
 		}
@@ -100,6 +100,19 @@ namespace XPath2ExpressionNet
 		public XdmValue GetXdmValue()
 		{
 			return _value;
+		}
+
+		public string GetString()
+		{
+			return GetResult<string>();
+		}
+
+		/// <summary>
+		/// The QName result as an XmlQualifiedName; null when the result is not a single QName.
+		/// </summary>
+		public XmlQualifiedName GetXmlQName()
+		{
+			return ((Value.Simplify as XdmAtomicValue)?.Value as QName)?.ToXmlQualifiedName();
 		}
 		public T GetResult<T>()
 		{

@@ -1,0 +1,84 @@
+using Saxon.Api;
+using System.Collections;
+
+namespace XPath2ExpressionNet.Functions
+{
+	public class ContextPeriodXfi : ExtensionFunctionDefinition {
+
+		public override QName FunctionName {
+			get {
+				return new QName("http://www.xbrl.org/2008/function/instance", "context-period");
+			}
+		}
+
+		public override int MinimumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override int MaximumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override XdmSequenceType[] ArgumentTypes {
+			get {
+				return new XdmSequenceType[] {
+					new XdmSequenceType (XdmNodeKind.Element, '?')
+				};
+			}
+		}
+
+		public override XdmSequenceType ResultType (XdmSequenceType[] ArgumentTypes) {
+			return new XdmSequenceType (XdmNodeKind.Element, '?');
+		}
+
+		public override bool TrustResultType {
+			get {
+				return true;
+			}
+		}
+
+		public override ExtensionFunctionCall MakeFunctionCall() {
+			return new ContextPeriodXfiCall ();
+		}
+	}
+
+	/// <summary>
+	/// Returns the period child of the context element given as argument; unlike PeriodXfiCall, no
+	/// contextRef lookup is done.
+	/// </summary>
+	public class ContextPeriodXfiCall : ExtensionFunctionCall {
+
+		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
+
+			Saxon.Api.XdmNode node = new XdmNode();
+			IEnumerator ie = arguments[0];
+
+			if (ie.MoveNext()) {
+				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+
+				// Read but not used in the lookup; the argument alone determines the result.
+				XdmNode contextItem = (XdmNode)context.ContextItem;
+
+				IEnumerator ienum;
+
+				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
+				// Only the first period child is taken even if several exist.
+				while (ienum.MoveNext()) {
+					node = (XdmNode)ienum.Current;
+					break;
+				}
+
+				// If the context has no period, the default-constructed node is enumerated.
+				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
+				return e;
+			}
+
+			return EmptyEnumerator.INSTANCE;
+		}
+
+	}
+}

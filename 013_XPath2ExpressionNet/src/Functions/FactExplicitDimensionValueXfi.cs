@@ -1,0 +1,173 @@
+using Saxon.Api;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace XPath2ExpressionNet.Functions
+{
+  /// <summary>
+  /// Registers xfi:fact-explicit-dimension-value. It takes a fact element and a dimension given as
+  /// a string, and is declared to return an optional xs:QName.
+  /// </summary>
+  public class FactExplicitDimensionValueXfi : ExtensionFunctionDefinition
+  {
+    public override QName FunctionName
+    {
+      get { return new QName("http://www.xbrl.org/2008/function/instance", "fact-explicit-dimension-value"); }
+    }
+
+    public override int MinimumNumberOfArguments
+    {
+      get { return 1; }
+    }
+
+    public override int MaximumNumberOfArguments
+    {
+      get { return 2; }
+    }
+
+    public override XdmSequenceType[] ArgumentTypes
+    {
+      get
+      {
+        return new XdmSequenceType[] {
+                    new XdmSequenceType(XdmNodeKind.Element, '?'),
+                    new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_STRING),'?')
+                };           
+      }
+    }
+
+    public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
+    {
+      return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_QNAME), '?');
+    }
+
+    /// <summary>
+    /// Saxon is told to skip checking the result against ResultType, so the call must return a
+    /// matching value itself.
+    /// </summary>
+    public override Boolean TrustResultType
+    {
+      get { return true; }
+    }
+
+    public override ExtensionFunctionCall MakeFunctionCall()
+    {
+      return new FactExplicitDimensionValueXfiCall();
+    }
+  }
+
+  /// <summary>
+  /// Looks up the fact's context by contextRef, then returns the text of the first
+  /// xbrldi:explicitMember whose dimension attribute matches the requested dimension.
+  /// </summary>
+  public class FactExplicitDimensionValueXfiCall : ExtensionFunctionCall
+  {
+    public override IXdmEnumerator Call(IXdmEnumerator[] arguments, DynamicContext context)
+    {
+      string xdm = null;
+      XdmNode explicitDimensionChildElement = new XdmNode();
+
+      bool moveNextA = arguments[0].MoveNext();
+
+      // The second argument is advanced before checking the first, because the dimension string is
+      // needed in both branches.
+      bool moveNextB = arguments[1].MoveNext();
+      XdmValue nodes = (XdmValue)(arguments[1].Current);
+      // The dimension is matched as the raw attribute text, so the prefix must match exactly. For
+      // example "dim:Region" does not match "d:Region" even when both prefixes bind the same
+      // namespace.
+      string dimension = nodes.ToString();
+
+      if (moveNextA)
+      {
+        XdmNode node = (XdmNode)(arguments[0].Current);
+        IEnumerator childNodeIterator = node.EnumerateAxis(XdmAxis.Attribute);
+
+        string contextRef = "";
+
+        while (childNodeIterator.MoveNext())
+        {
+          XdmNode childElement = (XdmNode)childNodeIterator.Current;
+
+          if (childElement.NodeKind == System.Xml.XmlNodeType.Attribute)
+          {
+            string localName = childElement.NodeName.LocalName;
+
+            if (localName.Equals("contextRef"))
+            {
+              contextRef = childElement.StringValue;
+              break;
+            }
+          }
+        }
+
+        XdmNode documentElement = (XdmNode)(context.ContextItem);
+
+        System.Collections.IEnumerator contexts = documentElement.EnumerateAxis(XdmAxis.Child,
+          new QName("http://www.xbrl.org/2003/instance","context"));
+
+        System.Collections.IEnumerator explicitDimensionElements = null;
+
+        // The loop stops at the first context whose id equals contextRef. If none matches, the
+        // enumerator stays null and no member is searched.
+        while (explicitDimensionElements == null && contexts.MoveNext())
+        {
+          XdmNode contextElement = (XdmNode)contexts.Current;
+
+          System.Collections.IEnumerator childNodeIterator2 = contextElement.EnumerateAxis(XdmAxis.Attribute);
+
+          while (childNodeIterator2.MoveNext())
+          {
+            XdmNode childElement = (XdmNode)childNodeIterator2.Current;
+
+            string localName = childElement.NodeName.LocalName;
+
+            if (localName.Equals("id"))
+            {
+              if ((childElement).StringValue == contextRef)
+              {
+                explicitDimensionElements =
+                  contextElement.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
+                break;
+              }
+            }
+          }
+        }
+
+        // The break below exits only the attribute loop, so scanning continues over later
+        // explicitMembers. A later member with the same dimension overwrites xdm.
+        while (explicitDimensionElements != null && explicitDimensionElements.MoveNext())
+        {
+          explicitDimensionChildElement = (XdmNode)explicitDimensionElements.Current;
+          System.Collections.IEnumerator childNodeIterator2 = explicitDimensionChildElement.EnumerateAxis(XdmAxis.Attribute);
+
+          while (childNodeIterator2.MoveNext())
+          {
+            XdmNode childElement = (XdmNode)childNodeIterator2.Current;
+
+            string localName = childElement.NodeName.LocalName;
+
+            if (localName.Equals("dimension"))
+            {
+              if (childElement.StringValue == dimension)
+              {
+                xdm = explicitDimensionChildElement.StringValue;
+                break;
+              }
+            }
+          }
+        }
+
+        // When nothing matches, xdm is still null at this point and is wrapped as-is.
+        XdmAtomicValue xdmValue = new XdmAtomicValue(xdm);
+
+        return (IXdmEnumerator)xdmValue.GetEnumerator(); 
+      }
+      else
+      {
+        return EmptyEnumerator.INSTANCE;
+      }
+    }
+  }
+}

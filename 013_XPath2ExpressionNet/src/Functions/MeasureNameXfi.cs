@@ -1,0 +1,74 @@
+using System.Collections;
+using Saxon.Api;
+
+namespace XPath2ExpressionNet.Functions
+{
+	public class MeasureNameXfi : ExtensionFunctionDefinition {
+
+		public override QName FunctionName {
+			get {
+				return new QName("http://www.xbrl.org/2008/function/instance", "measure-name");
+			}
+		}
+
+		public override int MinimumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override int MaximumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override XdmSequenceType[] ArgumentTypes {
+			get {
+				return new XdmSequenceType[] {
+					new XdmSequenceType (XdmNodeKind.Element, '?')
+				};
+			}
+		}
+
+		public override XdmSequenceType ResultType (XdmSequenceType[] ArgumentTypes) {
+			return new XdmSequenceType (XdmAtomicType.BuiltInAtomicType (QName.XS_QNAME), '?');
+		}
+
+		public override bool TrustResultType {
+			get {
+				return true;
+			}
+		}
+
+		public override ExtensionFunctionCall MakeFunctionCall() {
+			return new MeasureNameXfiCall ();
+		}
+
+	}
+
+	/// <summary>
+	/// Returns the argument's string value as an atomic value, e.g. a measure element containing
+	/// "iso4217:USD" yields that text.
+	/// </summary>
+	public class MeasureNameXfiCall : ExtensionFunctionCall {
+
+		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
+
+			string measureName = null;
+			IEnumerator ie = arguments[0];
+
+			// An absent argument returns the empty sequence rather than an empty string.
+			if (ie.MoveNext()) {
+				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				measureName = enum0.StringValue;
+				// The value is built from the string, so it is a string atom despite the xs:QName
+				// result type trusted on the definition.
+				XdmAtomicValue xav = new XdmAtomicValue(measureName);
+				return (IXdmEnumerator)xav.GetEnumerator();
+			}
+
+			return EmptyEnumerator.INSTANCE;
+		}
+	}
+}

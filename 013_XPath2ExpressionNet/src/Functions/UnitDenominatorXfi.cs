@@ -1,0 +1,101 @@
+using Saxon.Api;
+using System.Collections;
+
+namespace XPath2ExpressionNet.Functions
+{
+	public class UnitDenominatorXfi : ExtensionFunctionDefinition {
+
+		public override QName FunctionName {
+			get {
+				return new QName("http://www.xbrl.org/2008/function/instance", "unit-denominator");
+			}
+		}
+
+		public override int MinimumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override int MaximumNumberOfArguments {
+			get {
+				return 1;
+			}
+		}
+
+		public override XdmSequenceType[] ArgumentTypes {
+			get {
+				return new XdmSequenceType[] {
+					new XdmSequenceType (XdmNodeKind.Element, '?')
+				};
+			}
+		}
+
+		public override XdmSequenceType ResultType (XdmSequenceType[] ArgumentTypes) {
+			return new XdmSequenceType (XdmNodeKind.Element, '?');
+		}
+
+		public override bool TrustResultType {
+			get {
+				return true;
+			}
+		}
+
+		public override ExtensionFunctionCall MakeFunctionCall() {
+			return new UnitDenominatorXfiCall ();
+		}
+
+	}
+
+	/// <summary>
+	/// Mirrors UnitNumeratorXfiCall but reads unitDenominator; keep the two in step when changing
+	/// either.
+	/// </summary>
+	public class UnitDenominatorXfiCall : ExtensionFunctionCall {
+
+		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
+
+			Saxon.Api.XdmNode node = new XdmNode();
+			IEnumerator ie = arguments[0];
+
+			// With no argument item the result is an empty sequence, matching the '?' occurrence
+			// declared on the definition.
+			if (ie.MoveNext()) {
+				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+
+				IEnumerator ienum;
+				XdmNode enumTemp;
+
+				// A simple unit (measure children only) is treated as its own denominator here,
+				// returning the first measure.
+				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+				while (ienum.MoveNext()) {
+					node = (XdmNode)ienum.Current;
+					return (IXdmEnumerator)node.GetEnumerator();
+				}
+
+				//divide mode
+				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+				enumTemp = new XdmNode();
+				while (ienum.MoveNext()) {
+					enumTemp = (XdmNode)ienum.Current;
+					IEnumerator ienum0 = enumTemp.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitDenominator"));
+					while (ienum0.MoveNext()) {
+						// Rebinds ienum to the measure enumerator, so the outer divide loop
+						// continues over measures rather than further divide elements.
+						ienum = ((XdmNode)ienum0.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+						while (ienum.MoveNext()) {
+							// Last denominator measure wins when several are present.
+							node = (XdmNode)ienum.Current;
+						}
+					}
+				}
+
+				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
+				return e;
+			}
+
+			return EmptyEnumerator.INSTANCE;
+		}
+	}
+}

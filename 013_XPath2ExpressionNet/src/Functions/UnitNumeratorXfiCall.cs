@@ -1,0 +1,57 @@
+using System.Collections;
+using Saxon.Api;
+
+namespace XPath2ExpressionNet.Functions
+{
+	/// <summary>
+	/// Evaluates the numerator of an xbrli:unit element passed as the single argument; an empty
+	/// argument yields an empty sequence.
+	/// </summary>
+	public class UnitNumeratorXfiCall : ExtensionFunctionCall {
+
+		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
+
+			Saxon.Api.XdmNode node = new XdmNode();
+			IEnumerator ie = arguments[0];
+
+			if (ie.MoveNext()) {
+				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+
+				IEnumerator ienum;
+				XdmNode enumTemp;
+
+				// A unit with a direct measure child has no divide, so the first measure is
+				// returned at once and later measures are ignored.
+				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+				while (ienum.MoveNext()) {
+					node = (XdmNode)ienum.Current;
+					return (IXdmEnumerator)node.GetEnumerator();
+				}
+
+				//divide mode
+				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+				enumTemp = new XdmNode();
+				while (ienum.MoveNext()) {
+					enumTemp = (XdmNode)ienum.Current;
+					IEnumerator ienum0 = enumTemp.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitNumerator"));
+					while (ienum0.MoveNext()) {
+						// Reuses ienum for the inner measure scan; after this the outer divide
+						// loop advances that inner enumerator, so only the first divide is
+						// visited.
+						ienum = ((XdmNode)ienum0.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+						while (ienum.MoveNext()) {
+							// Keeps overwriting, so the last numerator measure wins, e.g. measures
+							// A then B return B.
+							node = (XdmNode)ienum.Current;
+						}
+					}
+				}
+
+				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
+				return e;
+			}
+
+			return EmptyEnumerator.INSTANCE;
+		}
+	}
+}

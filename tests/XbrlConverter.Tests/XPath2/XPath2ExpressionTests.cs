@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using System.Xml;
+using Saxon.Api;
+using XPath2ExpressionNet;
+using Xunit;
+
+namespace XbrlConverter.Tests.XPath2
+{
+    public class XPath2ExpressionTests
+    {
+        private readonly XPath2ExpressionFactory _factory = new XPath2ExpressionFactory(XPath2Processor.Instance.Processor);
+        private readonly IExpressionContext _report;
+
+        public XPath2ExpressionTests()
+        {
+            var namespaces = new XmlNamespaceManager(new NameTable());
+            namespaces.AddNamespace("ex", "http://www.example.com/xbrl/test");
+            _factory.Namespaces = namespaces;
+            var report = new XmlDocument();
+            report.Load(TestData.Path("report.xbrl"));
+            _report = new XPath2ExpressionContextFactory(null).GetExpressionContext(report);
+        }
+
+        private XPath2Value Evaluate(string expression, List<IExpressionVariable> variables = null) =>
+            _factory.GetExpression(expression, "").EvaluateExpression(_report, variables);
+
+        [Fact]
+        public void ArithmeticOverVariable()
+        {
+            var a = new XPath2ExpressionVariable(new XmlQualifiedName("a"), new XPath2Value(17L));
+            Assert.Equal(42m, Evaluate("($a + 4) * 2", new List<IExpressionVariable> { a }).GetResult<decimal>());
+        }
+
+        [Fact]
+        public void PathGivesNodes()
+        {
+            var fact = Assert.IsType<XdmNode>(Evaluate("//ex:Assets").GetXdmValue().Simplify);
+            Assert.Equal("1000000", fact.StringValue);
+            Assert.Equal("c_inst", Evaluate("//ex:Assets/@contextRef").GetResult<string>());
+        }
+
+        [Fact]
+        public void XfiFunctionsOnFacts()
+        {
+            Assert.Equal("2025-12-31", Evaluate("string(xfi:period(//ex:Assets)/xbrli:instant)").GetString());
+            Assert.Equal("c_typed", Evaluate("string(xfi:context(//ex:LoanAmount[@id='f_loan1'])/@id)").GetString());
+            Assert.True(Evaluate("xfi:is-instant-period(xfi:period(//ex:Assets))").GetResult<bool>());
+        }
+
+        [Fact]
+        public void UnsuppliedVariableIsRetriedAsEmptyString()
+        {
+            Assert.Equal("v=", Evaluate("concat('v=', $missing)").GetString());
+            Assert.Throws<DynamicError>(() => Evaluate("$missing + 1"));
+        }
+
+        [Fact]
+        public void DateWithOneDigitMonthIsRepaired()
+        {
+            Assert.Equal("2020-01-05", Evaluate("xs:date('2020-1-5')").GetString());
+        }
+    }
+}
