@@ -8,6 +8,7 @@ using DialogService = HanumanInstitute.MvvmDialogs.Avalonia.DialogService;
 using System;
 using System.ComponentModel;
 using Avalonia.Controls.Templates;
+using Avalonia.Markup.Xaml;
 using Avalonia.Markup.Xaml.Templates;
 using Avalonia.Data.Core.Plugins;
 using XbrlConverter.Services;
@@ -18,6 +19,11 @@ namespace XbrlConverter.App
     public partial class App : Application
     {
         private static System.Threading.Mutex singleInstanceMutex;
+
+        public override void Initialize()
+        {
+            AvaloniaXamlLoader.Load(this);
+        }
         
         public override async void OnFrameworkInitializationCompleted()
         {

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using HanumanInstitute.MvvmDialogs.CommonDialogs;
 using System;
 using System.CodeDom;
 using System.Collections.Generic;

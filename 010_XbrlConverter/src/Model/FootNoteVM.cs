@@ -1,6 +1,5 @@
 using XbrlConverter.App.Helpers;
 using XbrlConverter.Instance;
-using XbrlConverter.Model.TaxonomySchema;
 
 namespace XbrlConverter.Model
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Newtonsoft.Json.Linq;
-using XbrlConverter.Model.TaxonomyCreatorXbrlCube;
 using XbrlConverter.Services;
 using XbrlConverter.Config;
 

@@ -23,7 +23,6 @@ using XbrlConverter.App.Messages;
 using XbrlConverter.Instance;
 using XbrlConverter.Model.Tree;
 using XbrlConverter.Services;
-using XbrlConverter.TaxonomyReader;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Aspect;
 using XbrlTaxonomyNet.Dimension;

@@ -1,3 +1,4 @@
+using TaxonomyReader;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Messaging;
 using System;
@@ -11,9 +12,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using XbrlConverter.App.Messages;
 using XbrlConverter.Instance;
-using XbrlConverter.Proxy.XbrlInternals;
 using XbrlConverter.Services;
-using XbrlConverter.TaxonomyReader;
 
 namespace XbrlConverter.Model
 {

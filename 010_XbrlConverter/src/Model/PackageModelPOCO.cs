@@ -1,3 +1,4 @@
+using TaxonomyReader;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,8 +1,6 @@
 using Avalonia.Controls.Shapes;
 using XbrlConverter.Instance;
-using XbrlConverter.Tables;
 using XbrlTaxonomyNet.Dimension;
-using XbrlTaxonomyNet.Expression;
 using XbrlTaxonomyNet.Table;
 
 namespace XbrlConverter.Model

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Xml.Serialization;
 using XbrlTaxonomyNet;
-using XbrlConverter.Models.Data;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet.Table;
 namespace XbrlConverter.Model;

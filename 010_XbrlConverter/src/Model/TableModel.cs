@@ -1,7 +1,6 @@
 using System;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
-using XbrlConverter.Models.Data;
 
 namespace XbrlConverter.Model;
 

@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using XbrlTaxonomyNet;
-using XbrlConverter.Models;
-using XbrlConverter.Models.Data;
 using XbrlConverter.Services;
 
 namespace XbrlConverter.Model;

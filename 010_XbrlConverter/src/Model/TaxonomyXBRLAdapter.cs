@@ -11,7 +11,6 @@ namespace XbrlConverter.Model {
 
 	using XMLNS = System.Xml;
 	using System.Xml;
-	using XbrlTaxonomyNet.XML.xbrldt_2005;
 
 	/// <summary>
 	/// Thin adapter exposing a TaxonomyXBRL through ITaxonomyXBRL; almost every member forwards

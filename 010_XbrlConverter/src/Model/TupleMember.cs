@@ -5,8 +5,6 @@ using System.Xml.Serialization;
 using CommunityToolkit.Mvvm.Messaging;
 using TaxonomyReader;
 using XbrlConverter.App.Messages;
-using XbrlConverter.Forms.TupleForm.Controls.Special;
-using XbrlConverter.Models.Data;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;

@@ -1,5 +1,4 @@
 using XbrlConverter.Instance;
-using XbrlConverter.Model.Scc;
 using XbrlConverter.Model.Tree;
 using XbrlTaxonomyNet.Table;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;

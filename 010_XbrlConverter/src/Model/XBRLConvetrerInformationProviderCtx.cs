@@ -6,7 +6,6 @@ using System.Linq;
 using XPath2ExpressionNet;
 using System.Xml;
 using System.Xml.XPath;
-using XbrlConverter.Model.Interface;
 using XbrlTaxonomyNet.Aspect;
 
 namespace XbrlConverter.Model

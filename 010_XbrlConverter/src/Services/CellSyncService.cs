@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using XbrlConverter.App.Messages;
 using XbrlConverter.Instance;
-using XbrlConverter.ViewModels.Controls;
 
 namespace XbrlConverter.Services;
 

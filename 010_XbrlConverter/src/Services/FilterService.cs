@@ -1,3 +1,4 @@
+using TaxonomyReader;
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;

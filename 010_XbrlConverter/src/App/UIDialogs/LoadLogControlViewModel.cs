@@ -1,19 +1,16 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using XbrlConverter.App.Functional;
 using System.Linq.Expressions;
 
 using log4net.Repository.Hierarchy;
 using NPOI.OpenXmlFormats.Dml.WordProcessing;
 
-using XbrlConverter.Const;
 using XbrlConverter.Model;
 using XbrlConverter.Instance;
-using XbrlConverter.DataClasses;
 using XbrlConverter.App.Messages;
-using XbrlConverter.App.MessagesCommon;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using XbrlConverter.App.ViewModels;

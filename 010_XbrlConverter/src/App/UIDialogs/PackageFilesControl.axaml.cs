@@ -3,7 +3,6 @@ using Avalonia.Markup.Xaml;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using XbrlConverter.App.Core;
 using XbrlConverter.Model;
 using static XbrlConverter.Model.Consts;
 using XbrlConverter.XbrlCsv;

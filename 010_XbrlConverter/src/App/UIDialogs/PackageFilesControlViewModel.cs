@@ -1,17 +1,15 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 
-using XbrlConverter.App.Functional;
 using XbrlConverter.Model;
 
-using XbrlConverter.Const;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Input;
 using XbrlConverter.App.Messages;
 using XbrlConverter.App.ViewModels;
 using HanumanInstitute.MvvmDialogs;
-using XbrlConverter.OpenSaveFile;
 
 namespace XbrlConverter.App.UIDialogs
 {

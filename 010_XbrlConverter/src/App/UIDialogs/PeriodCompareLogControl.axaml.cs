@@ -1,5 +1,3 @@
-using XbrlConverter.App.AppParam;
-using XbrlConverter.App.Utilities;
 using XbrlConverter.App.Model.PeriodCompare;
 using Avalonia;
 using Avalonia.Controls;

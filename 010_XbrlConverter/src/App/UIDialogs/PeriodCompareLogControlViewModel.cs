@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
 using XbrlConverter.App.Controls;
-using XbrlConverter.App.Services;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Services;
 

@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -13,7 +14,6 @@ using XbrlConverter.App.ViewModels;
 using XbrlConverter.App.UIDialogs.OpenDimensionsDlg;
 using XbrlConverter.Model;
 using XbrlConverter.Services;
-using XbrlConverter.Utils;
 using System.Xml;
 using TreeView = Avalonia.Controls.TreeView;
 

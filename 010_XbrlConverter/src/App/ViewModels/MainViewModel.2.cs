@@ -8,11 +8,8 @@ using HanumanInstitute.MvvmDialogs;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using XbrlAssertionNet.Log;
-using XbrlConverter.App.ExportTable;
 using XbrlConverter.App.Messages;
-using XbrlConverter.App.UIDialogs.AddFilterDlg;
 using XbrlConverter.Model;
-using XbrlConverter.Model.Export;
 using XbrlConverter.Services;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -21,25 +18,20 @@ using Avalonia.Threading;
 using XbrlConverter.Model.Tree;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.UIDialogs.DecimalsUnitsDlg;
-using XbrlConverter.App.UIDialogs.SaveAsDlg;
 using System.Numerics;
-using XbrlConverter.Model.FactData;
 using CommunityToolkit.Mvvm.Input;
 using XbrlConverter.App.UIDialogs.ExportToExcelDlg;
 using XbrlConverter.App.UIDialogs.ValidateDlg;
 using XbrlConverter.App.UIDialogs.SettingsDlg;
-using XbrlConverter.App.Models;
 using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using Avalonia;
 using XbrlConverter.App.Views;
 using XbrlConverter.Instance;
-using XbrlConverter.Instance.XbrlInstance;
-using XbrlConverter.Taxonomy;
 using Avalonia.Controls;
 
 namespace XbrlConverter.App.ViewModels
 {
-    public sealed partial class MainViewModel : XbrlConverterBaseViewModel, ICloseable, IViewClosing, IRecipient<PackageLoadedMessage>, IRecipient<PackageModifiedMessage>,
+    public sealed partial class MainViewModel : XbrlConverterBaseViewModel, HanumanInstitute.MvvmDialogs.ICloseable, IViewClosing, IRecipient<PackageLoadedMessage>, IRecipient<PackageModifiedMessage>,
         IRecipient<InstanceCreatedMessage>, IRecipient<InstanceSavedMessage>, IRecipient<InstanceLoadedMessage>,
         IRecipient<PackageSetNullMessage>, IRecipient<TaxonomyInfoLoadedMessage>,
         IRecipient<BusyStatusChangedMessage>, IRecipient<TreePeriodCreatedMessage>, IRecipient<TreePeriodDeletedMessage>,

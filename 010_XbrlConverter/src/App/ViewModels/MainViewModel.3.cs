@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -19,28 +20,18 @@ using Newtonsoft.Json.Linq;
 using XbrlAssertionNet.Exceptions;
 using XbrlAssertionNet.Facade;
 using XbrlAssertionNet.Log;
-using XbrlAssertionNet.Utils;
-using XbrlAssertionNet.XbrlObjects;
 using XbrlConverter.App.Helpers;
-using XbrlConverter.App.Helpers.Validation;
 using XbrlConverter.App.Messages;
 using XbrlConverter.App.UIDialogs.CsvXmlValidationDlg;
-using XbrlConverter.App.UIDialogs.ExpressAnalyzeSourceDlg;
-using XbrlConverter.App.UIDialogs.ExpressAnalyzeWarningsDlg;
 using XbrlConverter.App.UIDialogs.InformationProgramDlg;
-using XbrlConverter.App.UIDialogs.ReadExpressInstanceDlg;
 using XbrlConverter.App.UIDialogs.SettingsDlg;
 using XbrlConverter.App.UIDialogs.TaxonomyUpdateDlg;
 using XbrlConverter.App.UIDialogs.UpdateProgramDlg;
 using XbrlConverter.App.UIDialogs.ValidateDlg;
 using XbrlConverter.Instance;
 using XbrlConverter.Model;
-using XbrlConverter.Model.AdditionalItems;
 using XbrlConverter.Services;
-using XbrlConverter.TaxonomyReader;
 using XbrlConverter.XbrlCsv;
-using XbrlTaxonomyNet.V2013v01v31;
-using XPath2ExpressionNet.Expressions;
 using LogLevelEnum = XbrlConverter.Services.LogLevelEnum;
 
 namespace XbrlConverter.App.ViewModels

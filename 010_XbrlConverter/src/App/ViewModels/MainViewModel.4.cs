@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
@@ -14,15 +15,10 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using XbrlConverter.App.Helpers;
 using XbrlConverter.App.Messages;
-using XbrlConverter.App.Services;
-using XbrlConverter.Hypercube;
 using XbrlConverter.Instance;
 using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
-using XbrlConverter.Report.Csv;
-using XbrlConverter.Report.Json;
 using XbrlConverter.XbrlCsv;
-using XbrlConverter.XbrlCsv.Model;
 
 namespace XbrlConverter.App.ViewModels
 {

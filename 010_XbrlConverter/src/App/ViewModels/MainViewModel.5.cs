@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -13,7 +14,6 @@ using System.Threading.Tasks;
 using Dock.Model.Core;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using XbrlConverter.App.Extensions;
 using XbrlConverter.App.Grid;
 using XbrlConverter.App.Helpers;
 using XbrlConverter.App.Messages;
@@ -21,20 +21,15 @@ using XbrlConverter.App.Model;
 using XbrlConverter.Model;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
-using XbrlTaxonomyNet.Taxonomy;
-using XbrlTaxonomyNet.XBRL;
-using XbrlTaxonomyNet.XML.xbrl_org_2014_dimension;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;
 using Newtonsoft.Json.Linq;
 using XbrlConverter.Services;
-using XbrlConverter.App.Services.Taxonomy.Move;
-using XbrlConverter.App.ViewModels.Tools;
 using XbrlConverter.Instance;
 using XbrlConverter.App.Model.PeriodCompare;
 
 namespace XbrlConverter.App.ViewModels
 {
-    public sealed partial class MainViewModel : XbrlConverterBaseViewModel, ICloseable,
+    public sealed partial class MainViewModel : XbrlConverterBaseViewModel, HanumanInstitute.MvvmDialogs.ICloseable,
         IViewClosing,
         IRecipient<PackageLoadedMessage>,
         IRecipient<PackageModifiedMessage>, IRecipient<InstanceCreatedMessage>, IRecipient<InstanceSavedMessage>,

@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -21,14 +22,11 @@ using HanumanInstitute.MvvmDialogs;
 using log4net;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
-using XbrlTaxonomyNet.XdtXml;
-using XbrlTaxonomyNet.XsdXml;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;
 using TaxonomyReader;
 
 using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
-using XbrlConverter.Model.Filter;
 using XbrlConverter.App.Grid;
 using XbrlConverter.App.Views;
 using XbrlConverter.App.Messages;
@@ -38,7 +36,7 @@ using XbrlConverter.App.Converters;
 namespace XbrlConverter.App.ViewModels
 {
     public sealed partial class MainViewModel : XbrlConverterBaseViewModel,
-            ICloseable,
+            HanumanInstitute.MvvmDialogs.ICloseable,
             IViewClosing,
             IRecipient<PackageLoadedMessage>,
             IRecipient<PackageModifiedMessage>,

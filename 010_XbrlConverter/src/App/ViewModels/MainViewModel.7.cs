@@ -8,36 +8,24 @@ using XbrlConverter.Model;
 using XbrlConverter.App.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using System.Windows;
-using XbrlConverter.Presentation.Commands;
 using XbrlConverter.Model.Tree;
 using Avalonia.Controls;
 using XbrlConverter.App.UIDialogs.EditPeriodsDlg;
-using XbrlConverter.App.UIDialogs.EditTreeElementsDlg;
-using XbrlConverter.App.UIDialogs.TreeFilterDlg;
-using Avalonia.Controls.DataGridTextColumnClasses;
 using XbrlConverter.Instance;
 using CsvHelper.Configuration;
 using System.Globalization;
 using CsvHelper;
 using System.IO;
 using System.Collections.Generic;
-using XbrlConverter.App.Clipboard;
 using System.Collections;
 using NPOI.POIFS.Crypt.Dsig;
 using Avalonia;
-using XbrlConverter.Model.Filter;
 using HanumanInstitute.MvvmDialogs.Avalonia.MessageBox;
 using Avalonia.Media;
-using XbrlConverter.App.UIDialogs.CellValueEditDlg;
-using XbrlConverter.App.Utilities;
 using Avalonia.Threading;
 using HanumanInstitute.MvvmDialogs.Avalonia;
-using XbrlConverter.App.DataStore;
-using XbrlConverter.Global;
 using XbrlConverter.App.UIDialogs.SettingsDlg;
 using CommunityToolkit.Mvvm.Input;
-using XbrlConverter.App.UIDialogs.TableFilterDlg;
-using XbrlConverter.Presentation.Common.Domain;
 
 namespace XbrlConverter.App.ViewModels
 {

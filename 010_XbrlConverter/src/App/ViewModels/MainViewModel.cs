@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Input;
@@ -22,7 +23,7 @@ using XbrlConverter.XbrlCsv;
 
 namespace XbrlConverter.App.ViewModels
 {
-  public sealed partial class MainViewModel : XbrlConverterBaseViewModel, ICloseable, IViewClosing, IRecipient<PackageLoadedMessage>, IRecipient<PackageModifiedMessage>,
+  public sealed partial class MainViewModel : XbrlConverterBaseViewModel, HanumanInstitute.MvvmDialogs.ICloseable, IViewClosing, IRecipient<PackageLoadedMessage>, IRecipient<PackageModifiedMessage>,
     IRecipient<InstanceCreatedMessage>, IRecipient<InstanceSavedMessage>, IRecipient<InstanceLoadedMessage>, IRecipient<PackageSetNullMessage>, IRecipient<TaxonomyInfoLoadedMessage>,
     IRecipient<BusyStatusChangedMessage>, IRecipient<TreePeriodCreatedMessage>, IRecipient<TreePeriodDeletedMessage>, IRecipient<TreePeriodChangedMessage>,
     IRecipient<OpenDimensionMemberCreatedMessage>, IRecipient<OpenDimensionMemberDeletedMessage>, IRecipient<DataFileLoadedMessage>,

@@ -21,7 +21,7 @@ namespace XbrlConverter.App.ViewModels
     public partial class XbrlConverterBaseViewModel : ObservableRecipient, IDisposable, INotifyDataErrorInfo, IModalDialogViewModel, IContentCoverVisible
     {
         protected IConfigurationService _config = Ioc.Default.GetService<IConfigurationService>();
-        protected IDialogService _dIalog = Ioc.Default.GetService<IDialogService>();
+        protected XbrlConverter.Services.IDialogService _dIalog = Ioc.Default.GetService<XbrlConverter.Services.IDialogService>();
         protected IDispatcherService _dispatcher = Ioc.Default.GetService<IDispatcherService>();
         protected ILogService _log = Ioc.Default.GetService<ILogService>();
         protected IDataService _data = Ioc.Default.GetService<IDataService>();

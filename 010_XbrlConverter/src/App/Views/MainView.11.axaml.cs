@@ -8,11 +8,9 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using CommunityToolkit.Mvvm.Input;
 using XbrlConverter.App.ViewModels;
-using XbrlConverter.FilingConfiguration;
 using XbrlConverter.Instance;
 using XbrlConverter.Model;
 using XbrlConverter.XbrlCsv;
-using XbrlConverter.XbrlXmlReader;
 
 namespace XbrlConverter.App.Views;
 

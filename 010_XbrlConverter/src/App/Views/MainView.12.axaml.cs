@@ -11,11 +11,6 @@ namespace XbrlConverter.App.Views
 {
     public partial class MainView : UserControl
     {
-        public MainView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Both filter panels go into one Grid cell and overlap; only the one whose active flag is
         /// true is visible, so the two flags are expected never to be true together.

@@ -12,33 +12,16 @@ using Avalonia.VisualTree;
 using Dock.Avalonia.Controls;
 using Dock.Model;
 using Dock.Model.Controls;
-using XbrlConverter.App.Controls.ExtendedTreeGrid;
 using XbrlConverter.App.Converters;
-using XbrlConverter.App.HierarchyNavigationVM;
-using XbrlConverter.App.TableVM;
-using XbrlConverter.App.TaxonomyEditorVM;
 using XbrlConverter.App.UIDialogs;
-using XbrlConverter.App.IssuesVM;
-using XbrlConverter.App.LoadDataVM;
-using IKVM.Runtime;
 
 namespace XbrlConverter.App.Views
 {
     public partial class MainView : UserControl
     {
-        public MainView()
-        {
-            this.InitializeComponent();
-            InitialiseTaxonomyEditorUI();
-
-            // Handlers are removed before being added so that running this again never registers
-            // them twice.
-            DetachEventHandlers();
-            AttachEventHandlers();
-        }
 
         // Grid holding the tree and table search panels; each is shown only while its area is active.
-        private static Grid BuildSearchControlsGrid(INameScope nameScope)
+        private static Avalonia.Controls.Grid BuildSearchControlsGrid(INameScope nameScope)
         {
             var grid = new Grid();
 

@@ -80,7 +80,7 @@ namespace XbrlConverter.App.Views
                 return scrollViewer;
             }
 
-            private static TextBlock AddField(Grid grid, int row, int column, string path, string stringFormat, string fallbackValue)
+            private static TextBlock AddField(Avalonia.Controls.Grid grid, int row, int column, string path, string stringFormat, string fallbackValue)
             {
                 var textBlock = new TextBlock
                 {

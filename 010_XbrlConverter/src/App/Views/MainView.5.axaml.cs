@@ -15,11 +15,6 @@ namespace XbrlConverter.App.Views
         private const string PlusImageUri = "avares://XbrlConverter.App/Assets/Images/Plus.png";
         private const string MinusImageUri = "avares://XbrlConverter.App/Assets/Images/Minus.png";
 
-        public MainView()
-        {
-            this.InitializeComponent();
-        }
-
         private static Control BuildTableCell()
         {
             var border = CreateCellBorder();

@@ -14,12 +14,6 @@ using Avalonia.Styling;
 using XbrlConverter.App.Behaviors;
 using XbrlConverter.App.Controls;
 using XbrlConverter.App.ViewModels;
-using XbrlConverter.App.Windows;
-using XbrlConverter.App.Windows.Settings;
-using XbrlConverter.App.Windows.EntityReports;
-using XbrlConverter.App.Windows.ReportMappingRules;
-using XbrlConverter.App.Windows.Validation;
-using XbrlConverter.Instance.Model;
 using XbrlConverter.Model.Tree;
 
 namespace XbrlConverter.App.Views

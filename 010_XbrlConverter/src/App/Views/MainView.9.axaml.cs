@@ -22,11 +22,6 @@ namespace XbrlConverter.App.Views
 {
     public partial class MainView : UserControl
     {
-        public MainView()
-        {
-            InitializeComponent();
-        }
-
         // Role entry: the label, shown bold while its role is the selected tree role.
         private Control BuildRoleItem()
         {

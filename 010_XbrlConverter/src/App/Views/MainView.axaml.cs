@@ -10,7 +10,6 @@ using Avalonia.VisualTree;
 using System.ComponentModel;
 using XbrlConverter.App.UIDialogs;
 using XbrlConverter.Model;
-using XbrlConverter.Presentation;
 
 namespace XbrlConverter.App.Views
 {
@@ -18,7 +17,7 @@ namespace XbrlConverter.App.Views
     {
         public MainView()
         {
-            InitializeComponent();
+            BuildLayout();
 
             // Tunnel routing lets this view see key presses before the focused child control can
             // handle them.

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using XbrlConverter.App.Utils;
 using XbrlConverter.App.ViewModels;
-using XbrlConverter.Model.Tables;
-using XbrlConverter.Model.Tables.Cells;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet;
-using XbrlTaxonomyNet.Dictionary;
 using XbrlTaxonomyNet.Table;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;
 

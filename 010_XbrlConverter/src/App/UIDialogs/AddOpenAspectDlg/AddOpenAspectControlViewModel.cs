@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using System;
@@ -11,7 +12,6 @@ using System.Xml;
 using TaxonomyReader;
 using XbrlConverter.App.Messages;
 using XbrlConverter.App.ViewModels;
-using XbrlConverter.Logic;
 using XbrlConverter.Model;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
@@ -63,7 +63,7 @@ namespace XbrlConverter.App.UIDialogs.AddOpenAspectDlg
     /// <summary>
     /// Тип оси, на которую добавлены открытые значения из файла
     /// </summary>
-    public Axis Axistype { get; set; }
+    public XbrlTaxonomyNet.Table.Axis Axistype { get; set; }
 
     private ITableCellHeader _parentHeader;
     /// <summary>

@@ -10,7 +10,6 @@ using XbrlConverter.App.Messages;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
 using static XbrlConverter.App.ViewModels.MainWindowViewModel;
-using XbrlConverter.App.Other;
 
 namespace XbrlConverter.App.UIDialogs.AddOpenAspectPeriodDlg
 {

@@ -4,7 +4,6 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Controls.ApplicationLifetimes;
 using XbrlConverter.App.ViewModels;
 using HanumanInstitute.MvvmDialogs;
-using XbrlConverter.App.Views.Tools;
 using XbrlConverter.App.UIDialogs.AddReportDataDlg;
 using Avalonia.Data;
 

@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.VisualBasic;
 using NPOI.POIFS.Crypt;

@@ -7,7 +7,6 @@ using Avalonia.Media.TextFormatting.Unicode;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using System.Collections.ObjectModel;
-using XbrlConverter.FilingInstance.ViewModels;
 using XbrlConverter.Services;
 using NP.Utilities;
 using Microsoft.VisualBasic;

@@ -1,0 +1,17 @@
+namespace XbrlConverter.Model
+{
+    /// <summary>
+    /// Header is 0, so an unassigned search mode reads as Header.
+    /// </summary>
+    public enum CellTypeSearchModeEnum
+    {
+        /// <summary>
+        /// Поиск только заголовков
+        /// </summary>
+        Header,
+        /// <summary>
+        /// Поиск только ячейки
+        /// </summary>
+        Cell
+    }
+}
