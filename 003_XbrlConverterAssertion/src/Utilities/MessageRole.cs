@@ -37,6 +37,10 @@ namespace XbrlConverter.Assertion.Utilities
 		/// </summary>
 		public static readonly MessageRole DEFAULT_DISPLAY_ROLE = ROLE_TECH;
 
+		// Without a static constructor the fields above may be created only when one of them is
+		// read, so Parse and GetValues called first would find no roles registered.
+		static MessageRole() { }
+
 		/// <summary>
 		/// Конструктор
 		/// </summary>

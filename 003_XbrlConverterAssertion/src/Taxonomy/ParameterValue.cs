@@ -1,4 +1,4 @@
-namespace XBRLConverter.Assertion.Taxonomy
+namespace XbrlConverter.Assertion.Taxonomy
 {
     /// <summary>
     /// Holds one rule parameter as given; the constructor stores each argument unchanged, with no
