@@ -4,7 +4,7 @@ using XbrlTaxonomyNet.XML.www_w3_org_2001_XMLSchema;
 
 namespace XbrlTaxonomyNet
 {
-    public class Concept : GenericElement, IConcept
+    public class Concept : GenericElement, IConcept, IHrefElement
     {
         /// <summary>
         /// Определенный XML

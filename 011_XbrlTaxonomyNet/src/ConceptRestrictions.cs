@@ -128,9 +128,6 @@ namespace XbrlTaxonomyNet
         }
     }
 
-    /// <summary>
-    /// Check is not overridden, so the base Check applies and every value fails this restriction.
-    /// </summary>
     public class ConceptRestrictionLength : ConceptRestriction
     {
         public int? Length { get; set; }
@@ -143,6 +140,17 @@ namespace XbrlTaxonomyNet
         /// Сообщение об ошибкке
         /// </summary>
         public override string ErrorInfo => $"Значение не сoответсвует требуемой длине: {Length}";
+
+        /// <summary>
+        /// Проверка
+        /// </summary>
+        /// <param name="value">Значение</param>
+        /// <returns>Да, если значение соотвествует признакам ограничения</returns>
+        public override bool Check(string value)
+        {
+            if (value.Length != Length) return false;
+            return true;
+        }
 
         public ConceptRestrictionLength(facet restriction)
         {

@@ -53,6 +53,10 @@ namespace XbrlTaxonomyNet
         /// </summary>
         IList<string> GetConceptLabelByHref(string href, string lang = "ru", string role = "http://www.xbrl.org/2003/role/label");
 
+        IList<string> GetConceptLabelByHrefForRole(string href, string targetRole, string lang = "ru");
+
+        IList<string> GetConceptLabelByHrefForRole(string href, IParentChild parent, string lang = "ru");
+
         IList<IHrefElement> GetElementByHref(string href);
 
         IList<IElement> GetElementByLabel(Link link, string label);

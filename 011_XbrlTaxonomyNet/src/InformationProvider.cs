@@ -162,9 +162,9 @@ namespace XbrlTaxonomyNet
                 // Returns one duration and one instant period. Each has a new Guid node id, no
                 // parent node, and ForDataEntry false.
                 var periods = new List<TupleOpenAspectNode>();
-                var durationPeriod = new Aspect.AspectPeriod(this, new Aspect.AspectPeriodDuration(this, "2018-01-01", "2018-12-31"));
+                var durationPeriod = new Aspect.AspectPeriod(this, new Aspect.AspectPeriodDuration(this, "xs:date('2018-01-01')", "xs:date('2018-12-31')"));
                 periods.Add(new TupleOpenAspectNode(durationPeriod, Guid.NewGuid().ToString(), null, false));
-                var instantPeriod = new Aspect.AspectPeriod(this, new Aspect.AspectPeriodInstant(this, "2017-12-31"));
+                var instantPeriod = new Aspect.AspectPeriod(this, new Aspect.AspectPeriodInstant(this, "xs:date('2017-12-31')"));
                 periods.Add(new TupleOpenAspectNode(instantPeriod, Guid.NewGuid().ToString(), null, false));
                 return periods;
             }

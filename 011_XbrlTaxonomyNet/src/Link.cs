@@ -24,6 +24,8 @@ namespace XbrlTaxonomyNet
 
         public string role { get; private set; }
 
+        public string Role => role;
+
         public string title { get; private set; }
 
         public extendedType link { get; private set; }

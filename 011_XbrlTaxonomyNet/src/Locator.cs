@@ -66,6 +66,6 @@ namespace XbrlTaxonomyNet
 
         public string label { get; private set; }
 
-        public string hrefFromLink { get; private set; }
+        public string hrefFromLink => _hrefFromLink;
     }
 }

@@ -6,7 +6,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Utilities;
-using XbrlTaxonomyNet.XML.www_xbrl_org_2003_instance;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
 using XbrlTaxonomyNet.XML.www_w3_org_2001_XMLSchema;
 using Tuple2 = System.Tuple<XbrlTaxonomyNet.IElement, XbrlTaxonomyNet.Link>;
@@ -289,6 +288,19 @@ namespace XbrlTaxonomyNet
             return System.Collections.Immutable.ImmutableList.Create<Arc>();
         }
 
+        /// <summary>
+        /// Arcs of the link that end at the label.
+        /// </summary>
+        public IList<Arc> GetArcByToLabel(Link genlink, String label)
+        {
+            IDictionary<string, IList<Arc>> linkArc;
+            if (arcByFromLablel.TryGetValue(genlink, out linkArc))
+            {
+                return linkArc.Values.SelectMany(arcs => arcs).Where(arc => arc.to == label).ToList();
+            }
+            return System.Collections.Immutable.ImmutableList.Create<Arc>();
+        }
+
         public IList<Link> GetTaxonomyLinkByRole(string roleUri)
         {
             IList<Link> links;
@@ -399,6 +411,29 @@ namespace XbrlTaxonomyNet
         public IList<string> GetConceptLabelByHref(string href, string lang = "ru", string role = "http://www.xbrl.org/2003/role/label")
         {
             return GetLabelByHref(href, lang, role, "http://www.xbrl.org/2003/role/link", "http://www.xbrl.org/2003/arcrole/concept-label");
+        }
+
+        /// <summary>
+        /// Concept labels from the label links of the given link role, or, when that role has none,
+        /// from the standard label link.
+        /// </summary>
+        public IList<string> GetConceptLabelByHrefForRole(string href, string targetRole, string lang = "ru")
+        {
+            IList<string> labels = targetRole == null ? new List<string>() :
+                GetLabelByHref(href, lang, "http://www.xbrl.org/2003/role/label", targetRole, "http://www.xbrl.org/2003/arcrole/concept-label");
+            return labels.Any() ? labels : GetConceptLabelByHref(href, lang);
+        }
+
+        /// <summary>
+        /// As above, with the role of the nearest link at or above parent.
+        /// </summary>
+        public IList<string> GetConceptLabelByHrefForRole(string href, IParentChild parent, string lang = "ru")
+        {
+            while (parent != null && !(parent is Link))
+            {
+                parent = parent.Parent;
+            }
+            return GetConceptLabelByHrefForRole(href, (parent as Link)?.role, lang);
         }
 
         /// <summary>
@@ -1353,9 +1388,10 @@ namespace XbrlTaxonomyNet
         private object addNamespacesMonitor = new object();
 
         /// <summary>
-        /// Copied fragments have no document around them. Parsing them as fragments with the shared
-        /// manager as context lets prefixes that are not declared inside the fragment resolve
-        /// through the collected bindings.
+        /// Copied fragments have no document around them. Parsing them as fragments with a copy of
+        /// the shared manager as context lets prefixes that are not declared inside the fragment
+        /// resolve through the collected bindings. Each reader gets its own copy, because a reader
+        /// pushes and pops scopes on its manager while other threads add to the shared one.
         /// </summary>
         public XmlReader GetXmlReader(TextReader input)
         {
@@ -1364,7 +1400,7 @@ namespace XbrlTaxonomyNet
                                                                             //Нам необходимо изначально сказат програмнному объекту, что это не документ, а фрагмент документа.
             xmlReaderSettings.IgnoreComments = true; //Параметр необходим для того, чтобы избежать ошибок при размещении комментариев на новой строке, т.к они воспринимаются как
                                                      // IgnorableWhitespace (дополнительные пожелания) и поэтому возникают ошибки при их обработке!
-            XmlParserContext xmlParserContext = new XmlParserContext(null, NamespaceManager, null, XmlSpace.None);
+            XmlParserContext xmlParserContext = new XmlParserContext(null, ((ThreadSafeXmlNamespaceManager)NamespaceManager).Copy(), null, XmlSpace.None);
             return XmlReader.Create(input, xmlReaderSettings, xmlParserContext);
         }
 

@@ -33,6 +33,11 @@ namespace XbrlTaxonomyNet.Aspect
         public virtual IInformationProvider Taxonomy { get; private set; }
 
         /// <summary>
+        /// Table node the aspect value was made for, when it was made for one.
+        /// </summary>
+        public IParentChild ParentNode { get; protected set; }
+
+        /// <summary>
         /// Создает новый экземпляр класса с параметрами по умолчанию.
         /// </summary>
         protected Aspect(IInformationProvider taxonomy)

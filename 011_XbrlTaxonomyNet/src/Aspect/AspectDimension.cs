@@ -33,6 +33,17 @@ namespace XbrlTaxonomyNet.Aspect
         /// </summary>
         public XmlQualifiedName Dimension { get; private set; }
 
+        /// <summary>
+        /// Link role whose labels name the dimension and member; null uses the link above ParentNode.
+        /// </summary>
+        public string TargetRole { get; protected set; }
+
+        protected IList<string> GetConceptLabels(string href)
+        {
+            return TargetRole != null ? Taxonomy.Taxonomy.GetConceptLabelByHrefForRole(href, TargetRole) :
+                Taxonomy.Taxonomy.GetConceptLabelByHrefForRole(href, ParentNode);
+        }
+
         protected AspectDimension(IInformationProvider taxonomy, XmlQualifiedName dimension)
             : base(taxonomy)
         {

@@ -56,14 +56,14 @@ namespace XbrlTaxonomyNet.Aspect
                 if (Dimension != null)
                 {
                     IConcept element = Taxonomy.Taxonomy.GetConceptByQname(Dimension);
-                    IList<string> label = Taxonomy.Taxonomy.GetConceptLabelByHref(element.href);
+                    IList<string> label = GetConceptLabels(element.href);
                     if (!Omit)
                     {
                         List<string> newList = new List<string>();
                         if (QnameModel.Qname != null && !QnameModel.Qname.Equals(string.Empty))
                         {
                             IConcept elementValue = Taxonomy.Taxonomy.GetConceptByQname(QnameModel.Qname);
-                            IList<string> labelValue = Taxonomy.Taxonomy.GetConceptLabelByHref(elementValue.href);
+                            IList<string> labelValue = GetConceptLabels(elementValue.href);
                             // With no member label, the dimension labels are returned unchanged.
                             if (labelValue.Count > 0)
                             {
@@ -113,6 +113,13 @@ namespace XbrlTaxonomyNet.Aspect
             {
                 QnameModel = new QnameModel(qname, xpathExpression);
             }
+        }
+
+        public AspectExplicitDimension(IInformationProvider taxonomy, XmlQualifiedName dimension, bool omit, XmlQualifiedName qname, string xpathExpression, IParentChild parentNode, string targetRole = null)
+            : this(taxonomy, dimension, omit, qname, xpathExpression)
+        {
+            ParentNode = parentNode;
+            TargetRole = targetRole;
         }
 
         public static AspectExplicitDimension Create(IInformationProvider taxonomy, XML.xbrl_org_2008_formula.explicitDimension aspect)

@@ -125,6 +125,18 @@ namespace XbrlTaxonomyNet.Aspect
             _dur = aspect;
         }
 
+        public AspectPeriod(IInformationProvider taxonomy, AspectPeriodInstant aspect, IParentChild parentNode)
+            : this(taxonomy, aspect)
+        {
+            ParentNode = parentNode;
+        }
+
+        public AspectPeriod(IInformationProvider taxonomy, AspectPeriodDuration aspect, IParentChild parentNode)
+            : this(taxonomy, aspect)
+        {
+            ParentNode = parentNode;
+        }
+
         public AspectPeriod(IInformationProvider taxonomy, AspectPeriodForever aspect)
             : base(taxonomy)
         {

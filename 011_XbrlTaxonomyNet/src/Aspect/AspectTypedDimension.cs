@@ -53,7 +53,7 @@ namespace XbrlTaxonomyNet.Aspect
                 if (Dimension != null)
                 {
                     IConcept element = Taxonomy.Taxonomy.GetConceptByQname(Dimension);
-                    IList<string> label = Taxonomy.Taxonomy.GetConceptLabelByHref(element.href);
+                    IList<string> label = GetConceptLabels(element.href);
                     if (!Omit)
                     {
                         List<string> newList = new List<string>();
@@ -108,6 +108,12 @@ namespace XbrlTaxonomyNet.Aspect
                 XmlElementValue = xmlElementValue;
                 Xpath = xpathExpression;
             }
+        }
+
+        public AspectTypedDimension(IInformationProvider taxonomy, XmlQualifiedName dimension, bool omit, XmlElement xmlElementValue, string xpathExpression, IParentChild parentNode)
+            : this(taxonomy, dimension, omit, xmlElementValue, xpathExpression)
+        {
+            ParentNode = parentNode;
         }
 
         public static AspectTypedDimension Create(IInformationProvider taxonomy, XML.xbrl_org_2008_formula.typedDimension aspect)

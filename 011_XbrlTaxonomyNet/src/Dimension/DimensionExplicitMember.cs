@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Linq;
-using XbrlTaxonomyNet.Base;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
 using XbrlTaxonomyNet.Aspect;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Xml;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
-using XbrlTaxonomyNet.XML.www_w3_org_2001.XMLSchema.schema;
 using XbrlTaxonomyNet.Aspect;
-using XbrlTaxonomyNet.Base;
 
 namespace XbrlTaxonomyNet.Dimension;
 

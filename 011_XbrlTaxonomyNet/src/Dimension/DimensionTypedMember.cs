@@ -1,7 +1,5 @@
-using XbrlTaxonomyNet.Base;
 using XbrlTaxonomyNet.Aspect;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
-using XbrlTaxonomyNet.XML.www_w3_org_2001.XMLSchema.schema;
 using System.Xml;
 
 namespace XbrlTaxonomyNet.Dimension;

@@ -7,6 +7,13 @@ namespace XbrlTaxonomyNet.Table
 	{
 		x,
 		y,
-		z
+		z,
+		// Other names of the same axes.
+		X = x,
+		Y = y,
+		Z = z,
+		XAxis = x,
+		YAxis = y,
+		ZAxis = z
 	}
 }

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
-using XbrlTaxonomyNet.XML.www_w3_org_2001.XMLSchema.schema;
-using XbrlTaxonomyNet.Base;
 using XbrlTaxonomyNet.Aspect;
 using XbrlTaxonomyNet.Utilities;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Web;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
-using XbrlTaxonomyNet.XML.www_w3_org_2001.XMLSchema.schema;
-using XbrlTaxonomyNet.Base;
 using XbrlTaxonomyNet.Aspect;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;
 using XbrlTaxonomyNet.Utilities;

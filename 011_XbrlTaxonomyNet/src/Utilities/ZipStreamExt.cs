@@ -61,6 +61,7 @@ namespace XbrlTaxonomyNet.Utilities
         public void Dispose()
         {
             s?.Dispose();
+            zip?.Dispose();
         }
     }
 }
