@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using XbrlAssertionNet.Instance;
 using XbrlAssertionNet.Utilities;
-using XbrlAssertionNet.XmlElements;
 using XbrlAssertionNet.Log;
 using XbrlAssertionNet.Expression;
 using XbrlAssertionNet.Exceptions;

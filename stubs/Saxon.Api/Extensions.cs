@@ -139,6 +139,8 @@ namespace Saxon.Api
 					object raw = item is XdmNode node ? new UntypedAtomic(node.StringValue) : ((XdmAtomicValue)item).Raw;
 					if (!(raw is UntypedAtomic))
 						converted.Add(item is XdmNode ? new XdmAtomicValue(raw, true) : item);
+					else if (atomicType == XdmAtomicType.Instance)
+						converted.Add(new XdmAtomicValue(raw, true));
 					else if (atomicType.Name.LocalName == "QName")
 						throw new DynamicError($"An untyped atomic value cannot be converted to a QName or NOTATION as required for the {where}");
 					else

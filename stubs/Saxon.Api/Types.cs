@@ -29,6 +29,8 @@ namespace Saxon.Api
 	{
 		internal const string XS = "http://www.w3.org/2001/XMLSchema";
 		public static readonly XdmAtomicType STRING = new XdmAtomicType(new QName("xs", XS, "string"));
+		/// <summary>xs:anyAtomicType, any atomic value (xfi:concept-label's first argument).</summary>
+		public static readonly XdmAtomicType Instance = new XdmAtomicType(new QName("xs", XS, "anyAtomicType"));
 
 		internal readonly QName Name;
 		private XdmAtomicType(QName name) { Name = name; }

@@ -165,7 +165,7 @@ namespace XbrlAssertionNet.Expression
 			// Builds a new expression context for every call, unlike EvaluateBooleanExpression,
 			// which reuses it.
 			return this.ExpressionFactory.GetExpression(expression, "")
-				.EvaluateExpression(this.ExpressionContextFactory.GetExpressionContext(context), listVars);
+				.EvaluateExpression(this.ExpressionContextFactory.GetExpressionContext(context), listVars?.ToList());
 		}
 
 		/// <summary>

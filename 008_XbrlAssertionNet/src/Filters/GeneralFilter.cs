@@ -97,7 +97,7 @@ public class GeneralFilter : Filter
     {
         var forExpr = Utils.GetVaribles(xpath2ExpressionEvaluator.NamespaceManager, this.Test);
         var varVals = this.VariableSet.GetVariableVals4Expression(xpath2ExpressionEvaluator, this.Taxonomy,
-            xpath2ExpressionEvaluator.InstanceDocument, forExpr, variables);
+            xpath2ExpressionEvaluator.InstanceDocument, forExpr, variables, false);
         // Checking the timeout after resolving variables lets a long-running evaluation abort
         // before any test runs.
         VariableSet.CheckTimeout();

@@ -66,7 +66,7 @@ public class GeneralMeasuresFilter : UnitCoverFilter
     {
         var forExpr = Utils.GetVaribles(xpath2ExpressionEvaluator.NamespaceManager, this.Test);
         var varVals = this.VariableSet.GetVariableVals4Expression(xpath2ExpressionEvaluator, this.Taxonomy,
-            xpath2ExpressionEvaluator.InstanceDocument, forExpr, variables);
+            xpath2ExpressionEvaluator.InstanceDocument, forExpr, variables, false);
 
         // Callers make sure the fact is numeric before this runs, because non-numeric facts have
         // no unit to evaluate against.

@@ -37,4 +37,24 @@ public abstract class MatchModel : VariableDependentFilter
         }
     }
 
+    /// <summary>
+    /// Picks the match filter by the element's class; any other match element throws
+    /// ArgumentException.
+    /// </summary>
+    public static Filter CreateFilter(ITaxonomyXBRL taxonomy, matchmodel filterResource, Resource resource, Arc arc,
+        Link link, IParentChild parent)
+    {
+        return filterResource switch
+        {
+            matchConcept => new MatchConcept(taxonomy, filterResource, resource, arc, link, parent),
+            matchPeriod => new MatchPeriod(taxonomy, filterResource, resource, arc, link, parent),
+            matchUnit => new MatchUnit(taxonomy, filterResource, resource, arc, link, parent),
+            matchEntityIdentifier => new MatchEntityIdentifier(taxonomy, filterResource, resource, arc, link, parent),
+            matchSegment => new MatchSegment(taxonomy, filterResource, resource, arc, link, parent),
+            matchScenario => new MatchScenario(taxonomy, filterResource, resource, arc, link, parent),
+            matchDimension => new MatchDimension(taxonomy, (matchDimension)filterResource, resource, arc, link, parent),
+            _ => throw new ArgumentException()
+        };
+    }
+
 }

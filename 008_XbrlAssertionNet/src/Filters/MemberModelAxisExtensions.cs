@@ -26,12 +26,10 @@ namespace XbrlAssertionNet.Filters
                 case "descendant":
                     return MemberModelAxis.descendant;
                 default:
-                    // This throws the Java IllegalArgumentException, not the System one, so
-                    // callers catching System.ArgumentException will not see it.
-                    throw new java.lang.IllegalArgumentException();
+                    throw new System.ArgumentException();
             }
         }
-        public static MemberModelAxis FromXml(membermodelAxis val)
+        public static MemberModelAxis FromXml(this membermodelAxis val)
         {
             switch (val)
             {

@@ -40,7 +40,7 @@ public abstract class VariableDependentFilter : Filter, IAspectsCovered {
     /// Must be called before DependOnVariables or VariableIndex is read; both stay null until then.
     /// </summary>
     protected void SetVariable(string variable, XmlNamespaceManager xmlNamespaceManager) {
-        this.variable = xmlNamespaceManager.GetQnameWithFullNamespaceUri(variable);
+        this.variable = Utilities.Utils.GetQNameWithFullNamespaceUri(xmlNamespaceManager, variable);
         dependOnFactVariables = ImmutableHashSet.Create(this.variable);
     }
 

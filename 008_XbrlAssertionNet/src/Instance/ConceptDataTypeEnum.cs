@@ -59,6 +59,16 @@ namespace XbrlAssertionNet.Instance
         /// <summary>
         /// Дата и время
         /// </summary>
-        DateTimeItemType
+        DateTimeItemType,
+
+        // enumerationItemType of 2015 and of extensible enumerations 2.0, and the numeric types
+        // IsXbrlTypeNumeric names.
+        Enum2ItemType,
+
+        EnumeratedMultipleValues,
+
+        FloatItemType,
+
+        PerShareItemType
     }
 }

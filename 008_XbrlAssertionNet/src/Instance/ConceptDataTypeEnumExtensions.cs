@@ -8,7 +8,7 @@ namespace XbrlAssertionNet.Instance
         /// Maps a schema type name to ConceptDataTypeEnum. The namespace is checked only for
         /// enumerationItemType. A null name, an unparsable name or any exception gives UnknownType.
         /// </summary>
-        public static ConceptDataTypeEnum GetConceptDataType(XmlQualifiedName xbrliType)
+        public static ConceptDataTypeEnum GetConceptDataType(this XmlQualifiedName xbrliType)
         {
             if (xbrliType == null)
                 return ConceptDataTypeEnum.UnknownType;

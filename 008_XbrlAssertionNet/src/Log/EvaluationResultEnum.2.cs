@@ -13,4 +13,11 @@ public enum EvaluationResultEnum {
     FALSE,
         
     NOT_EVALUATED,
+
+    // The names the program compares against; Failed is the not satisfied outcome it logs.
+    Satisfied = TRUE,
+
+    NotSatsified = FALSE,
+
+    Failed = FALSE,
 }    

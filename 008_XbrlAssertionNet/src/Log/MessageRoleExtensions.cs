@@ -2,13 +2,13 @@ using System;
 
 namespace XbrlAssertionNet.Log
 {
-    public class MessageRoleExtensions
+    public static class MessageRoleExtensions
     {
         /// <summary>
         /// Maps the three XBRL 2010 message role URIs, compared exactly. Any other string,
         /// including null, throws ArgumentException.
         /// </summary>
-        public static MessageRoleEnum From(string messageRoleString) 
+        public static MessageRoleEnum From(this string messageRoleString) 
         {
             switch (messageRoleString)
             {

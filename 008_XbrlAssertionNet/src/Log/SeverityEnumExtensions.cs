@@ -2,12 +2,12 @@ using System;
 
 namespace XbrlAssertionNet.Log
 {
-    public class SeverityEnumExtensions
+    public static class SeverityEnumExtensions
     {
         /// <summary>
         /// Direct one-to-one mapping. An undefined enum value throws.
         /// </summary>
-        public static SeverityEnum From(AssertionUnsatisfiedSeverityEnum severity) 
+        public static SeverityEnum From(this AssertionUnsatisfiedSeverityEnum severity) 
         {
             switch (severity)
             {

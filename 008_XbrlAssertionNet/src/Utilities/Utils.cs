@@ -12,7 +12,7 @@ namespace XbrlAssertionNet.Utilities
         /// Walks up Parent links and returns the starting object itself if it already has type T.
         /// It returns default when no ancestor matches or parent is null.
         /// </summary>
-        public static T? GetParentOfType<T>(IParentChild parent)
+        public static T? GetParentOfType<T>(this IParentChild parent)
         {
             T? result = default;
             bool completed = false;
@@ -35,7 +35,7 @@ namespace XbrlAssertionNet.Utilities
         /// Resolves each $-variable in expression to a qualified name. An unbound prefix gives a
         /// null namespace from LookupNamespace. An unprefixed name gets an empty namespace.
         /// </summary>
-        public static ISet<XmlQualifiedName> GetVaribles(XmlNamespaceManager namespaces, string expression)
+        public static ISet<XmlQualifiedName> GetVaribles(this XmlNamespaceManager namespaces, string expression)
         {
             if (!string.IsNullOrEmpty(expression))
             {

@@ -14,6 +14,11 @@ namespace XbrlTaxonomyNet.Table
 		Z = z,
 		XAxis = x,
 		YAxis = y,
-		ZAxis = z
+		ZAxis = z,
+		// Names the program uses: the x axis holds the columns, the z axis the openings (sheets);
+		// an open axis edited from a header cell is taken as the row axis.
+		COLUMN = x,
+		OPENINGS = z,
+		OPENAXIS = y
 	}
 }

@@ -70,8 +70,8 @@ internal class IsDurationPeriodXfiCall : ExtensionFunctionCall
 
             // An unknown contextRef makes context null. The null-conditional test then gives
             // false, not an error.
-            Context? context = instanceDocument.GetContextById(contextRef);
-            bool result = context?.Period is PeriodDuration;
+            Context? cntxt = instanceDocument.GetContextById(contextRef);
+            bool result = cntxt?.Period is PeriodDuration;
             yield return new XdmAtomicValue(result);
         }
     }

@@ -75,8 +75,8 @@ internal class IsInstantPeriodXfiCall : ExtensionFunctionCall
 
             // An unknown contextRef makes context null. The pattern test then gives false without
             // raising an error.
-            Context? context = instanceDocument.GetContextById(contextRef);
-            bool result = context?.Period is PeriodInstant;
+            Context? cntxt = instanceDocument.GetContextById(contextRef);
+            bool result = cntxt?.Period is PeriodInstant;
             yield return new XdmAtomicValue(result);
         }
     }

@@ -72,8 +72,8 @@ internal class IsStartEndPeriodXfiCall : ExtensionFunctionCall
 
             // An unknown contextRef gives false. The test on this line is the same PeriodDuration
             // check used by is-duration-period.
-            Context? context = instanceDocument.GetContextById(contextRef);
-            bool result = context?.Period is PeriodDuration;
+            Context? cntxt = instanceDocument.GetContextById(contextRef);
+            bool result = cntxt?.Period is PeriodDuration;
             yield return new XdmAtomicValue(result);
         }
     }

@@ -4,19 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Xml;
-using XBRLConverter.Services;
-using GalaSoft.MvvmLight.Messaging;
-using CommonServiceLocator;
-using XBRLConverter.Model;
-using XBRLConverter.Taxonomy;
+using XbrlConverter.Services;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.Model;
 using System.ComponentModel;
-using XBRLConverter.CubeEngine;
 using TaxonomyReader;
 using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
-using XBRLConverter.Taxonomy.TaxonomyElements;
 
-namespace XBRLConverter.Model.Xlsx
+namespace XbrlConverter.Model.Xlsx
 {
     /// <summary>
     /// Класс для загрузки данных из XLSX файла
@@ -26,8 +22,8 @@ namespace XBRLConverter.Model.Xlsx
         /// <summary>
         /// Resolved when the parser is constructed, so the service locator must already be set up.
         /// </summary>
-        protected ILogService _log = ServiceLocator.Current.GetInstance<ILogService>();
-        protected IDataService _data = ServiceLocator.Current.GetInstance<IDataService>();
+        protected ILogService _log = Ioc.Default.GetService<ILogService>();
+        protected IDataService _data = Ioc.Default.GetService<IDataService>();
         
         private IXlsxInformationProvider informationProvider;
         private List<XbrlReportRole> tableRoles;
@@ -769,13 +765,13 @@ namespace XBRLConverter.Model.Xlsx
 
         private bool RestoreZStruct(string tableUri, IList<ZLevel> zLevels, IList<string> zLevelTitles)
         {
-            var axistype = XBRLConverter.Taxonomy.Table.Axis.Z;
+            var axistype = XbrlTaxonomyNet.Table.Axis.z;
             // A missing Z tuple set is created and appended to the list returned for the table.
             var listZTuples = _data.Package.GetTuplesForTable(tableUri);
             var zTupl = listZTuples.FirstOrDefault(p => p.Axistype == axistype);
             if (zTupl == null)
             {
-                zTupl = new TableTuples() { AxisZ = null, Axistype = axistype, Tuples = new List<TableTuple>() };
+                zTupl = new TableTuples() { AxisZ = null, Axistype = axistype };
                 listZTuples.Add(zTupl);
             }
             //Wasn't the Empty z axis, cause standard fills it itself
@@ -798,7 +794,7 @@ namespace XBRLConverter.Model.Xlsx
 
                         string openAxisLabel = "";
                         if ("period".Equals(z.Headercell.nodeOpenAspectName)) {
-                            newMember = TupleMember.GetTupleMemberPeriod(_data, openAspectValue,
+                            newMember = TupleMember.GetTupleMemberPeriod(openAspectValue,
                             null, false);
                             } else {
                             var aspectName = z.Headercell.nodeOpenAspectName;
@@ -810,7 +806,7 @@ namespace XBRLConverter.Model.Xlsx
                             {
                                 openAspectValue = openAspectValue.Substring(openAxisLabel.Length + 3);
                             }
-                            newMember = TupleMember.GetTupleMemberDimension(_data, informationProvider.Mediator, informationProvider.Context.Filter, aspectName, 
+                            newMember = TupleMember.GetTupleMemberDimension(_data, informationProvider.Context.Filter, aspectName, 
                                 openAspectValue, null, false);
                             }
                         // An empty value, or one equal to the axis label once trailing spaces and
@@ -823,11 +819,11 @@ namespace XBRLConverter.Model.Xlsx
                             return false;
                         }
                         var searchmem = default(TableTuple);
-                        searchmem = zTupl.Tuples.Where(p => p.Member2.Equals(newMember)).FirstOrDefault();
+                        searchmem = zTupl.GetTuplesList().Where(p => p.Member2.Equals(newMember)).FirstOrDefault();
                         // An identical member already under the set is not added again. Only a
                         // real addition makes the caller re-read the Z headers.
                         if (searchmem == null) {
-                            zTupl.Tuples.Add(new TableTuple(upMemberz, newMember));
+                            zTupl.AddTuple(new TableTuple(upMemberz, newMember));
                             good = true;
                         }
                         break;
@@ -841,18 +837,18 @@ namespace XBRLConverter.Model.Xlsx
         /// <summary>
         /// Восстановить отсутствующие y размерности.
         /// </summary>
-        private TLBUiModel RestoreYStruct(string tableUri, ZLevel axisZ, XlsxTable xtab, string[] aspectNodeHeaders)
+        private ITableLinkbase RestoreYStruct(string tableUri, ZLevel axisZ, XlsxTable xtab, string[] aspectNodeHeaders)
         {
-            var axistype = XBRLConverter.Taxonomy.Table.Axis.Y;
+            var axistype = XbrlTaxonomyNet.Table.Axis.y;
             var listYTuples = _data.Package.GetTuplesForTable(tableUri);
             // Picks the Y tuple set for this Z level, where both are null or they are equal.
             var zTupl = listYTuples.FirstOrDefault(p => p.Axistype == axistype &&
-                (p.Axistype == XBRLConverter.Taxonomy.Table.Axis.Z ||
+                (p.Axistype == XbrlTaxonomyNet.Table.Axis.z ||
                  (p.AxisZ == null && axisZ == null) ||
                  (p.AxisZ != null && p.AxisZ.Equals(axisZ))));
             if (zTupl == null)
             {
-                zTupl = new TableTuples() { AxisZ = axisZ, Axistype = axistype, Tuples = new List<TableTuple>() };
+                zTupl = new TableTuples() { AxisZ = axisZ, Axistype = axistype };
                 listYTuples.Add(zTupl);
             }
             // The editable view (true) is kept for the corner cell and header depths. The other
@@ -876,7 +872,7 @@ namespace XBRLConverter.Model.Xlsx
         /// <summary>
         /// Восстановить отсутствующие y размерности для указанного уровня.
         /// </summary>
-        private bool RestoreYStructInt(TLBUiModel tab, int level, TableTuples tups, TLBUiModel auxTab, XlsxTable xtab, TableFilter filter, string[] aspectNodeHeaders)
+        private bool RestoreYStructInt(ITableLinkbase tab, int level, TableTuples tups, ITableLinkbase auxTab, XlsxTable xtab, TableFilter filter, string[] aspectNodeHeaders)
         {
             bool added = false;
             Dictionary<TableHeaders<string>, ITableCellHeader> upHeaders = new Dictionary<TableHeaders<string>, ITableCellHeader>();
@@ -993,7 +989,7 @@ namespace XBRLConverter.Model.Xlsx
                         {
                             // An open-aspect parent is found among the tuples already in the set
                             // by node id. A fixed parent becomes a root member for that node id.
-                            parentTupleMemeber = tups.Tuples.FirstOrDefault(t => t.Member2.Id == parentHeader.IdOpenAspectNode)?.Member2;
+                            parentTupleMemeber = tups.GetTuplesList().FirstOrDefault(t => t.Member2.Id == parentHeader.IdOpenAspectNode)?.Member2;
                         }
                         else parentTupleMemeber = TupleMember.GetRootTupleMember(parentHeader.IdOpenAspectNode);
                     }
@@ -1009,29 +1005,29 @@ namespace XBRLConverter.Model.Xlsx
                     TupleMember newMember = null;
                     if ("period".Equals(nodeDimension))
                     {
-                        newMember = TupleMember.GetTupleMemberPeriod(_data, aspectArray[level],
+                        newMember = TupleMember.GetTupleMemberPeriod(aspectArray[level],
                                null, false);
                     }
                     else
                     {
-                        newMember = TupleMember.GetTupleMemberDimension(_data, informationProvider.Mediator, filter, nodeDimension, 
+                        newMember = TupleMember.GetTupleMemberDimension(_data, filter, nodeDimension, 
                             aspectArray[level], null, false);
                     }
                     TableTuple mem = null;
                     // At level 0 parentHeader is never assigned in this call, so new members are
                     // compared against tuples under the root.
                     if (level == 0)
-                        mem = tups.Tuples.Where(p =>
+                        mem = tups.GetTuplesList().Where(p =>
                                 ((parentHeader == null && p.Member1.Equals(TupleMember.RootTupleMember)) ||
                                  (parentHeader != null && p.Member1.Id == parentTupleMemeber.Id)) &&
                                  p.Member2.Equals(newMember)
                     ).FirstOrDefault();
                     else
-                        mem = tups.Tuples.Where(p =>
+                        mem = tups.GetTuplesList().Where(p =>
                                 p.Member1.Id == parentTupleMemeber.Id && p.Member2.Equals(newMember)).FirstOrDefault();
                     if (mem == null)
                     {
-                        tups.Tuples.Add(new TableTuple(parentTupleMemeber, newMember));
+                        tups.AddTuple(new TableTuple(parentTupleMemeber, newMember));
                         added = true;
                     }
                 }
@@ -1042,18 +1038,18 @@ namespace XBRLConverter.Model.Xlsx
         /// <summary>
         /// Восстановить отсутствующие x размерности.
         /// </summary>
-        private TLBUiModel RestoreXStruct(string tableUri, ZLevel axisZ, XlsxTable xtab, string[] aspectNodeHeadersX)
+        private ITableLinkbase RestoreXStruct(string tableUri, ZLevel axisZ, XlsxTable xtab, string[] aspectNodeHeadersX)
         {
-            var axistype = XBRLConverter.Taxonomy.Table.Axis.X;
+            var axistype = XbrlTaxonomyNet.Table.Axis.x;
             var listYTuples = _data.Package.GetTuplesForTable(tableUri);
             // Picks the X tuple set for this Z level, where both are null or they are equal.
             var zTupl = listYTuples.FirstOrDefault(p => p.Axistype == axistype &&
-                (p.Axistype == XBRLConverter.Taxonomy.Table.Axis.Z ||
+                (p.Axistype == XbrlTaxonomyNet.Table.Axis.z ||
                  (p.AxisZ == null && axisZ == null) ||
                  (p.AxisZ != null && p.AxisZ.Equals(axisZ))));
             if (zTupl == null)
             {
-                zTupl = new TableTuples() { AxisZ = axisZ, Axistype = axistype, Tuples = new List<TableTuple>() };
+                zTupl = new TableTuples() { AxisZ = axisZ, Axistype = axistype };
                 listYTuples.Add(zTupl);
             }
             var tab = informationProvider.GetTable(tableUri, axisZ, true);
@@ -1074,7 +1070,7 @@ namespace XBRLConverter.Model.Xlsx
         /// <summary>
         /// Восстановить отсутствующие x размерности для указанного уровня.
         /// </summary>
-        private bool RestoreXStructInt(TLBUiModel tab, int level, TableTuples tups, TLBUiModel auxTab, XlsxTable xtab, TableFilter filter, string[] aspectNodeHeadersX)
+        private bool RestoreXStructInt(ITableLinkbase tab, int level, TableTuples tups, ITableLinkbase auxTab, XlsxTable xtab, TableFilter filter, string[] aspectNodeHeadersX)
         {
             bool added = false;
             Dictionary<TableHeaders<string>, ITableCellHeader> upHeaders = new Dictionary<TableHeaders<string>, ITableCellHeader>();
@@ -1187,7 +1183,7 @@ namespace XBRLConverter.Model.Xlsx
                         nodeDimension = parentHeader.ChildNodeOpenAspectName;
                         if (parentHeader.IsOpenAspectNode)
                         {
-                            parentTupleMemeber = tups.Tuples.FirstOrDefault(t => t.Member2.Id == parentHeader.IdOpenAspectNode)?.Member2;
+                            parentTupleMemeber = tups.GetTuplesList().FirstOrDefault(t => t.Member2.Id == parentHeader.IdOpenAspectNode)?.Member2;
                         }
                         else parentTupleMemeber = TupleMember.GetRootTupleMember(parentHeader.IdOpenAspectNode);
                     }
@@ -1201,27 +1197,27 @@ namespace XBRLConverter.Model.Xlsx
                     TupleMember newMember = null;
                     if ("period".Equals(nodeDimension) )
                     {
-                        newMember = TupleMember.GetTupleMemberPeriod(_data, aspectArray[level],
+                        newMember = TupleMember.GetTupleMemberPeriod(aspectArray[level],
                                null, false);
                     }
                     else
                     {
-                        newMember = TupleMember.GetTupleMemberDimension(_data, informationProvider.Mediator, filter, nodeDimension, 
+                        newMember = TupleMember.GetTupleMemberDimension(_data, filter, nodeDimension, 
                             aspectArray[level], null, false);
                     }
                     TableTuple mem = null;
                     if (level == 0)
-                        mem = tups.Tuples.Where(p =>
+                        mem = tups.GetTuplesList().Where(p =>
                                 ((parentHeader == null && p.Member1.Equals(TupleMember.RootTupleMember)) ||
                                  (parentHeader != null && p.Member1.Id == parentTupleMemeber.Id)) &&
                                  p.Member2.Equals(newMember)
                     ).FirstOrDefault();
                     else
-                        mem = tups.Tuples.Where(p =>
+                        mem = tups.GetTuplesList().Where(p =>
                                 p.Member1.Id == parentTupleMemeber.Id && p.Member2.Equals(newMember)).FirstOrDefault();
                     if (mem == null)
                     {
-                        tups.Tuples.Add(new TableTuple(parentTupleMemeber, newMember));
+                        tups.AddTuple(new TableTuple(parentTupleMemeber, newMember));
                         added = true;
                     }
                 }
