@@ -144,7 +144,7 @@ namespace XbrlConverter
         public static IDataTemplate BuildTableCellValueTemplate()
         {
             return new FuncDataTemplate<TableCellValue>(
-                (cellValue, scope) => BuildTableCellValueTemplateContent()
+                (cellValue, scope) => BuildTableCellView()
             );
         }
 

@@ -1,4 +1,4 @@
-// Stands in for NP.Utilities' collection extensions (package not served): DoForEach and ToObservableCollection.
+// Stands in for NP.Utilities' collection extensions (package not served): DoForEach, ToObservableCollection and IsNullOrEmpty.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -19,6 +19,18 @@ namespace NP.Utilities
             foreach (var item in items)
             {
                 action(item);
+            }
+        }
+
+        public static bool IsNullOrEmpty<T>(IEnumerable<T> items)
+        {
+            if (items == null)
+            {
+                return true;
+            }
+            using (var enumerator = items.GetEnumerator())
+            {
+                return !enumerator.MoveNext();
             }
         }
 

@@ -28,10 +28,13 @@ namespace XbrlConverter.App
 
         /// <summary>
         /// Every service the program takes from Ioc.Default; called once, before the application starts.
+        /// replace may register other implementations over these (the last registration wins).
         /// </summary>
-        public static void ConfigureServices()
+        public static void ConfigureServices(Action<IServiceCollection> replace = null)
         {
             var path = new PathService();
+            // Package archives (ZipFileExt) name their entries in code page 866.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             log4net.GlobalContext.Properties["LogFolder"] = path.LogFolderPath;
             log4net.Config.XmlConfigurator.Configure(log4net.LogManager.GetRepository(typeof(Program).Assembly), new FileInfo(Path.Combine(AppContext.BaseDirectory, "log4net.config")));
 
@@ -41,7 +44,7 @@ namespace XbrlConverter.App
             services.AddSingleton<IConfigurationService, ConfigurationService>();
             services.AddSingleton<HanumanInstitute.MvvmDialogs.IDialogService>(_ => new DialogService(
                 new DialogManager(viewLocator: new ViewLocator(), dialogFactory: new DialogFactory().AddMessageBox()),
-                viewModelFactory: t => Ioc.Default.GetService(t) ?? Activator.CreateInstance(t)));
+                viewModelFactory: t => Ioc.Default.GetService(t) ?? ActivatorUtilities.CreateInstance(Ioc.Default, t)));
             services.AddSingleton<IDialogService, UserDialogService>();
             services.AddSingleton<IDispatcherService, DispatcherService>();
             services.AddSingleton<IContextHelpService>(_ => OperatingSystem.IsWindows() ? new ContextHelpService() : new ContextHelpServiceLinux());
@@ -57,6 +60,7 @@ namespace XbrlConverter.App
                 s.GetService<IConfigurationService>().GetConfigurationValue("XbrlCsvValidatorPort", 8080), path, s.GetService<ILogService>()));
             services.AddSingleton<MainViewModel>();
             services.AddTransient<InformationProgramControlViewModel>();
+            replace?.Invoke(services);
             Ioc.Default.ConfigureServices(services.BuildServiceProvider());
         }
     }

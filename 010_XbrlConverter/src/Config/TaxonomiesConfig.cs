@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.Xml.Serialization;
 using System.ComponentModel;
 using System.IO;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
 
 namespace XbrlConverter.Config
 {
@@ -207,10 +210,11 @@ namespace XbrlConverter.Config
     {
         private static TaxonomiesConfig _instance;
         private Taxonomies _taxonomies;
+        private IPathService _path = Ioc.Default.GetService<IPathService>();
 
         private TaxonomiesConfig()
         {
-            String path = Settings.Default.PathToTaxonomyFolder.TrimEnd(new char[] { '\\', '/' }) + "\\" + Settings.Default.TaxonomyConfigFileName;
+            String path = Path.Combine(_path.TaxonomyFolderPath, Ioc.Default.GetService<IConfigurationService>().GetConfigurationValue("TaxonomyConfigFileName", "Taxonomies.xml"));
             try
             {
                 XmlSerializer xmlserializer = new XmlSerializer(typeof(Taxonomies));
@@ -226,6 +230,24 @@ namespace XbrlConverter.Config
             }
         }
 
+
+        public Taxonomies Taxonomies => _taxonomies;
+
+        /// <summary>
+        /// A version counts as installed when its entry point list is in place (taxonomy folder or zip).
+        /// </summary>
+        public bool TaxonomyIsLoaded(TaxonomiesTaxonomyDescription description)
+        {
+            try
+            {
+                using (ZipStreamExt zse = new ZipStreamExt())
+                    return zse.Open(Path.Combine(_path.GetPathToTaxonomy(description.Version.ToString()), "META-INF/entry_point.xml")) != null;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
 
         public static TaxonomiesConfig Instance
         {

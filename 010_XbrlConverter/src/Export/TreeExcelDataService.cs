@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using XbrlConverter.Model;
-using XbrlConverter.Model.Table;
 using XbrlConverter.Model.Tree;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet;

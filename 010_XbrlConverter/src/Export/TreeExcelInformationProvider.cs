@@ -1,5 +1,4 @@
 using XbrlConverter.Model;
-using XbrlConverter.Model.Table;
 using XbrlConverter.Model.Tree;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet;

@@ -30,7 +30,7 @@ namespace XbrlConverter.Model
         {
             // Clearing FocusedTab before setting it forces a change notification even when the
             // table document was already focused.
-            if (mvm.UserEditMode != Enums.UserEditModeEnum.None)
+            if (mvm.UserEditMode != UserEditModeEnum.None)
             {
                 mvm.FocusedTab = "";
                 mvm.FocusedTab = "TableDocument";

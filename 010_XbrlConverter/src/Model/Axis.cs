@@ -7,7 +7,7 @@ namespace XbrlConverter.Model
     /// A dimensional breakdown axis holding its selectable members, with paging over the member
     /// list.
     /// </summary>
-    public class Axis : AxisBase
+    public class DimensionAxis : AxisBase
     {
         public readonly HycDimensionExt Dimension;
         private ListPaginator<AxisMember> membersPaginator;
@@ -28,7 +28,7 @@ namespace XbrlConverter.Model
             }
         }
 
-        public Axis(HycDimensionExt dimension)
+        public DimensionAxis(HycDimensionExt dimension)
         {
             Members = new List<AxisMember>();
             // Domains are left out of the copy, so the axis keeps only the dimension's own

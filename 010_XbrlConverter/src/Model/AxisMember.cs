@@ -6,7 +6,7 @@ namespace XbrlConverter.Model
 {
     public class AxisMember : AxisBase
     {
-        private readonly Axis _sourceAxis;
+        private readonly DimensionAxis _sourceAxis;
         public readonly TaxonomyReader.HycDomain Domain;
 
         public AxisMember ParentMember { get; set; }
@@ -35,7 +35,7 @@ namespace XbrlConverter.Model
         }
         public ObservableCollection<AxisMember> Members { get; set; }
 
-        public AxisMember(Axis source, TaxonomyReader.HycDomain domain)
+        public AxisMember(DimensionAxis source, TaxonomyReader.HycDomain domain)
         {
             _sourceAxis = source;
             Domain = CopyHycDomain(domain);
@@ -43,7 +43,7 @@ namespace XbrlConverter.Model
             Members = new ObservableCollection<AxisMember>();
         }
 
-        public Axis GetAxis()
+        public DimensionAxis GetAxis()
         {
             return _sourceAxis;
         }

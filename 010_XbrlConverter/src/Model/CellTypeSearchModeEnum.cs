@@ -12,6 +12,8 @@ namespace XbrlConverter.Model
         /// <summary>
         /// Поиск только ячейки
         /// </summary>
-        Cell
+        Cell,
+        // The tree search's name for the search of headers (row labels).
+        All = Header
     }
 }

@@ -33,7 +33,7 @@ public class EnumItemsFactoryTaxonomy : ObservableRecipient, IEnumItemsFactory, 
     {
         // Registration goes through the weak messenger. A PackageSetNullMessage clears the cache,
         // and Dispose unregisters.
-        WeakReferenceMessenger.Default.Register<PackageSetNullMessage>(this, (r, m) =>
+        WeakReferenceMessenger.Default.Register<EnumItemsFactoryTaxonomy, PackageSetNullMessage>(this, (r, m) =>
         {
             r.Receive(m);
         });

@@ -1,4 +1,4 @@
-using XbrlConverter.Instance;
+using XbrlConverter.Model.Load.Instance;
 
 namespace XbrlConverter.Model
 {
@@ -14,6 +14,6 @@ namespace XbrlConverter.Model
         /// <param name="fileRelation">Относительный путь в пакетном файле</param>
         /// <param name="informationProvider">Поставщик информации для загрузки</param>
         /// <returns>true, если прошел проверку в противном случае - false</returns>
-        bool Check(Fact fact, IXbrlDataLoaderSourceFileRelation fileRelation, IXbrlDataLoaderInformationProvider informationProvider);
+        bool Check(Fact fact, XbrlConverter.Instance.Context context, XbrlConverter.Instance.Unit unit, IXbrlDataLoaderSourceFileRelation fileRelation, IXbrlDataLoaderInformationProvider informationProvider);
     }
 }

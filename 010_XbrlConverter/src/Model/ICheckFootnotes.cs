@@ -1,4 +1,5 @@
-using XbrlConverter.Instance;
+using System.Collections.Generic;
+using XbrlConverter.Model.Load.Instance;
 
 namespace XbrlConverter.Model
 {
@@ -14,6 +15,6 @@ namespace XbrlConverter.Model
         /// <param name="source">Источник загрузки данных Xbrl</param>
         /// <param name="informationProvider">Поставщик информации для загрузки</param>
         /// <returns>true, если прошел проверку в противном случае - false</returns>
-        bool Check(FootNoteLink footnoteLink, IXbrlDataLoaderSource source, IXbrlDataLoaderInformationProvider informationProvider);
+        bool Check(IList<FootnoteLinkType> footnoteLink, IXbrlDataLoaderSource source, IXbrlDataLoaderInformationProvider informationProvider);
     }
 }

@@ -1,4 +1,4 @@
-using XbrlConverter.Instance;
+using XbrlConverter.Model.Load.Instance;
 
 namespace XbrlConverter.Model
 {
@@ -14,6 +14,6 @@ namespace XbrlConverter.Model
         /// <param name="source">Источник загрузки данных Xbrl</param>
         /// <param name="informationProvider">Поставщик информации для загрузки</param>
         /// <returns>true, если прошел проверку в противном случае - false</returns>
-        bool Check(Instance.Instance instance, IXbrlDataLoaderSource source, IXbrlDataLoaderInformationProvider informationProvider);
+        bool Check(XbrlInstance instance, IXbrlDataLoaderSource source, IXbrlDataLoaderInformationProvider informationProvider);
     }
 }

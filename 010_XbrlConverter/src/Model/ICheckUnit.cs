@@ -1,4 +1,4 @@
-using XbrlConverter.Instance;
+using XbrlConverter.Model.Load.Instance;
 
 namespace XbrlConverter.Model
 {

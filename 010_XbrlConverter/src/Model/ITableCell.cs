@@ -73,5 +73,13 @@ namespace XbrlConverter.Model
         bool HasFoundCellId { get; }
 
         bool IsSelectedFoundCell { get; set; }
+
+        bool IsInViewMode { get; }
+
+        bool ShowToolTip { get; }
+
+        int RowIndex { get; set; }
+
+        int ColumnIndex { get; set; }
     }
 }

@@ -91,5 +91,15 @@ namespace XbrlConverter.Model
         /// Используется на лету, без рассчета всех комбинаций Z и вывод их в коллекции
         /// </remarks>
         int ZHeadersCount { get; set; }
+
+        string SelectedTableRole { get; set; }
+
+        IDictionary<string, List<TableTuples>> TableTuples { get; }
+
+        IDictionary<RoleHeadersCombination, bool> SliceEliminationCompleted { get; }
+
+        List<TableTuples> GetTuplesForTable(string key);
+
+        ClosedDimMembersManager ClosedDimMembersManager { get; set; }
     }
 }

@@ -44,7 +44,7 @@ namespace XbrlConverter.Model
         /// Загрузки всей инфомации как вота
         /// </summary>
         /// <param name="sourceFileRelations">Ссылка на строку с имене файла и номером строки, где содержится текст ошибки</param>
-        void RegisterError(string message, IXbrlDataLoaderSourceFileRelation sourceFileRelations, Exception exception = null);
+        void RegisterError(string message, IXbrlDataLoaderSourceFileRelation sourceFileRelations = null, Exception exception = null);
 
         /// <summary>
         /// Пропускаем значение (оно не нужно или не релевантно для данного факта 

@@ -1,13 +1,13 @@
 using System.ComponentModel;
-using XBRLConverter.Services;
+using XbrlConverter.Services;
 
-namespace XBRLConverter.Model
+namespace XbrlConverter.Model
 {
     /// <summary>
     /// Each setter raises PropertyChanged so that bound views pick up every change to a log row.
     /// </summary>
     [ExcelTab("Журнал загрузки")]
-    public class LogLoadCsv : INotifyPropertyChanged
+    public class LogLoadCsvRecord : INotifyPropertyChanged
     {
         private string _numberString;
         [ExcelColumn("Номер строки", 100)]

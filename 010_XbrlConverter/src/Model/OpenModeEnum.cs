@@ -12,6 +12,10 @@ namespace XbrlConverter.Model
         /// <summary>
         /// Открываем файл как пакет
         /// </summary>
-        package
+        package,
+        /// <summary>
+        /// Режим не выбран
+        /// </summary>
+        none
     }
 }

@@ -12,6 +12,9 @@ namespace XbrlConverter.Model
         /// <summary>
         /// Точное совпадение
         /// </summary>
-        Exact=1
+        Exact=1,
+        // Other names of the search by entrance (table and tree search).
+        Inclusive=Entrance,
+        Partial=Entrance
     }
 }

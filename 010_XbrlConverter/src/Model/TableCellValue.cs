@@ -19,7 +19,6 @@ using XbrlTaxonomyNet.Dimension;
 using XbrlTaxonomyNet.Utilities;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table_model;
 using XbrlTaxonomyNet.XML.www_w3_org_2001_XMLSchema;
-using static TaxonomyReader.Constants;
 using System.IO;
 
 namespace XbrlConverter.Model

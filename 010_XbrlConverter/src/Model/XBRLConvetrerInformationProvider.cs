@@ -7,6 +7,8 @@ using XbrlConverter.App.ViewModels;
 using XbrlConverter.Instance;
 using XbrlConverter.Services;
 using XbrlTaxonomyNet;
+using Table = XbrlTaxonomyNet.Table;
+using Aspect = XbrlTaxonomyNet.Aspect;
 using XPath2ExpressionNet;
 
 namespace XbrlConverter.Model
@@ -195,7 +197,7 @@ namespace XbrlConverter.Model
                                 FilterDimension fd = _data.Filter.FindDimensionByQname(typed.DimensionQname.GetQname());
                                 if(fd != null)
                                 {
-                                    FilterTypedMember ftmem = fd.FindTypedMemberByValue(typed.MemberValue);
+                                    FilterMember ftmem = fd.FindTypedMemberByValue(typed.MemberValue);
                                     if (ftmem != null)
                                     {
                                         if (!ftmem.IsSelected)
@@ -249,7 +251,7 @@ namespace XbrlConverter.Model
                                 FilterDimension fd = _data.Filter.FindDimensionByQname(explicitd.DimensionQname.GetQname());
                                 if(fd != null)
                                 {
-                                    FilterExplicitMember fmem = fd.FindExplicitMemberByQname(explicitd.MemberQname.GetQname());
+                                    FilterMember fmem = fd.FindExplicitMemberByQname(explicitd.MemberQname.GetQname());
                                     if (fmem != null)
                                     {
                                         if (!fmem.IsSelected)

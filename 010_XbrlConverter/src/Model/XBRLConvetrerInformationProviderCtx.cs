@@ -1,4 +1,5 @@
 using XbrlTaxonomyNet;
+using Table = XbrlTaxonomyNet.Table;
 using Saxon.Api;
 using System.Collections.Generic;
 using System;
@@ -263,7 +264,7 @@ namespace XbrlConverter.Model
                                 FilterDimension fltrdmn = _ctx.Filter.FindDimensionByQname(mmbrtpl.DimensionQname.GetQname());
                                 if (fltrdmn != null)
                                 {
-                                    FilterTypedMember fltrmmbr = fltrdmn.FindTypedMemberByValue(mmbrtpl.MemberValue);
+                                    FilterMember fltrmmbr = fltrdmn.FindTypedMemberByValue(mmbrtpl.MemberValue);
                                     if (fltrmmbr?.IsSelected == false)
                                     {
                                         continue;
@@ -310,7 +311,7 @@ namespace XbrlConverter.Model
                                     FilterDimension fltrdmn = _ctx.Filter.FindDimensionByQname(mmbrexpl.DimensionQname.GetQname());
                                     if (fltrdmn != null)
                                     {
-                                        FilterExplicitMember fltrmmbr = fltrdmn.FindExplicitMemberByQname(mmbrexpl.MemberQname.GetQname());
+                                        FilterMember fltrmmbr = fltrdmn.FindExplicitMemberByQname(mmbrexpl.MemberQname.GetQname());
                                         if (fltrmmbr?.IsSelected == false)
                                         {
                                             continue;

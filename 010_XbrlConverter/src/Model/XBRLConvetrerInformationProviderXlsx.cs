@@ -505,7 +505,7 @@ namespace XbrlConverter.Model
             }
 
             // Sorted by the sort text, which is the label, date or typed value.
-            return result.OrderBy(p => p.Sort).Select(p => p).ToList();
+            return result.OrderBy(p => p.Sort).Select(p => (TupleOpenAspectNode)p).ToList();
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Xml;
 using XbrlConverter.Instance;
 using XbrlConverter.Model.Load.Instance;
-using XbrlConverter.Utility.Common;
 using XbrlTaxonomyNet.Utilities;
 using Context = XbrlConverter.Model.Load.Instance.Context;
 using Unit = XbrlConverter.Model.Load.Instance.Unit;
@@ -229,7 +228,7 @@ namespace XbrlConverter.Model
             }
             catch (OperationCanceledException)
             {
-                ip.RegisterError("Загрузка данных отменена пользователем.");
+                ip.RegisterError("Загрузка данных отменена пользователем.", null);
                 throw new XbrlLoaderUserCancelledException("Загрузка данных отменена пользователем.");
             }
             catch (XbrlLoaderUserCancelledException e)

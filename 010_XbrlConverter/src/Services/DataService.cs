@@ -1,11 +1,12 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Messaging;
+using XbrlConverter.App.Messages;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
-using XbrlConverter.Model.Table;
 using XbrlConverter.Model.Tree;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
@@ -26,18 +27,44 @@ namespace XbrlConverter.Services
         public string BusyContent { get => Main.BusyContent; set => Main.BusyContent = value; }
         public CancellationTokenSource AsyncOperationCancellationTokenSource { get => Main.CurentAsyncOperationCancellationTokenSource; set => throw new NotSupportedException(); }
 
-        public PackageModel Package { get; set; }
+        private PackageModel package;
+        private IXBRLConverterContext context;
+
+        /// <summary>
+        /// The views refresh on the package messages sent here.
+        /// </summary>
+        public PackageModel Package
+        {
+            get => package;
+            set
+            {
+                package = value;
+                if (value == null)
+                    WeakReferenceMessenger.Default.Send(new PackageSetNullMessage());
+                else
+                    WeakReferenceMessenger.Default.Send(new PackageLoadedMessage());
+            }
+        }
         public Tree DefinitionTree { get; set; }
         public InformationProvider TaxonomyInfo { get; set; }
         public IEnumItemsFactory EnumFactory { get; set; }
         public ITableCellsFactory CellFactory { get; set; }
-        public IXBRLConverterContext Context { get; set; }
+        public IXBRLConverterContext Context { get => context ??= new XBRLConverterSystemContext(); set => context = value; }
         public SModel StructuralTableModel { get; set; }
         public TableFilter Filter { get; set; }
         public TableLinkbase Table { get; set; }
         public TreeItemHypercube TreeHypercube { get; set; }
         public TableIndexer ValueToTableIndex { get; set; }
-        public TableIndexerLight ConceptContextToTableIndex { get; set; }
+        /// <summary>
+        /// Built on first use for the loaded taxonomy's tables; a new taxonomy drops it.
+        /// </summary>
+        public TableIndexerLight ConceptContextToTableIndex
+        {
+            get => conceptContextToTableIndex ??= new TableIndexerLight(this, Ioc.Default.GetService<ILogService>(), Ioc.Default.GetService<IDialogService>(), Ioc.Default.GetService<IDispatcherService>(),
+                TaxonomyInfo.ListTables.Select(t => new TableModel(t.Item2, t.Item1)).ToList());
+            set => conceptContextToTableIndex = value;
+        }
+        private TableIndexerLight conceptContextToTableIndex;
         public OpenModeEnum OpenMode { get; set; }
         public HashSet<string> Assertions { get; } = new HashSet<string>();
         public ClosedDimMembersManager ClosedDimMembersManager { get; } = new ClosedDimMembersManager();
@@ -54,6 +81,11 @@ namespace XbrlConverter.Services
             });
             ClosedDimMembersManager.Clear();
             staticModels = null;
+            conceptContextToTableIndex = null;
+            EnumFactory = new EnumItemsFactoryTaxonomy(TaxonomyInfo.Taxonomy);
+            CellFactory = new TableCellsFactory(Context, this, Ioc.Default.GetService<IDialogService>(), Ioc.Default.GetService<IDispatcherService>(), Ioc.Default.GetService<ICellSyncService>(), true);
+            DefinitionTree = new Tree(new TreeInformationProvider(this, Ioc.Default.GetService<IDialogService>(), Ioc.Default.GetService<IDispatcherService>(), Ioc.Default.GetService<ICellSyncService>()));
+            WeakReferenceMessenger.Default.Send(new TaxonomyInfoLoadedMessage());
         }
 
         public string GetFullNmspByPrefix(string pfx)

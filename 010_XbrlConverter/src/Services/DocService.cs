@@ -152,7 +152,7 @@ namespace XbrlConverter.Services
         {
             string documentationRole = DocumentationRole2008;
             var taxonomyLink = _data.TaxonomyInfo.Taxonomy.GetTaxonomyLinkByRole(role);
-            var tables = _data.TaxonomyInfo.Taxonomy.FindElementsOfType<tabletype>(taxonomyLink);
+            var tables = _data.TaxonomyInfo.Taxonomy.FindElementsOfType<XbrlTaxonomyNet.XML.xbrl_org_2014_table.tabletype>(taxonomyLink);
             // The first table found under the role supplies the documentation; the table element
             // is expected to be a resource with an href.
             string href = (tables[0].Item2.Item1 as Resource).href;

@@ -106,7 +106,7 @@ namespace XbrlConverter.Services
                                 // The ratio of the sheet's width units to pixels for a default
                                 // column turns the attribute Width, given in pixels, into the
                                 // units SetColumnWidth expects.
-                                float t = sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
+                                float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
                                 int val =
                                 (int)(fieldsAttrs[j].Width * t);
                                 sheet1.SetColumnWidth(j, val);
@@ -225,7 +225,7 @@ namespace XbrlConverter.Services
                             bool createHeader = false;
                             for (int j = 0; j < columnAttrs.Count; j++)
                             {
-                                float t = sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
+                                float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
                                 int val = (int)(columnAttrs[j].Item2.Width * t);
                                 sheet1.SetColumnWidth(j, val);
                                 if (!createHeader && !string.IsNullOrEmpty(columnAttrs[j].Item2.Header))
@@ -348,7 +348,7 @@ namespace XbrlConverter.Services
                             bool createHeader = false;
                             for (int j = 0; j < columnAttrs.Count; j++)
                             {
-                                float t = sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
+                                float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
                                 int val = (int)(columnAttrs[j].Item2.Width * t);
                                 sheet1.SetColumnWidth(j, val);
                                 if (!createHeader && !string.IsNullOrEmpty(columnAttrs[j].Item2.Header))
@@ -441,7 +441,7 @@ namespace XbrlConverter.Services
                                             ICell cell = rowHeader.CreateCell(c + shift);
                                             cell.SetCellValue(val2);
                                             cell.CellStyle = headerStyle;
-                                            float t = sheet1.GetColumnWidth(c) / (float)sheet1.GetColumnWidthInPixels(c);
+                                            float t = (float)sheet1.GetColumnWidth(c) / (float)sheet1.GetColumnWidthInPixels(c);
                                             int val3 = (int)(headers[c].Width * t);
                                             if (val3 > sheet1.GetColumnWidth(c))
                                             {
@@ -552,7 +552,7 @@ namespace XbrlConverter.Services
                     ISheet sheet1 = workbook.CreateSheet(tabName);
                     for (var j = 0; j < columnAttrs.Count; j++)
                     {
-                        float t = sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
+                        float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
                         int val = (int)(columnAttrs[j].Item2.Width * t);
                         sheet1.SetColumnWidth(j, val);
                     }
@@ -622,7 +622,7 @@ namespace XbrlConverter.Services
                                     ICell cell = rowHeader.CreateCell(val3);
                                     cell.SetCellValue(val2);
                                     cell.CellStyle = headerStyle;
-                                    float t = sheet1.GetColumnWidth(val3) / (float)sheet1.GetColumnWidthInPixels(val3);
+                                    float t = (float)sheet1.GetColumnWidth(val3) / (float)sheet1.GetColumnWidthInPixels(val3);
                                     int val4 = (int)(headers[c].Width * t);
                                     sheet1.SetColumnWidth(val3, val4);
                                 }

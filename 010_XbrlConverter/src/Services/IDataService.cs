@@ -3,7 +3,6 @@ using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using XbrlConverter.Model.Table;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
 

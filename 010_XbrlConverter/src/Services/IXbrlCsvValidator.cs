@@ -12,7 +12,7 @@ namespace XbrlConverter.Services
         /// </summary>
         MainViewModel ViewModel { get; set; }
         /// <summary>
-        /// Runs on its own; IsRunning, Log and Progress show its state while it works.
+        /// Ends when the check has finished; IsRunning, Log and Progress show its state while it works.
         /// </summary>
         Task Validate(string packageFileName, string schemeFileName, string taxonomyFileName, XbrlCsvValidatorConfig config);
         /// <summary>

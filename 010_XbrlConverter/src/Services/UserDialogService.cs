@@ -34,12 +34,12 @@ namespace XbrlConverter.Services
 
         public async Task<bool> AskUser(string message)
         {
-            return await dialogs.ShowMessageBoxAsync(Owner, message, Title, MessageBoxButton.YesNo, MessageBoxImage.Question) == true;
+            return await dialogs.ShowMessageBoxAsync(Owner, message, Title, MessageBoxButton.YesNo, MessageBoxImage.None) == true;
         }
 
         public async Task<MessageBoxResult> AskUserYesNoCancel(string message)
         {
-            var answer = await dialogs.ShowMessageBoxAsync(Owner, message, Title, MessageBoxButton.YesNoCancel, MessageBoxImage.Question);
+            var answer = await dialogs.ShowMessageBoxAsync(Owner, message, Title, MessageBoxButton.YesNoCancel, MessageBoxImage.None);
             return answer == true ? MessageBoxResult.Yes : answer == false ? MessageBoxResult.No : MessageBoxResult.Cancel;
         }
 

@@ -28,7 +28,12 @@ namespace XbrlConverter.Services
 
         public Task Validate(string packageFileName, string schemeFileName, string taxonomyFileName, XbrlCsvValidatorConfig config)
         {
-            return Task.Run(() => validator.Validate(packageFileName, schemeFileName, taxonomyFileName, config, System.AppContext.BaseDirectory, path.LogFolderPath));
+            return Task.Run(async () =>
+            {
+                validator.Validate(packageFileName, schemeFileName, taxonomyFileName, config, System.AppContext.BaseDirectory, path.LogFolderPath);
+                // Polls the checker's progress and log into Log until it reports the end.
+                await validator.ReceiveLogRecords();
+            });
         }
 
         public void StopValidation() => validator.StopValidation();

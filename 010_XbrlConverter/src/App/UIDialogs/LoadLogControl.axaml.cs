@@ -7,7 +7,7 @@ namespace XbrlConverter.App.UIDialogs;
 public partial class LoadLogControl : UserControl
 {
     /// <summary>
-    /// Code-behind only; grids, tab binding and export commands come from the MainWindowViewModel
+    /// Code-behind only; grids, tab binding and export commands come from the LoadLogControlViewModel
     /// DataContext.
     /// </summary>
     public LoadLogControl()

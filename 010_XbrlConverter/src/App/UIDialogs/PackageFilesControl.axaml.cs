@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using XbrlConverter.Model;
-using static XbrlConverter.Model.Consts;
 using XbrlConverter.XbrlCsv;
 using Avalonia.Collections;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using CommunityToolkit.Mvvm.Input;
-using XbrlConverter.App.Controls;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Services;
 
@@ -13,6 +12,9 @@ namespace XbrlConverter.App.UIDialogs;
 
 public partial class PeriodCompareLogControlViewModel : XbrlConverterBaseViewModel
 {
+    private XbrlConverter.Services.IDialogService _dialogService => _dIalog;
+    private IExcelService _viewer => _excel;
+
     #region Properties
 
     public List<List<object>> PeriodCompareTable 

@@ -392,7 +392,7 @@ namespace XbrlConverter.App.ViewModels
                     _pkg.ClosePackage(false);
                 }
                 // Load package
-                if (_data.OpenMode is not OpenModeEnum.none)
+                if (_data.OpenMode is OpenModeEnum.package)
                 {
                     //OpenPackage
                     try

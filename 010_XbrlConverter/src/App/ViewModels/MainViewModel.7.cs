@@ -329,7 +329,7 @@ namespace XbrlConverter.App.ViewModels
         /// </summary>
         public async Task EditPeriodDataCommandExecute()
         {
-            var result = await Ds.ShowDialogWindow<EditPeriodsControlDlgViewModel>(this);
+            var result = await _dIalog.ShowDialogWindow<EditPeriodsControlDlgViewModel>(this);
             // The change message is broadcast only when the dialog returns true. Cancel, meaning
             // false or null, notifies no one.
             if (result == true)

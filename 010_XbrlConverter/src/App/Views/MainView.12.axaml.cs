@@ -9,6 +9,7 @@ using XbrlConverter.App.ViewModels;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         /// <summary>

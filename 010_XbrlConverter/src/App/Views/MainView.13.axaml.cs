@@ -17,6 +17,7 @@ using XbrlConverter.App.UIDialogs;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
 

@@ -10,6 +10,7 @@ using Avalonia.Media;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         /// <summary>

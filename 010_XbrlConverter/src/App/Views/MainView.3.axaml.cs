@@ -11,6 +11,7 @@ using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
 namespace XbrlConverter.App.Views;
+using Grid = Avalonia.Controls.Grid;
 
 public partial class MainView : UserControl
 {

@@ -16,6 +16,7 @@ using XbrlConverter.Model;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         private Control BuildTablesView()
@@ -78,7 +79,7 @@ namespace XbrlConverter.App.Views
             var tableTip = new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 1024 };
             tableTip.Bind(TextBlock.TextProperty, CreateBinding("#MainViewControl.DataContext.SelectedTable.Label", nameScope));
             ToolTip.SetTip(tableBox, tableTip);
-            tableBox.ItemTemplate = new FuncDataTemplate(_ => true, (_, _) => BuildTableListItem());
+            tableBox.ItemTemplate = new FuncDataTemplate(_ => true, (_, _) => BuildItemTextBlock(new ChildNameScope(nameScope)));
             tablesGrid.Children.Add(tableBox);
 
             var zPanel = new StackPanel
@@ -104,7 +105,7 @@ namespace XbrlConverter.App.Views
             // Headers come from the grid's DataContext rather than from this panel's own, because
             // this panel's DataContext is set to the grid itself on the line above.
             headersPanel.Bind(PanelAddContentBehavior.ContentProperty, CreateBinding("#tablesDataGrid.DataContext.TableHeaders", nameScope));
-            headersPanel.DataTemplates.Add(new FuncDataTemplate<TableCellHeader>((_, _) => BuildHeadersPanelCell()));
+            headersPanel.DataTemplates.Add(new FuncDataTemplate<TableCellHeader>((_, _) => BuildTableCell()));
             headersPanel.Styles.Add(CreateGridBackgroundStyle("cellHasFoundCellId", 0xFFFFFFE0));
             headersPanel.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFoundCell", 0xFFFFFF00));
             headersScroll.Content = headersPanel;
@@ -125,9 +126,9 @@ namespace XbrlConverter.App.Views
             tablesDataGrid.Bind(GridSearchIdPositioningBehavior.SearchIdProperty, CreateBinding("SearchId", nameScope));
             tablesDataGrid.Bind(GridFormulaErrorPositioningBehavior.SelectedFormulaValueProperty, CreateBinding("AssertionLogControlVM.SelectedFormulaErrorIndex", nameScope));
             // Templates are chosen by the cell item's type: empty header, header or value.
-            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellEmptyHeader>((_, _) => BuildEmptyHeaderCell()));
-            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellHeader>((_, _) => BuildGridHeaderCell()));
-            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellValue>((_, _) => BuildValueCell()));
+            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellEmptyHeader>((_, _) => BuildEmptyTableCell()));
+            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellHeader>((_, _) => BuildTableCell()));
+            tablesDataGrid.DataTemplates.Add(new FuncDataTemplate<TableCellValue>((_, _) => XbrlConverter.InitializeComponent.BuildTableCellView()));
             // Each background style matches a Grid carrying the class, so the cell templates must
             // set these class names on their root Grid. The class name strings must stay spelled
             // exactly as the cell templates use them.
@@ -152,7 +153,7 @@ namespace XbrlConverter.App.Views
             tablesDataGrid.Styles.Add(contentPresenterStyle);
             // These resource keys are looked up by name from the cell templates, so renaming a key
             // breaks those lookups.
-            tablesDataGrid.Resources.Add("CellValue", CreateCellValueTemplate());
+            tablesDataGrid.Resources.Add("CellValue", XbrlConverter.InitializeComponent.BuildPointerTrackingTemplate(this));
             tablesDataGrid.Resources.Add("EditCellValue", CreateEditCellValueTemplate());
             tablesGrid.Children.Add(tablesDataGrid);
 

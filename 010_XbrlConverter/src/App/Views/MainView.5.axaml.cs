@@ -1,4 +1,5 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Layout;
@@ -10,6 +11,7 @@ using Avalonia.Platform;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         private const string PlusImageUri = "avares://XbrlConverter.App/Assets/Images/Plus.png";

@@ -12,15 +12,15 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 using XbrlConverter.App.Behaviors;
-using XbrlConverter.App.Controls;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model.Tree;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
-        private Grid BuildTablesView()
+        private Grid BuildTreesView()
         {
             // The panel gets its own name scope, so the names registered below resolve inside this
             // tree and are never looked up in, or clash with, the view's own scope.
@@ -82,7 +82,7 @@ namespace XbrlConverter.App.Views
             // shows the model's SelectedTreeRole label, not the box's own selected item.
             roleToolTip.Bind(TextBlock.TextProperty, new Binding("#MainViewControl.DataContext.SelectedTreeRole.Label") { NameScope = viewScope });
             ToolTip.SetTip(treeAutoCompleteBox, roleToolTip);
-            treeAutoCompleteBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateTreeRoleItemContent());
+            treeAutoCompleteBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildRoleItem());
             tablesGrid.Children.Add(treeAutoCompleteBox);
 
             var treeCubePanel = new Grid { Name = "treeCubePanel", RowDefinitions = new RowDefinitions("Auto,*") };
@@ -115,8 +115,7 @@ namespace XbrlConverter.App.Views
                 Margin = new Thickness(5, 5, 2, 5),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalContentAlignment = VerticalAlignment.Center,
-                ItemTemplate = (IDataTemplate)this.FindResource("TablesComboBox"),
-                DisplayMemberBinding = new Binding("Label")
+                ItemTemplate = (IDataTemplate)this.FindResource("TablesComboBox")
             };
             nameScope.Register("ComboBoxTreeCubes", cubesComboBox);
             Grid.SetColumn(cubesComboBox, 1);
@@ -138,11 +137,12 @@ namespace XbrlConverter.App.Views
             treeDataGrid.Styles.Add(CreateCellStyle("cellIsNotEdiatble", Brushes.LightGray));
             treeDataGrid.Styles.Add(CreateCellStyle("cellHasFoundCellId", Brushes.LightYellow));
             treeDataGrid.Styles.Add(CreateCellStyle("cellIsSelectedFoundCell", Brushes.Yellow));
-            treeDataGrid.DataTemplates.Add(new FuncDataTemplate<TreeEmptyCellValue>((_, _) => CreateEmptyCellContent()));
+            treeDataGrid.DataTemplates.Add(CreateTreeCellValueTemplate());
+            treeDataGrid.DataTemplates.Add(new FuncDataTemplate<TreeEmptyCellValue>((_, _) => BuildGridLinesBorder()));
             // The keys HeaderValue, CellValue and EditCellValue must match the template keys the
             // grid source asks for when it builds its cells.
-            treeDataGrid.Resources.Add("HeaderValue", CreateHeaderValueTemplate());
-            treeDataGrid.Resources.Add("CellValue", CreateCellValueTemplate());
+            treeDataGrid.Resources.Add("HeaderValue", CreateTreeItemTemplate());
+            treeDataGrid.Resources.Add("CellValue", XbrlConverter.InitializeComponent.BuildPointerTrackingTemplate(this));
             treeDataGrid.Resources.Add("EditCellValue", CreateEditCellValueTemplate());
             tablesGrid.Children.Add(treeDataGrid);
 
@@ -164,7 +164,7 @@ namespace XbrlConverter.App.Views
             // an item of AllUnits for the box to show it.
             unitsComboBox.Bind(ComboBox.SelectedValueProperty, new Binding("TreeSelectedUnit", BindingMode.TwoWay));
             unitsComboBox.Bind(IsEnabledProperty, new Binding("TreeCanChangeUnit"));
-            unitsComboBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateUnitItemContent());
+            unitsComboBox.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildUnitItem());
             unitPanel.Children.Add(unitsComboBox);
 
             unitPanel.Children.Add(CreateSaveButton("TreeSaveUnitCommand"));

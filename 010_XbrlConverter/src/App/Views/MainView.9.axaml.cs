@@ -20,6 +20,7 @@ using XbrlConverter.Model.Tree;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         // Role entry: the label, shown bold while its role is the selected tree role.

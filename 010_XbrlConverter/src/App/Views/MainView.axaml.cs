@@ -21,7 +21,7 @@ namespace XbrlConverter.App.Views
 
             // Tunnel routing lets this view see key presses before the focused child control can
             // handle them.
-            this.AddHandler(InputElement.KeyDownEvent, TreeDataGridKeyDown, RoutingStrategies.Tunnel);
+            this.AddHandler(InputElement.KeyDownEvent, OnKeyDown, RoutingStrategies.Tunnel);
         }
         #region data grid
 
@@ -173,7 +173,7 @@ namespace XbrlConverter.App.Views
                         sender!,
                         e.Pointer,
                         this,
-                        e.GetCurrentPoint(treeDataGrid).Position,
+                        e.GetCurrentPoint(this).Position,
                         e.Timestamp,
                         new PointerPointProperties(),
                         KeyModifiers.Shift,

@@ -19,6 +19,7 @@ using XbrlConverter.App.Behaviors;
 
 namespace XbrlConverter.App.Views
 {
+    using Grid = Avalonia.Controls.Grid;
     public partial class MainView : UserControl
     {
         private void BuildLayout()
@@ -281,7 +282,7 @@ namespace XbrlConverter.App.Views
             icon.Width = 36;
             icon.Height = 36;
             icon.Margin = new Thickness(0);
-            icon.Bind(TemplatedControl.ForegroundProperty, new Binding("$parent[Button].Foreground"));
+            icon.Bind(TemplatedControl.ForegroundProperty, new Binding("Foreground") { RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(Button) } });
             icon.Data = FindStaticResource(geometryKey) as Geometry;
 
             button.Content = grid;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace XbrlConverter.Model.Table
+namespace XbrlConverter.Model
 {
     /// <summary>
     /// Cached layout for a role: the table built for its first Z header combination, plus all the

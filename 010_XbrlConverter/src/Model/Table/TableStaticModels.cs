@@ -7,7 +7,7 @@ using XbrlConverter.Services;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
 
-namespace XbrlConverter.Model.Table
+namespace XbrlConverter.Model
 {
     /// <summary>
     /// Builds and caches table layouts per role on a separate context and instance, so the main

@@ -1,3 +1,4 @@
+using NPOI.SS;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System.Collections.Generic;

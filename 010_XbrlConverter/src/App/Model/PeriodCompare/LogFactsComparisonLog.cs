@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using XbrlConverter.App.ViewModels;
+using XbrlConverter.Assertion.Utilities;
 using XbrlConverter.Instance;
 using XbrlConverter.Model;
 using XbrlConverter.Services;

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using XbrlConverter.App.Messages;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
-using static XbrlConverter.App.ViewModels.MainWindowViewModel;
 
 namespace XbrlConverter.App.UIDialogs.AddOpenAspectPeriodDlg
 {

@@ -2,6 +2,7 @@ using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingSer
 using Avalonia.Input;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -842,6 +843,8 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
                 return String.Empty;
             }
         }
+
+        public string Error => this[string.Empty];
         #endregion
 
     }

@@ -1,3 +1,4 @@
+using static XbrlConverter.App.UIDialogs.SingletonLoggingDlg.SingletonLoggingService;
 using System;
 using System.Collections.Generic;
 using System.Linq;

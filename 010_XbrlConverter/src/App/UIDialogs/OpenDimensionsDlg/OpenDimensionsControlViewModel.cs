@@ -91,7 +91,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 		}
 
 		[ObservableProperty]
-		ObservableCollection<Axis> axises;
+		ObservableCollection<DimensionAxis> axises;
 
 		HashSet<XmlQualifiedName> currentDimsQnames;
 		public HashSet<XmlQualifiedName> CurrentDimsQnames
@@ -110,7 +110,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 		public OpenDimensionsControlViewModel()
 		{
-			Axises = new ObservableCollection<Axis>();
+			Axises = new ObservableCollection<DimensionAxis>();
 		}
 
 		public override void OnLoaded()
@@ -122,13 +122,13 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 		{
 			try
 			{
-				Axises = new ObservableCollection<Axis>();
+				Axises = new ObservableCollection<DimensionAxis>();
 
 				// When currentDimsQnames is null, every open dimension in the package is shown.
 				foreach (var dim in _data.Package.OpenedDimensions.Where(p => currentDimsQnames == null || currentDimsQnames.Contains(p.Qname)))
 				{
 					string dimLabel = "";
-					var axis = new Axis(dim){Href = dim.Href};
+					var axis = new DimensionAxis(dim){Href = dim.Href};
 					var dimensionQname = dim.Qname;
 					if (dimensionQname == null)
 					{
@@ -166,7 +166,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 				// The collection is replaced by a sorted copy, so it is reassigned rather than
 				// changed in place.
-				Axises = new ObservableCollection<Axis>(Axises.OrderBy(p => p.Label));
+				Axises = new ObservableCollection<DimensionAxis>(Axises.OrderBy(p => p.Label));
 
 			}
 			catch (Exception ex)
@@ -697,7 +697,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 		/// in the exact form yyyy-MM-dd, for example "2020-01-31". If the dimension has no concept
 		/// in the taxonomy, concept is null and this call throws.
 		/// </summary>
-		void CheckTypedMember(Axis axis, string label)
+		void CheckTypedMember(DimensionAxis axis, string label)
 		{
 			//check restriction
 			var concept = _data.TaxonomyInfo.Taxonomy.GetConceptByQname(axis.Dimension.Qname);
@@ -749,14 +749,14 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							return;
 
 						}
-						Axis? axis;
+						DimensionAxis? axis;
 						if (SelectedItem is AxisMember selMem)
 						{
 							axis = selMem.GetAxis();
 						}
 						else
 						{
-							axis = SelectedItem as Axis;
+							axis = SelectedItem as DimensionAxis;
 						}
 						if (axis != null)
 						{
@@ -986,14 +986,14 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 		async Task ImportTypedMembersCommandExecute()
 		{
 			var member = SelectedItem as AxisMember;
-			Axis? axis;
+			DimensionAxis? axis;
 			if (member != null)
 			{
 				axis = member.GetAxis();
 			}
 			else
 			{
-				axis = SelectedItem as Axis;
+				axis = SelectedItem as DimensionAxis;
 			}
 
 			if (axis != null)

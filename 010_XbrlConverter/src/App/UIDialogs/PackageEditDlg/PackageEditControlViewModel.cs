@@ -24,6 +24,7 @@ using XbrlConverter.Services;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Utilities;
 using XPath2ExpressionNet;
+using ZipStreamExt = XbrlConverter.Model.ZipStreamExt;
 
 namespace XbrlConverter.App.UIDialogs.PackageEditDlg;
 
@@ -962,7 +963,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
 
                 if (IsNew)
                 {
-                    _pkg.SavePackage(saveTableMapping: true);
+                    _pkg.SavePackage(saveInstance: true);
                 }
 
                 if (!IsNew && packagePeriodsChanged)

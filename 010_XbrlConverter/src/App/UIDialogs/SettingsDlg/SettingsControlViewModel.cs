@@ -81,7 +81,7 @@ namespace XbrlConverter.App.UIDialogs.SettingsDlg
             }
         }
         private AsyncRelayCommand _okCommand;
-        public AsyncRelayCommand OKCommand => _okCommand ?? (_okCommand = new AsyncRelayCommand(() => _uex(() => SaveCommandExecute()),
+        public AsyncRelayCommand OKCommand => _okCommand ?? (_okCommand = new AsyncRelayCommand(() => _uex.Invoke(() => SaveCommandExecute()),
              () => !HasErrors));
 
         private AsyncRelayCommand _cancelCommand;

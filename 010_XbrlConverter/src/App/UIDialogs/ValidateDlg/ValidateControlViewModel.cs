@@ -15,7 +15,6 @@ using HanumanInstitute.MvvmDialogs;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.App.Views;
 using XbrlConverter.App.Helpers;
-using static XbrlConverter.App.Helpers.AppStatic;
 
 namespace XbrlConverter.App.UIDialogs.ValidateDlg
 {

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using XbrlConverter.Services;
+using XbrlTaxonomyNet;
+
+namespace XbrlConverter.Model
+{
+    /// <summary>
+    /// Moves the report's values when the package's period parameters change: every context date
+    /// equal to a changed parameter's old value takes its new value. A value is not moved (it is
+    /// skipped) when the report already holds the same concept in the target context.
+    /// </summary>
+    public class PeriodDataMover
+    {
+        private readonly IDataService _data;
+
+        public PeriodDataMover(IDataService data, ILogService log, IDialogService dialog, IDispatcherService dispatcher, ObservableCollection<TableModel> tables)
+        {
+            _data = data;
+        }
+
+        public int MovedVals { get; private set; }
+
+        public int SkippedVals { get; private set; }
+
+        public void MoveData(IList<Parameter> parameters, List<ParameterDateValue> changedDateParams)
+        {
+            Dictionary<DateTime, DateTime> newDates = changedDateParams
+                .Where(p => p.IsChanged && p.OldValue.HasValue && p.Value.HasValue)
+                .GroupBy(p => p.OldValue.Value).ToDictionary(g => g.Key, g => g.First().Value.Value);
+            DateTime Move(DateTime date) => newDates.TryGetValue(date, out DateTime newDate) ? newDate : date;
+
+            Instance.Instance instance = _data.Package.XBRLInstance;
+            foreach (Instance.Fact fact in instance.Facts.ToList())
+            {
+                Instance.Period period = fact.Context.Period;
+                Instance.Period newPeriod = period.Instant != DateTime.MinValue ? new Instance.Period(Move(period.Instant)) : new Instance.Period(Move(period.StartDate), Move(period.EndDate));
+                if (newPeriod.Equals(period))
+                    continue;
+                Instance.Context context = instance.Contexts.Add(new Instance.Context { Entity = fact.Context.Entity, Period = newPeriod, Scenario = fact.Context.Scenario });
+                if (instance.Facts.Any(f => f != fact && Equals(f.Metric, fact.Metric) && f.Context == context))
+                {
+                    SkippedVals++;
+                    continue;
+                }
+                fact.Context = context;
+                MovedVals++;
+            }
+        }
+    }
+}

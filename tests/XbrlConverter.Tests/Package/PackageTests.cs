@@ -1,0 +1,205 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using Xunit;
+
+namespace XbrlConverter.Tests.Package
+{
+    /// <summary>
+    /// The File tab's package jobs, run through the main view model's commands.
+    /// </summary>
+    public class PackageTests
+    {
+        private const string Ogrn = "1027700000001";
+
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "pkg-tests-" + Guid.NewGuid().ToString("N"));
+
+        public PackageTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        private async Task CreatePackage(string name)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = name;
+                edit.PackageFolderPath = folder;
+                edit.OgrnValueMasked = Ogrn;
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            Assert.True(main.CreatePackageCommand.CanExecute(null));
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+        }
+
+        private async Task Open(OpenModeEnum mode, string file)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var choice = (OpenModeChoiceDlgControlViewModel)vm;
+                choice.IsOpenXbrl = mode == OpenModeEnum.xbrl;
+                await choice.OKCommand.ExecuteAsync(null);
+            };
+            dialogs.Answers.Enqueue(file);
+            await main.OpenPackageCommand.ExecuteAsync(null);
+        }
+
+        [AvaloniaFact]
+        public async Task CreatedPackageKeepsItsValuesThroughSaveCloseAndOpen()
+        {
+            await CreatePackage("Тест");
+            Assert.Empty(dialogs.Errors);
+            string file = Path.Combine(folder, "Тест.pkgx");
+            Assert.True(File.Exists(file));
+            Assert.False(data.Package.IsChanged);
+
+            XbrlConverter.Instance.Instance instance = data.Package.XBRLInstance;
+            instance.Namespaces.AddNamespace("ex", "http://www.example.com/xbrl/test");
+            instance.AddFact(new XbrlConverter.Instance.Context { Entity = data.Package.DefEntity, Period = data.Package.DefDurationPeriod }, "ex:OrganizationName", "", null, null, "ООО «Тест»", "f_name");
+            data.Package.IsChanged = true;
+            await main.SavePackageCommand.ExecuteAsync(null);
+            Assert.False(data.Package.IsChanged);
+
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+            Assert.Null(data.Package);
+
+            await Open(OpenModeEnum.package, file);
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal("Тест", data.Package.Name);
+            Assert.Equal(OpenModeEnum.package, data.Package.OpenMode);
+            Assert.Equal("ООО «Тест»", data.Package.XBRLInstance.Facts.Single(f => f.Id == "f_name").Value);
+        }
+
+        [AvaloniaFact]
+        public async Task ClosingAChangedPackageAsksToSaveIt()
+        {
+            await CreatePackage("Закрытие");
+            data.Package.IsChanged = true;
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            dialogs.Answers.Enqueue(MessageBoxResult.Cancel); // Сохранить перед закрытием?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+            Assert.NotNull(data.Package);
+            Assert.Empty(dialogs.Answers);
+        }
+
+        [AvaloniaFact]
+        public async Task RenamedPackageMovesItsFile()
+        {
+            await CreatePackage("Старое");
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = "Новое";
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.EditPackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal("Новое", data.Package.Name);
+            Assert.True(File.Exists(Path.Combine(folder, "Новое.pkgx")));
+            Assert.False(File.Exists(Path.Combine(folder, "Старое.pkgx")));
+        }
+
+        [AvaloniaFact]
+        public async Task ExitAsksToSaveAChangedPackage()
+        {
+            await CreatePackage("Выход");
+            data.Package.IsChanged = true;
+            dialogs.Answers.Enqueue(true); // Вы уверены, что хотите выйти?
+            dialogs.Answers.Enqueue(MessageBoxResult.Cancel); // Сохранить?
+            var closing = new System.ComponentModel.CancelEventArgs();
+            main.OnClosing(closing);
+            Assert.True(closing.Cancel);
+            Assert.Empty(dialogs.Answers);
+        }
+
+        [AvaloniaFact]
+        public async Task OpenedReportIsShownWithItsFactsAndOpenAxisMembers()
+        {
+            await Open(OpenModeEnum.xbrl, TestData.Path("report.xbrl"));
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(OpenModeEnum.xbrl, data.Package.OpenMode);
+            Assert.Equal(Ogrn, data.Package.OgrnValue);
+            Assert.Equal(9, data.Package.XBRLInstance.Facts.Count);
+            HycDimensionExt counterparty = data.Package.OpenedDimensions.Single(d => d.Qname.Name == "CounterpartyAxis");
+            Assert.Equal(new[] { "7701000001", "7702000002" }, counterparty.Domains.Select(d => d.DisplayName).OrderBy(v => v));
+        }
+
+        [AvaloniaFact]
+        public async Task ReportingPackageHoldsTheReport()
+        {
+            await CreatePackage("Отправка");
+            string outFolder = Path.Combine(folder, "out");
+            Directory.CreateDirectory(outFolder);
+            if (data.Package.IsChanged)
+                dialogs.Answers.Enqueue(true); // Сохранить данные перед формированием?
+            dialogs.Answers.Enqueue(outFolder);
+            dialogs.Answers.Enqueue(false); // Открыть каталог с файлом?
+            await main.СreateReportingPackegeCommand.ExecuteAsync(null);
+            Assert.Empty(dialogs.Errors);
+
+            string end = data.Package.GetEndPeriodDateForPackage().ToString("yyyyMMdd");
+            using ZipArchive zip = ZipFile.OpenRead(Path.Combine(outFolder, $"XBRL_{Ogrn}_ep_{end}.zip"));
+            Assert.Equal(new[] { $"XBRL_{Ogrn}_ep_{end}.xml" }, zip.Entries.Select(e => e.FullName));
+        }
+
+        [AvaloniaFact]
+        public async Task ExistingReportingPackageIsOverwrittenOnlyAfterAsking()
+        {
+            await CreatePackage("Повтор");
+            string end = data.Package.GetEndPeriodDateForPackage().ToString("yyyyMMdd");
+            string zip = Path.Combine(folder, $"XBRL_{Ogrn}_ep_{end}.zip");
+            File.WriteAllText(zip, "old");
+            dialogs.Answers.Enqueue(folder);
+            dialogs.Answers.Enqueue(true); // Файл уже существует. Перезаписать?
+            dialogs.Answers.Enqueue(false); // Открыть каталог с файлом?
+            await main.СreateReportingPackegeCommand.ExecuteAsync(null);
+            Assert.Empty(dialogs.Answers);
+            using ZipArchive archive = ZipFile.OpenRead(zip);
+            Assert.Single(archive.Entries);
+        }
+
+        [AvaloniaFact]
+        public async Task ReportOfAnUninstalledTaxonomyIsRefused()
+        {
+            string report = Path.Combine(folder, "other.xbrl");
+            File.WriteAllText(report, File.ReadAllText(TestData.Path("report.xbrl")).Replace("http://www.example.com/xbrl/test/ep.xsd", "http://www.example.com/xbrl/other/ep.xsd"));
+            await Open(OpenModeEnum.xbrl, report);
+            Assert.Equal(new[] { "Не установлена таксономия с точкой входа http://www.example.com/xbrl/other/ep.xsd." }, dialogs.Errors);
+            Assert.Null(data.Package);
+        }
+
+        [AvaloniaFact]
+        public async Task EmptyPackageNameIsRefused()
+        {
+            PackageEditControlViewModel edit = null;
+            dialogs.OnDialog = vm => { edit = (PackageEditControlViewModel)vm; return Task.CompletedTask; };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            edit.PackageName = "";
+            Assert.Equal("Название пакета не должно быть пустым.", edit.ErrorName);
+            Assert.False(edit.ApplyPackageNameCommand.CanExecute(null));
+        }
+    }
+}
