@@ -17,11 +17,12 @@ namespace XbrlTaxonomyNet.Utilities
         }
 
         /// <summary>
-        /// Part before the first ':', or an empty string when there is none.
+        /// Part before the last ':' (a prefix, or a namespace URI written before the local name), or an
+        /// empty string when there is none.
         /// </summary>
         public static string GetPrefix(this string qname)
         {
-            int ix = qname.IndexOf(':');
+            int ix = qname.LastIndexOf(':');
             return ix > 0 ? qname.Substring(0, ix) : string.Empty;
         }
 

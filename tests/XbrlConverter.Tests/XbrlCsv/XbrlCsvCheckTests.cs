@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using XbrlConverter.XbrlCsv;
+using Xunit;
+
+namespace XbrlConverter.Tests.XbrlCsv
+{
+    /// <summary>
+    /// The xBRL-CSV check as the program runs it: XbrlCsvValidator starts the checker
+    /// (stubs/xbrlcsvconverter, built here into a temp folder with jdk/bin/java) and polls it
+    /// until it reports the end.
+    /// </summary>
+    public class XbrlCsvCheckTests
+    {
+        private const string Metadata = @"{""documentInfo"": {""documentType"": ""https://xbrl.org/2021/xbrl-csv""},
+            ""tableTemplates"": {""facts"": {""columns"": {""period"": {}, ""revenue"": {""dimensions"": {""concept"": ""ex:Revenue""}}, ""name"": {}}}},
+            ""tables"": {""y2024"": {""template"": ""facts"", ""url"": ""y2024.csv""}, ""y2023"": {""template"": ""facts"", ""url"": ""../data/y2023.csv""}";
+
+        private static readonly Lazy<string> WorkDir = new Lazy<string>(() =>
+        {
+            var dir = Directory.CreateTempSubdirectory("xbrlcsv").FullName;
+            var build = Process.Start("bash", new[] { TestData.Path("..", "..", "stubs", "xbrlcsvconverter", "build.sh"), dir });
+            build.WaitForExit();
+            Assert.Equal(0, build.ExitCode);
+            return dir;
+        });
+
+        [Fact]
+        public void Check_GoodPackage_ReportsNoErrors()
+        {
+            var (records, progress) = Check(
+                ("rep/reports/report.json", Metadata + "}}"),
+                ("rep/reports/y2024.csv", "period,revenue,name\r\n2024-12-31,100,\"Acme, \"\"Inc.\"\"\"\r\n2024-06-30,50,\"two\nlines\"\r\n"),
+                ("rep/data/y2023.csv", "name,period,revenue\n\"Acme\",2023-12-31,90\n"));
+
+            Assert.Equal(ProgressStatusEnum.COMPLETED, progress.Status);
+            Assert.Equal(0, progress.ErrorsCount);
+            Assert.Equal(3, progress.TotalRowsChecked);
+            Assert.All(records, r => Assert.True(r.TechMessage));
+        }
+
+        [Fact]
+        public void Check_BrokenPackage_ReportsEachFault()
+        {
+            var (records, progress) = Check(
+                ("rep/reports/report.json", Metadata + @", ""y2022"": {""template"": ""facts"", ""url"": ""y2022.csv""}, ""x"": {""template"": ""none"", ""url"": ""x.csv""}}}"),
+                ("rep/reports/y2024.csv", "period,revenue,name\n2024-12-31,100,Acme\n2024-06-30,50\n"),
+                ("rep/data/y2023.csv", "period,revenue,title\n2023-12-31,90,Acme\n"),
+                ("rep/reports/extra.json", "{\"a\": [1, 2}"));
+
+            Assert.Equal(ProgressStatusEnum.COMPLETED, progress.Status);
+            var errors = records.Where(r => !r.TechMessage).Select(r => $"{r.TableId}|{r.RowNumber}|{r.ValueHeader}|{r.AssertionName}").OrderBy(s => s);
+            Assert.Equal(new[]
+            {
+                "rep/reports/extra.json|||json",
+                "x|||template",
+                "y2022|||file",
+                "y2023|1|name|header",
+                "y2023|1|title|header",
+                "y2024|3||row",
+            }, errors);
+            Assert.Equal(6, progress.ErrorsCount);
+        }
+
+        /// <summary>Runs the check of a package made of the given entries.</summary>
+        private static (List<LogRecord> records, ProgressStatus progress) Check(params (string name, string text)[] entries)
+        {
+            var dir = Directory.CreateTempSubdirectory("xbrlcsv").FullName;
+            var package = Path.Combine(dir, "package.zip");
+            using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+                foreach (var (name, text) in entries)
+                    using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
+                        writer.Write(text);
+            var schema = Path.Combine(dir, "schema.json");
+            File.WriteAllText(schema, "{\"$schema\": \"http://json-schema.org/draft-07/schema#\", \"type\": \"object\"}");
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var validator = new XbrlCsvValidator(port);
+            try
+            {
+                validator.Validate(package, schema, TestData.Path("taxonomy.zip"), XbrlCsvValidatorConfig.GetBuilder().build(), WorkDir.Value, dir);
+                Assert.True(validator.ReceiveLogRecords().Wait(TimeSpan.FromSeconds(60)));
+            }
+            finally
+            {
+                validator.KillValidationProcess();
+            }
+            var records = validator.Log.ToList();
+            Assert.Same(LogRecord.CHECK_FINISHED_LOG_RECORD, records.Last());
+            return (records.Take(records.Count - 1).ToList(), validator.Progress);
+        }
+    }
+}
