@@ -13,6 +13,15 @@ namespace XbrlConverter.XbrlCsv
 
         INTERRUPTED,
 
-        FINISHED
+        FINISHED,
+
+        // The phases the program shows while a check starts, finishes, stops or is cancelled.
+        Start,
+
+        Finish,
+
+        Stop,
+
+        Cancelled
     }
 }

@@ -112,7 +112,7 @@ namespace XbrlConverter {
             return new XmlQualifiedName(metricName, metric.Namespace);
         }
 
-        public static List<Instance.Fact> GetFactsOfHypercube(ITaxonomyXBRL taxonomy, XbrlConverter.Instance.Instance instance, HypercubeBase hypercube)
+        public static List<Instance.Fact> GetFactsOfHypercube(this ITaxonomyXBRL taxonomy, XbrlConverter.Instance.Instance instance, HypercubeBase hypercube)
         {
             var returnList = new List<Instance.Fact>();
             foreach (var fact in instance.Facts)

@@ -212,16 +212,20 @@ namespace XbrlConverter.Config
         private Taxonomies _taxonomies;
         private IPathService _path = Ioc.Default.GetService<IPathService>();
 
+        private readonly string _fileName;
+
         private TaxonomiesConfig()
         {
-            String path = Path.Combine(_path.TaxonomyFolderPath, Ioc.Default.GetService<IConfigurationService>().GetConfigurationValue("TaxonomyConfigFileName", "Taxonomies.xml"));
+            String path = _fileName = Path.Combine(_path.TaxonomyFolderPath, Ioc.Default.GetService<IConfigurationService>().GetConfigurationValue("TaxonomyConfigFileName", "Taxonomies.xml"));
             try
             {
                 XmlSerializer xmlserializer = new XmlSerializer(typeof(Taxonomies));
 
+                Directory.CreateDirectory(_path.TaxonomyFolderPath);
                 using (FileStream fs = new FileStream(path, FileMode.OpenOrCreate))
                 {
-                    _taxonomies = (Taxonomies)xmlserializer.Deserialize(fs);
+                    // A file just created is empty: no version is registered yet.
+                    _taxonomies = fs.Length == 0 ? new Taxonomies() : (Taxonomies)xmlserializer.Deserialize(fs);
                 }
             }
             catch (Exception e)
@@ -232,6 +236,15 @@ namespace XbrlConverter.Config
 
 
         public Taxonomies Taxonomies => _taxonomies;
+
+        /// <summary>
+        /// Writes the registry back to its file.
+        /// </summary>
+        public void Save()
+        {
+            using (FileStream fs = new FileStream(_fileName, FileMode.Create))
+                new XmlSerializer(typeof(Taxonomies)).Serialize(fs, _taxonomies);
+        }
 
         /// <summary>
         /// A version counts as installed when its entry point list is in place (taxonomy folder or zip).

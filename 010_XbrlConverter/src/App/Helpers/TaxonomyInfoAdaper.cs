@@ -37,12 +37,12 @@ namespace XbrlConverter.App.Helpers
         /// </summary>
         public List<string> GetConceptLabelByHref(string href, string lang = "ru", string role = "http://www.xbrl.org/2003/role/label")
         {
-            return _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(href, lang, role);
+            return _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(href, lang, role).ToList();
         }
 
         public List<string> GetElementLabelByHref(string href, string lang = "ru", string role = "http://www.xbrl.org/2008/role/label")
         {
-            return _data.TaxonomyInfo.Taxonomy.GetElementLabelByHref(href, lang, role);
+            return _data.TaxonomyInfo.Taxonomy.GetElementLabelByHref(href, lang, role).ToList();
         }
 
         private List<Concept> GetConcepts()

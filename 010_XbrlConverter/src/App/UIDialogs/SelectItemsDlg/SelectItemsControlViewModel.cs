@@ -42,7 +42,7 @@ namespace XbrlConverter.App.UIDialogs.SelectItemsDlg
         /// </summary>
         public AsyncRelayCommand OKCommand
             => _okCommand ?? (_okCommand = new AsyncRelayCommand(
-                () => this._uex(OKPressed),
+                () => this._uex.Invoke(OKPressed),
                 () => this._data.Package != null));
 
         /// <summary>
