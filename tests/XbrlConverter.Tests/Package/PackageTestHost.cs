@@ -8,6 +8,8 @@ using XbrlConverter.App;
 using XbrlConverter.Services;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(XbrlConverter.Tests.Package.PackageTestHost))]
+// The program's tests share one MainViewModel.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace XbrlConverter.Tests.Package
 {

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.AddReportDataDlg;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Services;
+using XbrlConverter.Tests.Package;
+using Xunit;
+
+namespace XbrlConverter.Tests.ImportExport
+{
+    /// <summary>
+    /// The File tab's import of report data into a new package of the test taxonomy, through the
+    /// import dialog's view model.
+    /// </summary>
+    public class ImportTests
+    {
+        private const string Ns = "http://www.example.com/xbrl/test";
+
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "import-tests-" + Guid.NewGuid().ToString("N"));
+
+        public ImportTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        internal static async Task CreatePackage(MainViewModel main, TestDialogService dialogs, string folder, string name)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = name;
+                edit.PackageFolderPath = folder;
+                edit.OgrnValueMasked = "1027700000001";
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+        }
+
+        /// <summary>
+        /// Runs the dialog's OK (which does not wait for the load) and waits for the dialog to close.
+        /// </summary>
+        internal static async Task Load(AddReportDataControlViewModel dialog)
+        {
+            dialog.OKCommand.Execute(null);
+            for (int i = 0; i < 600 && dialog.DialogResult == null; i++)
+                await Task.Delay(100);
+        }
+
+        private string WriteCsv(string name, params string[] lines)
+        {
+            string file = Path.Combine(folder, name);
+            File.WriteAllLines(file, lines, System.Text.Encoding.GetEncoding(1251));
+            return file;
+        }
+
+        private AddReportDataControlViewModel CsvDialog(params string[] valueRows)
+        {
+            return new AddReportDataControlViewModel(main)
+            {
+                IsReportDataXBRL = false,
+                IsReportDataCSV = true,
+                CsvContextsFileName = WriteCsv("contexts.csv", "Context ID,Period,Scheme,Identifier,Segment,Scenario",
+                    "c_inst,2025-12-31,http://www.cbr.ru,1027700000001,,",
+                    "c_branch,2025-12-31,http://www.cbr.ru,1027700000001,,<xbrldi:explicitMember dimension=\"ex:BranchAxis\">ex:Branch1</xbrldi:explicitMember>"),
+                CsvUnitsFileName = WriteCsv("units.csv", "Unit ID,Content", "RUB,iso4217:RUB"),
+                CsvValuesFileName = WriteCsv("values.csv", new[] { "Element Label,Element URI,Element Name,Value,Nil,Context,Unit,Tuple,Precision,Decimals,Lang" }.Concat(valueRows).ToArray())
+            };
+        }
+
+        [AvaloniaFact]
+        public async Task XbrlFileFactsAreImported()
+        {
+            await CreatePackage(main, dialogs, folder, "ИмпортXbrl");
+            var dialog = new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = TestData.Path("report.xbrl") };
+            await Load(dialog);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.True(dialog.DialogResult);
+            var facts = data.Package.XBRLInstance.Facts;
+            Assert.Equal(9, facts.Count);
+            Assert.Equal("1000000", facts.Single(f => f.Metric.Name.EndsWith("Assets")).Value);
+            Assert.Equal("7702000002", facts.Single(f => f.Metric.Name.EndsWith("LoanAmount") && f.Value == "100000").Context.Scenario.TypedMembers.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task CsvSetFactsAreImported()
+        {
+            await CreatePackage(main, dialogs, folder, "ИмпортCsv");
+            var dialog = CsvDialog($"Активы,{Ns},ex:Assets,1000000,,c_inst,RUB,,,0,",
+                                   $"Займы,{Ns},ex:LoanAmount,5000,,c_branch,RUB,,,0,");
+            await Load(dialog);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.True(dialog.DialogResult);
+            var facts = data.Package.XBRLInstance.Facts;
+            Assert.Equal("1000000", facts.Single(f => f.Metric.Name.EndsWith("Assets")).Value);
+            Assert.Equal("Branch1", facts.Single(f => f.Metric.Name.EndsWith("LoanAmount")).Context.Scenario.ExplicitMembers.Single().Value.Name.Split(':').Last());
+        }
+
+        [AvaloniaFact]
+        public async Task RowOfAnUnknownConceptIsLoggedNotImported()
+        {
+            await CreatePackage(main, dialogs, folder, "Неизвестный");
+            var dialog = CsvDialog($"Активы,{Ns},ex:Assets,1000000,,c_inst,RUB,,,0,",
+                                   $"Нет такого,{Ns},ex:NoSuchConcept,5,,c_inst,RUB,,,0,");
+            await Load(dialog);
+
+            Assert.Single(data.Package.XBRLInstance.Facts);
+            Assert.Contains(main.LogLoadCsv, r => r.Comment.Contains("NoSuchConcept") && r.NumberString == "3");
+        }
+    }
+}

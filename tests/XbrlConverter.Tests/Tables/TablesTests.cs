@@ -1,0 +1,288 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using XbrlConverter.Tests.Package;
+using Xunit;
+
+namespace XbrlConverter.Tests.Tables
+{
+    /// <summary>
+    /// The table document's jobs and the panels and dialogs around it, on the test taxonomy's table
+    /// (Loans: concepts on x, the open counterparty axis on y, branches on z), run through the main
+    /// view model in a new package.
+    /// </summary>
+    public class TablesTests
+    {
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "tables-tests-" + Guid.NewGuid().ToString("N"));
+
+        public TablesTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(50);
+            }
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(condition());
+        }
+
+        private async Task OpenLoansTable()
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = "Таблица";
+                edit.PackageFolderPath = folder;
+                edit.OgrnValueMasked = "1027700000001";
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            await Until(() => main.Tables?.Count > 0);
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View != null);
+        }
+
+        [AvaloniaFact]
+        public async Task RowAddedOnTheOpenAxisTakesAValueIntoTheReport()
+        {
+            await OpenLoansTable();
+            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита" }, new[] { data.Table.Tab[1, 1].UiValue, data.Table.Tab[2, 1].UiValue });
+            Assert.Empty(main.View);
+
+            await AddCounterparty("7701000001");
+            var amount = (TableCellValue)main.View.Single().Values[1];
+            Edit(amount, "250000");
+
+            Assert.Empty(dialogs.Errors);
+            var fact = data.Package.XBRLInstance.Facts.Single();
+            Assert.Same(fact, amount.InstanceFact);
+            Assert.Equal("250000", fact.Value);
+            Assert.Equal("7701000001", fact.Context.Scenario.TypedMembers.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task ValueTheTypeRefusesLeavesTheFactAsItWas()
+        {
+            await OpenLoansTable();
+            await AddCounterparty("7701000001");
+            var amount = (TableCellValue)main.View.Single().Values[1];
+            Edit(amount, "250000");
+
+            Edit(amount, "абв");
+
+            Assert.True(amount.HasErrors);
+            Assert.Equal("250000", data.Package.XBRLInstance.Facts.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task CommentLinkedToACellIsWrittenWithTheReport()
+        {
+            await OpenLoansTable();
+            await AddCounterparty("7701000001");
+            var amount = (TableCellValue)main.View.Single().Values[1];
+            Edit(amount, "250000");
+            Select(amount);
+
+            await main.NewFootNoteCommand.ExecuteAsync(null);
+            main.FootNoteText = "Без учета резервов";
+            await main.SaveFootNoteCommand.ExecuteAsync(null);
+            main.SelectedFootNoteItem = main.ListFootNotes.Single();
+            await main.LinkFootNoteCommand.ExecuteAsync(null);
+
+            Assert.True(amount.HasComments);
+            string file = Path.Combine(folder, "report.xbrl");
+            data.Package.XBRLInstance.ToFile(file);
+            var link = XbrlConverter.Instance.Instance.FromFile(file, false).FootNoteLink;
+            var loc = link.Locators.Single();
+            Assert.Equal(amount.InstanceFact.Id, loc.Id);
+            Assert.Equal("Без учета резервов", link.FootNotes.Single(n => n.Label == link.FootNoteArcs.Single(a => a.FromLabel == loc.Label).ToLabel).Value);
+        }
+
+        [AvaloniaFact]
+        public async Task FilterByACounterpartyHidesTheOtherRows()
+        {
+            await OpenLoansTable();
+            await AddCounterparty("7701000001");
+            await AddCounterparty("7702000002");
+
+            var counterparty = main.TableFilterControlVM.Dimensions.Single(d => d.Qname.Name == "CounterpartyAxis");
+            counterparty.Members.Single(m => m.DisplayName == "7702000002").IsSelected = false;
+            await main.TableFilterControlVM.ApplyFilterCommand.ExecuteAsync(null);
+
+            await Until(() => main.View.Count == 1);
+            Assert.EndsWith("7701000001", main.View.Single().Values[0].UiValue);
+        }
+
+        [AvaloniaFact]
+        public async Task SelectedCellTakesTheChosenUnitAndDecimals()
+        {
+            await OpenLoansTable();
+            await AddCounterparty("7701000001");
+            var amount = (TableCellValue)main.View.Single().Values[1];
+            Edit(amount, "250000");
+            Select(amount);
+
+            main.TableSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "USD");
+            await main.UnitChangedCommand.ExecuteAsync(null);
+            main.TableDecimals = 0;
+            await main.ChangeDecimalCommand.ExecuteAsync(null);
+
+            var fact = data.Package.XBRLInstance.Facts.Single();
+            Assert.Equal("iso4217:USD", fact.Unit.Measure);
+            Assert.Equal("0", fact.Decimals);
+        }
+
+        [AvaloniaFact]
+        public async Task TypedMemberAddedInOpenDimensionsIsKeptInThePackage()
+        {
+            await OpenLoansTable();
+            dialogs.OnDialog = async vm =>
+            {
+                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
+                {
+                    input.Text = "7703000003";
+                    input.OKCommand.Execute(null);
+                    return;
+                }
+                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
+                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
+                await dims.AddTypedMemberCommand.ExecuteAsync(null);
+                await dims.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Contains("7703000003", data.Package.OpenedDimensions.Single(d => d.Qname.Name == "CounterpartyAxis").Domains.Select(d => d.DisplayName));
+        }
+
+        [AvaloniaFact]
+        public async Task AttachedFileIsStoredInThePackageWithItsDescription()
+        {
+            await OpenLoansTable();
+            string attachment = Path.Combine(folder, "note.txt");
+            File.WriteAllText(attachment, "пояснения");
+            dialogs.Answers.Enqueue(attachment);
+            dialogs.OnDialog = async vm =>
+            {
+                var file = (XbrlConverter.App.UIDialogs.PackageFileDlg.PackageFileControlViewModel)vm;
+                await file.BrowseFileToPackageCommand.ExecuteAsync(null);
+                file.EnableDescription = true;
+                file.Description = "Пояснительная записка";
+                await file.AddFileToPackageCommand.ExecuteAsync(null);
+            };
+            await main.PackageFilesControlVM.AddFileToPackageCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal("Пояснительная записка", data.Package.Files.Single(f => f.Name == "note.txt").Description);
+            var stored = Ioc.Default.GetService<IPackageService>().GetAttachment("note.txt");
+            Assert.Equal("Пояснительная записка", stored.Description);
+        }
+
+        [AvaloniaFact]
+        public async Task UnitAndDecimalsSetForTheReportAreUsedForNewFacts()
+        {
+            await OpenLoansTable();
+            dialogs.OnDialog = async vm =>
+            {
+                var units = (XbrlConverter.App.UIDialogs.DecimalsUnitsDlg.DecimalsUnitsControlViewModel)vm;
+                units.SelectedUnit = units.Units.Single(u => u.Id == "USD");
+                units.DecimalsMonetary = 0;
+                await units.OKCommand.ExecuteAsync(null);
+            };
+            await main.SetDecimalsForReportCommand.ExecuteAsync(null);
+            await AddCounterparty("7701000001");
+            Edit((TableCellValue)main.View.Single().Values[1], "250000");
+
+            Assert.Empty(dialogs.Errors);
+            var fact = data.Package.XBRLInstance.Facts.Single();
+            Assert.Equal("iso4217:USD", fact.Unit.Measure);
+            Assert.Equal("0", fact.Decimals);
+        }
+
+        [AvaloniaFact]
+        public async Task SavedSettingsAreReadBackByANewStart()
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var settings = (XbrlConverter.App.UIDialogs.SettingsDlg.SettingsControlViewModel)vm;
+                settings.IsFormulaEvaluationTimeoutSet = true;
+                settings.FormulaEvaluationTimeout = 95;
+                settings.NumOfLeafs = 3;
+                await settings.OKCommand.ExecuteAsync(null);
+            };
+            await main.SetSettingsCommand.ExecuteAsync(null);
+
+            var restarted = new ConfigurationService(Ioc.Default.GetService<IPathService>());
+            Assert.Equal(95, restarted.GetConfigurationValue<int>("FormulaEvaluationTimeout"));
+            Assert.Equal(3, restarted.GetConfigurationValue<int>("NumOfLeafsToBuildBranch"));
+        }
+
+        [AvaloniaFact]
+        public async Task SearchByEntranceFindsTheHeadersOfTheLoanConcepts()
+        {
+            await OpenLoansTable();
+            var search = main.TableSearchControlVM;
+            search.SearchString = "кредит";
+            await search.FindCommand.ExecuteAsync(null);
+
+            Assert.Equal(new[] { "Валюта кредита", "Кредиты", "Сумма кредита" }, search.Results.Select(r => r.Header.UiValue).Distinct().OrderBy(n => n));
+        }
+
+        private void Select(ITableCell cell)
+        {
+            main.UserEditMode = UserEditModeEnum.Table;
+            main.SelectedTableValues.Clear();
+            main.SelectedTableValues.Add(cell);
+        }
+
+        /// <summary>
+        /// A value typed into the cell's editor, as the grid commits it.
+        /// </summary>
+        private static void Edit(TableCellValue cell, string text)
+        {
+            cell.BeginEdit();
+            cell.UiEditValue = text;
+            cell.EndEdit();
+        }
+
+        /// <summary>
+        /// The corner header's add button on the open counterparty axis, answered in AddOpenAspectDlg.
+        /// </summary>
+        private async Task AddCounterparty(string id)
+        {
+            int rows = main.View.Count;
+            dialogs.OnDialog = async vm =>
+            {
+                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
+                add.NewMember = id;
+                await add.OKCommand.ExecuteAsync(null);
+            };
+            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
+            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
+            await Until(() => main.View.Count > rows);
+        }
+    }
+}

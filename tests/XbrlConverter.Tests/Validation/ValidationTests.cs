@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using XbrlConverter.Tests.Package;
+using Xunit;
+
+namespace XbrlConverter.Tests.Validation
+{
+    /// <summary>
+    /// The report checks: formula assertions and comparison with an earlier period, run on the
+    /// test report opened for viewing.
+    /// </summary>
+    public class ValidationTests
+    {
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+
+        public ValidationTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+        }
+
+        private async Task OpenReport()
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var choice = (OpenModeChoiceDlgControlViewModel)vm;
+                choice.IsOpenXbrl = true;
+                await choice.OKCommand.ExecuteAsync(null);
+            };
+            dialogs.Answers.Enqueue(TestData.Path("report.xbrl"));
+            await main.OpenPackageCommand.ExecuteAsync(null);
+            Assert.Empty(dialogs.Errors);
+        }
+
+        [AvaloniaFact]
+        public async Task FailedAssertionIsShownInTheAssertionLog()
+        {
+            await OpenReport();
+            await main.ValidateInstanceCommandExecute(null);
+
+            Assert.Empty(dialogs.Errors);
+            var entry = Assert.Single(main.AssertionLogControlVM.AssertionLog);
+            Assert.Equal("va_ratio", entry.AssertionId);
+            Assert.Equal(XbrlConverter.Enums.EvaluationResultEnum.NotSatsified, entry.EvaluationResult);
+            Assert.Contains(entry.Details, d => d.VariableName.EndsWith("CapitalRatio") && d.Value == "0.05");
+        }
+
+        [AvaloniaFact]
+        public async Task AssertionLogIsExportedToExcel()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "assertions-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            await OpenReport();
+            await main.ValidateInstanceCommandExecute(null);
+            dialogs.Answers.Enqueue(file);
+            await main.AssertionLogControlVM.ExportAssertionLogToExcelCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            using var workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(file);
+            var sheet = workbook.GetSheetAt(0);
+            Assert.Equal("Журнал проверки", sheet.SheetName);
+            Assert.Equal("va_ratio", sheet.GetRow(1).GetCell(0).StringCellValue);
+        }
+
+        [AvaloniaFact]
+        public async Task ChangedEarlierPeriodValueIsShownInTheComparison()
+        {
+            string earlier = Path.Combine(Path.GetTempPath(), "earlier-" + Guid.NewGuid().ToString("N") + ".xbrl");
+            File.WriteAllText(earlier, File.ReadAllText(TestData.Path("report.xbrl")).Replace(">1000000<", ">900000<"));
+            await OpenReport();
+            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31)) { Name = "2025", XbrlFileName = earlier });
+
+            await main.ValidatePrevPeriodInstanceCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            var row = Assert.Single(main.PeriodCompareLogControlVM.PeriodCompareTable);
+            Assert.Contains("1000000", row);
+            Assert.Contains("900000", row);
+        }
+    }
+}
