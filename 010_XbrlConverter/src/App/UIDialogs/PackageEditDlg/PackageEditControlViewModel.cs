@@ -201,7 +201,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 TaxomInfoListIsEnabled = false;
                 // In edit mode the taxonomy list is disabled and fixed to the package version. The
                 // xsd path is built from the saved entry point.
-                XsdPointEntryName = Path.Combine(_path.TaxonomyFolderPath, _data.Package.Version, CurrentEntryPoint.PathToXsd);
+                XsdPointEntryName = Path.Combine(_path.TaxonomyFolderPath, _data.Package.Version, CurrentEntryPoint.PathToXsd.TrimStart('/'));
                 _oldDir = PackageFolderPath;
                 _oldPackageName = PackageName;
                 IsPeriodsTabEnabled = true;
