@@ -484,9 +484,9 @@ namespace XbrlConverter.App.ViewModels
                                         // the length of treeItem's own Values array.
                                         var parentValue = treeItem.Parent;
 
-                                        // Index 0 of both the sibling list and the value array is
-                                        // never written, which matches the table paste.
-                                        if (maskRowCounter > 0 && maskColCounter > 0 && maskRowCounter < parentValue.Children.Count && maskColCounter < treeItem.Values.Length)
+                                        // The tree has no header row or column: index 0 of both
+                                        // the sibling list and the value array is a value cell.
+                                        if (maskRowCounter >= 0 && maskColCounter >= 0 && maskRowCounter < parentValue.Children.Count && maskColCounter < treeItem.Values.Length)
                                         {
                                             // Если ячейка таблицы редактируемая
                                             if (parentValue.Children[maskRowCounter].Values[maskColCounter] is TableCellValue cell && cell != null && cell.Editable)

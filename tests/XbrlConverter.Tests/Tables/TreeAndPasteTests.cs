@@ -1,0 +1,198 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Model.Tree;
+using XbrlConverter.Services;
+using XbrlConverter.Tests.Package;
+using Xunit;
+
+namespace XbrlConverter.Tests.Tables
+{
+    /// <summary>
+    /// The tree document, the enumeration combobox, removing an open-axis row and pasting a
+    /// spreadsheet range, on the test taxonomy (Loans: branches, the open counterparty axis,
+    /// amount and currency), run through the main view model in a new package.
+    /// </summary>
+    public class TreeAndPasteTests
+    {
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "tree-tests-" + Guid.NewGuid().ToString("N"));
+
+        public TreeAndPasteTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        [AvaloniaFact]
+        public async Task TreeOfTheLoansRoleShowsItsConceptsAndTakesAValue()
+        {
+            await CreatePackage();
+            var amount = (TreeCellValue)(await OpenTreeBranch("Головной офис"))[0].Values[0];
+
+            Edit(amount, "250000");
+
+            Assert.Empty(dialogs.Errors);
+            var fact = data.Package.XBRLInstance.Facts.Single();
+            Assert.Equal("250000", fact.Value);
+            Assert.Equal("7701000001", fact.Context.Scenario.TypedMembers.Single().Value);
+            Assert.EndsWith("HeadOffice", fact.Context.Scenario.ExplicitMembers.Single().Value.ToString());
+        }
+
+        [AvaloniaFact]
+        public async Task CurrencyChosenInTheComboboxIsStoredAsTheMemberName()
+        {
+            await OpenLoansTable();
+            await AddRow("7701000001");
+            var currency = (TableCellValue)main.View.Single().Values[2];
+            Assert.True(currency.IsComboBox);
+
+            currency.BeginEdit();
+            currency.EnumItem = currency.EnumItems.Single(i => i.Label == "Доллар США");
+            currency.EndEdit();
+
+            Assert.Empty(dialogs.Errors);
+            Assert.EndsWith("USD", data.Package.XBRLInstance.Facts.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task RemovedRowTakesItsFactsAway()
+        {
+            await OpenLoansTable();
+            await AddRow("7701000001");
+            await AddRow("7702000002");
+            Edit((TableCellValue)main.View[0].Values[1], "100");
+            Edit((TableCellValue)main.View[1].Values[1], "200");
+
+            dialogs.Answers.Enqueue(true);
+            var row = main.View.Single(r => r.Values[0].UiValue.EndsWith("7701000001"));
+            await ((ITableCellHeader)row.Values[0]).DelAspectValueCommand.ExecuteAsync(null);
+            await Until(() => main.View.Count == 1);
+
+            Assert.EndsWith("7702000002", main.View.Single().Values[0].UiValue);
+            Assert.Equal("200", data.Package.XBRLInstance.Facts.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task RangePastedIntoTheTableFillsTheCellsFromTheAnchor()
+        {
+            await OpenLoansTable();
+            await AddRow("7701000001");
+            await AddRow("7702000002");
+
+            await main.PastClipboardValuesToTable("100\tДоллар США\r\n200\tРоссийский рубль\r\n", main.View[0].Values[1]);
+
+            Assert.Equal(new[] { "100", "200" }, new[] { main.View[0].Values[1].Value, main.View[1].Values[1].Value });
+            Assert.EndsWith("RUB", ((TableCellValue)main.View[1].Values[2]).InstanceFact.Value);
+            Assert.Equal(4, data.Package.XBRLInstance.Facts.Count);
+        }
+
+        [AvaloniaFact]
+        public async Task RangePastedIntoTheTreeFillsTheSiblingRows()
+        {
+            await CreatePackage();
+            var concepts = await OpenTreeBranch("Филиал 1");
+
+            await main.PastClipboardValuesToTree("300\nДоллар США\n", concepts[0].Values[0], concepts[0]);
+
+            Assert.Equal("300", concepts[0].Values[0].Value);
+            Assert.EndsWith("USD", concepts[1].Values[0].Value);
+            Assert.Equal(2, data.Package.XBRLInstance.Facts.Count);
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(50);
+            }
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(condition());
+        }
+
+        private async Task CreatePackage()
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = "Дерево";
+                edit.PackageFolderPath = folder;
+                edit.OgrnValueMasked = "1027700000001";
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
+        }
+
+        private async Task OpenLoansTable()
+        {
+            await CreatePackage();
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View != null);
+        }
+
+        /// <summary>
+        /// A counterparty added in the open dimensions dialog, then the Loans role chosen in the
+        /// tree: the concept rows under the counterparty of the given branch.
+        /// </summary>
+        private async Task<TreeItem[]> OpenTreeBranch(string branch)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
+                {
+                    input.Text = "7701000001";
+                    input.OKCommand.Execute(null);
+                    return;
+                }
+                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
+                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
+                await dims.AddTypedMemberCommand.ExecuteAsync(null);
+                await dims.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
+            await Until(() => main.TreeItems != null);
+            var concepts = main.TreeItems.Single(i => i.Label == branch).Children.Single().Children.ToArray();
+            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита" }, concepts.Select(c => c.Label));
+            return concepts;
+        }
+
+        private static void Edit(TableCellValue cell, string text)
+        {
+            cell.BeginEdit();
+            cell.UiEditValue = text;
+            cell.EndEdit();
+        }
+
+        private async Task AddRow(string id)
+        {
+            int rows = main.View.Count;
+            dialogs.OnDialog = async vm =>
+            {
+                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
+                add.NewMember = id;
+                await add.OKCommand.ExecuteAsync(null);
+            };
+            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
+            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
+            await Until(() => main.View.Count > rows);
+        }
+    }
+}
