@@ -27,9 +27,13 @@ namespace XbrlConverter.Model
 
         public void MoveData(IList<Parameter> parameters, List<ParameterDateValue> changedDateParams)
         {
+            // The old date is the parameter's value in the package: the dialog writes the new values
+            // after the move (a ParameterDateValue's OldValue follows every assignment).
             Dictionary<DateTime, DateTime> newDates = changedDateParams
-                .Where(p => p.IsChanged && p.OldValue.HasValue && p.Value.HasValue)
-                .GroupBy(p => p.OldValue.Value).ToDictionary(g => g.Key, g => g.First().Value.Value);
+                .Where(p => p.IsChanged && p.Value.HasValue)
+                .Select(p => (Old: OldDate(parameters, p.Name), New: p.Value.Value))
+                .Where(d => d.Old.HasValue && d.Old != d.New)
+                .GroupBy(d => d.Old.Value).ToDictionary(g => g.Key, g => g.First().New);
             DateTime Move(DateTime date) => newDates.TryGetValue(date, out DateTime newDate) ? newDate : date;
 
             Instance.Instance instance = _data.Package.XBRLInstance;
@@ -49,5 +53,8 @@ namespace XbrlConverter.Model
                 MovedVals++;
             }
         }
+
+        private DateTime? OldDate(IList<Parameter> parameters, string name) =>
+            DateTime.TryParse(parameters.FirstOrDefault(p => p.Name.Name == name)?.GetValue(_data.TaxonomyInfo)?.GetResult<string>(), out DateTime date) ? date : null;
     }
 }

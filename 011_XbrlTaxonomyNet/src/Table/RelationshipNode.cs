@@ -5,7 +5,8 @@ namespace XbrlTaxonomyNet.Table;
 
 /// <summary>
 /// Узел по сети связей: раскрывается в узлы концептов (conceptRelationshipNode) или членов измерения
-/// (dimensionRelationshipNode), вложенные так же, как связи сети
+/// (dimensionRelationshipNode), один ряд узлов в порядке обхода сети: у родительского узла нет
+/// своей строки, столбца или среза Z, поэтому сеть не вкладывается
 /// </summary>
 public class RelationshipNode : ClosedNode
 {
@@ -19,8 +20,9 @@ public class RelationshipNode : ClosedNode
     /// <summary>
     /// Builds one node per concept reached from the relationship sources along formulaAxis
     /// (descendant-or-self by default) in the links of linkrole, up to generations levels (0 means
-    /// all). Without sources a concept network starts at its roots and a dimension network at the
-    /// dimension. Returns the first node made under parent, or null when the network is empty.
+    /// all), all side by side under parent in the network's order. Without sources a concept
+    /// network starts at its roots and a dimension network at the dimension. Returns the first
+    /// node made under parent, or null when the network is empty.
     /// </summary>
     public static ClosedNode CreateNode(IInformationProvider taxonomy, RelationshipNodeType dn,
         Link tableEnclosingLink, IParentChild parent, decimal order)
@@ -64,17 +66,17 @@ public class RelationshipNode : ClosedNode
             return node;
         }
 
-        // Nodes for the targets of concept under "under", nested while the axis is a descendant axis.
+        // Nodes for the targets of concept under "under", followed by their own targets while the
+        // axis is a descendant axis; all take the node's order, so they keep the order made here.
         void CreateTargetNodes(Concept concept, IParentChild under, int generation)
         {
             if (generations > 0 && generation > generations)
                 return;
-            decimal i = 0;
             foreach (var target in GetTargets(concept))
             {
-                var node = CreateConceptNode(target, under, i++);
+                CreateConceptNode(target, under, order);
                 if (axis.StartsWith("descendant"))
-                    CreateTargetNodes(target, node, generation + 1);
+                    CreateTargetNodes(target, under, generation + 1);
             }
         }
 
@@ -93,9 +95,8 @@ public class RelationshipNode : ClosedNode
         foreach (var source in sources)
         {
             if (axis.EndsWith("-or-self"))
-                CreateTargetNodes(source, CreateConceptNode(source, parent, order), 1);
-            else
-                CreateTargetNodes(source, parent, 1);
+                CreateConceptNode(source, parent, order);
+            CreateTargetNodes(source, parent, 1);
         }
         return parent.Children.Skip(first).FirstOrDefault() as ClosedNode;
     }

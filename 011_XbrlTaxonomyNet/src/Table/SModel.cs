@@ -54,7 +54,7 @@ public class SModel : IParentChild
     public List<TableSet> TableSets => Children.OfType<TableSet>().ToList();
 
     /// <summary>
-    /// Table model of every table set; with a filter only the axes it accepts are output.
+    /// Table model of every table set; with a filter the axes it names are left out.
     /// </summary>
     public tableModel GetTM(Predicate<Axis> axisFilter = null)
     {
@@ -63,7 +63,8 @@ public class SModel : IParentChild
 
     /// <summary>
     /// Open aspect nodes of the axis: each node's template open aspect node (ChildOpenAspectNode)
-    /// with the aspect nodes made for its values under that node.
+    /// with the other aspect nodes under that node. The nodes made for the template's own values
+    /// are left out: callers read every listed node as one more aspect of a row or column.
     /// </summary>
     public Dictionary<AspectNode, List<AspectNode>> GetListOpenAspectNodes(Axis axis)
     {
@@ -75,7 +76,7 @@ public class SModel : IParentChild
             {
                 if (!result.TryGetValue(openAspectParent.ChildOpenAspectNode, out var values))
                     result.Add(openAspectParent.ChildOpenAspectNode, values = new List<AspectNode>());
-                values.AddRange(node.Children.OfType<AspectNode>().Except(values));
+                values.AddRange(node.Children.OfType<AspectNode>().Where(p => p.AspectName != openAspectParent.ChildOpenAspectNode.AspectName).Except(values));
             }
             foreach (var child in node.Children)
                 Walk(child);

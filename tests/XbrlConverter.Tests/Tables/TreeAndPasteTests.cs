@@ -170,7 +170,7 @@ namespace XbrlConverter.Tests.Tables
             main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
             await Until(() => main.TreeItems != null);
             var concepts = main.TreeItems.Single(i => i.Label == branch).Children.Single().Children.ToArray();
-            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита" }, concepts.Select(c => c.Label));
+            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита", "Цели финансирования" }, concepts.Select(c => c.Label));
             return concepts;
         }
 

@@ -46,7 +46,7 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.Equal(LoansRole, loans[0].Role);
             Assert.Empty(taxonomy.GetTaxonomyLinkByRole("http://www.example.com/xbrl/test/role/None"));
             // The parameter's as="xs:decimal" resolves through the prefixes the loader collected.
-            Assert.Equal("minRatio", Assert.Single(taxonomy.Parameters).Name.Name);
+            Assert.Equal(new[] { "minRatio", "refPeriodEnd" }, taxonomy.Parameters.Select(p => p.Name.Name).OrderBy(n => n));
         }
 
         [Fact]
@@ -80,17 +80,16 @@ namespace XbrlConverter.Tests.Taxonomy
             var headers = model.GetTM().tableSet.Single().table.Single().Items.Cast<headerstype>().ToDictionary(h => h.axis);
             // x: the rule node over the concepts of the concept relationship node
             Assert.Equal(new[] { "Кредиты" }, Labels(headers[axistype.x], 0));
-            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита" }, Labels(headers[axistype.x], 1));
+            Assert.Equal(new[] { "Сумма кредита", "Валюта кредита", "Цели финансирования" }, Labels(headers[axistype.x], 1));
             Assert.Equal("concept", headers[axistype.x].group[0].header[1].cell[0].constraint.Single().aspect);
             // y: the open typed dimension, with the value the provider offers
             Assert.Equal(Ns + ":CounterpartyAxis", headers[axistype.y].childNodeOpenAspectName);
             Assert.Equal(Ns + ":CounterpartyAxis", model.GetListOpenAspectNodes(Axis.YAxis).Keys.Single().AspectName);
-            // z: the dimension relationship node, the domain over its members
-            Assert.Equal("2", headers[axistype.z].group[0].header[0].cell.Single().span);
-            Assert.Equal(new[] { "Головной офис", "Филиал 1" }, Labels(headers[axistype.z], 1));
-            Assert.Equal(Ns + ":HeadOffice", headers[axistype.z].group[0].header[1].cell[0].constraint.Single().value.Any[0].Value);
+            // z: the dimension relationship node, the domain and its members side by side, one slice each
+            Assert.Equal(new[] { "Все подразделения", "Головной офис", "Филиал 1" }, Labels(headers[axistype.z], 0));
+            Assert.Equal(Ns + ":HeadOffice", headers[axistype.z].group[0].header[0].cell[1].constraint.Single().value.Any[0].Value);
 
-            Assert.Equal(new[] { axistype.y }, model.GetTM(p => p == Axis.y).tableSet[0].table[0].Items.Cast<headerstype>().Select(h => h.axis));
+            Assert.Equal(new[] { axistype.x, axistype.z }, model.GetTM(p => p == Axis.y).tableSet[0].table[0].Items.Cast<headerstype>().Select(h => h.axis).Order());
         }
 
         [Fact]

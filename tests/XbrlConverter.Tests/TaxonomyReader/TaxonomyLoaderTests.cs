@@ -33,7 +33,7 @@ namespace XbrlConverter.Tests.TaxonomyReader
             ElementBO typedAxis = xsd.GetElementsById("ex_CounterpartyAxis").Single();
             Assert.Equal((XsdSubstitutionGroup.DimensionItem, "#ex_CounterpartyId"), (typedAxis.SubstitutionGroup, typedAxis.TypedDomainRef));
             // the standard schemas are skipped, the DTR and enumeration schemas come from the local copies
-            Assert.Equal(new[] { "extensible-enumerations.xsd", "nonNumeric-2009-12-16.xsd" }, xsd.ImportedXsds.Select(i => i.XsdName).OrderBy(n => n));
+            Assert.Equal(new[] { "extensible-enumerations-2.0.xsd", "extensible-enumerations.xsd", "nonNumeric-2009-12-16.xsd" }, xsd.ImportedXsds.Select(i => i.XsdName).OrderBy(n => n));
 
             var labels = xsd.GetLabelsByHref("ep.xsd#ex_assets");
             Assert.Equal(new[] { "en:Assets", "ru:Активы" }, labels.Select(l => l.Language + ":" + l.Label).OrderBy(l => l));
@@ -46,7 +46,7 @@ namespace XbrlConverter.Tests.TaxonomyReader
             DefinitionLinkBO loans = xsd.DefLink.Single().DefintionLinks.Single(l => l.ExtendedLinkRole.EndsWith("/Loans"));
             HyperCubeBO cube = loans.HyperCubes.Single();
             Assert.Equal(("ep.xsd#ex_LoansHypercube", ArcRole.all, ContextElement.scenario), (cube.Hypercube_Href, cube.ArcRole, cube.ContextElement));
-            Assert.Equal(new[] { "LoanAmount", "LoanCurrency" }, cube.HycPrimElement.Children.Select(c => c.Href.Split('_')[1]));
+            Assert.Equal(new[] { "LoanAmount", "LoanCurrency", "LoanPurposes" }, cube.HycPrimElement.Children.Select(c => c.Href.Split('_')[1]));
             Assert.Equal(new[] { "ep.xsd#ex_BranchAxis", "ep.xsd#ex_CounterpartyAxis" }, cube.Dimensions.Select(d => d.Href).OrderBy(h => h));
             HycDomain branches = cube.Dimensions.Single(d => d.Href.EndsWith("BranchAxis")).Domains.Single();
             Assert.Equal("ep.xsd#ex_BranchDomain", branches.Href);

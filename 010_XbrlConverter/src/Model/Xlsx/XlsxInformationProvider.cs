@@ -155,7 +155,7 @@ namespace XbrlConverter.Model.Xlsx
                 Context.SelectedZHeaders = combos?.FirstOrDefault();
             }
 
-            // When only z headers are wanted, the model is built for the y axis alone and no cells
+            // When only z headers are wanted, the model is built without the y axis and no cells
             // are filled.
             if (!forZHeaders)
             {

@@ -5,7 +5,7 @@ namespace XbrlConverter.Model.Xlsx
 {
     class XlsxUtils
     {
-        private static DataFormatter formatter = new DataFormatter();
+        private static DataFormatter formatter = new DataFormatter(new System.Globalization.CultureInfo("") { NumberFormat = Utility.NumberFormatInfoDecSep });
 
         public static string GetCellStringValue(ICell cell)
         {
@@ -27,7 +27,8 @@ namespace XbrlConverter.Model.Xlsx
                 value = DateTime.FromOADate(cell.NumericCellValue).ToString("yyyy-MM-dd");
             } else {
                 // Other numbers use the cell's display format so the text matches what the sheet
-                // shows.
+                // shows, written as the program writes numbers (NBSP groups, '.' decimal point)
+                // whatever the machine's locale, so a table cell reads it back.
                 value = XlsxUtils.formatter.FormatCellValue(cell);
             }
             return value;

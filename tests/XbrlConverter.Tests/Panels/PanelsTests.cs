@@ -1,0 +1,282 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.AddReportDataDlg;
+using XbrlConverter.App.UIDialogs.CsvXmlValidationDlg;
+using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
+using XbrlConverter.App.UIDialogs.PackagePeriodDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using XbrlConverter.Tests.ImportExport;
+using XbrlConverter.Tests.Package;
+using Xunit;
+
+namespace XbrlConverter.Tests.Panels
+{
+    /// <summary>
+    /// The side panels not covered elsewhere: concept documentation, earlier periods, the logs'
+    /// export to Excel, stopping a long operation and the xBRL-CSV check run from the program.
+    /// </summary>
+    public class PanelsTests
+    {
+        private const string Ns = "http://www.example.com/xbrl/test";
+
+        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        private readonly MainViewModel main;
+        private readonly IDataService data;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "panels-tests-" + Guid.NewGuid().ToString("N"));
+
+        public PanelsTests()
+        {
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        private static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(50);
+            }
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(condition());
+        }
+
+        private Task OpenReport() => Open(true, TestData.Path("report.xbrl"));
+
+        private async Task Open(bool xbrl, string file)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var choice = (OpenModeChoiceDlgControlViewModel)vm;
+                choice.IsOpenXbrl = xbrl;
+                await choice.OKCommand.ExecuteAsync(null);
+            };
+            dialogs.Answers.Enqueue(file);
+            await main.OpenPackageCommand.ExecuteAsync(null);
+            Assert.Empty(dialogs.Errors);
+        }
+
+        /// <summary>An earlier-period report: the test report with the assets changed.</summary>
+        private string EarlierReport()
+        {
+            string earlier = Path.Combine(folder, "earlier.xbrl");
+            File.WriteAllText(earlier, File.ReadAllText(TestData.Path("report.xbrl")).Replace(">1000000<", ">900000<"));
+            return earlier;
+        }
+
+        [AvaloniaFact]
+        public async Task SelectedCellShowsTheDocumentationOfItsConceptAxisAndMember()
+        {
+            await OpenReport();
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View?.SelectMany(r => r.Values).OfType<TableCellValue>().Any(c => c.Value == "250000") == true);
+            var amount = main.View.SelectMany(r => r.Values).OfType<TableCellValue>().First(c => c.Value == "250000");
+
+            main.UserEditMode = UserEditModeEnum.Table;
+            main.SelectedTableValues.Clear();
+            main.SelectedTableValues.Add(amount);
+
+            Assert.Contains("Сумма основного долга по кредиту", main.DocControlVM.Docs);
+            main.DocControlVM.AxisDocs = true;
+            Assert.Equal(new[] { "Подразделение, выдавшее кредит" }, main.DocControlVM.Docs);
+            main.DocControlVM.MemberDocs = true;
+            Assert.Equal(new[] { "Головной офис и филиалы вместе" }, main.DocControlVM.Docs);
+        }
+
+        [AvaloniaFact]
+        public async Task EarlierPeriodIsAddedToThePackageAndADuplicateRefused()
+        {
+            await ImportTests.CreatePackage(main, dialogs, folder, "Периоды");
+            string earlier = EarlierReport();
+            dialogs.Answers.Enqueue(earlier);
+            dialogs.OnDialog = async vm =>
+            {
+                var period = (PackagePeriodContolViewModel)vm;
+                period.Name = "2024";
+                period.StartDate = new DateTime(2024, 1, 1);
+                period.EndDate = new DateTime(2024, 12, 31);
+                await period.SelectFileXbrl.ExecuteAsync(null);
+                await period.AddPeriodToPackageCommand.ExecuteAsync(null);
+            };
+            await main.PackagePeriodsControlVM.AddPeriodToPackageCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            var added = Assert.Single(main.PackagePeriodsControlVM.ContextPeriods, p => p.Name == "2024");
+            Assert.Equal(earlier, added.XbrlFileName);
+            Assert.Equal(new DateTime(2024, 12, 31), added.EndDate);
+
+            dialogs.Answers.Enqueue(earlier);
+            await main.PackagePeriodsControlVM.AddPeriodToPackageCommand.ExecuteAsync(null);
+            Assert.Equal(new[] { "Период с таким именем уже существует." }, dialogs.Errors);
+            Assert.Single(data.Package.ContextPeriods, p => p.Name == "2024");
+
+            dialogs.Errors.Clear();
+            await main.SavePackageCommand.ExecuteAsync(null);
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            await Open(false, Path.Combine(folder, "Периоды.pkgx"));
+            Assert.Equal(earlier, data.Package.ContextPeriods.Single(p => p.Name == "2024").XbrlFileName);
+        }
+
+        [AvaloniaFact]
+        public async Task LoadAndPeriodCompareLogsAreExportedToExcel()
+        {
+            await ImportTests.CreatePackage(main, dialogs, folder, "Журналы");
+            var import = new AddReportDataControlViewModel(main)
+            {
+                IsReportDataXBRL = false,
+                IsReportDataCSV = true,
+                CsvContextsFileName = WriteCsv("contexts.csv", "Context ID,Period,Scheme,Identifier,Segment,Scenario", "c_inst,2025-12-31,http://www.cbr.ru,1027700000001,,"),
+                CsvUnitsFileName = WriteCsv("units.csv", "Unit ID,Content", "RUB,iso4217:RUB"),
+                CsvValuesFileName = WriteCsv("values.csv", "Element Label,Element URI,Element Name,Value,Nil,Context,Unit,Tuple,Precision,Decimals,Lang",
+                    $"Нет такого,{Ns},ex:NoSuchConcept,5,,c_inst,RUB,,,0,")
+            };
+            await ImportTests.Load(import);
+            string loadLog = Path.Combine(folder, "load.xlsx");
+            Assert.True(main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.CanExecute(null));
+            dialogs.Answers.Enqueue(loadLog);
+            await main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.ExecuteAsync(null);
+
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            await OpenReport();
+            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31)) { Name = "2025", XbrlFileName = EarlierReport() });
+            await main.ValidatePrevPeriodInstanceCommand.ExecuteAsync(null);
+            string compareLog = Path.Combine(folder, "compare.xlsx");
+            Assert.True(main.PeriodCompareLogControlVM.ExportToXlsxCommand.CanExecute(null));
+            dialogs.Answers.Enqueue(compareLog);
+            await main.PeriodCompareLogControlVM.ExportToXlsxCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Contains(Rows(loadLog), r => r.Contains("NoSuchConcept"));
+            Assert.Contains(Rows(compareLog), r => r.Contains("900000") && r.Contains("1000000"));
+        }
+
+        [AvaloniaFact]
+        public async Task StopDuringThePeriodComparisonCancelsIt()
+        {
+            await OpenReport();
+            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31)) { Name = "2025", XbrlFileName = EarlierReport() });
+            main.PeriodCompareLogControlVM.PeriodCompareTable = null;
+            dialogs.Answers.Enqueue(true);
+            // The user presses Stop on the busy overlay once the comparison has begun.
+            PropertyChangedEventHandler stop = null;
+            stop = (_, e) =>
+            {
+                if (e.PropertyName == nameof(main.BusyContent) && main.BusyContent.StartsWith("Сравнение с предыдущим отчётом"))
+                {
+                    main.PropertyChanged -= stop;
+                    main.StopOperationCommand.Execute(null);
+                }
+            };
+            main.PropertyChanged += stop;
+
+            await main.ValidatePrevPeriodInstanceCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Answers);
+            Assert.Empty(dialogs.Errors);
+            Assert.Null(main.PeriodCompareLogControlVM.PeriodCompareTable);
+            Assert.False(main.IsBusy);
+        }
+
+        [AvaloniaFact]
+        public async Task XbrlCsvCheckFromTheProgramLogsAGoodAndABrokenPackage()
+        {
+            // The checker listens on the port of the setting; a free one is taken before the program first starts it.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Ioc.Default.GetService<IConfigurationService>().SetConfigurationValue("XbrlCsvValidatorPort", ((IPEndPoint)listener.LocalEndpoint).Port);
+            listener.Stop();
+            var build = Process.Start("bash", new[] { TestData.Path("..", "..", "stubs", "xbrlcsvconverter", "build.sh"), AppContext.BaseDirectory });
+            build.WaitForExit();
+            Assert.Equal(0, build.ExitCode);
+            const string metadata = @"{""documentInfo"": {""documentType"": ""https://xbrl.org/2021/xbrl-csv""},
+                ""tableTemplates"": {""facts"": {""columns"": {""period"": {}, ""assets"": {""dimensions"": {""concept"": ""ex:Assets""}}}}},
+                ""tables"": {""facts"": {""template"": ""facts"", ""url"": ""facts.csv""}}}";
+
+            try
+            {
+                await Check(CsvPackage("good.zip", metadata, "period,assets\n2025-12-31,1000000\n"));
+                Assert.Empty(dialogs.Errors);
+                Assert.NotEmpty(main.XbrlCsvLog);
+                Assert.All(main.XbrlCsvLog, r => Assert.True(r.TechMessage));
+                string export = Path.Combine(folder, "xbrlcsv.xlsx");
+                Assert.True(main.ExcelXbrlCsvCheckCommand.CanExecute(null));
+                dialogs.Answers.Enqueue(export);
+                main.ExcelXbrlCsvCheckCommand.Execute(null);
+                await Until(() => !main.IsBusy && File.Exists(export));
+                Assert.Equal(main.XbrlCsvLog.Count, Rows(export).Length - 1);
+
+                await Check(CsvPackage("broken.zip", metadata, "period,assets\n2025-12-31\n"));
+                var error = Assert.Single(main.XbrlCsvLog, r => !r.TechMessage);
+                Assert.Equal(("facts", 2L), (error.Table, error.Row.Value));
+            }
+            finally
+            {
+                main.Validator.KillValidationProcess();
+            }
+        }
+
+        private async Task Check(string package)
+        {
+            string schema = Path.Combine(folder, "schema.json");
+            File.WriteAllText(schema, "{\"$schema\": \"http://json-schema.org/draft-07/schema#\", \"type\": \"object\"}");
+            dialogs.Answers.Enqueue(package);
+            dialogs.Answers.Enqueue(schema);
+            dialogs.Answers.Enqueue(TestData.Path("taxonomy.zip"));
+            dialogs.OnDialog = async vm =>
+            {
+                var check = (CsvXmlValidationDlgViewModel)vm;
+                await check.SelectPackageFileCommand.ExecuteAsync(null);
+                await check.SelectSchemaFileCommand.ExecuteAsync(null);
+                await check.SelectTaxonomyFileCommand.ExecuteAsync(null);
+                await check.OKCommand.ExecuteAsync(null);
+            };
+            await main.ValidateXbrlCsvCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            await Until(() => !main.IsValidationRunning);
+        }
+
+        private string CsvPackage(string name, string metadata, string csv)
+        {
+            string package = Path.Combine(folder, name);
+            using (var zip = ZipFile.Open(package, ZipArchiveMode.Create))
+            {
+                using (var writer = new StreamWriter(zip.CreateEntry("rep/reports/report.json").Open()))
+                    writer.Write(metadata);
+                using (var writer = new StreamWriter(zip.CreateEntry("rep/reports/facts.csv").Open()))
+                    writer.Write(csv);
+            }
+            return package;
+        }
+
+        private string WriteCsv(string name, params string[] lines)
+        {
+            string file = Path.Combine(folder, name);
+            File.WriteAllLines(file, lines, System.Text.Encoding.GetEncoding(1251));
+            return file;
+        }
+
+        /// <summary>The first sheet's rows, each as its cells' text joined by '|'.</summary>
+        private static string[] Rows(string xlsx)
+        {
+            using var workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
+            var sheet = workbook.GetSheetAt(0);
+            return Enumerable.Range(0, sheet.LastRowNum + 1).Select(i => string.Join("|", sheet.GetRow(i)?.Cells.Select(c => c.ToString()) ?? new string[0])).ToArray();
+        }
+    }
+}
