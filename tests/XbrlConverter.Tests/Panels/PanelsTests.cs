@@ -27,35 +27,11 @@ namespace XbrlConverter.Tests.Panels
     /// The side panels not covered elsewhere: concept documentation, earlier periods, the logs'
     /// export to Excel, stopping a long operation and the xBRL-CSV check run from the program.
     /// </summary>
-    public class PanelsTests
+    public class PanelsTests : ProgramTestBase
     {
         private const string Ns = "http://www.example.com/xbrl/test";
 
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "panels-tests-" + Guid.NewGuid().ToString("N"));
-
-        public PanelsTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                await Task.Delay(50);
-            }
-            Dispatcher.UIThread.RunJobs();
-            Assert.True(condition());
-        }
+        public PanelsTests() : base("Панели") { }
 
         private Task OpenReport() => Open(true, TestData.Path("report.xbrl"));
 

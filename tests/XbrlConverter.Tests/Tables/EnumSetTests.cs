@@ -19,22 +19,9 @@ namespace XbrlConverter.Tests.Tables
     /// The multi-value enumeration cell of the test taxonomy's table (loan purposes, an
     /// enumeration set of the Purposes domain), edited in EnumSetDlg in a new package.
     /// </summary>
-    public class EnumSetTests
+    public class EnumSetTests : ProgramTestBase
     {
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "enumset-tests-" + Guid.NewGuid().ToString("N"));
-
-        public EnumSetTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
+        public EnumSetTests() : base("Цели") { }
 
         [AvaloniaFact]
         public async Task MembersChosenInTheDialogAreStoredAsTheFactsValue()
@@ -58,47 +45,5 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal("Инвестиции, Рефинансирование", purposes.UiValue);
         }
 
-        private static async Task Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                await Task.Delay(50);
-            }
-            Dispatcher.UIThread.RunJobs();
-            Assert.True(condition());
-        }
-
-        private async Task OpenLoansTable()
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = "Цели";
-                edit.PackageFolderPath = folder;
-                edit.OgrnValueMasked = "1027700000001";
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.CreatePackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-            await Until(() => main.Tables?.Count > 0);
-            main.SelectedTable = main.Tables.Single();
-            await Until(() => main.View != null);
-        }
-
-        private async Task AddCounterparty(string id)
-        {
-            int rows = main.View.Count;
-            dialogs.OnDialog = async vm =>
-            {
-                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
-                add.NewMember = id;
-                await add.OKCommand.ExecuteAsync(null);
-            };
-            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
-            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
-            await Until(() => main.View.Count > rows);
-        }
     }
 }

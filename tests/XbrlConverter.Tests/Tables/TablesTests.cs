@@ -19,51 +19,9 @@ namespace XbrlConverter.Tests.Tables
     /// (Loans: concepts on x, the open counterparty axis on y, branches on z), run through the main
     /// view model in a new package.
     /// </summary>
-    public class TablesTests
+    public class TablesTests : ProgramTestBase
     {
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "tables-tests-" + Guid.NewGuid().ToString("N"));
-
-        public TablesTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                await Task.Delay(50);
-            }
-            Dispatcher.UIThread.RunJobs();
-            Assert.True(condition());
-        }
-
-        private async Task OpenLoansTable()
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = "Таблица";
-                edit.PackageFolderPath = folder;
-                edit.OgrnValueMasked = "1027700000001";
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.CreatePackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-            await Until(() => main.Tables?.Count > 0);
-            main.SelectedTable = main.Tables.Single();
-            await Until(() => main.View != null);
-        }
+        public TablesTests() : base("Таблица") { }
 
         [AvaloniaFact]
         public async Task RowAddedOnTheOpenAxisTakesAValueIntoTheReport()
@@ -258,31 +216,5 @@ namespace XbrlConverter.Tests.Tables
             main.SelectedTableValues.Add(cell);
         }
 
-        /// <summary>
-        /// A value typed into the cell's editor, as the grid commits it.
-        /// </summary>
-        private static void Edit(TableCellValue cell, string text)
-        {
-            cell.BeginEdit();
-            cell.UiEditValue = text;
-            cell.EndEdit();
-        }
-
-        /// <summary>
-        /// The corner header's add button on the open counterparty axis, answered in AddOpenAspectDlg.
-        /// </summary>
-        private async Task AddCounterparty(string id)
-        {
-            int rows = main.View.Count;
-            dialogs.OnDialog = async vm =>
-            {
-                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
-                add.NewMember = id;
-                await add.OKCommand.ExecuteAsync(null);
-            };
-            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
-            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
-            await Until(() => main.View.Count > rows);
-        }
     }
 }

@@ -20,22 +20,9 @@ namespace XbrlConverter.Tests.Tables
     /// spreadsheet range, on the test taxonomy (Loans: branches, the open counterparty axis,
     /// amount and currency), run through the main view model in a new package.
     /// </summary>
-    public class TreeAndPasteTests
+    public class TreeAndPasteTests : ProgramTestBase
     {
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "tree-tests-" + Guid.NewGuid().ToString("N"));
-
-        public TreeAndPasteTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
+        public TreeAndPasteTests() : base("Дерево") { }
 
         [AvaloniaFact]
         public async Task TreeOfTheLoansRoleShowsItsConceptsAndTakesAValue()
@@ -113,40 +100,6 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal(2, data.Package.XBRLInstance.Facts.Count);
         }
 
-        private static async Task Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 600 && !condition(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                await Task.Delay(50);
-            }
-            Dispatcher.UIThread.RunJobs();
-            Assert.True(condition());
-        }
-
-        private async Task CreatePackage()
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = "Дерево";
-                edit.PackageFolderPath = folder;
-                edit.OgrnValueMasked = "1027700000001";
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.CreatePackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
-        }
-
-        private async Task OpenLoansTable()
-        {
-            await CreatePackage();
-            main.SelectedTable = main.Tables.Single();
-            await Until(() => main.View != null);
-        }
-
         /// <summary>
         /// A counterparty added in the open dimensions dialog, then the Loans role chosen in the
         /// tree: the concept rows under the counterparty of the given branch.
@@ -172,13 +125,6 @@ namespace XbrlConverter.Tests.Tables
             var concepts = main.TreeItems.Single(i => i.Label == branch).Children.Single().Children.ToArray();
             Assert.Equal(new[] { "Сумма кредита", "Валюта кредита", "Цели финансирования" }, concepts.Select(c => c.Label));
             return concepts;
-        }
-
-        private static void Edit(TableCellValue cell, string text)
-        {
-            cell.BeginEdit();
-            cell.UiEditValue = text;
-            cell.EndEdit();
         }
 
         private async Task AddRow(string id)

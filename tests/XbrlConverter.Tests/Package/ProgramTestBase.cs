@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Threading;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using Xunit;
+
+namespace XbrlConverter.Tests.Package
+{
+    /// <summary>
+    /// The program's services as PackageTestHost started them, with no package open, and the steps
+    /// the tests share: a new package on the test taxonomy, its Loans table (concepts on x, the open
+    /// counterparty axis on y, branches on z), a counterparty row, a typed cell value.
+    /// </summary>
+    public abstract class ProgramTestBase
+    {
+        protected readonly TestDialogService dialogs = PackageTestHost.Dialogs;
+        protected readonly MainViewModel main;
+        protected readonly IDataService data;
+        protected readonly string folder = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly string packageName;
+        private readonly int? year;
+
+        protected ProgramTestBase(string packageName, int? year = null)
+        {
+            this.packageName = packageName;
+            this.year = year;
+            main = Ioc.Default.GetService<MainViewModel>();
+            data = Ioc.Default.GetService<IDataService>();
+            Ioc.Default.GetService<IPackageService>().ClosePackage();
+            dialogs.Answers.Clear();
+            dialogs.Errors.Clear();
+            Directory.CreateDirectory(folder);
+        }
+
+        protected static async Task Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 600 && !condition(); i++)
+            {
+                Dispatcher.UIThread.RunJobs();
+                await Task.Delay(50);
+            }
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(condition());
+        }
+
+        protected async Task CreatePackage()
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                edit.PackageName = packageName;
+                edit.PackageFolderPath = folder;
+                edit.OgrnValueMasked = "1027700000001";
+                if (year != null)
+                    edit.Year = year.Value;
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
+        }
+
+        protected async Task OpenLoansTable()
+        {
+            await CreatePackage();
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View != null);
+        }
+
+        /// <summary>
+        /// The corner header's add button on the open counterparty axis, answered in AddOpenAspectDlg.
+        /// </summary>
+        protected async Task AddCounterparty(string id)
+        {
+            int rows = main.View.Count;
+            dialogs.OnDialog = async vm =>
+            {
+                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
+                add.NewMember = id;
+                await add.OKCommand.ExecuteAsync(null);
+            };
+            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
+            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
+            await Until(() => main.View.Count > rows);
+        }
+
+        protected static void Edit(TableCellValue cell, string text)
+        {
+            cell.BeginEdit();
+            cell.UiEditValue = text;
+            cell.EndEdit();
+        }
+    }
+}
