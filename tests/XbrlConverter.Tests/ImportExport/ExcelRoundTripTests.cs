@@ -18,35 +18,8 @@ namespace XbrlConverter.Tests.ImportExport
     /// <summary>
     /// Export of the report's tables to Excel and import of that workbook into an empty package.
     /// </summary>
-    public class ExcelRoundTripTests
+    public class ExcelRoundTripTests : ProgramTestBase
     {
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "excel-tests-" + Guid.NewGuid().ToString("N"));
-
-        public ExcelRoundTripTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
-
-        private async Task OpenReport()
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var choice = (OpenModeChoiceDlgControlViewModel)vm;
-                choice.IsOpenXbrl = true;
-                await choice.OKCommand.ExecuteAsync(null);
-            };
-            dialogs.Answers.Enqueue(TestData.Path("report.xbrl"));
-            await main.OpenPackageCommand.ExecuteAsync(null);
-        }
-
         [AvaloniaFact]
         public async Task ExportedWorkbookImportsTheSameFacts()
         {

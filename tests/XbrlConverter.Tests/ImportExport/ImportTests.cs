@@ -17,39 +17,9 @@ namespace XbrlConverter.Tests.ImportExport
     /// The File tab's import of report data into a new package of the test taxonomy, through the
     /// import dialog's view model.
     /// </summary>
-    public class ImportTests
+    public class ImportTests : ProgramTestBase
     {
         private const string Ns = "http://www.example.com/xbrl/test";
-
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "import-tests-" + Guid.NewGuid().ToString("N"));
-
-        public ImportTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
-
-        internal static async Task CreatePackage(MainViewModel main, TestDialogService dialogs, string folder, string name)
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = name;
-                edit.PackageFolderPath = folder;
-                edit.OgrnValueMasked = "1027700000001";
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.CreatePackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-        }
 
         /// <summary>
         /// Runs the dialog's OK (which does not wait for the load) and waits for the dialog to close.
@@ -85,7 +55,7 @@ namespace XbrlConverter.Tests.ImportExport
         [AvaloniaFact]
         public async Task XbrlFileFactsAreImported()
         {
-            await CreatePackage(main, dialogs, folder, "ИмпортXbrl");
+            await CreatePackage("ИмпортXbrl");
             var dialog = new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = TestData.Path("report.xbrl") };
             await Load(dialog);
 
@@ -100,7 +70,7 @@ namespace XbrlConverter.Tests.ImportExport
         [AvaloniaFact]
         public async Task CsvSetFactsAreImported()
         {
-            await CreatePackage(main, dialogs, folder, "ИмпортCsv");
+            await CreatePackage("ИмпортCsv");
             var dialog = CsvDialog($"Активы,{Ns},ex:Assets,1000000,,c_inst,RUB,,,0,",
                                    $"Займы,{Ns},ex:LoanAmount,5000,,c_branch,RUB,,,0,");
             await Load(dialog);
@@ -115,7 +85,7 @@ namespace XbrlConverter.Tests.ImportExport
         [AvaloniaFact]
         public async Task RowOfAnUnknownConceptIsLoggedNotImported()
         {
-            await CreatePackage(main, dialogs, folder, "Неизвестный");
+            await CreatePackage("Неизвестный");
             var dialog = CsvDialog($"Активы,{Ns},ex:Assets,1000000,,c_inst,RUB,,,0,",
                                    $"Нет такого,{Ns},ex:NoSuchConcept,5,,c_inst,RUB,,,0,");
             await Load(dialog);

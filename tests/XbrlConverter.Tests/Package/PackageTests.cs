@@ -17,52 +17,9 @@ namespace XbrlConverter.Tests.Package
     /// <summary>
     /// The File tab's package jobs, run through the main view model's commands.
     /// </summary>
-    public class PackageTests
+    public class PackageTests : ProgramTestBase
     {
         private const string Ogrn = "1027700000001";
-
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "pkg-tests-" + Guid.NewGuid().ToString("N"));
-
-        public PackageTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-            Directory.CreateDirectory(folder);
-        }
-
-        private async Task CreatePackage(string name)
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = name;
-                edit.PackageFolderPath = folder;
-                edit.OgrnValueMasked = Ogrn;
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            Assert.True(main.CreatePackageCommand.CanExecute(null));
-            await main.CreatePackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-        }
-
-        private async Task Open(OpenModeEnum mode, string file)
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var choice = (OpenModeChoiceDlgControlViewModel)vm;
-                choice.IsOpenXbrl = mode == OpenModeEnum.xbrl;
-                await choice.OKCommand.ExecuteAsync(null);
-            };
-            dialogs.Answers.Enqueue(file);
-            await main.OpenPackageCommand.ExecuteAsync(null);
-        }
 
         [AvaloniaFact]
         public async Task CreatedPackageKeepsItsValuesThroughSaveCloseAndOpen()
@@ -84,7 +41,7 @@ namespace XbrlConverter.Tests.Package
             await main.ClosePackageCommand.ExecuteAsync(null);
             Assert.Null(data.Package);
 
-            await Open(OpenModeEnum.package, file);
+            await Open(false, file);
             Assert.Empty(dialogs.Errors);
             Assert.Equal("Тест", data.Package.Name);
             Assert.Equal(OpenModeEnum.package, data.Package.OpenMode);
@@ -137,7 +94,7 @@ namespace XbrlConverter.Tests.Package
         [AvaloniaFact]
         public async Task OpenedReportIsShownWithItsFactsAndOpenAxisMembers()
         {
-            await Open(OpenModeEnum.xbrl, TestData.Path("report.xbrl"));
+            await Open(true, TestData.Path("report.xbrl"));
             Assert.Empty(dialogs.Errors);
             Assert.Equal(OpenModeEnum.xbrl, data.Package.OpenMode);
             Assert.Equal(Ogrn, data.Package.OgrnValue);
@@ -185,7 +142,7 @@ namespace XbrlConverter.Tests.Package
         {
             string report = Path.Combine(folder, "other.xbrl");
             File.WriteAllText(report, File.ReadAllText(TestData.Path("report.xbrl")).Replace("http://www.example.com/xbrl/test/ep.xsd", "http://www.example.com/xbrl/other/ep.xsd"));
-            await Open(OpenModeEnum.xbrl, report);
+            await Open(true, report);
             Assert.Equal(new[] { "Не установлена таксономия с точкой входа http://www.example.com/xbrl/other/ep.xsd." }, dialogs.Errors);
             Assert.Null(data.Package);
         }

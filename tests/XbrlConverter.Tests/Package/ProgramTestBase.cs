@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
@@ -23,13 +24,8 @@ namespace XbrlConverter.Tests.Package
         protected readonly MainViewModel main;
         protected readonly IDataService data;
         protected readonly string folder = Path.Combine(Path.GetTempPath(), "program-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly string packageName;
-        private readonly int? year;
-
-        protected ProgramTestBase(string packageName, int? year = null)
+        protected ProgramTestBase()
         {
-            this.packageName = packageName;
-            this.year = year;
             main = Ioc.Default.GetService<MainViewModel>();
             data = Ioc.Default.GetService<IDataService>();
             Ioc.Default.GetService<IPackageService>().ClosePackage();
@@ -49,12 +45,16 @@ namespace XbrlConverter.Tests.Package
             Assert.True(condition());
         }
 
-        protected async Task CreatePackage()
+        /// <summary>
+        /// Файл → Создать, answered with the name, this test's folder, an OGRN and the taxonomy's one
+        /// report period (in the given year).
+        /// </summary>
+        protected async Task CreatePackage(string name, int? year = null)
         {
             dialogs.OnDialog = async vm =>
             {
                 var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = packageName;
+                edit.PackageName = name;
                 edit.PackageFolderPath = folder;
                 edit.OgrnValueMasked = "1027700000001";
                 if (year != null)
@@ -62,16 +62,38 @@ namespace XbrlConverter.Tests.Package
                 edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
                 await edit.ApplyPackageNameCommand.ExecuteAsync(null);
             };
+            Assert.True(main.CreatePackageCommand.CanExecute(null));
             await main.CreatePackageCommand.ExecuteAsync(null);
             await dialogs.LastDialog;
-            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
         }
 
-        protected async Task OpenLoansTable()
+        protected async Task OpenLoansTable(string name, int? year = null)
         {
-            await CreatePackage();
+            await CreatePackage(name, year);
+            await Until(() => main.Tables?.Count > 0);
             main.SelectedTable = main.Tables.Single();
             await Until(() => main.View != null);
+        }
+
+        /// <summary>
+        /// Файл → Открыть, answered in the open-mode dialog (XBRL report or package) and the file dialog.
+        /// </summary>
+        protected async Task Open(bool xbrl, string file)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var choice = (OpenModeChoiceDlgControlViewModel)vm;
+                choice.IsOpenXbrl = xbrl;
+                await choice.OKCommand.ExecuteAsync(null);
+            };
+            dialogs.Answers.Enqueue(file);
+            await main.OpenPackageCommand.ExecuteAsync(null);
+        }
+
+        protected async Task OpenReport()
+        {
+            await Open(true, TestData.Path("report.xbrl"));
+            Assert.Empty(dialogs.Errors);
         }
 
         /// <summary>

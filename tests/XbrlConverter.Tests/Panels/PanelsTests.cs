@@ -31,23 +31,6 @@ namespace XbrlConverter.Tests.Panels
     {
         private const string Ns = "http://www.example.com/xbrl/test";
 
-        public PanelsTests() : base("Панели") { }
-
-        private Task OpenReport() => Open(true, TestData.Path("report.xbrl"));
-
-        private async Task Open(bool xbrl, string file)
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var choice = (OpenModeChoiceDlgControlViewModel)vm;
-                choice.IsOpenXbrl = xbrl;
-                await choice.OKCommand.ExecuteAsync(null);
-            };
-            dialogs.Answers.Enqueue(file);
-            await main.OpenPackageCommand.ExecuteAsync(null);
-            Assert.Empty(dialogs.Errors);
-        }
-
         /// <summary>An earlier-period report: the test report with the assets changed.</summary>
         private string EarlierReport()
         {
@@ -78,7 +61,7 @@ namespace XbrlConverter.Tests.Panels
         [AvaloniaFact]
         public async Task EarlierPeriodIsAddedToThePackageAndADuplicateRefused()
         {
-            await ImportTests.CreatePackage(main, dialogs, folder, "Периоды");
+            await CreatePackage("Периоды");
             string earlier = EarlierReport();
             dialogs.Answers.Enqueue(earlier);
             dialogs.OnDialog = async vm =>
@@ -106,13 +89,14 @@ namespace XbrlConverter.Tests.Panels
             await main.SavePackageCommand.ExecuteAsync(null);
             Ioc.Default.GetService<IPackageService>().ClosePackage();
             await Open(false, Path.Combine(folder, "Периоды.pkgx"));
+            Assert.Empty(dialogs.Errors);
             Assert.Equal(earlier, data.Package.ContextPeriods.Single(p => p.Name == "2024").XbrlFileName);
         }
 
         [AvaloniaFact]
         public async Task LoadAndPeriodCompareLogsAreExportedToExcel()
         {
-            await ImportTests.CreatePackage(main, dialogs, folder, "Журналы");
+            await CreatePackage("Журналы");
             var import = new AddReportDataControlViewModel(main)
             {
                 IsReportDataXBRL = false,

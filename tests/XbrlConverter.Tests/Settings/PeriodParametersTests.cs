@@ -21,12 +21,10 @@ namespace XbrlConverter.Tests.Settings
     /// </summary>
     public class PeriodParametersTests : ProgramTestBase
     {
-        public PeriodParametersTests() : base("Периоды", 2025) { }
-
         [AvaloniaFact]
         public async Task NewReportDateMovesTheValuesToItsContexts()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Периоды", 2025);
             await AddCounterparty("7701000001");
             Edit((TableCellValue)main.View.Single().Values[1], "250000");
 

@@ -21,12 +21,10 @@ namespace XbrlConverter.Tests.Tables
     /// </summary>
     public class EnumSetTests : ProgramTestBase
     {
-        public EnumSetTests() : base("Цели") { }
-
         [AvaloniaFact]
         public async Task MembersChosenInTheDialogAreStoredAsTheFactsValue()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Цели");
             await AddCounterparty("7701000001");
             var purposes = (TableCellValue)main.View.Single().Values[3];
             Assert.True(purposes.IsEnum2EnumerationSetItemType);

@@ -21,12 +21,10 @@ namespace XbrlConverter.Tests.Tables
     /// </summary>
     public class TablesTests : ProgramTestBase
     {
-        public TablesTests() : base("Таблица") { }
-
         [AvaloniaFact]
         public async Task RowAddedOnTheOpenAxisTakesAValueIntoTheReport()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             Assert.Equal(new[] { "Сумма кредита", "Валюта кредита" }, new[] { data.Table.Tab[1, 1].UiValue, data.Table.Tab[2, 1].UiValue });
             Assert.Empty(main.View);
 
@@ -44,7 +42,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task ValueTheTypeRefusesLeavesTheFactAsItWas()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             await AddCounterparty("7701000001");
             var amount = (TableCellValue)main.View.Single().Values[1];
             Edit(amount, "250000");
@@ -58,7 +56,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task CommentLinkedToACellIsWrittenWithTheReport()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             await AddCounterparty("7701000001");
             var amount = (TableCellValue)main.View.Single().Values[1];
             Edit(amount, "250000");
@@ -82,7 +80,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task FilterByACounterpartyHidesTheOtherRows()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             await AddCounterparty("7701000001");
             await AddCounterparty("7702000002");
 
@@ -97,7 +95,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task SelectedCellTakesTheChosenUnitAndDecimals()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             await AddCounterparty("7701000001");
             var amount = (TableCellValue)main.View.Single().Values[1];
             Edit(amount, "250000");
@@ -116,7 +114,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task TypedMemberAddedInOpenDimensionsIsKeptInThePackage()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             dialogs.OnDialog = async vm =>
             {
                 if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
@@ -139,7 +137,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task AttachedFileIsStoredInThePackageWithItsDescription()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             string attachment = Path.Combine(folder, "note.txt");
             File.WriteAllText(attachment, "пояснения");
             dialogs.Answers.Enqueue(attachment);
@@ -162,7 +160,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task UnitAndDecimalsSetForTheReportAreUsedForNewFacts()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             dialogs.OnDialog = async vm =>
             {
                 var units = (XbrlConverter.App.UIDialogs.DecimalsUnitsDlg.DecimalsUnitsControlViewModel)vm;
@@ -201,7 +199,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task SearchByEntranceFindsTheHeadersOfTheLoanConcepts()
         {
-            await OpenLoansTable();
+            await OpenLoansTable("Таблица");
             var search = main.TableSearchControlVM;
             search.SearchString = "кредит";
             await search.FindCommand.ExecuteAsync(null);

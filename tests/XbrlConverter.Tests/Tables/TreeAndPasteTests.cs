@@ -22,12 +22,10 @@ namespace XbrlConverter.Tests.Tables
     /// </summary>
     public class TreeAndPasteTests : ProgramTestBase
     {
-        public TreeAndPasteTests() : base("Дерево") { }
-
         [AvaloniaFact]
         public async Task TreeOfTheLoansRoleShowsItsConceptsAndTakesAValue()
         {
-            await CreatePackage();
+            await CreateTreePackage();
             var amount = (TreeCellValue)(await OpenTreeBranch("Головной офис"))[0].Values[0];
 
             Edit(amount, "250000");
@@ -42,8 +40,8 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task CurrencyChosenInTheComboboxIsStoredAsTheMemberName()
         {
-            await OpenLoansTable();
-            await AddRow("7701000001");
+            await OpenLoansTable("Дерево");
+            await AddCounterparty("7701000001");
             var currency = (TableCellValue)main.View.Single().Values[2];
             Assert.True(currency.IsComboBox);
 
@@ -58,9 +56,9 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task RemovedRowTakesItsFactsAway()
         {
-            await OpenLoansTable();
-            await AddRow("7701000001");
-            await AddRow("7702000002");
+            await OpenLoansTable("Дерево");
+            await AddCounterparty("7701000001");
+            await AddCounterparty("7702000002");
             Edit((TableCellValue)main.View[0].Values[1], "100");
             Edit((TableCellValue)main.View[1].Values[1], "200");
 
@@ -76,9 +74,9 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task RangePastedIntoTheTableFillsTheCellsFromTheAnchor()
         {
-            await OpenLoansTable();
-            await AddRow("7701000001");
-            await AddRow("7702000002");
+            await OpenLoansTable("Дерево");
+            await AddCounterparty("7701000001");
+            await AddCounterparty("7702000002");
 
             await main.PastClipboardValuesToTable("100\tДоллар США\r\n200\tРоссийский рубль\r\n", main.View[0].Values[1]);
 
@@ -90,7 +88,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task RangePastedIntoTheTreeFillsTheSiblingRows()
         {
-            await CreatePackage();
+            await CreateTreePackage();
             var concepts = await OpenTreeBranch("Филиал 1");
 
             await main.PastClipboardValuesToTree("300\nДоллар США\n", concepts[0].Values[0], concepts[0]);
@@ -98,6 +96,12 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal("300", concepts[0].Values[0].Value);
             Assert.EndsWith("USD", concepts[1].Values[0].Value);
             Assert.Equal(2, data.Package.XBRLInstance.Facts.Count);
+        }
+
+        private async Task CreateTreePackage()
+        {
+            await CreatePackage("Дерево");
+            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
         }
 
         /// <summary>
@@ -127,18 +131,5 @@ namespace XbrlConverter.Tests.Tables
             return concepts;
         }
 
-        private async Task AddRow(string id)
-        {
-            int rows = main.View.Count;
-            dialogs.OnDialog = async vm =>
-            {
-                var add = (XbrlConverter.App.UIDialogs.AddOpenAspectDlg.AddOpenAspectControlViewModel)vm;
-                add.NewMember = id;
-                await add.OKCommand.ExecuteAsync(null);
-            };
-            var corner = (ITableCellHeader)data.Table.Tab[0, data.Table.HeaderXDepth - 1];
-            await corner.AddAspectValueCommand.ExecuteAsync(XbrlTaxonomyNet.Table.Axis.y);
-            await Until(() => main.View.Count > rows);
-        }
     }
 }

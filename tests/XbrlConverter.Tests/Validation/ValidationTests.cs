@@ -17,34 +17,8 @@ namespace XbrlConverter.Tests.Validation
     /// The report checks: formula assertions and comparison with an earlier period, run on the
     /// test report opened for viewing.
     /// </summary>
-    public class ValidationTests
+    public class ValidationTests : ProgramTestBase
     {
-        private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
-        private readonly MainViewModel main;
-        private readonly IDataService data;
-
-        public ValidationTests()
-        {
-            main = Ioc.Default.GetService<MainViewModel>();
-            data = Ioc.Default.GetService<IDataService>();
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            dialogs.Answers.Clear();
-            dialogs.Errors.Clear();
-        }
-
-        private async Task OpenReport()
-        {
-            dialogs.OnDialog = async vm =>
-            {
-                var choice = (OpenModeChoiceDlgControlViewModel)vm;
-                choice.IsOpenXbrl = true;
-                await choice.OKCommand.ExecuteAsync(null);
-            };
-            dialogs.Answers.Enqueue(TestData.Path("report.xbrl"));
-            await main.OpenPackageCommand.ExecuteAsync(null);
-            Assert.Empty(dialogs.Errors);
-        }
-
         [AvaloniaFact]
         public async Task FailedAssertionIsShownInTheAssertionLog()
         {
