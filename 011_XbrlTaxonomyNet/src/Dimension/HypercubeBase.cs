@@ -105,7 +105,8 @@ public class HypercubeBase
             var lp = _taxonomy.GetArcByStartLabel(link, l.label);
             if (lp != null)
             {
-                foreach (var p in lp)
+                // The link's arcs are gathered in parallel; the dimensions keep the arcs' order.
+                foreach (var p in lp.OrderBy(arc => arc.order))
                 {
                     if (p is DefinitionArc dp)
                     {
