@@ -97,7 +97,7 @@ namespace XbrlConverter.Tests.App
     /// per process, as in the program, so the test assembly names it with
     /// [assembly: AvaloniaTestApplication(typeof(AppTestHost))] and [assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)].
     /// The user settings (in a folder of the tests) allow a second instance, so that a program running on the
-    /// machine does not stop the tests.
+    /// machine does not stop the tests. The test taxonomy is installed, so the window does not ask at start to load one.
     /// </summary>
     public static class AppTestHost
     {
@@ -107,6 +107,7 @@ namespace XbrlConverter.Tests.App
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             Directory.CreateDirectory(Path.Combine(config, "ConverterXbrl"));
             File.WriteAllText(Path.Combine(config, "ConverterXbrl", "appsettings.json"), "{ \"ManyInstancesAllowed\": true }");
+            TestData.InstallTaxonomy();
             Program.ConfigureServices();
             // The headless platform starts App without a lifetime; the program's dialogs find their owner
             // window through the desktop lifetime's window list, so the tests give App one.

@@ -23,31 +23,27 @@ namespace XbrlConverter.Tests.Package
 
         public static TestDialogService Dialogs => dialogs.Value;
 
-        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+        /// <summary>
+        /// The program's App (its styles and resources, which the windows need) without its start: a test
+        /// opens the windows it shows.
+        /// </summary>
+        private class TestApp : XbrlConverter.App.App
+        {
+            public override void OnFrameworkInitializationCompleted()
+            {
+            }
+        }
 
         private static TestDialogService Start()
         {
             // The program keeps its user settings under the config folder; the tests get their own.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "pkg-tests-config"));
-            string folder = Path.Combine(AppContext.BaseDirectory, "Taxonomies");
-            Copy(TestData.Path("taxonomy"), Path.Combine(folder, "2025"));
-            File.WriteAllText(Path.Combine(folder, "Taxonomies.xml"),
-                "<Taxonomies ActualVersion=\"2025\" AutoUpdate=\"false\" Url=\"\"><TaxonomyDescriptions>" +
-                "<TaxonomyDescription Version=\"2025\" DateBegin=\"2025-01-01\" DateEnd=\"2099-12-31\" Comments=\"Тестовая\" Archive=\"\" Actual=\"true\" Complete=\"true\"/>" +
-                "</TaxonomyDescriptions></Taxonomies>");
+            TestData.InstallTaxonomy();
             var test = new TestDialogService();
             Program.ConfigureServices(s => s.AddSingleton<IDialogService>(test));
             return test;
-        }
-
-        private static void Copy(string from, string to)
-        {
-            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string target = Path.Combine(to, Path.GetRelativePath(from, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target, true);
-            }
         }
     }
 }

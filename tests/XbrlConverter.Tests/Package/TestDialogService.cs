@@ -10,7 +10,8 @@ namespace XbrlConverter.Tests.Package
 {
     /// <summary>
     /// Stands in for the program's dialogs: questions and file choices take the queued answers in
-    /// turn, a dialog window is loaded and handed to OnDialog (the user's part), errors are kept.
+    /// turn, a dialog window is loaded (OnLoaded where its view model is IViewLoaded, as the program's
+    /// dialog service does) and handed to OnDialog (the user's part), errors are kept.
     /// </summary>
     public class TestDialogService : IDialogService
     {
@@ -50,7 +51,7 @@ namespace XbrlConverter.Tests.Package
         public async Task<bool?> ShowDialogWindow<T>(INotifyPropertyChanged owner, T viewModel = default)
         {
             object vm = viewModel ?? CreateDialogWindow<T>();
-            (vm as XbrlConverterBaseViewModel)?.OnLoaded();
+            (vm as HanumanInstitute.MvvmDialogs.IViewLoaded)?.OnLoaded();
             Task shown = OnDialog(vm);
             LastDialog = shown;
             await shown;

@@ -18,7 +18,7 @@ using Avalonia.Input;
 
 namespace XbrlConverter.App.ViewModels
 {
-    public partial class XbrlConverterBaseViewModel : ObservableRecipient, IDisposable, INotifyDataErrorInfo, IModalDialogViewModel, HanumanInstitute.MvvmDialogs.ICloseable, IContentCoverVisible
+    public partial class XbrlConverterBaseViewModel : ObservableRecipient, IDisposable, INotifyDataErrorInfo, IModalDialogViewModel, HanumanInstitute.MvvmDialogs.ICloseable, IViewLoaded, IContentCoverVisible
     {
         protected IConfigurationService _config = Ioc.Default.GetService<IConfigurationService>();
         protected XbrlConverter.Services.IDialogService _dIalog = Ioc.Default.GetService<XbrlConverter.Services.IDialogService>();

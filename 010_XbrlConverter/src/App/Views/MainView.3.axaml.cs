@@ -28,9 +28,9 @@ public partial class MainView : UserControl
 
         var border = new Border();
         layoutRoot.Children.Add(border);
-        border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
-        border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
-        border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
+        border.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty), BindingPriority.Template);
+        border.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
+        border.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty), BindingPriority.Template);
 
         // The star column gives the text box the remaining width, and the auto column sizes to the
         // arrow button.
@@ -50,21 +50,21 @@ public partial class MainView : UserControl
         textBox.Name = "PART_TextBox";
         nameScope.Register("PART_TextBox", textBox);
         textBox.Classes.Add("autoCompleteBoxTextBox");
-        textBox.Bind(TextBox.WatermarkProperty, new TemplateBinding(AutoCompleteBox.WatermarkProperty));
-        textBox.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty));
-        textBox.Bind(TemplatedControl.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
-        textBox.Bind(TemplatedControl.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+        textBox.Bind(TextBox.WatermarkProperty, new TemplateBinding(AutoCompleteBox.WatermarkProperty), BindingPriority.Template);
+        textBox.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty), BindingPriority.Template);
+        textBox.Bind(TemplatedControl.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty), BindingPriority.Template);
+        textBox.Bind(TemplatedControl.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
         // The outer border draws the only frame. The text box's own border, corner and margin are
         // cleared so the field looks borderless.
         textBox.SetValue(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Transparent), BindingPriority.Template);
         textBox.SetValue(TemplatedControl.BorderThicknessProperty, new Thickness(0), BindingPriority.Template);
         textBox.SetValue(TemplatedControl.CornerRadiusProperty, new CornerRadius(0), BindingPriority.Template);
-        textBox.Bind(TemplatedControl.FontSizeProperty, new TemplateBinding(TemplatedControl.FontSizeProperty));
-        textBox.Bind(TemplatedControl.FontFamilyProperty, new TemplateBinding(TemplatedControl.FontFamilyProperty));
-        textBox.Bind(TemplatedControl.FontWeightProperty, new TemplateBinding(TemplatedControl.FontWeightProperty));
-        textBox.Bind(TemplatedControl.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
+        textBox.Bind(TemplatedControl.FontSizeProperty, new TemplateBinding(TemplatedControl.FontSizeProperty), BindingPriority.Template);
+        textBox.Bind(TemplatedControl.FontFamilyProperty, new TemplateBinding(TemplatedControl.FontFamilyProperty), BindingPriority.Template);
+        textBox.Bind(TemplatedControl.FontWeightProperty, new TemplateBinding(TemplatedControl.FontWeightProperty), BindingPriority.Template);
+        textBox.Bind(TemplatedControl.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty), BindingPriority.Template);
         textBox.SetValue(Layoutable.MarginProperty, new Thickness(0), BindingPriority.Template);
-        textBox.Bind(DataValidationErrors.ErrorsProperty, new TemplateBinding(DataValidationErrors.ErrorsProperty));
+        textBox.Bind(DataValidationErrors.ErrorsProperty, new TemplateBinding(DataValidationErrors.ErrorsProperty), BindingPriority.Template);
 
         // The TextBox theme redraws its inner PART_BorderElement while focused. This keeps it
         // invisible so focus never draws a second frame inside the outer border.
@@ -87,8 +87,8 @@ public partial class MainView : UserControl
         openButton.SetValue(TemplatedControl.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Transparent), BindingPriority.Template);
         openButton.SetValue(TemplatedControl.BorderThicknessProperty, new Thickness(0), BindingPriority.Template);
         openButton.SetValue(ContentControl.HorizontalContentAlignmentProperty, HorizontalAlignment.Center, BindingPriority.Template);
-        openButton.Bind(TemplatedControl.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
-        openButton.Bind(TemplatedControl.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+        openButton.Bind(TemplatedControl.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty), BindingPriority.Template);
+        openButton.Bind(TemplatedControl.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
         openButton.Click += AutoCompleteBoxButtonOpenPressed;
 
         var dropDownGlyph = new PathIcon();
@@ -135,12 +135,12 @@ public partial class MainView : UserControl
             RelativeSource = new RelativeSource(RelativeSourceMode.TemplatedParent)
         });
         // Taller suggestion lists scroll inside the pop-up instead of growing it.
-        popup.Bind(Layoutable.MaxHeightProperty, new TemplateBinding(AutoCompleteBox.MaxDropDownHeightProperty));
+        popup.Bind(Layoutable.MaxHeightProperty, new TemplateBinding(AutoCompleteBox.MaxDropDownHeightProperty), BindingPriority.Template);
         // A click outside the pop-up closes it.
         popup.SetValue(Popup.IsLightDismissEnabledProperty, true, BindingPriority.Template);
         // A TemplateBinding with no property targets the templated parent, so the pop-up is placed
         // against the whole box rather than the text box.
-        popup.Bind(Popup.PlacementTargetProperty, new TemplateBinding());
+        popup.Bind(Popup.PlacementTargetProperty, new TemplateBinding(), BindingPriority.Template);
 
         var suggestionsContainer = new Border();
         popup.Child = suggestionsContainer;
@@ -160,7 +160,7 @@ public partial class MainView : UserControl
         // and background.
         suggestionsList.SetValue(TemplatedControl.BorderThicknessProperty, new Thickness(0), BindingPriority.Template);
         suggestionsList.SetValue(TemplatedControl.BackgroundProperty, new ImmutableSolidColorBrush(Colors.Transparent), BindingPriority.Template);
-        suggestionsList.Bind(ItemsControl.ItemTemplateProperty, new TemplateBinding(AutoCompleteBox.ItemTemplateProperty));
+        suggestionsList.Bind(ItemsControl.ItemTemplateProperty, new TemplateBinding(AutoCompleteBox.ItemTemplateProperty), BindingPriority.Template);
         suggestionsList.Bind(Layoutable.MarginProperty, new DynamicResourceExtension("AutoCompleteListPadding"));
 
         return layoutRoot;

@@ -242,8 +242,8 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
         // can change only dates, not the entry point. Ids are "NFO_Rus#ReportRus#Period". Older
         // entry points may store just the short form, which is expanded here when it has no '#'.
         // Period types ending "#mods" are always kept.
-        ItemsNFOTypes = new ObservableCollection<NFOType>(((_entryPointForEditPackage != null) ? entryPointLink.GetNFOTypes().Where((NFOType f) => f.Id == _entryPointForEditPackage.NFOType + "_" + _entryPointForEditPackage.NFOTypeRus) : entryPointLink.GetNFOTypes()));
-        foreach (NFOType nfotype in ItemsNFOTypes)
+        ObservableCollection<NFOType> itemsNFOTypes = new ObservableCollection<NFOType>(((_entryPointForEditPackage != null) ? entryPointLink.GetNFOTypes().Where((NFOType f) => f.Id == _entryPointForEditPackage.NFOType + "_" + _entryPointForEditPackage.NFOTypeRus) : entryPointLink.GetNFOTypes()));
+        foreach (NFOType nfotype in itemsNFOTypes)
         {
             NFOType nfoType = nfotype;
             nfoType.ReportTypes = new List<ReportType>((_entryPointForEditPackage != null) ? entryPointLink.GetReportType(nfoType).Where((ReportType f) => f.Id == (((!_entryPointForEditPackage.ReportType.Contains("#")) ? $"{_entryPointForEditPackage.NFOType}_{_entryPointForEditPackage.NFOTypeRus}#{_entryPointForEditPackage.ReportTypeRus}" : _entryPointForEditPackage.ReportType))) : entryPointLink.GetReportType(nfoType));
@@ -268,6 +268,8 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 }
             }
         }
+        // Assigned once the tree is filled: its levels don't notify, so a tree bound earlier shows no children.
+        ItemsNFOTypes = itemsNFOTypes;
     }
 
     /// <summary>

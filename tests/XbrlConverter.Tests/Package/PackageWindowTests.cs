@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.Views;
+using XbrlConverter.Model;
+using Xunit;
+
+namespace XbrlConverter.Tests.Package
+{
+    /// <summary>
+    /// The package jobs in the program's windows (headless, laid out and rendered): the main window and
+    /// the create dialog's view.
+    /// </summary>
+    public class PackageWindowTests : ProgramTestBase
+    {
+        [AvaloniaFact]
+        public async Task PackageCreatedAndReportOpenedInTheMainWindowShowTheirTable()
+        {
+            var window = new MainWindow { DataContext = main };
+            window.Show();
+
+            // Файл → Создать, answered in the create dialog's view: the version listed by its name, last
+            // year's report (the year rebuilds the shown entry-point tree), the tree expanded to the period.
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                var dialog = new PackageEditControl { DataContext = edit };
+                dialog.Show();
+                Render(dialog);
+                var version = dialog.GetVisualDescendants().OfType<ComboBox>().Single();
+                Assert.Contains(version.GetVisualDescendants().OfType<TextBlock>(), t => t.Text == edit.CurrentTaxonomInfo.MetaInfVer);
+                dialog.GetVisualDescendants().OfType<NumericUpDown>().Single().Value = DateTime.Now.Year - 1;
+                var boxes = dialog.GetVisualDescendants().OfType<TextBox>().ToList();
+                boxes.OfType<MaskedTextBox>().Single().Text = "1027700000008";
+                boxes.Single(b => b.Watermark == "Введите название").Text = "Окно";
+                boxes.Single(b => b.Watermark == "Выберите директорию").Text = folder;
+                Render(dialog);
+                var item = (TreeViewItem)dialog.GetVisualDescendants().OfType<TreeView>().Single().ContainerFromIndex(0);
+                for (int level = 0; level < 3; level++)
+                {
+                    item.IsExpanded = true;
+                    Render(dialog);
+                    item = (TreeViewItem)item.ContainerFromIndex(0);
+                    Assert.NotNull(item);
+                }
+                item.IsSelected = true;
+                Render(dialog);
+                var save = dialog.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Сохранить");
+                Assert.True(save.IsEffectivelyEnabled);
+                save.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+                await edit.ApplyPackageNameCommand.ExecutionTask;
+                dialog.Close();
+            };
+            await main.CreatePackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal("Окно", data.Package.Name);
+            await ShowTable(window);
+
+            // Файл → Открыть: the report's table shows its values in its cells.
+            dialogs.Answers.Enqueue(true); // Текущий пакет будет закрыт. Продолжить?
+            await Open(true, TestData.Path("report.xbrl"));
+            await Until(() => data.Package?.OpenMode == OpenModeEnum.xbrl);
+            await ShowTable(window);
+            await Until(() => Values().Any());
+            await Until(() => { Render(window); return Values().All(CellTexts(window).Contains); });
+            window.Close();
+        }
+
+        /// <summary>The report selector «Выберите отчет» set to the package's one table, laid out.</summary>
+        private async Task ShowTable(MainWindow window)
+        {
+            await Until(() => main.Tables?.Count > 0);
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View != null);
+            Render(window);
+        }
+
+        private IEnumerable<string> Values() =>
+            main.View.SelectMany(r => r.Values).OfType<TableCellValue>().Select(c => c.UiValue).Where(v => !string.IsNullOrEmpty(v));
+
+        private static HashSet<string> CellTexts(MainWindow window) =>
+            window.GetVisualDescendants().OfType<TreeDataGrid>().Single(g => g.Name == "tablesDataGrid")
+                .GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToHashSet();
+
+        private static void Render(Window window)
+        {
+            Dispatcher.UIThread.RunJobs();
+            window.UpdateLayout();
+            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+            Dispatcher.UIThread.RunJobs();
+        }
+    }
+}
