@@ -58,7 +58,7 @@ namespace XbrlAssertionNet
                     {
                         ns = prefix;
                     }
-                    System.Xml.XmlQualifiedName name = new System.Xml.XmlQualifiedName(ns, XbrlAssertionNet.Utilities.Utils.GetLocalName(variableArc.name));
+                    System.Xml.XmlQualifiedName name = new System.Xml.XmlQualifiedName(XbrlAssertionNet.Utilities.Utils.GetLocalName(variableArc.name), ns);
                     this.name = name;
                 }
             }

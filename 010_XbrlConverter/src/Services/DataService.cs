@@ -10,6 +10,8 @@ using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Table;
+using XbrlTaxonomyNet.XML.xbrl_org_2008_existence_assertion;
+using XbrlTaxonomyNet.XML.xbrl_org_2008_value_assertion;
 
 namespace XbrlConverter.Services
 {
@@ -66,6 +68,10 @@ namespace XbrlConverter.Services
         }
         private TableIndexerLight conceptContextToTableIndex;
         public OpenModeEnum OpenMode { get; set; }
+        /// <summary>
+        /// Ids of the loaded entry point's existence and value assertions: the validation dialog lists
+        /// them, and the ones ticked there choose the assertions run by their id.
+        /// </summary>
         public HashSet<string> Assertions { get; } = new HashSet<string>();
         public ClosedDimMembersManager ClosedDimMembersManager { get; } = new ClosedDimMembersManager();
 
@@ -82,6 +88,9 @@ namespace XbrlConverter.Services
             ClosedDimMembersManager.Clear();
             staticModels = null;
             conceptContextToTableIndex = null;
+            Assertions.Clear();
+            Assertions.UnionWith(TaxonomyInfo.Taxonomy.FindElementsOfType<existenceAssertion>(TaxonomyInfo.Taxonomy.Links).Select(p => p.Item1.id)
+                .Concat(TaxonomyInfo.Taxonomy.FindElementsOfType<valueAssertion>(TaxonomyInfo.Taxonomy.Links).Select(p => p.Item1.id)));
             EnumFactory = new EnumItemsFactoryTaxonomy(TaxonomyInfo.Taxonomy);
             CellFactory = new TableCellsFactory(Context, this, Ioc.Default.GetService<IDialogService>(), Ioc.Default.GetService<IDispatcherService>(), Ioc.Default.GetService<ICellSyncService>(), true);
             DefinitionTree = new Tree(new TreeInformationProvider(this, Ioc.Default.GetService<IDialogService>(), Ioc.Default.GetService<IDispatcherService>(), Ioc.Default.GetService<ICellSyncService>()));

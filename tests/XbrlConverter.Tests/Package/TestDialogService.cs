@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Services;
 
@@ -45,7 +46,7 @@ namespace XbrlConverter.Tests.Package
 
         public Task<string> FolderOpen(string folderPath, string title = null) => Task.FromResult((string)Answers.Dequeue());
 
-        public T CreateDialogWindow<T>() => (T)(Ioc.Default.GetService(typeof(T)) ?? Activator.CreateInstance(typeof(T)));
+        public T CreateDialogWindow<T>() => (T)(Ioc.Default.GetService(typeof(T)) ?? ActivatorUtilities.CreateInstance(Ioc.Default, typeof(T)));
 
         public async Task<bool?> ShowDialogWindow<T>(INotifyPropertyChanged owner, T viewModel = default)
         {

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
+using XbrlConverter.App.UIDialogs.ValidateDlg;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
 using XbrlConverter.Services;
@@ -19,11 +20,32 @@ namespace XbrlConverter.Tests.Validation
     /// </summary>
     public class ValidationTests : ProgramTestBase
     {
+        /// <summary>
+        /// «Проверить»: the dialog lists the taxonomy's assertions; the given ones are ticked (all with the
+        /// header box when none is given) and the dialog's «Проверить» runs the check.
+        /// </summary>
+        private async Task Validate(params string[] ticked)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var validate = (ValidateControlViewModel)vm;
+                Assert.Equal(new[] { "ea_name", "va_assets", "va_ratio" }, validate.Assertions.Select(a => a.Value).Order());
+                if (ticked.Length == 0)
+                    validate.IsAllFormulaSelected = true;
+                foreach (var row in validate.Assertions.Where(a => ticked.Contains(a.Value)))
+                    row.IsSelected = true;
+                Assert.True(validate.OKCommand.CanExecute(null));
+                await validate.OKCommand.ExecuteAsync(null);
+            };
+            main.ValidateInstanceCommand.Execute(null);
+            await dialogs.LastDialog;
+        }
+
         [AvaloniaFact]
         public async Task FailedAssertionIsShownInTheAssertionLog()
         {
             await OpenReport();
-            await main.ValidateInstanceCommandExecute(null);
+            await Validate();
 
             Assert.Empty(dialogs.Errors);
             var entry = Assert.Single(main.AssertionLogControlVM.AssertionLog);
@@ -37,7 +59,7 @@ namespace XbrlConverter.Tests.Validation
         {
             string file = Path.Combine(Path.GetTempPath(), "assertions-" + Guid.NewGuid().ToString("N") + ".xlsx");
             await OpenReport();
-            await main.ValidateInstanceCommandExecute(null);
+            await Validate("va_ratio");
             dialogs.Answers.Enqueue(file);
             await main.AssertionLogControlVM.ExportAssertionLogToExcelCommand.ExecuteAsync(null);
 
