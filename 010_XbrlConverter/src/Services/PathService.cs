@@ -10,8 +10,9 @@ namespace XbrlConverter.Services
     public class PathService : IPathService
     {
         /// <summary>
-        /// Each path is built on first read from the application base directory and then cached.
-        /// The taxonomy folder is the base directory itself. Nothing here creates the folders.
+        /// Each path is built on first read from the application base directory (the app data folder
+        /// from the user's application data) and then cached. The taxonomy folder is Taxonomies under
+        /// the base directory. Nothing here creates the folders.
         /// </summary>
         public string TaxonomyFolderPath { get => _taxonomyFolderPath ?? (_taxonomyFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Taxonomies")); }
         public string AppDataFolderPath { get => _appDataFolderPath ?? (_appDataFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ConverterXbrl")); }

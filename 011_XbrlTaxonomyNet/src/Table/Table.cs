@@ -217,8 +217,8 @@ public class Table : IParentChild
                 List<object> items = new List<object>();
                 var q = Bd.Keys as IEnumerable<Axis>;
 
-                // With a filter, the axes it names are left out.
-                if (axisFilter != null) q = q.Where(p => !axisFilter(p));
+                // With a filter, only the axes it accepts are output.
+                if (axisFilter != null) q = q.Where(p => axisFilter(p));
 
                 foreach (Axis axis in q)
                 {

@@ -89,7 +89,7 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.Equal(new[] { "Все подразделения", "Головной офис", "Филиал 1" }, Labels(headers[axistype.z], 0));
             Assert.Equal(Ns + ":HeadOffice", headers[axistype.z].group[0].header[0].cell[1].constraint.Single().value.Any[0].Value);
 
-            Assert.Equal(new[] { axistype.x, axistype.z }, model.GetTM(p => p == Axis.y).tableSet[0].table[0].Items.Cast<headerstype>().Select(h => h.axis).Order());
+            Assert.Equal(new[] { axistype.y }, model.GetTM(p => p == Axis.y).tableSet[0].table[0].Items.Cast<headerstype>().Select(h => h.axis).Order());
         }
 
         [Fact]

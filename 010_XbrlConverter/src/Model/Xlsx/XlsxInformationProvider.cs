@@ -128,7 +128,7 @@ namespace XbrlConverter.Model.Xlsx
 
             if (forZHeaders)
             {
-                model = st.GetTM(p => p == Axis.y);
+                model = st.GetTM(p => p != Axis.y);
             }
             else 
             {
