@@ -2,6 +2,7 @@ using System.Linq;
 using System.Xml;
 using XbrlConverter.Assertion.Utilities;
 using XbrlTaxonomyNet;
+using XbrlTaxonomyNet.Utilities;
 
 namespace XbrlConverter.App.Model.PeriodCompare
 {
@@ -23,6 +24,20 @@ namespace XbrlConverter.App.Model.PeriodCompare
                 return;
             }
             var label = GetLabel(new XmlQualifiedName(concept.ConceptName, concept.ConceptNamespace), labelRole ?? StandardLabelRole, taxonomy);
+            if (label != null)
+            {
+                concept.Label = label;
+            }
+        }
+
+        /// <summary>
+        /// A variable without a concept (a name of an existence assertion's concept name filter): the
+        /// label of the concept its prefixed name gives, found as above.
+        /// </summary>
+        public static void LinkConceptLabel(string variableName, LogConceptData concept, string labelRole, ITaxonomyXBRL taxonomy)
+        {
+            string ns = taxonomy.NamespaceManager.LookupNamespace(variableName.GetPrefix()) ?? string.Empty;
+            var label = GetLabel(new XmlQualifiedName(variableName.GetLocalName(), ns), labelRole ?? StandardLabelRole, taxonomy);
             if (label != null)
             {
                 concept.Label = label;
