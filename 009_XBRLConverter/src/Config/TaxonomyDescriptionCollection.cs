@@ -5,7 +5,6 @@ using System.CodeDom.Compiler;
 using System.Xml.Serialization;
 using System.Collections.ObjectModel;
 using System.Configuration;
-using XBRLConverter.Properties;
 
 namespace XBRLConverter.Config
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using XBRLConverter.Model;
+using XbrlConverter.Model;
 
 namespace XBRLConverter.Helpers
 {
@@ -17,7 +17,7 @@ namespace XBRLConverter.Helpers
         /// </summary>
         public static object[] GetValuesAndDescriptions(Type enumType)
         {
-            var Values = Enum.GetValues(enumType).Cast<Model.UpdatePeriodTypeEnum?>();
+            var Values = Enum.GetValues(enumType).Cast<UpdatePeriodTypeEnum?>();
             var valuesEnumeration = Values.Select(value => new ExchangeEnumTypePeriod
                 {
                     Value = value,

@@ -1,6 +1,5 @@
-using XBRLConverter.Model;
-using XBRLConverter.Model.Tree;
-using XBRLConverter.ViewModel;
+using XbrlConverter.Model;
+using XbrlConverter.Model.Tree;
 using System.Collections.ObjectModel;
 
 namespace XBRLConverter.Infrastructure
@@ -49,6 +48,6 @@ namespace XBRLConverter.Infrastructure
         /// <summary>
         /// Z-оси
         /// </summary>
-        Model.AxisZHeaders ZHeaders { get; }
+        AxisZHeaders ZHeaders { get; }
     }
 }

@@ -1,5 +1,5 @@
 using System;
-using XBRLConverter.Instance;
+using XbrlConverter.Instance;
 using System.Linq;
 using System.Windows;
 
@@ -69,7 +69,7 @@ namespace XBRLConverter.Model
 			    _scenario = value;
 			    // An empty or null value leaves ScenarioCl unchanged rather than clearing it.
 			    if (!string.IsNullOrEmpty(value))
-			        this.ScenarioCl = XBRLConverter.Instance.Scenario.GetObj(value, _xmlSchemas);
+			        this.ScenarioCl = XbrlConverter.Instance.Scenario.GetObj(value, _xmlSchemas);
 			}
 		}
 
@@ -85,7 +85,7 @@ namespace XBRLConverter.Model
 			set { _segment = value;
 			// An empty or null value leaves SegmentObj unchanged rather than clearing it.
 			if (! string.IsNullOrEmpty(value))
-				_segmentObj = XBRLConverter.Instance.Segment.getObj(value, _xmlSchemas);
+				_segmentObj = XbrlConverter.Instance.Segment.getObj(value, _xmlSchemas);
 			}
 		}
 

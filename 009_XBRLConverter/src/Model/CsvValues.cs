@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using XBRLConverter.Instance;
+using XbrlConverter.Instance;
 
 namespace XBRLConverter.Model
 {
@@ -160,7 +160,7 @@ namespace XBRLConverter.Model
 
         public Scenario ScenarioObj { get; set; }
         public Segment SegmentObj { get; set; }
-        public Loc Locator { get; set; }
+        public FootNoteFactLoc Locator { get; set; }
         
         public List<string> TypedNodeId { get; set; }
         public TaxonomyReader.ContextElement ContextElement { get; set; }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Xml;
 using System.IO;
+using TaxonomyReader;
 
 namespace XBRLConverter.Model
 {

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using XBRLConverter.Instance;
-using XBRLConverter.Model;
-using XBRLConverter.Taxonomy;
-using XBRLConverter.Taxonomy.Dimension;
-using XBRLConverter.XML.www_xbrl_org_2003_linkbase;
+using TaxonomyReader;
+using XbrlConverter.Model;
+using XbrlConverter.Services;
+using XbrlTaxonomyNet.Dimension;
+using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
 
 namespace XBRLConverter.Services
 {
@@ -32,7 +32,7 @@ namespace XBRLConverter.Services
         protected IDataService _data = CommonServiceLocator.ServiceLocator.Current.GetInstance<IDataService>();
         protected IPathService _path = CommonServiceLocator.ServiceLocator.Current.GetInstance<IPathService>();
         #endregion Поля
-        Model.SerializableDictionary<string, List<DomainInfo>> _defaultFilter;
+        SerializableDictionary<string, List<DomainInfo>> _defaultFilter;
 
         #region Конструкторы
         /// <summary>

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CommonServiceLocator;
 using XBRLConverter.UIDialogs;
+using XbrlConverter.Services;
 
 namespace XBRLConverter.Services
 {

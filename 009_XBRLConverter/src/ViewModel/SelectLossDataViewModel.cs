@@ -1,7 +1,5 @@
-using Microsoft.Practices.ServiceLocation;
 using System;
 using System.Windows.Input;
-using XBRLConverter.Resources.Localization;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 

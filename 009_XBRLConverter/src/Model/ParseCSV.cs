@@ -1,0 +1,10 @@
+namespace XBRLConverter.Model
+{
+    /// <summary>
+    /// The CSV reader a CsvValues row came from. The first commit lacks the file; CsvValues only keeps a
+    /// reference to it.
+    /// </summary>
+    public class ParseCSV
+    {
+    }
+}
