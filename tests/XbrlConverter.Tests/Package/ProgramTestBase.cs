@@ -46,6 +46,12 @@ namespace XbrlConverter.Tests.Package
         }
 
         /// <summary>
+        /// The tables and tree roles the program fills in the background once a package's taxonomy
+        /// is loaded (its commands do not await them): the test goes on, and ends, after them.
+        /// </summary>
+        protected Task TaxonomyShown() => Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
+
+        /// <summary>
         /// Файл → Создать, answered with the name, this test's folder, an OGRN and the taxonomy's one
         /// report period (in the given year).
         /// </summary>
@@ -65,12 +71,12 @@ namespace XbrlConverter.Tests.Package
             Assert.True(main.CreatePackageCommand.CanExecute(null));
             await main.CreatePackageCommand.ExecuteAsync(null);
             await dialogs.LastDialog;
+            await TaxonomyShown();
         }
 
         protected async Task OpenLoansTable(string name, int? year = null)
         {
             await CreatePackage(name, year);
-            await Until(() => main.Tables?.Count > 0);
             main.SelectedTable = main.Tables.Single();
             await Until(() => main.View != null);
         }
@@ -88,6 +94,8 @@ namespace XbrlConverter.Tests.Package
             };
             dialogs.Answers.Enqueue(file);
             await main.OpenPackageCommand.ExecuteAsync(null);
+            if (data.Package != null)
+                await TaxonomyShown();
         }
 
         protected async Task OpenReport()

@@ -25,7 +25,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task TreeOfTheLoansRoleShowsItsConceptsAndTakesAValue()
         {
-            await CreateTreePackage();
+            await CreatePackage("Дерево");
             var amount = (TreeCellValue)(await OpenTreeBranch("Головной офис"))[0].Values[0];
 
             Edit(amount, "250000");
@@ -88,7 +88,7 @@ namespace XbrlConverter.Tests.Tables
         [AvaloniaFact]
         public async Task RangePastedIntoTheTreeFillsTheSiblingRows()
         {
-            await CreateTreePackage();
+            await CreatePackage("Дерево");
             var concepts = await OpenTreeBranch("Филиал 1");
 
             await main.PastClipboardValuesToTree("300\nДоллар США\n", concepts[0].Values[0], concepts[0]);
@@ -96,12 +96,6 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal("300", concepts[0].Values[0].Value);
             Assert.EndsWith("USD", concepts[1].Values[0].Value);
             Assert.Equal(2, data.Package.XBRLInstance.Facts.Count);
-        }
-
-        private async Task CreateTreePackage()
-        {
-            await CreatePackage("Дерево");
-            await Until(() => main.Tables?.Count > 0 && main.TreeRoles?.Count > 0);
         }
 
         /// <summary>
@@ -125,7 +119,7 @@ namespace XbrlConverter.Tests.Tables
             };
             await main.EditOpenDimensionsCommand.ExecuteAsync(null);
             main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
-            await Until(() => main.TreeItems != null);
+            await Until(() => main.TreeItems != null && !main.IsBusy);
             var concepts = main.TreeItems.Single(i => i.Label == branch).Children.Single().Children.ToArray();
             Assert.Equal(new[] { "Сумма кредита", "Валюта кредита", "Цели финансирования" }, concepts.Select(c => c.Label));
             return concepts;
