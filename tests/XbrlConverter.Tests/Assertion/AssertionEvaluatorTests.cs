@@ -46,7 +46,6 @@ namespace XbrlConverter.Tests.Assertion
 
             var failed = results["va_ratio"];
             Assert.Equal(EvaluationResultEnum.NotSatsified, failed.EvaluationResult);
-            Assert.Equal(EvaluationResultEnum.Failed, failed.EvaluationResult);
             Assert.Equal(SeverityEnum.ERROR, failed.SeverityId);
             var message = Assert.Single(failed.Messages);
             Assert.StartsWith("Норматив достаточности капитала", message.TaxonomyMessageString);
