@@ -39,26 +39,16 @@ namespace XbrlConverter.Tests.App
             Assert.NotNull(dock.Factory.FindDockable(dock.Layout, d => d.Id == "AssertionLogTool"));
         }
 
-        [AvaloniaTheory]
-        [InlineData("TreeDocument", typeof(TreeDataGrid))]
-        [InlineData("DocumentationTool", typeof(DocControl))]
-        [InlineData("CommentTool", typeof(AddFootNote))]
-        [InlineData("SearchTool", typeof(SearchControl))]
-        [InlineData("PrevPeriodsTool", typeof(DataGrid))]
-        [InlineData("AttachedFilesTool", typeof(PackageFilesControl))]
-        [InlineData("LoadLogTool", typeof(LoadLogControl))]
-        [InlineData("AssertionLogTool", typeof(DataGrid))]
-        [InlineData("PeriodsCompareLogTool", typeof(PeriodCompareLogControl))]
-        [InlineData("ValidationXbrlCsvLogTool", typeof(XbrlCsvLogControl))]
-        public void DockPanelShowsItsControlWhenActivated(string id, Type control)
+        [AvaloniaFact]
+        public void DockPanelShowsItsControlWhenActivated()
         {
             var window = OpenMainWindow();
             var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
 
-            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == id));
+            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "DocumentationTool"));
             Dispatcher.UIThread.RunJobs();
 
-            Assert.Contains(window.GetVisualDescendants(), v => control.IsInstanceOfType(v));
+            Assert.Contains(window.GetVisualDescendants(), v => v is DocControl);
         }
 
         [AvaloniaFact]

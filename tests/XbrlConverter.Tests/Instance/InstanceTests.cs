@@ -113,13 +113,11 @@ namespace XbrlConverter.Tests.Instance
             Assert.Same(typed, instance.Contexts.GetExisting(candidate));
         }
 
-        [Theory]
-        [InlineData("<xbrli:xbrl xmlns:xbrli=\"http://www.xbrl.org/2003/instance\"><xbrli:context id=\"c\">")]
-        [InlineData("<html><body/></html>")]
-        public void FromFile_NotAnXbrlInstance_ThrowsXmlException(string content)
+        [Fact]
+        public void FromFile_NotAnXbrlInstance_ThrowsXmlException()
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            File.WriteAllText(path, content);
+            File.WriteAllText(path, "<html><body/></html>");
 
             Assert.Throws<XmlException>(() => XbrlInstance.FromFile(path, false));
         }

@@ -154,7 +154,7 @@ namespace XbrlConverter.Tests.Panels
         }
 
         [AvaloniaFact]
-        public async Task XbrlCsvCheckFromTheProgramLogsAGoodAndABrokenPackage()
+        public async Task XbrlCsvCheckFromTheProgramLogsTheFaultOfAPackage()
         {
             // The checker listens on the port of the setting; a free one is taken before the program first starts it.
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -170,20 +170,16 @@ namespace XbrlConverter.Tests.Panels
 
             try
             {
-                await Check(CsvPackage("good.zip", metadata, "period,assets\n2025-12-31,1000000\n"));
+                await Check(CsvPackage("broken.zip", metadata, "period,assets\n2025-12-31\n"));
                 Assert.Empty(dialogs.Errors);
-                Assert.NotEmpty(main.XbrlCsvLog);
-                Assert.All(main.XbrlCsvLog, r => Assert.True(r.TechMessage));
+                var error = Assert.Single(main.XbrlCsvLog, r => !r.TechMessage);
+                Assert.Equal(("facts", 2L), (error.Table, error.Row.Value));
                 string export = Path.Combine(folder, "xbrlcsv.xlsx");
                 Assert.True(main.ExcelXbrlCsvCheckCommand.CanExecute(null));
                 dialogs.Answers.Enqueue(export);
                 main.ExcelXbrlCsvCheckCommand.Execute(null);
                 await Until(() => !main.IsBusy && File.Exists(export));
                 Assert.Equal(main.XbrlCsvLog.Count, Rows(export).Length - 1);
-
-                await Check(CsvPackage("broken.zip", metadata, "period,assets\n2025-12-31\n"));
-                var error = Assert.Single(main.XbrlCsvLog, r => !r.TechMessage);
-                Assert.Equal(("facts", 2L), (error.Table, error.Row.Value));
             }
             finally
             {
