@@ -256,6 +256,7 @@ namespace XbrlConverter.XbrlCsv
                     if (!proc.HasExited)
                     {
                         proc.Kill();
+                        proc.WaitForExit();
                     }
                 }
                 catch (ArgumentException)
@@ -270,11 +271,8 @@ namespace XbrlConverter.XbrlCsv
                 Process processDiagnosticTools = new Process();
                 processDiagnosticTools.StartInfo.FileName = "bash";
                 processDiagnosticTools.StartInfo.RedirectStandardOutput = true;
-                processDiagnosticTools.StartInfo.Arguments = "ps --ppid" + pid.ToString() + "| awk -F' ' '{print $1; }'";
+                processDiagnosticTools.StartInfo.Arguments = "-c \"ps --no-headers --ppid " + pid.ToString() + " | awk -F' ' '{print $1; }'\"";
                 processDiagnosticTools.Start();
-                // ReadToEnd has already consumed the whole output, so the loop below sees
-                // EndOfStream at once and childPids stays empty.
-                processDiagnosticTools.StandardOutput.ReadToEnd();
                 processDiagnosticTools.WaitForExit();
                 List<String> childPids = new List<string>();
                 while (!processDiagnosticTools.StandardOutput.EndOfStream)
@@ -294,6 +292,7 @@ namespace XbrlConverter.XbrlCsv
                     if (!proc.HasExited)
                     {
                         proc.Kill();
+                        proc.WaitForExit();
                     }
                 }
                 catch (ArgumentException)

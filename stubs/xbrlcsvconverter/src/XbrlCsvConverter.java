@@ -69,7 +69,9 @@ public class XbrlCsvConverter {
     private static void stop() {
         synchronized (lock) {
             stopRequested = true;
-            if (status.equals("INIT")) status = "INTERRUPTED";
+            if (!status.equals("INIT")) return;
+            record(null, null, null, null, "Проверка прервана. Ошибок: " + errors, true);
+            status = "INTERRUPTED";
         }
     }
 

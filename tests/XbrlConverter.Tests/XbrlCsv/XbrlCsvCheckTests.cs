@@ -6,6 +6,8 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using XbrlConverter.XbrlCsv;
 using Xunit;
 
@@ -68,8 +70,48 @@ namespace XbrlConverter.Tests.XbrlCsv
             Assert.Equal(6, progress.ErrorsCount);
         }
 
-        /// <summary>Runs the check of a package made of the given entries.</summary>
+        [Fact]
+        public void Check_StoppedBeforeItStarts_SaysSoAndTheNextCheckRuns()
+        {
+            var entries = new[] { ("rep/reports/report.json", Metadata + "}}"), ("rep/reports/y2024.csv", "period,revenue,name\n"), ("rep/data/y2023.csv", "period,revenue,name\n") };
+            var validator = new XbrlCsvValidator(FreePort());
+            // Stop is pressed while Validate still waits to start the check: as soon as the checker answers.
+            var stop = Task.Run(() =>
+            {
+                while (!validator.GetProgress().ContinueWith(t => t.IsCompletedSuccessfully).Result) Thread.Sleep(10);
+                validator.StopValidation().Wait();
+            });
+            try
+            {
+                var (records, progress) = Check(validator, entries);
+                Assert.Equal(ProgressStatusEnum.INTERRUPTED, progress.Status);
+                Assert.Contains(records, r => r.Message.Contains("прервана"));
+
+                (records, progress) = Check(validator, entries);
+                Assert.Equal(ProgressStatusEnum.COMPLETED, progress.Status);
+                Assert.Contains(records, r => r.Message.Contains("завершена"));
+            }
+            finally
+            {
+                validator.KillValidationProcess();
+            }
+        }
+
         private static (List<LogRecord> records, ProgressStatus progress) Check(params (string name, string text)[] entries)
+        {
+            var validator = new XbrlCsvValidator(FreePort());
+            try
+            {
+                return Check(validator, entries);
+            }
+            finally
+            {
+                validator.KillValidationProcess();
+            }
+        }
+
+        /// <summary>Runs the check of a package made of the given entries; the checker stays up as it does in the program.</summary>
+        private static (List<LogRecord> records, ProgressStatus progress) Check(XbrlCsvValidator validator, params (string name, string text)[] entries)
         {
             var dir = Directory.CreateTempSubdirectory("xbrlcsv").FullName;
             var package = Path.Combine(dir, "package.zip");
@@ -80,24 +122,20 @@ namespace XbrlConverter.Tests.XbrlCsv
             var schema = Path.Combine(dir, "schema.json");
             File.WriteAllText(schema, "{\"$schema\": \"http://json-schema.org/draft-07/schema#\", \"type\": \"object\"}");
 
+            validator.Validate(package, schema, TestData.Path("taxonomy.zip"), XbrlCsvValidatorConfig.GetBuilder().build(), WorkDir.Value, dir);
+            Assert.True(validator.ReceiveLogRecords().Wait(TimeSpan.FromSeconds(60)));
+            var records = validator.Log.ToList();
+            Assert.Same(LogRecord.CHECK_FINISHED_LOG_RECORD, records.Last());
+            return (records.Take(records.Count - 1).ToList(), validator.Progress);
+        }
+
+        private static int FreePort()
+        {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-
-            var validator = new XbrlCsvValidator(port);
-            try
-            {
-                validator.Validate(package, schema, TestData.Path("taxonomy.zip"), XbrlCsvValidatorConfig.GetBuilder().build(), WorkDir.Value, dir);
-                Assert.True(validator.ReceiveLogRecords().Wait(TimeSpan.FromSeconds(60)));
-            }
-            finally
-            {
-                validator.KillValidationProcess();
-            }
-            var records = validator.Log.ToList();
-            Assert.Same(LogRecord.CHECK_FINISHED_LOG_RECORD, records.Last());
-            return (records.Take(records.Count - 1).ToList(), validator.Progress);
+            return port;
         }
     }
 }
