@@ -49,10 +49,16 @@ namespace XbrlConverter.Tests.Package
         }
 
         [AvaloniaFact]
-        public async Task ClosingAChangedPackageAsksToSaveIt()
+        public async Task ValueTypedIntoACellMakesThePackageChangedAndClosingAsksToSaveIt()
         {
-            await CreatePackage("Закрытие");
-            data.Package.IsChanged = true;
+            await OpenLoansTable("Закрытие");
+            await AddCounterparty("7701000001");
+            await main.SavePackageCommand.ExecuteAsync(null);
+            Assert.False(main.SavePackageCommand.CanExecute(null));
+
+            Edit((TableCellValue)main.View.Single().Values[1], "250000");
+
+            Assert.True(main.SavePackageCommand.CanExecute(null));
             dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
             dialogs.Answers.Enqueue(MessageBoxResult.Cancel); // Сохранить перед закрытием?
             await main.ClosePackageCommand.ExecuteAsync(null);
@@ -76,6 +82,40 @@ namespace XbrlConverter.Tests.Package
             Assert.Equal("Новое", data.Package.Name);
             Assert.True(File.Exists(Path.Combine(folder, "Новое.pkgx")));
             Assert.False(File.Exists(Path.Combine(folder, "Старое.pkgx")));
+        }
+
+        /// <summary>
+        /// Изменить twice, the second time after the package is saved and opened again (its period
+        /// parameters are read back from the package).
+        /// </summary>
+        [AvaloniaFact]
+        public async Task EditedPackageKeepsItsOwnPeriod()
+        {
+            await CreatePackage("Период", 2026); // the taxonomy's refPeriodEnd defaults to 2025-12-31
+            await Rename("Период 2");
+            Assert.Equal(new DateTime(2026, 12, 31), data.Package.CurrentContextPeriod.EndDate);
+
+            await main.SavePackageCommand.ExecuteAsync(null);
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+            await Open(false, Path.Combine(folder, "Период 2.pkgx"));
+            await Rename("Период 3");
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(new DateTime(2026, 12, 31), data.Package.CurrentContextPeriod.EndDate);
+
+            async Task Rename(string name)
+            {
+                dialogs.OnDialog = async vm =>
+                {
+                    var edit = (PackageEditControlViewModel)vm;
+                    // The period tree selects the package's period, as the window's tree view does.
+                    edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single(p => p.IsSelected);
+                    edit.PackageName = name;
+                    await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+                };
+                await main.EditPackageCommand.ExecuteAsync(null);
+                await dialogs.LastDialog;
+            }
         }
 
         [AvaloniaFact]

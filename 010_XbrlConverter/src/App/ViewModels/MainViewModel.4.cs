@@ -13,12 +13,14 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using System.Web;
 using XbrlConverter.App.Helpers;
 using XbrlConverter.App.Messages;
 using XbrlConverter.Instance;
 using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
 using XbrlConverter.XbrlCsv;
+using XPath2ExpressionNet;
 
 namespace XbrlConverter.App.ViewModels
 {
@@ -413,6 +415,13 @@ namespace XbrlConverter.App.ViewModels
 
         public void Receive(TaxonomyInfoLoadedMessage message)
         {
+            // The parameters saved with the package replace the taxonomy's defaults before its
+            // tables are built, in the form the parameter dialogs give them to the taxonomy.
+            foreach (PackageParameterValue pv in Package.PackageParameterValues.Values)
+            {
+                XbrlTaxonomyNet.Parameter p = _data.TaxonomyInfo.Taxonomy.Parameters.FirstOrDefault(tp => tp.Name == pv.QName);
+                p?.SetValue(p.As?.Name == "date" ? new XPath2Value(pv.Value, "date") : new XPath2Value(HttpUtility.UrlPathEncode(pv.Value.Replace("\\", "/"))), _data.TaxonomyInfo);
+            }
             // Each busy flag sits in its own try/finally so a failed load still clears the
             // spinner.
             TableIsBusy = true;
@@ -535,6 +544,7 @@ namespace XbrlConverter.App.ViewModels
 
 		public void Receive(TableTupleDeletedMessage message)
         {
+            Package.IsChanged = true;
             SelectedTableValues.Clear();
             var tableRole = SelectedTable?.Role;
             BuildTableAsyncKeepPosition(tableRole, 0);
@@ -542,6 +552,7 @@ namespace XbrlConverter.App.ViewModels
 
         public void Receive(TableTupleCreatedMessage message)
         { 
+            Package.IsChanged = true;
             SelectedTableValues.Clear();
             var tableRole = SelectedTable?.Role;
             // The second argument differs from other rebuilds (25 rather than 0) after a tuple is
@@ -551,8 +562,10 @@ namespace XbrlConverter.App.ViewModels
 
         public void Receive(TableCellValueChangedMessage message)
         {
-            // The flag is only set here. No other code shown reads it.
+            // A typed value, unit or decimals is saved with the package, as a row added or
+            // removed on an open axis is.
             _flagTableCellValueChanged = true;
+            Package.IsChanged = true;
 
             if (message.Value is ITableCellValue valueModel)
             {
