@@ -56,9 +56,13 @@ namespace XbrlConverter.Tests.Package
             await main.SavePackageCommand.ExecuteAsync(null);
             Assert.False(main.SavePackageCommand.CanExecute(null));
 
+            bool saveEnabled = false; // the Save button follows the command's CanExecuteChanged
+            EventHandler enabled = (s, e) => saveEnabled = main.SavePackageCommand.CanExecute(null);
+            main.SavePackageCommand.CanExecuteChanged += enabled;
             Edit((TableCellValue)main.View.Single().Values[1], "250000");
+            main.SavePackageCommand.CanExecuteChanged -= enabled;
 
-            Assert.True(main.SavePackageCommand.CanExecute(null));
+            Assert.True(saveEnabled);
             dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
             dialogs.Answers.Enqueue(MessageBoxResult.Cancel); // Сохранить перед закрытием?
             await main.ClosePackageCommand.ExecuteAsync(null);

@@ -563,9 +563,10 @@ namespace XbrlConverter.App.ViewModels
         public void Receive(TableCellValueChangedMessage message)
         {
             // A typed value, unit or decimals is saved with the package, as a row added or
-            // removed on an open axis is.
+            // removed on an open axis is; Save is enabled by the change (the table is not rebuilt).
             _flagTableCellValueChanged = true;
             Package.IsChanged = true;
+            NotifyCanExecuteChanged();
 
             if (message.Value is ITableCellValue valueModel)
             {
