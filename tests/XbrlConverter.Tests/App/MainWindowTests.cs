@@ -62,6 +62,20 @@ namespace XbrlConverter.Tests.App
         }
 
         [AvaloniaFact]
+        public void SearchPanelShowsTheSearchViewModels()
+        {
+            var window = OpenMainWindow();
+            var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
+
+            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "SearchTool"));
+            Dispatcher.UIThread.RunJobs();
+
+            var panels = window.GetVisualDescendants().OfType<SearchControl>().ToDictionary(c => c.Name, c => c.DataContext);
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TableSearchControlVM, panels["TableSearchControl"]);
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TreeSearchControlVM, panels["TreeSearchControl"]);
+        }
+
+        [AvaloniaFact]
         public void ExitWithNoPackageClosesWindowAfterConfirmation()
         {
             var window = OpenMainWindow();

@@ -49,8 +49,8 @@ namespace XbrlConverter.App.Views
             var searchControl = new SearchControl();
 
             // The leading "#" resolves the path from the element named MainViewControl, not from
-            // this control's own DataContext.
-            searchControl.Bind(StyledElement.DataContextProperty, new Binding(dataContextPath));
+            // this control's own DataContext; it is found in the panel's name scope.
+            searchControl.Bind(StyledElement.DataContextProperty, new Binding(dataContextPath) { NameScope = new WeakReference<INameScope>(nameScope) });
             searchControl.Name = name;
             // With a null name scope the control is not registered and cannot be found by name.
             nameScope?.Register(name, searchControl);
