@@ -62,17 +62,20 @@ namespace XbrlConverter.Tests.App
         }
 
         [AvaloniaFact]
-        public void SearchPanelShowsTheSearchViewModels()
+        public void SearchPanelOfTheActiveDocumentIsBoundToItsSearchViewModel()
         {
             var window = OpenMainWindow();
             var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
+            object ShownSearchModelWith(string id)
+            {
+                dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "SearchTool"));
+                dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == id));
+                Dispatcher.UIThread.RunJobs();
+                return window.GetVisualDescendants().OfType<SearchControl>().Single(c => c.IsVisible).DataContext;
+            }
 
-            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "SearchTool"));
-            Dispatcher.UIThread.RunJobs();
-
-            var panels = window.GetVisualDescendants().OfType<SearchControl>().ToDictionary(c => c.Name, c => c.DataContext);
-            Assert.Same(XbrlConverter.App.App.MainViewModel.TableSearchControlVM, panels["TableSearchControl"]);
-            Assert.Same(XbrlConverter.App.App.MainViewModel.TreeSearchControlVM, panels["TreeSearchControl"]);
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TableSearchControlVM, ShownSearchModelWith("TableDocument"));
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TreeSearchControlVM, ShownSearchModelWith("TreeDocument"));
         }
 
         [AvaloniaFact]

@@ -151,7 +151,7 @@ namespace XbrlConverter.App.Views
                 CanCreateDocument = false
             }, "DocumentsPane");
             documentsPane.Bind(DockBase.ActiveDockableProperty, new Binding("ActiveDockable") { Mode = BindingMode.TwoWay });
-            documentsPane.Bind(DataContextProperty, new Binding("#MainViewControl.DataContext"));
+            documentsPane.Bind(DataContextProperty, new Binding("#MainViewControl.DataContext") { NameScope = new WeakReference<INameScope>(nameScope) });
 
             var tableDocument = Register(nameScope, new Document
             {
