@@ -52,6 +52,23 @@ namespace XbrlConverter.Tests.App
         }
 
         [AvaloniaFact]
+        public void SearchPanelOfTheActiveDocumentIsBoundToItsSearchViewModel()
+        {
+            var window = OpenMainWindow();
+            var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
+            object ShownSearchModelWith(string id)
+            {
+                dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "SearchTool"));
+                dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == id));
+                Dispatcher.UIThread.RunJobs();
+                return window.GetVisualDescendants().OfType<SearchControl>().Single(c => c.IsVisible).DataContext;
+            }
+
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TableSearchControlVM, ShownSearchModelWith("TableDocument"));
+            Assert.Same(XbrlConverter.App.App.MainViewModel.TreeSearchControlVM, ShownSearchModelWith("TreeDocument"));
+        }
+
+        [AvaloniaFact]
         public void ExitWithNoPackageClosesWindowAfterConfirmation()
         {
             var window = OpenMainWindow();
