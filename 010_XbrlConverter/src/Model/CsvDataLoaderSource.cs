@@ -13,29 +13,16 @@ namespace XbrlConverter.Model
     /// Report data read from the CSV set: the contexts, units, values (elements) and footnotes
     /// files as CsvReader reads them, each row remembered with its file and line.
     /// </summary>
-    public class CsvDataLoaderSource : IXbrlDataLoaderSource
+    public class CsvDataLoaderSource : XbrlDataLoaderSourceBase
     {
         private const string XbrldiNs = "http://xbrl.org/2006/xbrldi";
 
-        private readonly IXbrlDataLoaderInformationProvider ip;
-        private XbrlInstance instance;
-        private List<Load.Instance.Context> contexts = new List<Load.Instance.Context>();
-        private List<Load.Instance.Unit> units = new List<Load.Instance.Unit>();
-        private List<Fact> facts = new List<Fact>();
-        private List<FootnoteLinkType> footnotes = new List<FootnoteLinkType>();
-        private Dictionary<IXbrlSourceObject, IXbrlDataLoaderSourceFileRelation> relations = new Dictionary<IXbrlSourceObject, IXbrlDataLoaderSourceFileRelation>();
-
-        public CsvDataLoaderSource(IXbrlDataLoaderInformationProvider ip)
+        public CsvDataLoaderSource(IXbrlDataLoaderInformationProvider ip) : base(ip)
         {
-            this.ip = ip;
         }
 
         /// <summary>
-        /// The values file: the CSV set has no XBRL file of its own.
-        /// </summary>
-        public string SourceXbrlFileName { get; private set; }
-
-        /// <summary>
+        /// The values file stands as the source file (the CSV set has no XBRL file of its own).
         /// The footnotes file is optional.
         /// </summary>
         public void OpenFiles(string contextsFileName, string unitsFileName, string valuesFileName, string footnotesFileName)
@@ -174,31 +161,6 @@ namespace XbrlConverter.Model
         private static IXbrlDataLoaderSourceFileRelation Relation(CsvReaderSourceRelation relation)
         {
             return new XbrlDataLoaderSourceFileRelation(relation.FileName, relation.FileDescription, relation.LineNumber);
-        }
-
-        public XbrlInstance GetInstance() => instance;
-
-        public IList<Load.Instance.Context> GetContexts() => contexts;
-
-        public IList<Load.Instance.Unit> GetUnits() => units;
-
-        public IList<Fact> GetFacts() => facts;
-
-        public IList<FootnoteLinkType> GetFootnotes() => footnotes;
-
-        public IXbrlDataLoaderSourceFileRelation GetSourceFileRelation(IXbrlSourceObject source)
-        {
-            return source != null && relations.TryGetValue(source, out var relation) ? relation : null;
-        }
-
-        public void Clear()
-        {
-            instance = null;
-            contexts.Clear();
-            units.Clear();
-            facts.Clear();
-            footnotes.Clear();
-            relations.Clear();
         }
     }
 }

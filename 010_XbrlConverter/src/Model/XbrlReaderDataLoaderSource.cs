@@ -11,27 +11,16 @@ namespace XbrlConverter.Model
     /// Report data read from another XBRL instance file: its schemaRef, contexts, units, facts and
     /// footnote links, each remembered with its line in the file.
     /// </summary>
-    public class XbrlReaderDataLoaderSource : IXbrlDataLoaderSource
+    public class XbrlReaderDataLoaderSource : XbrlDataLoaderSourceBase
     {
         private const string XbrliNs = "http://www.xbrl.org/2003/instance";
         private const string LinkNs = "http://www.xbrl.org/2003/linkbase";
         private const string XlinkNs = "http://www.w3.org/1999/xlink";
         private const string XbrldiNs = "http://xbrl.org/2006/xbrldi";
 
-        private readonly IXbrlDataLoaderInformationProvider ip;
-        private XbrlInstance instance;
-        private List<Load.Instance.Context> contexts = new List<Load.Instance.Context>();
-        private List<Load.Instance.Unit> units = new List<Load.Instance.Unit>();
-        private List<Fact> facts = new List<Fact>();
-        private List<FootnoteLinkType> footnotes = new List<FootnoteLinkType>();
-        private Dictionary<IXbrlSourceObject, IXbrlDataLoaderSourceFileRelation> relations = new Dictionary<IXbrlSourceObject, IXbrlDataLoaderSourceFileRelation>();
-
-        public XbrlReaderDataLoaderSource(IXbrlDataLoaderInformationProvider ip)
+        public XbrlReaderDataLoaderSource(IXbrlDataLoaderInformationProvider ip) : base(ip)
         {
-            this.ip = ip;
         }
-
-        public string SourceXbrlFileName { get; private set; }
 
         public void OpenFile(string fileName)
         {
@@ -214,31 +203,6 @@ namespace XbrlConverter.Model
         {
             var line = element as IXmlLineInfo;
             return new XbrlDataLoaderSourceFileRelation(SourceXbrlFileName, "xbrl", line.HasLineInfo() ? line.LineNumber : null);
-        }
-
-        public XbrlInstance GetInstance() => instance;
-
-        public IList<Load.Instance.Context> GetContexts() => contexts;
-
-        public IList<Load.Instance.Unit> GetUnits() => units;
-
-        public IList<Fact> GetFacts() => facts;
-
-        public IList<FootnoteLinkType> GetFootnotes() => footnotes;
-
-        public IXbrlDataLoaderSourceFileRelation GetSourceFileRelation(IXbrlSourceObject source)
-        {
-            return source != null && relations.TryGetValue(source, out var relation) ? relation : null;
-        }
-
-        public void Clear()
-        {
-            instance = null;
-            contexts.Clear();
-            units.Clear();
-            facts.Clear();
-            footnotes.Clear();
-            relations.Clear();
         }
     }
 }
