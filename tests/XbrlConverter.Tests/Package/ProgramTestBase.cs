@@ -105,6 +105,27 @@ namespace XbrlConverter.Tests.Package
         }
 
         /// <summary>
+        /// A typed member of the counterparty axis added in the open dimensions dialog (its input box answered).
+        /// </summary>
+        protected async Task AddCounterpartyInOpenDimensions(string id)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
+                {
+                    input.Text = id;
+                    input.OKCommand.Execute(null);
+                    return;
+                }
+                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
+                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
+                await dims.AddTypedMemberCommand.ExecuteAsync(null);
+                await dims.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+        }
+
+        /// <summary>
         /// The corner header's add button on the open counterparty axis, answered in AddOpenAspectDlg.
         /// </summary>
         protected async Task AddCounterparty(string id)

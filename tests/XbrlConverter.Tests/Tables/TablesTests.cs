@@ -115,20 +115,7 @@ namespace XbrlConverter.Tests.Tables
         public async Task TypedMemberAddedInOpenDimensionsIsKeptInThePackage()
         {
             await OpenLoansTable("Таблица");
-            dialogs.OnDialog = async vm =>
-            {
-                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
-                {
-                    input.Text = "7703000003";
-                    input.OKCommand.Execute(null);
-                    return;
-                }
-                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
-                await dims.AddTypedMemberCommand.ExecuteAsync(null);
-                await dims.OKCommand.ExecuteAsync(null);
-            };
-            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            await AddCounterpartyInOpenDimensions("7703000003");
 
             Assert.Empty(dialogs.Errors);
             Assert.Contains("7703000003", data.Package.OpenedDimensions.Single(d => d.Qname.Name == "CounterpartyAxis").Domains.Select(d => d.DisplayName));

@@ -104,20 +104,7 @@ namespace XbrlConverter.Tests.Tables
         /// </summary>
         private async Task<TreeItem[]> OpenTreeBranch(string branch)
         {
-            dialogs.OnDialog = async vm =>
-            {
-                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
-                {
-                    input.Text = "7701000001";
-                    input.OKCommand.Execute(null);
-                    return;
-                }
-                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
-                await dims.AddTypedMemberCommand.ExecuteAsync(null);
-                await dims.OKCommand.ExecuteAsync(null);
-            };
-            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            await AddCounterpartyInOpenDimensions("7701000001");
             main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
             await Until(() => main.TreeItems != null && !main.IsBusy);
             var concepts = main.TreeItems.Single(i => i.Label == branch).Children.Single().Children.ToArray();
