@@ -56,10 +56,11 @@ namespace XbrlConverter.Model
         /// </summary>
         public void Load()
         {
-            if (File.Exists(_pathEntryPointUnion_xml))
+            try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(ObservableCollection<EntryPoint>));
-                using (FileStream fileStream = new FileStream(_pathEntryPointUnion_xml, FileMode.Open))
+                using (ZipStreamExt zse = new ZipStreamExt())
+                using (Stream fileStream = zse.Open(_pathEntryPointUnion_xml))
                 {
                     var reader = XmlReader.Create(fileStream);
                     _entryPoints = (ObservableCollection<EntryPoint>)serializer.Deserialize(reader);
@@ -96,8 +97,10 @@ namespace XbrlConverter.Model
                     #endregion
                 }
             }
-            else
+            catch (FileNotFoundException)
+            {
                 _entryPoints = null;
+            }
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
+using XbrlConverter.App.UIDialogs.TaxonomyUpdateDlg;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
 using XbrlConverter.Services;
@@ -68,6 +69,24 @@ namespace XbrlConverter.Tests.Package
             await main.ClosePackageCommand.ExecuteAsync(null);
             Assert.NotNull(data.Package);
             Assert.Empty(dialogs.Answers);
+        }
+
+        [AvaloniaFact]
+        public async Task PackageIsCreatedOnATaxonomyInstalledFromItsZip()
+        {
+            var update = new TaxonomyUpdateControlViewModel { LocalZip = TestData.Path("taxonomy.zip") };
+            await update.UpdateLocalCommand.ExecuteAsync(null); // stored as Taxonomies/2024.zip
+            try
+            {
+                await CreatePackage("Архив", version: "2024");
+                Assert.Empty(dialogs.Errors);
+                Assert.Equal("2024", data.Package.Version);
+            }
+            finally
+            {
+                dialogs.Answers.Enqueue(true); // Удалить версию таксономии 2024?
+                await update.DeleteVersionCommand.ExecuteAsync(2024);
+            }
         }
 
         [AvaloniaFact]

@@ -53,9 +53,9 @@ namespace XbrlConverter.Tests.Package
 
         /// <summary>
         /// Файл → Создать, answered with the name, this test's folder, an OGRN and the taxonomy's one
-        /// report period (in the given year).
+        /// report period (in the given year), on the given taxonomy version or the one the dialog offers.
         /// </summary>
-        protected async Task CreatePackage(string name, int? year = null)
+        protected async Task CreatePackage(string name, int? year = null, string version = null)
         {
             dialogs.OnDialog = async vm =>
             {
@@ -63,6 +63,8 @@ namespace XbrlConverter.Tests.Package
                 edit.PackageName = name;
                 edit.PackageFolderPath = folder;
                 edit.OgrnValueMasked = "1027700000001";
+                if (version != null)
+                    edit.CurrentTaxonomInfo = edit.TaxomInfoList.Single(t => t.Ver == version);
                 if (year != null)
                     edit.Year = year.Value;
                 edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
