@@ -5,6 +5,7 @@ using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Data;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -66,6 +67,28 @@ namespace XbrlConverter.Tests.App
 
             Assert.Same(XbrlConverter.App.App.MainViewModel.TableSearchControlVM, ShownSearchModelWith("TableDocument"));
             Assert.Same(XbrlConverter.App.App.MainViewModel.TreeSearchControlVM, ShownSearchModelWith("TreeDocument"));
+        }
+
+        [AvaloniaFact]
+        public void PeriodCompareLogKeepsItsColumnsWhenItsTabIsShownAgain()
+        {
+            var window = OpenMainWindow();
+            var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
+            void Show(string id)
+            {
+                dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == id));
+                Dispatcher.UIThread.RunJobs();
+            }
+            var log = XbrlConverter.App.App.MainViewModel.PeriodCompareLogControlVM;
+            log.PeriodCompareTable = new() { new() { "1000000" } };
+            log.PeriodCompareTableColumns = new(new[] { new DataGridTextColumn { Header = "Значение", Binding = new Binding("[0]") } });
+            Show("PeriodsCompareLogTool");
+
+            Show("PackagePropertyTool");
+            Show("PeriodsCompareLogTool");
+
+            var grid = window.GetVisualDescendants().OfType<DataGrid>().Single(g => g.Name == "PeriodCompareGridView");
+            Assert.Equal(new object[] { "Значение" }, grid.Columns.Select(c => c.Header));
         }
 
         [AvaloniaFact]

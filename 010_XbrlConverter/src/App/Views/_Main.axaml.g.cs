@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Recycling;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.Templates;
@@ -122,6 +123,7 @@ namespace XbrlConverter.App.Views
             dockControl.Bind(DockSelectBehavior.FocusedTabProperty, new Binding("FocusedTab"));
             DockProperties.SetIsDropEnabled(dockControl, false);
             DockProperties.SetIsDragEnabled(dockControl, false);
+            ControlRecyclingDataTemplate.SetControlRecycling(dockControl, FindStaticResource("ControlRecyclingKey") as ControlRecycling);
             dockControl.Factory = new Factory();
 
             var rootDock = Register(nameScope, new RootDock { Id = "Root", IsCollapsable = false }, "Root");
