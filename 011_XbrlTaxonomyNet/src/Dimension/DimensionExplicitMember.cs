@@ -91,7 +91,7 @@ public class DimensionExplicitMember : DimensionMember
                                                     var l = _taxonomy.GetLocatorByHref(link, concept.href);
                                                     if (l != null && l.Any())
                                                     {
-                                                        memItem = dimensionMembers.GetDM(_taxonomy, link, Qname, concept.Qname, definitionArc.usable);
+                                                        memItem = dimensionMembers.GetDM(_taxonomy, link, DimensionQname, concept.Qname, definitionArc.usable);
                                                         break;
                                                     }
                                                 }
@@ -105,7 +105,7 @@ public class DimensionExplicitMember : DimensionMember
                                             }
                                             else
                                             {
-                                                DimensionMember memItem = dimensionMembers.GetDM(_taxonomy, this.Link, Qname, concept.Qname, definitionArc.usable);
+                                                DimensionMember memItem = dimensionMembers.GetDM(_taxonomy, this.Link, DimensionQname, concept.Qname, definitionArc.usable);
 
                                                 this.AddMember(memItem);
                                             }

@@ -98,6 +98,17 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal(2, data.Package.XBRLInstance.Facts.Count);
         }
 
+        [AvaloniaFact]
+        public async Task BranchOfAMemberShowsTheReportsFactOfThatMember()
+        {
+            await OpenReport();
+            main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
+            await Until(() => main.TreeItems != null && !main.IsBusy);
+            var counterparty = main.TreeItems.Single(i => i.Label == "Филиал 1").Children.Single(c => c.Label == "7702000002");
+
+            Assert.Equal("100000", counterparty.Children.First().Values[0].Value);
+        }
+
         /// <summary>
         /// A counterparty added in the open dimensions dialog, then the Loans role chosen in the
         /// tree: the concept rows under the counterparty of the given branch.
