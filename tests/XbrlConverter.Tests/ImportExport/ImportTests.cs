@@ -93,5 +93,22 @@ namespace XbrlConverter.Tests.ImportExport
             Assert.Single(data.Package.XBRLInstance.Facts);
             Assert.Contains(main.LogLoadCsv, r => r.Comment.Contains("NoSuchConcept") && r.NumberString == "3");
         }
+
+        [AvaloniaFact]
+        public async Task FactsAndUnitsBreakingTheRulesAreLoggedNotImported()
+        {
+            await CreatePackage("Правила");
+            var dialog = CsvDialog($"Активы,{Ns},ex:Assets,1000000,,c_inst,RUB,,,0,",
+                                   $"Обязательства,{Ns},ex:Liabilities,12x,,c_inst,RUB,,,0,",
+                                   $"Займы,{Ns},ex:LoanAmount,5000,,c_branch,,,,0,",
+                                   $"Название,{Ns},ex:OrganizationName,ООО,,c_inst,RUB,,,,",
+                                   $"Коэффициент,{Ns},ex:CapitalRatio,0.05,,c_inst,E,,,4,");
+            dialog.CsvUnitsFileName = WriteCsv("units.csv", "Unit ID,Content", "RUB,iso4217:RUB", "E,iso4217:RUB/");
+            await Load(dialog);
+
+            Assert.Equal("1000000", data.Package.XBRLInstance.Facts.Single().Value);
+            Assert.All(new[] { "факта Liabilities", "факта LoanAmount", "факта OrganizationName", "единицы измерения id = E:" },
+                s => Assert.Contains(main.LogLoadCsv, r => r.Comment.Contains(s)));
+        }
     }
 }
