@@ -1,8 +1,7 @@
 namespace XBRLConverter.Model
 {
     /// <summary>
-    /// The CSV reader a CsvValues row came from. The first commit lacks the file; CsvValues only keeps a
-    /// reference to it.
+    /// The CSV reader a CsvValues row came from; CsvValues only keeps a reference to it.
     /// </summary>
     public class ParseCSV
     {

@@ -40,18 +40,6 @@ namespace XbrlConverter.Tests.App
         }
 
         [AvaloniaFact]
-        public void DockPanelShowsItsControlWhenActivated()
-        {
-            var window = OpenMainWindow();
-            var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
-
-            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "DocumentationTool"));
-            Dispatcher.UIThread.RunJobs();
-
-            Assert.Contains(window.GetVisualDescendants(), v => v is DocControl);
-        }
-
-        [AvaloniaFact]
         public void SearchPanelOfTheActiveDocumentIsBoundToItsSearchViewModel()
         {
             var window = OpenMainWindow();

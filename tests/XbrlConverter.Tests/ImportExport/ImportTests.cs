@@ -9,6 +9,7 @@ using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Services;
 using XbrlConverter.Tests.Package;
+using XbrlConverter.Tests.Panels;
 using Xunit;
 
 namespace XbrlConverter.Tests.ImportExport
@@ -92,6 +93,12 @@ namespace XbrlConverter.Tests.ImportExport
 
             Assert.Single(data.Package.XBRLInstance.Facts);
             Assert.Contains(main.LogLoadCsv, r => r.Comment.Contains("NoSuchConcept") && r.NumberString == "3");
+
+            string loadLog = Path.Combine(folder, "load.xlsx");
+            Assert.True(main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.CanExecute(null));
+            dialogs.Answers.Enqueue(loadLog);
+            await main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.ExecuteAsync(null);
+            Assert.Contains(PanelsTests.Rows(loadLog), r => r.Contains("NoSuchConcept"));
         }
     }
 }

@@ -70,24 +70,6 @@ namespace XbrlConverter.Tests.Package
             Assert.Empty(dialogs.Answers);
         }
 
-        [AvaloniaFact]
-        public async Task RenamedPackageMovesItsFile()
-        {
-            await CreatePackage("Старое");
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.PackageName = "Новое";
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.EditPackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
-            Assert.Empty(dialogs.Errors);
-            Assert.Equal("Новое", data.Package.Name);
-            Assert.True(File.Exists(Path.Combine(folder, "Новое.pkgx")));
-            Assert.False(File.Exists(Path.Combine(folder, "Старое.pkgx")));
-        }
-
         /// <summary>
         /// Изменить twice, the second time after the package is saved and opened again (its period
         /// parameters are read back from the package).
@@ -97,6 +79,7 @@ namespace XbrlConverter.Tests.Package
         {
             await CreatePackage("Период", 2026); // the taxonomy's refPeriodEnd defaults to 2025-12-31
             await Rename("Период 2");
+            Assert.False(File.Exists(Path.Combine(folder, "Период.pkgx")));
             Assert.Equal(new DateTime(2026, 12, 31), data.Package.CurrentContextPeriod.EndDate);
 
             await main.SavePackageCommand.ExecuteAsync(null);

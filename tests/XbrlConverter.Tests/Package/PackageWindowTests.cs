@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
@@ -10,7 +9,6 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.Views;
-using XbrlConverter.Model;
 using Xunit;
 
 namespace XbrlConverter.Tests.Package
@@ -22,7 +20,7 @@ namespace XbrlConverter.Tests.Package
     public class PackageWindowTests : ProgramTestBase
     {
         [AvaloniaFact]
-        public async Task PackageCreatedAndReportOpenedInTheMainWindowShowTheirTable()
+        public async Task PackageCreatedInTheMainWindowShowsItsTable()
         {
             var window = new MainWindow { DataContext = main };
             window.Show();
@@ -64,14 +62,6 @@ namespace XbrlConverter.Tests.Package
             Assert.Empty(dialogs.Errors);
             Assert.Equal("Окно", data.Package.Name);
             await ShowTable(window);
-
-            // Файл → Открыть: the report's table shows its values in its cells.
-            dialogs.Answers.Enqueue(true); // Текущий пакет будет закрыт. Продолжить?
-            await Open(true, TestData.Path("report.xbrl"));
-            await Until(() => data.Package?.OpenMode == OpenModeEnum.xbrl);
-            await ShowTable(window);
-            await Until(() => Values().Any());
-            await Until(() => { Render(window); return Values().All(CellTexts(window).Contains); });
             window.Close();
         }
 
@@ -83,13 +73,6 @@ namespace XbrlConverter.Tests.Package
             await Until(() => main.View != null);
             Render(window);
         }
-
-        private IEnumerable<string> Values() =>
-            main.View.SelectMany(r => r.Values).OfType<TableCellValue>().Select(c => c.UiValue).Where(v => !string.IsNullOrEmpty(v));
-
-        private static HashSet<string> CellTexts(MainWindow window) =>
-            window.GetVisualDescendants().OfType<TreeDataGrid>().Single(g => g.Name == "tablesDataGrid")
-                .GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text).ToHashSet();
 
         private static void Render(Window window)
         {

@@ -10,27 +10,23 @@ using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.DependencyInjection;
-using XbrlConverter.App.UIDialogs.AddReportDataDlg;
 using XbrlConverter.App.UIDialogs.CsvXmlValidationDlg;
 using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
 using XbrlConverter.App.UIDialogs.PackagePeriodDlg;
 using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
 using XbrlConverter.Services;
-using XbrlConverter.Tests.ImportExport;
 using XbrlConverter.Tests.Package;
 using Xunit;
 
 namespace XbrlConverter.Tests.Panels
 {
     /// <summary>
-    /// The side panels not covered elsewhere: concept documentation, earlier periods, the logs'
-    /// export to Excel, stopping a long operation and the xBRL-CSV check run from the program.
+    /// The side panels not covered elsewhere: concept documentation, earlier periods, stopping a
+    /// long operation and the xBRL-CSV check run from the program.
     /// </summary>
     public class PanelsTests : ProgramTestBase
     {
-        private const string Ns = "http://www.example.com/xbrl/test";
-
         /// <summary>An earlier-period report: the test report with the assets changed.</summary>
         private string EarlierReport()
         {
@@ -91,39 +87,6 @@ namespace XbrlConverter.Tests.Panels
             await Open(false, Path.Combine(folder, "Периоды.pkgx"));
             Assert.Empty(dialogs.Errors);
             Assert.Equal(earlier, data.Package.ContextPeriods.Single(p => p.Name == "2024").XbrlFileName);
-        }
-
-        [AvaloniaFact]
-        public async Task LoadAndPeriodCompareLogsAreExportedToExcel()
-        {
-            await CreatePackage("Журналы");
-            var import = new AddReportDataControlViewModel(main)
-            {
-                IsReportDataXBRL = false,
-                IsReportDataCSV = true,
-                CsvContextsFileName = WriteCsv("contexts.csv", "Context ID,Period,Scheme,Identifier,Segment,Scenario", "c_inst,2025-12-31,http://www.cbr.ru,1027700000001,,"),
-                CsvUnitsFileName = WriteCsv("units.csv", "Unit ID,Content", "RUB,iso4217:RUB"),
-                CsvValuesFileName = WriteCsv("values.csv", "Element Label,Element URI,Element Name,Value,Nil,Context,Unit,Tuple,Precision,Decimals,Lang",
-                    $"Нет такого,{Ns},ex:NoSuchConcept,5,,c_inst,RUB,,,0,")
-            };
-            await ImportTests.Load(import);
-            string loadLog = Path.Combine(folder, "load.xlsx");
-            Assert.True(main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.CanExecute(null));
-            dialogs.Answers.Enqueue(loadLog);
-            await main.LogLoadControlVM.SaveCsvLoadLogToXlsxCommand.ExecuteAsync(null);
-
-            Ioc.Default.GetService<IPackageService>().ClosePackage();
-            await OpenReport();
-            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31)) { Name = "2025", XbrlFileName = EarlierReport() });
-            await main.ValidatePrevPeriodInstanceCommand.ExecuteAsync(null);
-            string compareLog = Path.Combine(folder, "compare.xlsx");
-            Assert.True(main.PeriodCompareLogControlVM.ExportToXlsxCommand.CanExecute(null));
-            dialogs.Answers.Enqueue(compareLog);
-            await main.PeriodCompareLogControlVM.ExportToXlsxCommand.ExecuteAsync(null);
-
-            Assert.Empty(dialogs.Errors);
-            Assert.Contains(Rows(loadLog), r => r.Contains("NoSuchConcept"));
-            Assert.Contains(Rows(compareLog), r => r.Contains("900000") && r.Contains("1000000"));
         }
 
         [AvaloniaFact]
@@ -220,15 +183,8 @@ namespace XbrlConverter.Tests.Panels
             return package;
         }
 
-        private string WriteCsv(string name, params string[] lines)
-        {
-            string file = Path.Combine(folder, name);
-            File.WriteAllLines(file, lines, System.Text.Encoding.GetEncoding(1251));
-            return file;
-        }
-
         /// <summary>The first sheet's rows, each as its cells' text joined by '|'.</summary>
-        private static string[] Rows(string xlsx)
+        internal static string[] Rows(string xlsx)
         {
             using var workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(xlsx);
             var sheet = workbook.GetSheetAt(0);

@@ -10,6 +10,7 @@ using XbrlConverter.App.ViewModels;
 using XbrlConverter.Model;
 using XbrlConverter.Services;
 using XbrlConverter.Tests.Package;
+using XbrlConverter.Tests.Panels;
 using Xunit;
 
 namespace XbrlConverter.Tests.Validation
@@ -84,6 +85,12 @@ namespace XbrlConverter.Tests.Validation
             var row = Assert.Single(main.PeriodCompareLogControlVM.PeriodCompareTable);
             Assert.Contains("1000000", row);
             Assert.Contains("900000", row);
+
+            string compareLog = Path.Combine(folder, "compare.xlsx");
+            Assert.True(main.PeriodCompareLogControlVM.ExportToXlsxCommand.CanExecute(null));
+            dialogs.Answers.Enqueue(compareLog);
+            await main.PeriodCompareLogControlVM.ExportToXlsxCommand.ExecuteAsync(null);
+            Assert.Contains(PanelsTests.Rows(compareLog), r => r.Contains("900000") && r.Contains("1000000"));
         }
     }
 }

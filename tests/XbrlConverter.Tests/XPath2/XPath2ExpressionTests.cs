@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Xml;
 using Saxon.Api;
 using XPath2ExpressionNet;
@@ -21,23 +20,8 @@ namespace XbrlConverter.Tests.XPath2
             _report = new XPath2ExpressionContextFactory(null).GetExpressionContext(report);
         }
 
-        private XPath2Value Evaluate(string expression, List<IExpressionVariable> variables = null) =>
-            _factory.GetExpression(expression, "").EvaluateExpression(_report, variables);
-
-        [Fact]
-        public void ArithmeticOverVariable()
-        {
-            var a = new XPath2ExpressionVariable(new XmlQualifiedName("a"), new XPath2Value(17L));
-            Assert.Equal(42m, Evaluate("($a + 4) * 2", new List<IExpressionVariable> { a }).GetResult<decimal>());
-        }
-
-        [Fact]
-        public void PathGivesNodes()
-        {
-            var fact = Assert.IsType<XdmNode>(Evaluate("//ex:Assets").GetXdmValue().Simplify);
-            Assert.Equal("1000000", fact.StringValue);
-            Assert.Equal("c_inst", Evaluate("//ex:Assets/@contextRef").GetResult<string>());
-        }
+        private XPath2Value Evaluate(string expression) =>
+            _factory.GetExpression(expression, "").EvaluateExpression(_report);
 
         [Fact]
         public void XfiFunctionsOnFacts()

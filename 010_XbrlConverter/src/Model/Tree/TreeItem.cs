@@ -265,7 +265,7 @@ namespace XbrlConverter.Model.Tree
                 // The field is set last, so a collapse blocked by a search hit still shows as
                 // collapsed.
                 isExpanded = value;
-                OnPropertyChanged();
+                OnPropertyChanged("IsExpanded");
             }
         }
 
