@@ -7,6 +7,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using XbrlConverter.App.UIDialogs.AddReportDataDlg;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.ViewModels;
+using XbrlConverter.Model;
 using XbrlConverter.Services;
 using XbrlConverter.Tests.Package;
 using Xunit;
@@ -65,6 +66,18 @@ namespace XbrlConverter.Tests.ImportExport
             Assert.Equal(9, facts.Count);
             Assert.Equal("1000000", facts.Single(f => f.Metric.Name.EndsWith("Assets")).Value);
             Assert.Equal("7702000002", facts.Single(f => f.Metric.Name.EndsWith("LoanAmount") && f.Value == "100000").Context.Scenario.TypedMembers.Single().Value);
+        }
+
+        [AvaloniaFact]
+        public async Task LoadedCounterpartiesShowInTheOpenTableAndItsFilter()
+        {
+            await OpenLoansTable("ИмпортСтроки", 2025);
+            await Load(new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = TestData.Path("report.xbrl") });
+
+            await Until(() => main.View.Count == 1);
+            Assert.EndsWith("7701000001", main.View.Single().Values[0].UiValue);
+            Assert.Equal("250000", ((TableCellValue)main.View.Single().Values[1]).Value);
+            Assert.Equal(new[] { "7701000001", "7702000002" }, main.TableFilterControlVM.Dimensions.Single(d => d.Qname.Name == "CounterpartyAxis").Members.Select(m => m.DisplayName).OrderBy(n => n));
         }
 
         [AvaloniaFact]

@@ -495,6 +495,13 @@ namespace XbrlConverter.App.ViewModels
             CollapseAllNodes();
         }
 
+        public void Receive(DataFileLoadedCallRefreshDataMessage message)
+        {
+            Package.AspectTupleInstanceCreator = new AspectTupleInstanceCreator(_data.TaxonomyInfo.Taxonomy, Package.XBRLInstance);
+            Package.SliceEliminationCompleted.Clear();
+            _pkg.SetOpenDimensionMembersByInstance();
+        }
+
         public void Receive(DataFileLoadedMessage message)
         {
             SelectedTableValues.Clear();

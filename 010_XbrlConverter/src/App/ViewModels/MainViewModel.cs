@@ -26,7 +26,7 @@ namespace XbrlConverter.App.ViewModels
   public sealed partial class MainViewModel : XbrlConverterBaseViewModel, HanumanInstitute.MvvmDialogs.ICloseable, IViewClosing, IRecipient<PackageLoadedMessage>, IRecipient<PackageModifiedMessage>,
     IRecipient<InstanceCreatedMessage>, IRecipient<InstanceSavedMessage>, IRecipient<InstanceLoadedMessage>, IRecipient<PackageSetNullMessage>, IRecipient<TaxonomyInfoLoadedMessage>,
     IRecipient<BusyStatusChangedMessage>, IRecipient<TreePeriodCreatedMessage>, IRecipient<TreePeriodDeletedMessage>, IRecipient<TreePeriodChangedMessage>,
-    IRecipient<OpenDimensionMemberCreatedMessage>, IRecipient<OpenDimensionMemberDeletedMessage>, IRecipient<DataFileLoadedMessage>,
+    IRecipient<OpenDimensionMemberCreatedMessage>, IRecipient<OpenDimensionMemberDeletedMessage>, IRecipient<DataFileLoadedMessage>, IRecipient<DataFileLoadedCallRefreshDataMessage>,
     IRecipient<TableFilterRejectedMessage>, IRecipient<TableFilterAppliedMessage>, IRecipient<TableReportSelectedMessage>, IRecipient<AxisZSelectedMessage>,
      //Изменения в TableCalc
     IRecipient<PeriodParametersChangedMessage>,
