@@ -230,6 +230,7 @@ namespace XbrlConverter.Model
                 _unit = value;
                 if (InstanceFact != null)
                 {
+                    _data.Package.AddUnit(_unit);
                     InstanceFact.Unit = _unit;
                     _cellSync.SyncValue(this);
                     if (_processMessages)

@@ -71,6 +71,26 @@ namespace XbrlConverter.Tests.Package
         }
 
         [AvaloniaFact]
+        public async Task OkInTheUnitsAndDecimalsDialogEnablesSave()
+        {
+            await CreatePackage("Разрядность");
+            Assert.False(main.SavePackageCommand.CanExecute(null));
+            dialogs.OnDialog = async vm =>
+            {
+                var units = (XbrlConverter.App.UIDialogs.DecimalsUnitsDlg.DecimalsUnitsControlViewModel)vm;
+                units.DecimalsMonetary = 0;
+                await units.OKCommand.ExecuteAsync(null);
+            };
+            bool saveEnabled = false; // the Save button follows the command's CanExecuteChanged
+            EventHandler enabled = (s, e) => saveEnabled = main.SavePackageCommand.CanExecute(null);
+            main.SavePackageCommand.CanExecuteChanged += enabled;
+            await main.SetDecimalsForReportCommand.ExecuteAsync(null);
+            main.SavePackageCommand.CanExecuteChanged -= enabled;
+
+            Assert.True(saveEnabled);
+        }
+
+        [AvaloniaFact]
         public async Task RenamedPackageMovesItsFile()
         {
             await CreatePackage("Старое");

@@ -109,6 +109,9 @@ namespace XbrlConverter.Tests.Tables
             var fact = data.Package.XBRLInstance.Facts.Single();
             Assert.Equal("iso4217:USD", fact.Unit.Measure);
             Assert.Equal("0", fact.Decimals);
+            string file = Path.Combine(folder, "report.xbrl"); // the report declares the unit (validated read)
+            data.Package.XBRLInstance.ToFile(file);
+            Assert.Equal("iso4217:USD", XbrlConverter.Instance.Instance.FromFile(file, true).Facts.Single().Unit.Measure);
         }
 
         [AvaloniaFact]

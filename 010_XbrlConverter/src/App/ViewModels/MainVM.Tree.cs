@@ -431,6 +431,7 @@ namespace XbrlConverter.App.ViewModels
                     // Only facts whose concept has the monetary item type get the unit.
                     if ("monetaryItemType".Equals(concept.Type.Name))
                     {
+                        _data.Package.AddUnit(TreeSelectedUnit);
                         fact.Unit = TreeSelectedUnit;
                         isSet = true;
                     }

@@ -264,6 +264,7 @@ public class DecimalsUnitsControlViewModel : XbrlConverterBaseViewModel
                 decimalsUnitsManager.ChangeDecimalsAndUnit(par);
                 _mvm.CollapseAllNodes();
                 _data.Package.IsChanged = true;
+                _mvm.NotifyCanExecuteChanged();
                 changesApplied = true;
                 // Sent only after the package is marked changed, so other views that react see the
                 // new values.
