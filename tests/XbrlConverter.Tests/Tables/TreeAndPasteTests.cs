@@ -35,6 +35,13 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal("250000", fact.Value);
             Assert.Equal("7701000001", fact.Context.Scenario.TypedMembers.Single().Value);
             Assert.EndsWith("HeadOffice", fact.Context.Scenario.ExplicitMembers.Single().Value.ToString());
+
+            await main.SavePackageCommand.ExecuteAsync(null);
+            main.TreeSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "USD");
+            dialogs.Answers.Enqueue(true); // для всех монетарных значений текущей роли?
+            await main.TreeSaveUnitCommand.ExecuteAsync(null);
+            Assert.Equal("iso4217:USD", fact.Unit.Measure);
+            Assert.True(main.SavePackageCommand.CanExecute(null)); // the change is saved with the package
         }
 
         [AvaloniaFact]

@@ -438,9 +438,13 @@ namespace XbrlConverter.App.ViewModels
                 }
             }
             // The cube's children are reloaded only when at least one fact changed, so the grid
-            // shows the new fact values.
+            // shows the new fact values; the change is saved with the package.
             if (isSet)
+            {
+                _data.Package.IsChanged = true;
+                NotifyCanExecuteChanged();
                 CurrentTreeHypercube?.ReloadChildren();
+            }
         }
 
         private async Task TreeSaveDecimal()
@@ -469,7 +473,11 @@ namespace XbrlConverter.App.ViewModels
                 }
             }
             if (isSet)
+            {
+                _data.Package.IsChanged = true;
+                NotifyCanExecuteChanged();
                 CurrentTreeHypercube?.ReloadChildren();
+            }
         }
         #endregion
 
