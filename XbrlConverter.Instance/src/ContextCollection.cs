@@ -13,6 +13,7 @@ namespace XbrlConverter.Instance
         private readonly Instance owner;
         private readonly List<Context> list = new List<Context>();
         private Dictionary<Context, Context> byContent = new Dictionary<Context, Context>();
+        private readonly Dictionary<string, Context> byId = new Dictionary<string, Context>();
         private int lastNumber;
 
         internal ContextCollection(Instance owner)
@@ -20,7 +21,7 @@ namespace XbrlConverter.Instance
             this.owner = owner;
         }
 
-        public Context this[string id] => list.FirstOrDefault(c => c.Id == id);
+        public Context this[string id] => byId.GetValueOrDefault(id);
 
         /// <summary>
         /// Returns the kept context equal to context; when there is none, context is added (with
@@ -37,6 +38,7 @@ namespace XbrlConverter.Instance
                 context.Id = "context_" + (++lastNumber);
             list.Add(context);
             byContent.Add(context, context);
+            byId.Add(context.Id, context);
             return context;
         }
 
@@ -62,6 +64,7 @@ namespace XbrlConverter.Instance
         {
             if (!list.Remove(context))
                 return false;
+            byId.Remove(context.Id);
             UpdateDictContext(context);
             return true;
         }

@@ -114,6 +114,22 @@ namespace XbrlConverter.Tests.Instance
         }
 
         [Fact]
+        public void Add_WithTakenId_GetsANewOne_AndARemovedContextsIdIsFreeAgain()
+        {
+            XbrlInstance instance = Report();
+            Context inst = instance.Contexts["c_inst"];
+            Context earlier = instance.Contexts.Add(new Context { Id = "c_inst", Period = new Period(new DateTime(2024, 12, 31)) });
+
+            Assert.NotEqual("c_inst", earlier.Id);
+            Assert.Same(inst, instance.Contexts["c_inst"]);
+            Assert.Same(earlier, instance.Contexts[earlier.Id]);
+
+            Assert.True(instance.Contexts.Remove(inst));
+            Assert.Null(instance.Contexts["c_inst"]);
+            Assert.Equal("c_inst", instance.Contexts.Add(new Context { Id = "c_inst", Period = new Period(new DateTime(2023, 12, 31)) }).Id);
+        }
+
+        [Fact]
         public void FromFile_NotAnXbrlInstance_ThrowsXmlException()
         {
             string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
