@@ -431,7 +431,6 @@ namespace XbrlConverter.App.ViewModels
                     // Only facts whose concept has the monetary item type get the unit.
                     if ("monetaryItemType".Equals(concept.Type.Name))
                     {
-                        _data.Package.AddUnit(TreeSelectedUnit);
                         fact.Unit = TreeSelectedUnit;
                         isSet = true;
                     }
@@ -441,6 +440,7 @@ namespace XbrlConverter.App.ViewModels
             // shows the new fact values; the change is saved with the package.
             if (isSet)
             {
+                _data.Package.AddUnit(TreeSelectedUnit);
                 _data.Package.IsChanged = true;
                 NotifyCanExecuteChanged();
                 CurrentTreeHypercube?.ReloadChildren();
