@@ -30,8 +30,8 @@ public class DecimalsUnitsManagerTableRole : DecimalsUnitsManager
 
     /// <summary>
     /// The constructor gives this manager a table-building context of its own rather than the one
-    /// in _data.Context. Only the tuple creator and the closed-dimension manager are shared with
-    /// the report package.
+    /// in _data.Context. Only the tuple creator, the closed-dimension manager and the table tuples
+    /// (the open-axis rows) are shared with the report package.
     /// </summary>
     public DecimalsUnitsManagerTableRole(IDataService data, ILogService log, IDialogService dialog, IDispatcherService dispatcher, ICellSyncService cellSync, IList<TableModel> tableRoles)
     {
@@ -42,7 +42,7 @@ public class DecimalsUnitsManagerTableRole : DecimalsUnitsManager
         _dispatcher = dispatcher;
         _cellSync = cellSync;
 
-        this.sourceContext = new XBRLConverterContext();
+        this.sourceContext = new XBRLConverterContext { TableTuples = this._data.Package.TableTuples };
         this.sourceContext.TupleInstanceCreator = this._data.Package.AspectTupleInstanceCreator;
         this.sourceContext.ClosedDimMembersManager = this._data.ClosedDimMembersManager; 
     }

@@ -169,6 +169,29 @@ namespace XbrlConverter.Tests.Tables
         }
 
         [AvaloniaFact]
+        public async Task UnitAndDecimalsSetForTheRoleChangeTheFactsOfItsOpenAxisRows()
+        {
+            await OpenLoansTable("Таблица");
+            await AddCounterparty("7701000001");
+            Edit((TableCellValue)main.View.Single().Values[1], "250000");
+            main.UserEditMode = UserEditModeEnum.Table;
+            dialogs.OnDialog = async vm =>
+            {
+                var units = (XbrlConverter.App.UIDialogs.DecimalsUnitsDlg.DecimalsUnitsControlViewModel)vm;
+                units.AllRolesMode = false;
+                units.SelectedRoleMode = true;
+                units.SelectedUnit = units.Units.Single(u => u.Id == "USD");
+                units.DecimalsMonetary = -3;
+                await units.OKCommand.ExecuteAsync(null);
+            };
+            await main.SetDecimalsForReportCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            var fact = data.Package.XBRLInstance.Facts.Single();
+            Assert.Equal(("iso4217:USD", "-3"), (fact.Unit.Measure, fact.Decimals));
+        }
+
+        [AvaloniaFact]
         public async Task SavedSettingsAreReadBackByANewStart()
         {
             dialogs.OnDialog = async vm =>
