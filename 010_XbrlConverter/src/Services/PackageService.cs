@@ -204,11 +204,11 @@ namespace XbrlConverter.Services
         }
 
         /// <summary>
-        /// The typed member values used in the report's contexts become members of their open dimensions.
+        /// The typed member values used in the contexts of the report's facts become members of their open dimensions.
         /// </summary>
         public void SetOpenDimensionMembersByInstance()
         {
-            foreach (Instance.TypedMember member in _data.Package.XBRLInstance.Contexts.Where(c => c.Scenario != null).SelectMany(c => c.Scenario.TypedMembers))
+            foreach (Instance.TypedMember member in _data.Package.XBRLInstance.Facts.Select(f => f.Context).Distinct().Where(c => c?.Scenario != null).SelectMany(c => c.Scenario.TypedMembers))
             {
                 HycDimensionExt dimension = _data.Package.OpenedDimensions.FirstOrDefault(d => d.Qname?.Namespace == member.Dimension.Namespace && d.Qname?.Name == Instance.QNameExtensions.LocalName(member.Dimension));
                 if (dimension != null && !dimension.Domains.Any(d => d.DisplayName == member.Value))

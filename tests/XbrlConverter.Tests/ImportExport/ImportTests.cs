@@ -82,6 +82,18 @@ namespace XbrlConverter.Tests.ImportExport
         }
 
         [AvaloniaFact]
+        public async Task CounterpartyOfARefusedFactIsNotTakenIntoThePackage()
+        {
+            await CreatePackage("ИмпортОтказ");
+            string file = Path.Combine(folder, "report.xbrl"); // 7702000002's amount has a letter, its currency is left out
+            File.WriteAllText(file, File.ReadAllText(TestData.Path("report.xbrl")).Replace(">100000<", ">1000x0<").Replace("<ex:LoanCurrency contextRef=\"c_branch_typed\" id=\"f_cur2\">ex:USD</ex:LoanCurrency>", ""));
+            await Load(new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = file });
+
+            Assert.DoesNotContain(data.Package.XBRLInstance.Facts, f => f.Value == "1000x0");
+            Assert.Equal(new[] { "7701000001" }, data.Package.OpenedDimensions.Single(d => d.Qname.Name == "CounterpartyAxis").Domains.Select(d => d.DisplayName));
+        }
+
+        [AvaloniaFact]
         public async Task CsvSetFactsAreImported()
         {
             await CreatePackage("ИмпортCsv");
