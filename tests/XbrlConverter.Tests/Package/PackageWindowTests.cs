@@ -5,8 +5,10 @@ using Avalonia.Controls;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using Dock.Avalonia.Controls;
 using XbrlConverter.App.UIDialogs.PackageEditDlg;
 using XbrlConverter.App.Views;
 using Xunit;
@@ -14,8 +16,8 @@ using Xunit;
 namespace XbrlConverter.Tests.Package
 {
     /// <summary>
-    /// The package jobs in the program's windows (headless, laid out and rendered): the main window and
-    /// the create dialog's view.
+    /// The package jobs in the program's windows (headless, laid out and rendered): the main window (its
+    /// table and tree search) and the create dialog's view.
     /// </summary>
     public class PackageWindowTests : ProgramTestBase
     {
@@ -62,6 +64,32 @@ namespace XbrlConverter.Tests.Package
             Assert.Empty(dialogs.Errors);
             Assert.Equal("Окно", data.Package.Name);
             await ShowTable(window);
+            window.Close();
+        }
+
+        [AvaloniaFact]
+        public async Task TreeSearchHitUnderACounterpartyOpensBothLevelsAndShowsItsRow()
+        {
+            var window = new MainWindow { DataContext = main };
+            window.Show();
+            await OpenReport();
+            var dock = window.GetLogicalDescendants().OfType<DockControl>().Single();
+            dock.Factory.SetActiveDockable(dock.Factory.FindDockable(dock.Layout, d => d.Id == "TreeDocument"));
+            main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
+            await Until(() => main.TreeItems != null && !main.IsBusy);
+            Render(window);
+            var search = main.TreeSearchControlVM;
+            search.SearchString = "Валюта";
+            await search.FindCommand.ExecuteAsync(null);
+
+            // Each hit clicked in turn: member branch → counterparty → «Валюта кредита».
+            var grid = window.GetVisualDescendants().OfType<TreeDataGrid>().Single(g => g.Name == "treeDataGrid");
+            foreach (var hit in search.Results)
+            {
+                search.Result = hit;
+                Render(window);
+                Assert.NotNull(grid.TryGetRow(grid.Rows.ToList().FindIndex(r => r.Model == hit.Item)));
+            }
             window.Close();
         }
 

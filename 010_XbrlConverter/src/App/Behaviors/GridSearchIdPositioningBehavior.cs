@@ -1,6 +1,7 @@
 using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using XbrlConverter.Model;
 using XbrlConverter.Model.Tree;
 
@@ -27,8 +28,16 @@ namespace XbrlConverter.App.Behaviors
                 {
                     foreach (var item in result.Path.Take(result.Path.Count - 1))
                     {
-                        item.IsExpanded = true;
+                        // The grid's row is expanded, and it sets the item's IsExpanded: the grid hears only
+                        // every other PropertyChanged of an item (TreeDataGrid 11.0 under Avalonia 11.3), and
+                        // none for a row it has not realized.
+                        if (grid.Rows?.FirstOrDefault(r => r.Model == item) is IExpander row)
+                        {
+                            row.IsExpanded = true;
+                        }
                     }
+                    // The rows just opened are laid out first, or the grid scrolls short of the row.
+                    grid.UpdateLayout();
                     BringRowIntoView(grid, m => m == result.Item);
                 }
             });
