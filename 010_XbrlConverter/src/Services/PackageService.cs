@@ -208,10 +208,11 @@ namespace XbrlConverter.Services
         /// </summary>
         public void SetOpenDimensionMembersByInstance()
         {
+            var known = _data.Package.OpenedDimensions.SelectMany(d => d.Domains.Select(m => (d, m.DisplayName))).ToHashSet();
             foreach (Instance.TypedMember member in _data.Package.XBRLInstance.Contexts.Where(c => c.Scenario != null).SelectMany(c => c.Scenario.TypedMembers))
             {
                 HycDimensionExt dimension = _data.Package.OpenedDimensions.FirstOrDefault(d => d.Qname?.Namespace == member.Dimension.Namespace && d.Qname?.Name == Instance.QNameExtensions.LocalName(member.Dimension));
-                if (dimension != null && !dimension.Domains.Any(d => d.DisplayName == member.Value))
+                if (dimension != null && known.Add((dimension, member.Value)))
                     dimension.Domains.Add(AxisMember.GetNewTypeHycDomain(member.Value));
             }
         }

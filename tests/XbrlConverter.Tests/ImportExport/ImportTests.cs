@@ -70,6 +70,23 @@ namespace XbrlConverter.Tests.ImportExport
         }
 
         [AvaloniaFact]
+        public async Task StopDuringTheReadIsShownAsACancel()
+        {
+            await CreatePackage("Остановка");
+            string file = Path.Combine(folder, "large.xbrl");
+            File.WriteAllText(file, "<xbrl xmlns=\"http://www.xbrl.org/2003/instance\">" + string.Concat(Enumerable.Repeat("<x/>", 100000)) + "</xbrl>");
+            var dialog = new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = file };
+            dialogs.Answers.Enqueue(true);
+            dialog.OKCommand.Execute(null);
+            dialog.StopOperationCommand.Execute(null);
+            await Until(() => !dialog.IsBusy);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(new[] { "Загрузка данных отменена пользователем." }, dialogs.Notifications);
+            Assert.Empty(data.Package.XBRLInstance.Facts);
+        }
+
+        [AvaloniaFact]
         public async Task LoadedCounterpartiesShowInTheOpenTableAndItsFilter()
         {
             await OpenLoansTable("ИмпортСтроки", 2025);

@@ -31,6 +31,7 @@ namespace XbrlConverter.Tests.Package
             Ioc.Default.GetService<IPackageService>().ClosePackage();
             dialogs.Answers.Clear();
             dialogs.Errors.Clear();
+            dialogs.Notifications.Clear();
             Directory.CreateDirectory(folder);
         }
 

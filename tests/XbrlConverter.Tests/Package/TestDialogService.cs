@@ -12,13 +12,15 @@ namespace XbrlConverter.Tests.Package
     /// <summary>
     /// Stands in for the program's dialogs: questions and file choices take the queued answers in
     /// turn, a dialog window is loaded (OnLoaded where its view model is IViewLoaded, as the program's
-    /// dialog service does) and handed to OnDialog (the user's part), errors are kept.
+    /// dialog service does) and handed to OnDialog (the user's part), errors and notifications are kept.
     /// </summary>
     public class TestDialogService : IDialogService
     {
         public Queue<object> Answers { get; } = new Queue<object>();
 
         public List<string> Errors { get; } = new List<string>();
+
+        public List<string> Notifications { get; } = new List<string>();
 
         public Func<object, Task> OnDialog { get; set; } = _ => Task.CompletedTask;
 
@@ -35,7 +37,11 @@ namespace XbrlConverter.Tests.Package
 
         public Task ShowInformation(string message) => Task.CompletedTask;
 
-        public Task ShowNotification(string message) => Task.CompletedTask;
+        public Task ShowNotification(string message)
+        {
+            Notifications.Add(message);
+            return Task.CompletedTask;
+        }
 
         public Task<bool> AskUser(string message) => Task.FromResult((bool)Answers.Dequeue());
 

@@ -706,8 +706,9 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
                 IsBusy = false;
                 _mvm.ClearLoadLogs();
                 // Each of the three loader paths signals a user cancel with its own exception
-                // type.
-                if (ex is LoadOperationCancelledException || ex is XbrlLoaderUserCancelledException || ex is CsvReaderUserCancelledException)
+                // type; the CSV and XBRL sources' reads, which run before the loader, with a bare
+                // OperationCanceledException.
+                if (ex is LoadOperationCancelledException || ex is XbrlLoaderUserCancelledException || ex is CsvReaderUserCancelledException || ex is OperationCanceledException)
                 {
 					string msg = "Загрузка данных отменена пользователем.";
                     await clu.ShowNotification(msg);

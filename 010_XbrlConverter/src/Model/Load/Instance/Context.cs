@@ -35,7 +35,7 @@ namespace XbrlConverter.Model.Load.Instance
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(Entity?.Identifier?.Value, Period);
+            return HashCode.Combine(Entity?.Identifier?.Value, Period, Entity?.Segment?.DimensionMembers, Scenario?.DimensionMembers);
         }
     }
 
@@ -103,7 +103,7 @@ namespace XbrlConverter.Model.Load.Instance
 
         public override int GetHashCode()
         {
-            return Members.Count;
+            return Members.Distinct().Aggregate(0, (hash, member) => hash ^ member.GetHashCode());
         }
     }
 
