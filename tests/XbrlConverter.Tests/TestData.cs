@@ -1,9 +1,11 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
 namespace XbrlConverter.Tests
 {
-    /// <summary>Finds the files under tests/data, wherever the tests are built, and installs the test taxonomy.</summary>
+    /// <summary>Finds the files under tests/data, wherever the tests are built, installs the test taxonomy and finds a free port.</summary>
     public static class TestData
     {
         public static string Root { get; } = Locate();
@@ -27,6 +29,16 @@ namespace XbrlConverter.Tests
                 "<Taxonomies ActualVersion=\"2025\" AutoUpdate=\"false\" Url=\"\"><TaxonomyDescriptions>" +
                 "<TaxonomyDescription Version=\"2025\" DateBegin=\"2025-01-01\" DateEnd=\"2099-12-31\" Comments=\"Тестовая\" Archive=\"\" Actual=\"true\" Complete=\"true\"/>" +
                 "</TaxonomyDescriptions></Taxonomies>");
+        }
+
+        /// <summary>A port free on this machine's loopback, for a server a test starts.</summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string Locate([CallerFilePath] string source = "") =>

@@ -1064,7 +1064,7 @@ namespace XbrlConverter.Model
 
         private void AddTargetFact(Instance.Fact fact)
         {
-            targetFacts.TryAdd((fact.Context?.Id, fact.Metric.Namespace, fact.Metric.Name.Substring(fact.Metric.Name.IndexOf(':') + 1)), fact);
+            targetFacts.TryAdd((fact.Context?.Id, fact.Metric.Namespace, Instance.QNameExtensions.LocalName(fact.Metric)), fact);
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -22,7 +21,7 @@ namespace XbrlConverter.Tests.Updates
     {
         private readonly TestDialogService dialogs = PackageTestHost.Dialogs;
         private readonly string folder = Path.Combine(Path.GetTempPath(), "upd-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly int port = FreePort();
+        private readonly int port = TestData.FreePort();
         private readonly HttpListener server;
         private readonly IPackageService pkg = Ioc.Default.GetService<IPackageService>();
 
@@ -40,15 +39,6 @@ namespace XbrlConverter.Tests.Updates
         {
             server.Close();
             Directory.Delete(folder, true);
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private async Task Delete(TaxonomyUpdateControlViewModel vm)
@@ -88,7 +78,7 @@ namespace XbrlConverter.Tests.Updates
         [AvaloniaFact]
         public async Task UnreachableServerEndsWithMessage()
         {
-            var vm = new TaxonomyUpdateControlViewModel { Url = $"http://127.0.0.1:{FreePort()}/taxonomies/" };
+            var vm = new TaxonomyUpdateControlViewModel { Url = $"http://127.0.0.1:{TestData.FreePort()}/taxonomies/" };
             await vm.TaxonomyListLoadCommand.ExecuteAsync(null);
             Assert.Equal("Сервер обновлений недоступен", dialogs.Errors.Single());
         }

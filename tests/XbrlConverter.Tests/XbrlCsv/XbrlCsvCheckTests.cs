@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using XbrlConverter.XbrlCsv;
@@ -38,7 +36,7 @@ namespace XbrlConverter.Tests.XbrlCsv
         public void Check_StoppedBeforeItStarts_EndsAndTheNextCheckRuns()
         {
             var entries = new[] { ("rep/reports/report.json", Metadata + "}}"), ("rep/reports/y2024.csv", "period,revenue,name\n"), ("rep/data/y2023.csv", "period,revenue,name\n") };
-            var validator = new XbrlCsvValidator(FreePort());
+            var validator = new XbrlCsvValidator(TestData.FreePort());
             // Stop is pressed while Validate still waits to start the check: as soon as the checker answers.
             var stop = Task.Run(() =>
             {
@@ -74,15 +72,6 @@ namespace XbrlConverter.Tests.XbrlCsv
             var records = validator.Log.ToList();
             Assert.Same(LogRecord.CHECK_FINISHED_LOG_RECORD, records.Last());
             return records.Take(records.Count - 1).ToList();
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }
