@@ -45,6 +45,21 @@ namespace XbrlConverter.Tests.Tables
         }
 
         [AvaloniaFact]
+        public async Task UnitChosenInTheTreeForOneMonetaryFactIsSetOnIt()
+        {
+            await CreatePackage("Дерево");
+            var amount = (TreeCellValue)(await OpenTreeBranch("Головной офис"))[0].Values[0];
+            Edit(amount, "250000");
+            await main.SavePackageCommand.ExecuteAsync(null);
+
+            main.SelectedTreeValues.Add(amount);
+            main.TreeSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "EUR");
+
+            Assert.Equal("iso4217:EUR", data.Package.XBRLInstance.Facts.Single().Unit.Measure);
+            Assert.True(main.SavePackageCommand.CanExecute(null));
+        }
+
+        [AvaloniaFact]
         public async Task CurrencyChosenInTheComboboxIsStoredAsTheMemberName()
         {
             await OpenLoansTable("Дерево");

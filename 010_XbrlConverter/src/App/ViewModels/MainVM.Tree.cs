@@ -367,7 +367,7 @@ namespace XbrlConverter.App.ViewModels
 
         /// <summary>
         /// A null unit, meaning a mixed or empty selection, leaves the cells as they are. Only
-        /// editable decimal cells get the unit.
+        /// editable monetary cells get the unit.
         /// </summary>
         private async Task TreeChangeUnit()
         {
@@ -375,7 +375,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 foreach (var cell in SelectedTreeValues)
                 {
-                    if (cell is ITableCellValue format && format.Editable && format.ElType == XsdType.DECIMAL)
+                    if (cell is ITableCellValue format && format.Editable && format.ElType == XsdType.Monetary)
                     {
                         if (format.UnitRef != TreeSelectedUnit)
                         {
