@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Controls;
+using Avalonia.Controls.Models.TreeDataGrid;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -68,7 +69,7 @@ namespace XbrlConverter.Tests.Package
         }
 
         [AvaloniaFact]
-        public async Task TreeSearchHitUnderACounterpartyOpensBothLevelsAndShowsItsRow()
+        public async Task TreeSearchHitUnderACounterpartyOpensBothLevelsAndShowsItsRowAfterAHandCollapse()
         {
             var window = new MainWindow { DataContext = main };
             window.Show();
@@ -78,12 +79,20 @@ namespace XbrlConverter.Tests.Package
             main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
             await Until(() => main.TreeItems != null && !main.IsBusy);
             Render(window);
+            // Each member branch expanded and collapsed by hand first: the collapse re-creates its children.
+            var grid = window.GetVisualDescendants().OfType<TreeDataGrid>().Single(g => g.Name == "treeDataGrid");
+            foreach (var branch in grid.Rows.OfType<IExpander>().ToList())
+            {
+                branch.IsExpanded = true;
+                Render(window);
+                branch.IsExpanded = false;
+                Render(window);
+            }
             var search = main.TreeSearchControlVM;
             search.SearchString = "Валюта";
             await search.FindCommand.ExecuteAsync(null);
 
             // Each hit clicked in turn: member branch → counterparty → «Валюта кредита».
-            var grid = window.GetVisualDescendants().OfType<TreeDataGrid>().Single(g => g.Name == "treeDataGrid");
             foreach (var hit in search.Results)
             {
                 search.Result = hit;

@@ -317,7 +317,8 @@ namespace XbrlConverter.Model.Tree
                 {
                     child.Dispose();
                 }
-                _children.Clear();
+                // A new list: the grid's row keeps its child rows while the list it read is the same one.
+                _children = new List<TreeItem>();
             }
             isPopulated = false;
         }
