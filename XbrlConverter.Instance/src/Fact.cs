@@ -7,9 +7,24 @@ namespace XbrlConverter.Instance
     /// </summary>
     public class Fact
     {
+        private Context context;
+
         public XmlQualifiedName Metric { get; set; }
 
-        public Context Context { get; set; }
+        /// <summary>
+        /// Setting it moves the fact, when it is in an instance's facts, to its new context in
+        /// their index.
+        /// </summary>
+        public Context Context
+        {
+            get => context;
+            set
+            {
+                Owner?.Unindex(this);
+                context = value;
+                Owner?.Index(this);
+            }
+        }
 
         public Unit Unit { get; set; }
 
@@ -36,5 +51,12 @@ namespace XbrlConverter.Instance
         /// Free mark for the caller's own processing; not written.
         /// </summary>
         public bool flagProcessed { get; set; }
+
+        internal FactCollection Owner { get; set; }
+
+        /// <summary>
+        /// The fact's place in the order its collection took the facts in.
+        /// </summary>
+        internal long Order { get; set; }
     }
 }

@@ -79,6 +79,21 @@ namespace XbrlConverter.Tests.Instance
         }
 
         [Fact]
+        public void GetFactByQName_AfterAFactMovesToAnotherContextAndIsRemoved_FindsItWhereItIs()
+        {
+            XbrlInstance instance = Report();
+            XmlQualifiedName amount = new XmlQualifiedName("LoanAmount", Ex);
+            var loan1 = instance.GetFactByQName(amount, "c_typed").Single();
+
+            loan1.Context = instance.Contexts["c_branch_typed"];
+
+            Assert.Empty(instance.GetFactByQName(amount, "c_typed"));
+            Assert.Equal(new[] { "f_loan1", "f_loan2" }, instance.GetFactByQName(amount, "c_branch_typed").Select(f => f.Id));
+            instance.Facts.RemoveAt(instance.Facts.IndexOf(loan1));
+            Assert.Equal("f_loan2", instance.GetFactByQName(amount, "c_branch_typed").Single().Id);
+        }
+
+        [Fact]
         public void ExplicitAndTypedMembers_SurviveTheRoundTrip()
         {
             XbrlInstance instance = new XbrlInstance { Entity = new Entity("http://www.cbr.ru", "1") };
