@@ -5,14 +5,14 @@ using System.Linq;
 namespace XbrlConverter.Instance
 {
     /// <summary>
-    /// The facts of an instance, kept also by their context's id (Add, Remove, RemoveAt, Clear and
-    /// a fact's Context setter keep that index). NewUnitAdded is raised with the measure of a fact
-    /// that is added with a measure the instance has no unit for, so the owner can supply that
-    /// unit.
+    /// The facts of an instance, kept also by their context's id and concept (Add, Remove,
+    /// RemoveAt, Clear and a fact's Context setter keep that index). NewUnitAdded is raised with
+    /// the measure of a fact that is added with a measure the instance has no unit for, so the
+    /// owner can supply that unit.
     /// </summary>
     public class FactCollection : List<Fact>
     {
-        private readonly Dictionary<string, List<Fact>> byContextId = new Dictionary<string, List<Fact>>();
+        private readonly Dictionary<(string, string, string), List<Fact>> byKey = new Dictionary<(string, string, string), List<Fact>>();
         private long added;
 
         public event Action<string> NewUnitAdded;
@@ -50,30 +50,31 @@ namespace XbrlConverter.Instance
         {
             ForEach(f => f.Owner = null);
             base.Clear();
-            byContextId.Clear();
+            byKey.Clear();
         }
 
         /// <summary>
-        /// The facts whose context has id contextId, in the collection's order.
+        /// The facts of the concept with namespace ns and local name localName in the context with
+        /// id contextId, in the collection's order.
         /// </summary>
-        internal IEnumerable<Fact> OfContext(string contextId)
+        internal IEnumerable<Fact> Of(string contextId, string ns, string localName)
         {
-            return byContextId.GetValueOrDefault(contextId) ?? Enumerable.Empty<Fact>();
+            return byKey.GetValueOrDefault((contextId, ns, localName)) ?? Enumerable.Empty<Fact>();
         }
+
+        private static (string, string, string) KeyOf(Fact fact) => (fact.Context?.Id, fact.Metric.Namespace, Instance.LocalOf(fact.Metric.Name));
 
         internal void Index(Fact fact)
         {
-            if (fact.Context?.Id == null)
-                return;
-            if (!byContextId.TryGetValue(fact.Context.Id, out List<Fact> facts))
-                byContextId.Add(fact.Context.Id, facts = new List<Fact>());
+            var key = KeyOf(fact);
+            if (!byKey.TryGetValue(key, out List<Fact> facts))
+                byKey.Add(key, facts = new List<Fact>());
             facts.Insert(facts.FindLastIndex(f => f.Order < fact.Order) + 1, fact);
         }
 
         internal void Unindex(Fact fact)
         {
-            if (fact.Context?.Id != null)
-                byContextId[fact.Context.Id].Remove(fact);
+            byKey[KeyOf(fact)].Remove(fact);
         }
     }
 }

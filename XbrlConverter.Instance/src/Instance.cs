@@ -104,7 +104,7 @@ namespace XbrlConverter.Instance
         /// </summary>
         public IEnumerable<Fact> GetFactByQName(XmlQualifiedName qname, string contextId)
         {
-            return Facts.OfContext(contextId).Where(f => f.Metric.Namespace == qname.Namespace && LocalOf(f.Metric.Name) == qname.Name).ToList();
+            return Facts.Of(contextId, qname.Namespace, qname.Name).ToList();
         }
 
         public static Instance FromFile(string path, bool validate)

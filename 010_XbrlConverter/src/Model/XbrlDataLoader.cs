@@ -151,10 +151,6 @@ namespace XbrlConverter.Model
         /// Загруженные факты (для проверки дублирования фактов)
         /// </summary>
         private HashSet<FactKey> loadedFacts = new HashSet<FactKey>();
-        /// <summary>
-        /// Факты результирующего инстанса по id контекста, пространству имен и локальному имени концепта (первый из совпадающих)
-        /// </summary>
-        private Dictionary<(string, string, string), Instance.Fact> targetFacts = new Dictionary<(string, string, string), Instance.Fact>();
 
         #region Constructors
 
@@ -720,9 +716,6 @@ namespace XbrlConverter.Model
         {
             var sourceFacts = source.GetFacts();
             var sourceFootnotes = source.GetFootnotes();
-            targetFacts.Clear();
-            foreach (var fact in xbrl.Facts)
-                AddTargetFact(fact);
 
             foreach (var sourceFact in sourceFacts)
             {
@@ -897,7 +890,6 @@ namespace XbrlConverter.Model
                         {
                             // Создаем
                             fact = CreateFact(xbrl, ip, concept, source.GetInstance(), sourceFact);
-                            AddTargetFact(fact);
                             ip.RegisterLoadedValue(sourceFact.Value, sourceFact.ContextRef, sourceFact.UnitRef);
                         }
 
@@ -1057,14 +1049,9 @@ namespace XbrlConverter.Model
 
             // With an empty target context id no lookup is made, and the fact is treated as new.
             if (!string.IsNullOrEmpty(loadedContext))
-                targetFacts.TryGetValue((loadedContext, concept.Qname.Namespace, concept.Qname.Name), out fact);
+                fact = xbrl?.GetFactByQName(concept.Qname, loadedContext)?.FirstOrDefault();
 
             return fact;
-        }
-
-        private void AddTargetFact(Instance.Fact fact)
-        {
-            targetFacts.TryAdd((fact.Context?.Id, fact.Metric.Namespace, Instance.QNameExtensions.LocalName(fact.Metric)), fact);
         }
 
         /// <summary>
