@@ -46,5 +46,29 @@ namespace XbrlConverter.Tests.Settings
             Assert.Same(fact, ((TableCellValue)main.View.Single().Values[1]).InstanceFact);
         }
 
+        [AvaloniaFact]
+        public async Task FirstEditOfAPackageOfAnotherYearMovesItsValues()
+        {
+            await OpenLoansTable("Другой год", 2026); // the taxonomy's refPeriodEnd defaults to 2025-12-31
+            await AddCounterparty("7701000001");
+            Edit((TableCellValue)main.View.Single().Values[1], "250000");
+
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                // The period tree selects the package's period, as the window's tree view does.
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single(p => p.IsSelected);
+                edit.Year = 2025;
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                edit.MoveData = true;
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.EditPackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(new DateTime(2025, 12, 31), data.Package.XBRLInstance.Facts.Single().Context.Period.Instant);
+        }
+
     }
 }

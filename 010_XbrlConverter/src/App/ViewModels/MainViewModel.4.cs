@@ -416,7 +416,11 @@ namespace XbrlConverter.App.ViewModels
         public void Receive(TaxonomyInfoLoadedMessage message)
         {
             // The parameters saved with the package replace the taxonomy's defaults before its
-            // tables are built, in the form the parameter dialogs give them to the taxonomy.
+            // tables are built, in the form the parameter dialogs give them to the taxonomy. A package
+            // that has stored none (a new one) stores its own dates first, as Изменить does.
+            if (Package.PackageParameterValues.Count == 0)
+                foreach (XbrlTaxonomyNet.Parameter tp in _data.TaxonomyInfo.Taxonomy.Parameters.Where(tp => tp.Name.Name == "refPeriodEnd" || tp.Name.Name == "refPeriodStart"))
+                    Package.SetPackageParameterValue(new PackageParameterValue(tp.Name, (tp.Name.Name == "refPeriodEnd" ? Package.CurrentContextPeriod.EndDate : Package.CurrentContextPeriod.StartDate.AddDays(Package.EntryPoint.ReportPeriodType == "r" ? 0 : -1)).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)));
             foreach (PackageParameterValue pv in Package.PackageParameterValues.Values)
             {
                 XbrlTaxonomyNet.Parameter p = _data.TaxonomyInfo.Taxonomy.Parameters.FirstOrDefault(tp => tp.Name == pv.QName);

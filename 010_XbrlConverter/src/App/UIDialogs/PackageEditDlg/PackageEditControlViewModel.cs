@@ -1073,9 +1073,8 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
 
         // The init flag is set by Init and cleared at the end of this method. So the first call
         // after Init, made while the editing state is being restored, does not push the package
-        // dates into the parameters, unless the package has stored none yet (a new package, whose
-        // parameters still hold the taxonomy's defaults). Later user changes always do.
-        if (!init || _data.Package.PackageParameterValues.Count == 0)
+        // dates into the parameters. Later user changes always do.
+        if (!init)
         {
             // While this is true, RecalcValues skips asking the user and recalculates dependents
             // straight away, because the change came from the period picker rather than from a
