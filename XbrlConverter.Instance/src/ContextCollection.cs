@@ -64,7 +64,11 @@ namespace XbrlConverter.Instance
             if (!list.Remove(context))
                 return false;
             byId.Remove(context.Id);
-            UpdateDictContext(context);
+            // No other context is held under this one's content (one key per context): only its key goes.
+            if (byContent.Count == list.Count + 1 && byContent.GetValueOrDefault(context) == context)
+                byContent.Remove(context);
+            else
+                UpdateDictContext(context);
             return true;
         }
 

@@ -37,6 +37,7 @@ namespace XbrlConverter.Model
             DateTime Move(DateTime date) => newDates.TryGetValue(date, out DateTime newDate) ? newDate : date;
 
             Instance.Instance instance = _data.Package.XBRLInstance;
+            var oldContexts = new HashSet<Instance.Context>();
             foreach (Instance.Fact fact in instance.Facts.ToList())
             {
                 Instance.Period period = fact.Context.Period;
@@ -49,9 +50,14 @@ namespace XbrlConverter.Model
                     SkippedVals++;
                     continue;
                 }
+                oldContexts.Add(fact.Context);
                 fact.Context = context;
                 MovedVals++;
             }
+            // An old context that no fact refers to any more is removed.
+            oldContexts.ExceptWith(instance.Facts.Select(f => f.Context));
+            foreach (Instance.Context context in oldContexts)
+                instance.Contexts.Remove(context);
         }
 
         private DateTime? OldDate(IList<Parameter> parameters, string name) =>

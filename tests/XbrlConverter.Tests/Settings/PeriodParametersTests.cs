@@ -46,5 +46,28 @@ namespace XbrlConverter.Tests.Settings
             Assert.Same(fact, ((TableCellValue)main.View.Single().Values[1]).InstanceFact);
         }
 
+        [AvaloniaFact]
+        public async Task PeriodTheValuesWereMovedFromIsNoPeriodOfTheReopenedPackage()
+        {
+            await OpenLoansTable("Перенос", 2025);
+            await AddCounterparty("7701000001");
+            Edit((TableCellValue)main.View.Single().Values[1], "250000");
+            dialogs.OnDialog = async vm =>
+            {
+                var periods = (EditPeriodsControlDlgViewModel)vm;
+                periods.MoveData = true;
+                ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodEnd")).Value = new DateTime(2026, 12, 31);
+                await periods.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditPeriodDataCommand.ExecuteAsync(null);
+            await main.SavePackageCommand.ExecuteAsync(null);
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+
+            await Open(false, Path.Combine(folder, "Перенос.pkgx"));
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(new[] { new DateTime(2026, 12, 31) }, data.Package.ContextPeriods.Select(p => p.EndDate));
+        }
+
     }
 }

@@ -197,10 +197,12 @@ namespace XbrlConverter.App.UIDialogs
 
                                 if (deletePeriod)
                                 {
-                                    // The period is deleted only after its facts are gone or when
-                                    // it had none. The package is then marked as changed and the
-                                    // tree is notified.
+                                    // The period and its contexts are deleted only after its facts
+                                    // are gone or when it had none. The package is then marked as
+                                    // changed and the tree is notified.
                                     _data.Package.ContextPeriodsManager.DeleteOtherContextPeriod(periodDel);
+                                    foreach (var context in contexts.Keys)
+                                        Package.XBRLInstance.Contexts.Remove(context);
                                     this.Package.IsChanged = true;
                                     WeakReferenceMessenger.Default.Send(new TreePeriodDeletedMessage() { });
                                 }
