@@ -420,7 +420,10 @@ namespace XbrlConverter.App.ViewModels
             // that has stored none (a new one) stores its own dates first, as Изменить does.
             if (Package.PackageParameterValues.Count == 0)
                 foreach (XbrlTaxonomyNet.Parameter tp in _data.TaxonomyInfo.Taxonomy.Parameters.Where(tp => tp.Name.Name == "refPeriodEnd" || tp.Name.Name == "refPeriodStart"))
-                    Package.SetPackageParameterValue(new PackageParameterValue(tp.Name, (tp.Name.Name == "refPeriodEnd" ? Package.CurrentContextPeriod.EndDate : Package.CurrentContextPeriod.StartDate.AddDays(Package.EntryPoint.ReportPeriodType == "r" ? 0 : -1)).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)));
+                    Package.SetPackageParameterValue(new PackageParameterValue(tp.Name, (tp.Name.Name == "refPeriodEnd"
+                        ? Package.CurrentContextPeriod.EndDate
+                        : Package.CurrentContextPeriod.StartDate.AddDays(Package.EntryPoint.ReportPeriodType == "r" ? 0 : -1))
+                        .ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture)));
             foreach (PackageParameterValue pv in Package.PackageParameterValues.Values)
             {
                 XbrlTaxonomyNet.Parameter p = _data.TaxonomyInfo.Taxonomy.Parameters.FirstOrDefault(tp => tp.Name == pv.QName);
