@@ -69,7 +69,7 @@ namespace XbrlConverter.Tests.Package
         }
 
         [AvaloniaFact]
-        public async Task TreeSearchHitUnderACounterpartyOpensBothLevelsAndShowsItsRowAfterAHandCollapse()
+        public async Task TreeSearchHitUnderACounterpartyOpensBothLevelsAndShowsItsRowAfterAHandCollapseAndTheSetForTheRole()
         {
             var window = new MainWindow { DataContext = main };
             window.Show();
@@ -90,14 +90,23 @@ namespace XbrlConverter.Tests.Package
             }
             var search = main.TreeSearchControlVM;
             search.SearchString = "Валюта";
-            await search.FindCommand.ExecuteAsync(null);
-
-            // Each hit clicked in turn: member branch → counterparty → «Валюта кредита».
-            foreach (var hit in search.Results)
+            // Then the set for the role, of the unit and then of the decimals: each reloads the cube's branches.
+            foreach (var set in new[] { main.TreeSaveUnitCommand, main.TreeSaveDecimalCommand })
             {
-                search.Result = hit;
-                Render(window);
-                Assert.NotNull(grid.TryGetRow(grid.Rows.ToList().FindIndex(r => r.Model == hit.Item)));
+                main.TreeSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "USD");
+                main.TreeDecimals = 2;
+                dialogs.Answers.Enqueue(true); // для всех ... значений текущей роли?
+                await set.ExecuteAsync(null);
+                await search.FindCommand.ExecuteAsync(null);
+                Assert.Equal(6, search.Results.Count);
+
+                // Each hit clicked in turn: member branch → counterparty → «Валюта кредита».
+                foreach (var hit in search.Results)
+                {
+                    search.Result = hit;
+                    Render(window);
+                    Assert.NotNull(grid.TryGetRow(grid.Rows.ToList().FindIndex(r => r.Model == hit.Item)));
+                }
             }
             window.Close();
         }

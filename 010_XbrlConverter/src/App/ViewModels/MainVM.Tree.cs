@@ -444,6 +444,7 @@ namespace XbrlConverter.App.ViewModels
                 _data.Package.IsChanged = true;
                 NotifyCanExecuteChanged();
                 CurrentTreeHypercube?.ReloadChildren();
+                TreeItems = new ObservableCollection<TreeItem>(CurrentTreeHypercube.Children);
             }
         }
 
@@ -477,6 +478,7 @@ namespace XbrlConverter.App.ViewModels
                 _data.Package.IsChanged = true;
                 NotifyCanExecuteChanged();
                 CurrentTreeHypercube?.ReloadChildren();
+                TreeItems = new ObservableCollection<TreeItem>(CurrentTreeHypercube.Children);
             }
         }
         #endregion
