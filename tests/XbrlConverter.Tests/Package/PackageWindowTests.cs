@@ -90,13 +90,16 @@ namespace XbrlConverter.Tests.Package
             }
             var search = main.TreeSearchControlVM;
             search.SearchString = "Валюта";
-            // Then the set for the role, of the unit and then of the decimals: each reloads the cube's branches.
-            foreach (var set in new[] { main.TreeSaveUnitCommand, main.TreeSaveDecimalCommand })
+            // Then after the set for the role, of the unit and then of the decimals: each reloads the cube's branches.
+            foreach (var set in new[] { null, main.TreeSaveUnitCommand, main.TreeSaveDecimalCommand })
             {
-                main.TreeSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "USD");
-                main.TreeDecimals = 2;
-                dialogs.Answers.Enqueue(true); // для всех ... значений текущей роли?
-                await set.ExecuteAsync(null);
+                if (set != null)
+                {
+                    main.TreeSelectedUnit = data.Package.AllUnits.Single(u => u.Id == "USD");
+                    main.TreeDecimals = 2;
+                    dialogs.Answers.Enqueue(true); // для всех ... значений текущей роли?
+                    await set.ExecuteAsync(null);
+                }
                 await search.FindCommand.ExecuteAsync(null);
                 Assert.Equal(6, search.Results.Count);
 

@@ -63,8 +63,10 @@ namespace XbrlConverter.Tests.Settings
                 edit.MoveData = true;
                 await edit.ApplyPackageNameCommand.ExecuteAsync(null);
             };
+            var view = main.View;
             await main.EditPackageCommand.ExecuteAsync(null);
             await dialogs.LastDialog;
+            await Until(() => main.View != view && main.View?.Count == 1);
 
             Assert.Empty(dialogs.Errors);
             Assert.Equal(new DateTime(2025, 12, 31), data.Package.XBRLInstance.Facts.Single().Context.Period.Instant);
@@ -83,7 +85,9 @@ namespace XbrlConverter.Tests.Settings
                 ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodEnd")).Value = new DateTime(2026, 12, 31);
                 await periods.OKCommand.ExecuteAsync(null);
             };
+            var view = main.View;
             await main.EditPeriodDataCommand.ExecuteAsync(null);
+            await Until(() => main.View != view && main.View?.Count == 1);
             await main.SavePackageCommand.ExecuteAsync(null);
             dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
             await main.ClosePackageCommand.ExecuteAsync(null);
