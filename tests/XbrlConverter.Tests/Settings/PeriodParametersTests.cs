@@ -22,7 +22,7 @@ namespace XbrlConverter.Tests.Settings
     public class PeriodParametersTests : ProgramTestBase
     {
         [AvaloniaFact]
-        public async Task NewReportDateMovesTheValuesToItsContexts()
+        public async Task NewReportDateMovesTheValuesToItsContextsAndTheOldPeriodIsNoPeriodOfTheReopenedPackage()
         {
             await OpenLoansTable("Периоды", 2025);
             await AddCounterparty("7701000001");
@@ -44,6 +44,13 @@ namespace XbrlConverter.Tests.Settings
             var fact = data.Package.XBRLInstance.Facts.Single();
             Assert.Equal(new DateTime(2026, 12, 31), fact.Context.Period.Instant);
             Assert.Same(fact, ((TableCellValue)main.View.Single().Values[1]).InstanceFact);
+
+            await main.SavePackageCommand.ExecuteAsync(null);
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+            await Open(false, Path.Combine(folder, "Периоды.pkgx"));
+            Assert.Empty(dialogs.Errors);
+            Assert.DoesNotContain(new DateTime(2025, 12, 31), data.Package.ContextPeriods.Select(p => p.EndDate));
         }
 
         [AvaloniaFact]
@@ -70,31 +77,6 @@ namespace XbrlConverter.Tests.Settings
 
             Assert.Empty(dialogs.Errors);
             Assert.Equal(new DateTime(2025, 12, 31), data.Package.XBRLInstance.Facts.Single().Context.Period.Instant);
-        }
-
-        [AvaloniaFact]
-        public async Task PeriodTheValuesWereMovedFromIsNoPeriodOfTheReopenedPackage()
-        {
-            await OpenLoansTable("Перенос", 2025);
-            await AddCounterparty("7701000001");
-            Edit((TableCellValue)main.View.Single().Values[1], "250000");
-            dialogs.OnDialog = async vm =>
-            {
-                var periods = (EditPeriodsControlDlgViewModel)vm;
-                periods.MoveData = true;
-                ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodEnd")).Value = new DateTime(2026, 12, 31);
-                await periods.OKCommand.ExecuteAsync(null);
-            };
-            var view = main.View;
-            await main.EditPeriodDataCommand.ExecuteAsync(null);
-            await Until(() => main.View != view && main.View?.Count == 1);
-            await main.SavePackageCommand.ExecuteAsync(null);
-            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
-            await main.ClosePackageCommand.ExecuteAsync(null);
-
-            await Open(false, Path.Combine(folder, "Перенос.pkgx"));
-            Assert.Empty(dialogs.Errors);
-            Assert.DoesNotContain(new DateTime(2025, 12, 31), data.Package.ContextPeriods.Select(p => p.EndDate));
         }
     }
 }
