@@ -104,7 +104,7 @@ namespace XbrlConverter.Instance
         /// </summary>
         public IEnumerable<Fact> GetFactByQName(XmlQualifiedName qname, string contextId)
         {
-            return Facts.Of(contextId, qname.Namespace, qname.Name).ToList();
+            return Facts.Of(contextId, qname.Namespace, LocalOf(qname.Name)).ToList();
         }
 
         public static Instance FromFile(string path, bool validate)

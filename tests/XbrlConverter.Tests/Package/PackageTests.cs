@@ -116,7 +116,7 @@ namespace XbrlConverter.Tests.Package
         [AvaloniaFact]
         public async Task EditedPackageKeepsItsOwnPeriod()
         {
-            await CreatePackage("Период", 2026); // the taxonomy's refPeriodEnd defaults to 2025-12-31
+            await CreatePackage("Период", 2026); // the taxonomy's parameters default to 2025
             await Rename("Период 2");
             Assert.False(File.Exists(Path.Combine(folder, "Период.pkgx")));
             Assert.Equal(new DateTime(2026, 12, 31), data.Package.CurrentContextPeriod.EndDate);

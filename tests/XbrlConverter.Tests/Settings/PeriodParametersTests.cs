@@ -16,8 +16,8 @@ using Xunit;
 namespace XbrlConverter.Tests.Settings
 {
     /// <summary>
-    /// The period parameters dialog on the test taxonomy (its date parameter refPeriodEnd, the
-    /// report date 2025-12-31), run through the main view model in a new package.
+    /// The period parameters on the test taxonomy (refPeriodStart 2024-12-31 and refPeriodEnd, the
+    /// report date 2025-12-31), changed through the main view model in a new package.
     /// </summary>
     public class PeriodParametersTests : ProgramTestBase
     {
@@ -54,11 +54,18 @@ namespace XbrlConverter.Tests.Settings
         }
 
         [AvaloniaFact]
-        public async Task FirstEditOfAPackageOfAnotherYearMovesItsValues()
+        public async Task FirstEditOfAPackageOfAnotherYearMovesItsInstantAndDurationValuesIntoItsNewPeriodButNoneOverAValueThere()
         {
-            await OpenLoansTable("Другой год", 2026); // the taxonomy's refPeriodEnd defaults to 2025-12-31
+            await OpenLoansTable("Другой год", 2026); // the taxonomy's parameters default to 2025
             await AddCounterparty("7701000001");
             Edit((TableCellValue)main.View.Single().Values[1], "250000");
+            var instance = data.Package.XBRLInstance;
+            var period = data.Package.DefDurationPeriod;
+            instance.Namespaces.AddNamespace("ex", "http://www.example.com/xbrl/test");
+            var name = instance.AddFact(new XbrlConverter.Instance.Context { Entity = data.Package.DefEntity, Period = period }, "ex:OrganizationName", "", null, null, "ООО «Тест»", "f_name");
+            var date = instance.AddFact(new XbrlConverter.Instance.Context { Entity = data.Package.DefEntity, Period = period }, "ex:ReportDate", "", null, null, "2027-01-15", "f_date");
+            var there = new XbrlConverter.Instance.Period(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31));
+            instance.AddFact(new XbrlConverter.Instance.Context { Entity = data.Package.DefEntity, Period = there }, "ex:ReportDate", "", null, null, "2026-01-15", "f_date_2025");
 
             dialogs.OnDialog = async vm =>
             {
@@ -76,7 +83,9 @@ namespace XbrlConverter.Tests.Settings
             await Until(() => main.View != view && main.View?.Count == 1);
 
             Assert.Empty(dialogs.Errors);
-            Assert.Equal(new DateTime(2025, 12, 31), data.Package.XBRLInstance.Facts.Single().Context.Period.Instant);
+            Assert.Equal(new DateTime(2025, 12, 31), instance.Facts.Single(f => f.Context.Period.Instant != DateTime.MinValue).Context.Period.Instant);
+            Assert.Equal(there, name.Context.Period);
+            Assert.Equal(period, date.Context.Period); // skipped: 2025 holds a report date
         }
     }
 }

@@ -46,7 +46,7 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.Equal(LoansRole, loans[0].Role);
             Assert.Empty(taxonomy.GetTaxonomyLinkByRole("http://www.example.com/xbrl/test/role/None"));
             // The parameter's as="xs:decimal" resolves through the prefixes the loader collected.
-            Assert.Equal(new[] { "minRatio", "refPeriodEnd" }, taxonomy.Parameters.Select(p => p.Name.Name).OrderBy(n => n));
+            Assert.Equal(new[] { "minRatio", "refPeriodEnd", "refPeriodStart" }, taxonomy.Parameters.Select(p => p.Name.Name).OrderBy(n => n));
         }
 
         [Fact]
