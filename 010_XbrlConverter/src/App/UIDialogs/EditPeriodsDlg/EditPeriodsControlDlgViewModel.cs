@@ -477,6 +477,8 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
                     }
                 }
                 _data.Package.CurrentContextPeriod = cp;
+                // The old current period is listed again when values stay (or were moved) there.
+                _data.Package.ContextPeriodsManager.AddAllPeriodsFromInstance(_data.Package.XBRLInstance);
             }
 			_data.Package.RaisePeriodHeadersChanged();
 			// Mirrors the final parameter values into the package. Date parameters are stored as
