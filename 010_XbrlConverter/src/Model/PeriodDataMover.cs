@@ -61,12 +61,13 @@ namespace XbrlConverter.Model
             foreach (Instance.Fact fact in instance.Facts.Where(f => oldContexts.Contains(f.Context)).ToList())
                 targets.Add(fact, instance.Contexts.Add(new Instance.Context { Entity = fact.Context.Entity, Period = MovePeriod(fact.Context.Period), Scenario = fact.Context.Scenario }));
             // A value that moves away does not hold its context; one that stays there, or is skipped, does.
+            bool Taken(Instance.Fact fact, Instance.Context context) => instance.GetFactByQName(fact.Metric, context.Id).Any(f => !targets.ContainsKey(f));
             bool skipped;
             do
             {
                 skipped = false;
                 foreach (var (fact, context) in targets.ToList())
-                    if (instance.GetFactByQName(fact.Metric, context.Id).Any(f => !targets.ContainsKey(f)))
+                    if (Taken(fact, context))
                     {
                         targets.Remove(fact);
                         SkippedVals++;
@@ -75,7 +76,7 @@ namespace XbrlConverter.Model
             } while (skipped);
             foreach (var (fact, context) in targets.ToList())
             {
-                bool taken = instance.GetFactByQName(fact.Metric, context.Id).Any(f => !targets.ContainsKey(f)); // another value moved there first
+                bool taken = Taken(fact, context); // another value moved there first
                 targets.Remove(fact);
                 if (taken)
                 {

@@ -67,19 +67,8 @@ namespace XbrlConverter.Tests.Settings
             var there = new XbrlConverter.Instance.Period(new DateTime(2024, 1, 1), new DateTime(2024, 12, 31));
             instance.AddFact(new XbrlConverter.Instance.Context { Entity = data.Package.DefEntity, Period = there }, "ex:ReportDate", "", null, null, "2025-01-15", "f_date_2024");
 
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                // The period tree selects the package's period, as the window's tree view does.
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single(p => p.IsSelected);
-                edit.Year = 2025;
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                edit.MoveData = true;
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
             var view = main.View;
-            await main.EditPackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
+            await EditYearWithTheMove(2025);
             await Until(() => main.View != view && main.View?.Count == 1);
 
             Assert.Empty(dialogs.Errors);
@@ -105,17 +94,7 @@ namespace XbrlConverter.Tests.Settings
             var twoYearsOn = data.Package.XBRLInstance.Facts.Select(f => Key(f, 2)).Order().ToList();
             Assert.Contains("2024-01-01 - 2024-12-31", data.Package.ContextPeriods.Select(p => p.Name));
 
-            dialogs.OnDialog = async vm =>
-            {
-                var edit = (PackageEditControlViewModel)vm;
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single(p => p.IsSelected);
-                edit.Year = 2026;
-                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
-                edit.MoveData = true;
-                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
-            };
-            await main.EditPackageCommand.ExecuteAsync(null);
-            await dialogs.LastDialog;
+            await EditYearWithTheMove(2026);
             Assert.Empty(dialogs.Errors);
             await main.SavePackageCommand.ExecuteAsync(null);
             await Reopen("Два года");
@@ -136,6 +115,25 @@ namespace XbrlConverter.Tests.Settings
             Assert.Empty(dialogs.Errors);
             Assert.Equal(twoYearsOn, data.Package.XBRLInstance.Facts.Select(f => Key(f, 0)).Order());
             Assert.Equal(new[] { "2026-01-01 - 2026-12-31" }, data.Package.ContextPeriods.Select(p => p.Name));
+        }
+
+        /// <summary>
+        /// Файл → Изменить: the package's one report period in the given year, with «Выполнить перенос данных на новые даты».
+        /// </summary>
+        private async Task EditYearWithTheMove(int year)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var edit = (PackageEditControlViewModel)vm;
+                // The period tree selects the package's period, as the window's tree view does.
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single(p => p.IsSelected);
+                edit.Year = year;
+                edit.SelectedItem_ReportPeriod = edit.ItemsNFOTypes.Single().ReportTypes.Single().ReportPeriodTypes.Single().ReportPeriodes.Single();
+                edit.MoveData = true;
+                await edit.ApplyPackageNameCommand.ExecuteAsync(null);
+            };
+            await main.EditPackageCommand.ExecuteAsync(null);
+            await dialogs.LastDialog;
         }
 
         private async Task Reopen(string name)
