@@ -10,9 +10,9 @@ namespace XbrlConverter.Instance
     public class ContextCollection : IEnumerable<Context>
     {
         private readonly Instance owner;
-        private readonly List<Context> list = new List<Context>();
+        private readonly LinkedList<Context> list = new LinkedList<Context>();
         private Dictionary<Context, Context> byContent = new Dictionary<Context, Context>();
-        private readonly Dictionary<string, Context> byId = new Dictionary<string, Context>();
+        private readonly Dictionary<string, LinkedListNode<Context>> byId = new Dictionary<string, LinkedListNode<Context>>();
         private int lastNumber;
 
         internal ContextCollection(Instance owner)
@@ -20,7 +20,7 @@ namespace XbrlConverter.Instance
             this.owner = owner;
         }
 
-        public Context this[string id] => byId.GetValueOrDefault(id);
+        public Context this[string id] => byId.GetValueOrDefault(id)?.Value;
 
         /// <summary>
         /// Returns the kept context equal to context; when there is none, context is added (with
@@ -35,9 +35,8 @@ namespace XbrlConverter.Instance
                 return kept;
             while (string.IsNullOrEmpty(context.Id) || this[context.Id] != null)
                 context.Id = "context_" + (++lastNumber);
-            list.Add(context);
             byContent.Add(context, context);
-            byId.Add(context.Id, context);
+            byId.Add(context.Id, list.AddLast(context));
             return context;
         }
 
@@ -59,10 +58,14 @@ namespace XbrlConverter.Instance
                 byContent.TryAdd(c, c);
         }
 
+        /// <summary>
+        /// Removes the kept context, found by reference through its id (not by its content).
+        /// </summary>
         public bool Remove(Context context)
         {
-            if (!list.Remove(context))
+            if (!byId.TryGetValue(context.Id, out LinkedListNode<Context> node) || node.Value != context)
                 return false;
+            list.Remove(node);
             byId.Remove(context.Id);
             // No other context is held under this one's content (one key per context): only its key goes.
             if (byContent.Count == list.Count + 1 && byContent.GetValueOrDefault(context) == context)
