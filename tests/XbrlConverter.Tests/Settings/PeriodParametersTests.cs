@@ -30,15 +30,8 @@ namespace XbrlConverter.Tests.Settings
             await AddCounterparty("7701000001");
             Edit((TableCellValue)main.View.Single().Values[1], "250000");
 
-            dialogs.OnDialog = async vm =>
-            {
-                var periods = (EditPeriodsControlDlgViewModel)vm;
-                periods.MoveData = true;
-                ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodEnd")).Value = new DateTime(2026, 12, 31);
-                await periods.OKCommand.ExecuteAsync(null);
-            };
             var view = main.View;
-            await main.EditPeriodDataCommand.ExecuteAsync(null);
+            await EditParametersWithTheMove(("refPeriodEnd", new DateTime(2026, 12, 31)));
             await Until(() => main.View != view && main.View?.Count == 1 && main.View.Single().Values[1].Value == "250000");
 
             Assert.Empty(dialogs.Errors);
@@ -103,15 +96,7 @@ namespace XbrlConverter.Tests.Settings
             Assert.Equal(new[] { "2025-01-01 - 2025-12-31" }, data.Package.ContextPeriods.Select(p => p.Name));
 
             // «Параметры таксономии» with both dates a year on does the same, before any reopening.
-            dialogs.OnDialog = async vm =>
-            {
-                var periods = (EditPeriodsControlDlgViewModel)vm;
-                periods.MoveData = true;
-                ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodStart")).Value = new DateTime(2026, 12, 31);
-                ((ParameterDateValue)periods.View.Single(p => p.Name == "refPeriodEnd")).Value = new DateTime(2027, 12, 31);
-                await periods.OKCommand.ExecuteAsync(null);
-            };
-            await main.EditPeriodDataCommand.ExecuteAsync(null);
+            await EditParametersWithTheMove(("refPeriodStart", new DateTime(2026, 12, 31)), ("refPeriodEnd", new DateTime(2027, 12, 31)));
             Assert.Empty(dialogs.Errors);
             Assert.Equal(twoYearsOn, data.Package.XBRLInstance.Facts.Select(f => Key(f, 0)).Order());
             Assert.Equal(new[] { "2026-01-01 - 2026-12-31" }, data.Package.ContextPeriods.Select(p => p.Name));
@@ -134,6 +119,22 @@ namespace XbrlConverter.Tests.Settings
             };
             await main.EditPackageCommand.ExecuteAsync(null);
             await dialogs.LastDialog;
+        }
+
+        /// <summary>
+        /// Настройки → «Параметры таксономии»: the given date parameters take their new values, with «Выполнить перенос данных на новые даты».
+        /// </summary>
+        private async Task EditParametersWithTheMove(params (string Name, DateTime Value)[] dates)
+        {
+            dialogs.OnDialog = async vm =>
+            {
+                var periods = (EditPeriodsControlDlgViewModel)vm;
+                periods.MoveData = true;
+                foreach (var (name, value) in dates)
+                    ((ParameterDateValue)periods.View.Single(p => p.Name == name)).Value = value;
+                await periods.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditPeriodDataCommand.ExecuteAsync(null);
         }
 
         private async Task Reopen(string name)
