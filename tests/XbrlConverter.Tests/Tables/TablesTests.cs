@@ -125,6 +125,32 @@ namespace XbrlConverter.Tests.Tables
         }
 
         [AvaloniaFact]
+        public async Task CounterpartyRenamedInOpenDimensionsShowsInATableBuiltAfterwards()
+        {
+            await OpenReport();
+            dialogs.OnDialog = async vm =>
+            {
+                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
+                {
+                    input.Text = "7709000009";
+                    input.OKCommand.Execute(null);
+                    return;
+                }
+                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
+                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis").Members.Single(m => m.Label == "7701000001");
+                await dims.ChangeTypedMemberCommand.ExecuteAsync(null);
+                await dims.OKCommand.ExecuteAsync(null);
+            };
+            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            main.SelectedTable = main.Tables.Single();
+            await Until(() => main.View?.Count > 0);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.EndsWith("7709000009", main.View.Single().Values[0].UiValue);
+            Assert.Equal("250000", ((TableCellValue)main.View.Single().Values[1]).InstanceFact?.Value);
+        }
+
+        [AvaloniaFact]
         public async Task AttachedFileIsStoredInThePackageWithItsDescription()
         {
             await OpenLoansTable("Таблица");

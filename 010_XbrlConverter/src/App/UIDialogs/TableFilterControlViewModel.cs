@@ -314,6 +314,7 @@ namespace XbrlConverter.App.UIDialogs
       openDim.CurrentDimsQnames = CurrentDimsQnames;
 
       await clu.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
+      mvm.NotifyCanExecuteChanged();
     }
   }
 }

@@ -273,6 +273,7 @@ namespace XbrlConverter.App.UIDialogs
       openDim.CurrentDimsQnames = CurrentDimsQnames;
 
       await clu.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
+      mvm.NotifyCanExecuteChanged();
     }
 
 

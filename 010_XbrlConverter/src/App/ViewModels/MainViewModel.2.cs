@@ -661,6 +661,8 @@ namespace XbrlConverter.App.ViewModels
         private async Task EditOpenDimensionsCommandExecute()
         {
             await clu.ShowDialogWindow<UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel>(this);
+            // The dialog marks the package changed on a pool thread; Save is enabled from here.
+            NotifyCanExecuteChanged();
         }
         #endregion
 

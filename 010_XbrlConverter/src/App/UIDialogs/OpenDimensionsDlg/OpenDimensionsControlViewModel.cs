@@ -357,6 +357,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 		/// </summary>
 		public void ModifyTypedDomainsInDefinition(List<HycDimensionExt> removedDomains, List<HycDimensionExt> changedFilter, List<HycDimensionExt> openedDimensions)
 		{
+			bool membersRemovedOrRenamed = false;
 			foreach (var dim in removedDomains)
 			{
 
@@ -371,6 +372,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 						RemoveFactsOfRemovedTypedMember(dim, dom.DisplayName);
 						RemoveTupleTypedMember(dim, dom.DisplayName);
 						openedDimension.Domains.Remove(delDom);
+						membersRemovedOrRenamed = true;
 					}
 				}
 			}
@@ -396,6 +398,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 					RenameFactsOfRenamedTypedMember(dim, dom.OldName, dom.DisplayName);
 					RenameTupleTypedMember(dim, dom.OldName, dom.DisplayName);
 					sendFilterMessageForDimensionUpdate = true;
+					membersRemovedOrRenamed = true;
 					// One message is sent for each renamed member so listeners can follow the old
 					// name to the new one. The summary message is sent only once, after all
 					// renames are done.
@@ -407,6 +410,11 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 			{
 				WeakReferenceMessenger.Default.Send(new OpenDimensionMembersChangedMessage());
 			}
+
+			// The table's open-axis rows are read again from the changed report once, after all
+			// removals and renames, so a slice built afterwards shows the new members.
+			if (membersRemovedOrRenamed)
+				_data.Package.AspectTupleInstanceCreator.LoadFromInstance();
 		}
 
 		/// <summary>
