@@ -110,19 +110,26 @@ namespace XbrlConverter.Tests.Package
         /// <summary>
         /// A typed member of the counterparty axis added in the open dimensions dialog (its input box answered).
         /// </summary>
-        protected async Task AddCounterpartyInOpenDimensions(string id)
+        protected Task AddCounterpartyInOpenDimensions(string id) => EditCounterpartyInOpenDimensions(id, dims => dims.AddTypedMemberCommand);
+
+        /// <summary>
+        /// The open dimensions dialog: the counterparty axis, or its member when one is named, selected, the
+        /// dialog's command run with its input box answered with text, then Сохранить.
+        /// </summary>
+        protected async Task EditCounterpartyInOpenDimensions(string text, Func<XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel, CommunityToolkit.Mvvm.Input.AsyncRelayCommand> command, string member = null)
         {
             dialogs.OnDialog = async vm =>
             {
                 if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
                 {
-                    input.Text = id;
+                    input.Text = text;
                     input.OKCommand.Execute(null);
                     return;
                 }
                 var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
-                await dims.AddTypedMemberCommand.ExecuteAsync(null);
+                var axis = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
+                dims.SelectedItem = member == null ? axis : axis.Members.Single(m => m.Label == member);
+                await command(dims).ExecuteAsync(null);
                 await dims.OKCommand.ExecuteAsync(null);
             };
             await main.EditOpenDimensionsCommand.ExecuteAsync(null);

@@ -128,20 +128,7 @@ namespace XbrlConverter.Tests.Tables
         public async Task CounterpartyRenamedInOpenDimensionsShowsInATableBuiltAfterwards()
         {
             await OpenReport();
-            dialogs.OnDialog = async vm =>
-            {
-                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
-                {
-                    input.Text = "7709000009";
-                    input.OKCommand.Execute(null);
-                    return;
-                }
-                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                dims.SelectedItem = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis").Members.Single(m => m.Label == "7701000001");
-                await dims.ChangeTypedMemberCommand.ExecuteAsync(null);
-                await dims.OKCommand.ExecuteAsync(null);
-            };
-            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            await EditCounterpartyInOpenDimensions("7709000009", dims => dims.ChangeTypedMemberCommand, "7701000001");
             main.SelectedTable = main.Tables.Single();
             await Until(() => main.View?.Count > 0);
 
