@@ -388,7 +388,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 					// The domain in the package is looked up by its old name. Facts, contexts and
 					// tuples are renamed even when no such domain is found, which can happen for a
-					// member that was renamed in the dialog but not yet saved.
+					// member added or removed in the dialog.
 					var chgDom = openedDimension.Domains.FirstOrDefault(d => d.DisplayName == dom.OldName);
 					if (chgDom != null)
 					{
@@ -816,10 +816,8 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 					if ((await clu.ShowDialogWindow<InputBoxViewModel>(this, dialog)).GetValueOrDefault())
 					{
-						string? rez = dialog.Text;
-						// The length and duplicate checks, and CheckTypedMember, are run on the
-						// untrimmed text, but the value stored is the trimmed one.
-						if (!string.IsNullOrEmpty(rez) && rez.Trim() != member.Label)
+						string? rez = dialog.Text?.Trim();
+						if (!string.IsNullOrEmpty(rez) && rez != member.Label)
 						{
 							if(rez.Length > 4000)
 							{
@@ -840,7 +838,8 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							CheckTypedMember(axis, rez);
 
 							//update member
-							member.Label = rez.Trim();
+							var oldLabel = member.Label;
+							member.Label = rez;
 
 							//update dimensions
 							HycDimensionExt oldDimension;
@@ -858,12 +857,11 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 								oldDimension.Domains = new List<HycDomain>();
 							}
 
-							// Domain_Label still holds the name loaded from the package, so a
-							// member renamed twice records each step starting from that original
-							// name.
+							// Each step is recorded from the name before it, so a member renamed
+							// twice is followed from name to name when the renames are applied in order.
 							var domEx = AxisMember.GetNewTypeHycDomain(member.Domain.Domain_Label);
 							domEx.DisplayName = member.Label;
-							domEx.OldName = member.Domain.Domain_Label;
+							domEx.OldName = oldLabel;
 							oldDimension.Domains.Add(domEx);
 
 							ChangesWereMade = true;
@@ -922,7 +920,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 					//Проверим наличие фактов для удаляемого элемента типизированного измерения.
 					//Если факты есть, то спросим пользователя, действительно ли нужно удалять.
-					if (IsAnyFactExistForTypedDim(axis.Dimension, member.Id))
+					if (IsAnyFactExistForTypedDim(axis.Dimension, member.Domain.Domain_Label))
 					{
 						if (!(await clu.AskUser("Удаляемый домен имеет заполненные показатели, удалить?")))
 						{
@@ -972,8 +970,9 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							oldDimension.Domains = new List<HycDomain>();
 						}
 
+						// Removals are applied before renames, so the member is removed under the
+						// name it was loaded with, not one it was renamed to in this dialog.
 						var domEx = AxisMember.GetNewTypeHycDomain(member.Domain.Domain_Label);
-						domEx.DisplayName = member.Label;
 						oldDimension.Domains.Add(domEx);
 					}
 				}
