@@ -116,20 +116,30 @@ namespace XbrlConverter.Tests.Package
         /// The open dimensions dialog: the counterparty axis, or its member when one is named, selected, the
         /// dialog's command run with its input box answered with text, then Сохранить.
         /// </summary>
-        protected async Task EditCounterpartyInOpenDimensions(string text, Func<XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel, CommunityToolkit.Mvvm.Input.AsyncRelayCommand> command, string member = null)
+        protected Task EditCounterpartyInOpenDimensions(string text, Func<XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel, CommunityToolkit.Mvvm.Input.AsyncRelayCommand> command, string member = null) =>
+            InOpenDimensions(async (dims, axis) =>
+            {
+                dims.SelectedItem = member == null ? axis : axis.Members.Single(m => m.Label == member);
+                await command(dims).ExecuteAsync(null);
+            }, text);
+
+        /// <summary>
+        /// The open dimensions dialog from Настройки: steps run on it and its counterparty axis, its input boxes
+        /// answered with texts in turn, then Сохранить.
+        /// </summary>
+        protected async Task InOpenDimensions(Func<XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel, DimensionAxis, Task> steps, params string[] texts)
         {
+            var answers = new System.Collections.Generic.Queue<string>(texts);
             dialogs.OnDialog = async vm =>
             {
                 if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
                 {
-                    input.Text = text;
+                    input.Text = answers.Dequeue();
                     input.OKCommand.Execute(null);
                     return;
                 }
                 var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                var axis = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
-                dims.SelectedItem = member == null ? axis : axis.Members.Single(m => m.Label == member);
-                await command(dims).ExecuteAsync(null);
+                await steps(dims, dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis"));
                 await dims.OKCommand.ExecuteAsync(null);
             };
             await main.EditOpenDimensionsCommand.ExecuteAsync(null);

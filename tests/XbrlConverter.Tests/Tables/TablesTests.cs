@@ -141,27 +141,16 @@ namespace XbrlConverter.Tests.Tables
         public async Task EditsInOneOpenDimensionsSessionFollowEachOther()
         {
             await OpenReport();
-            var texts = new System.Collections.Generic.Queue<string>(new[] { "7709000009", "7708000008", "   ", "7702000002 ", "7707000007" });
             dialogs.Answers.Enqueue(true); // «Удаляемый домен имеет заполненные показатели, удалить?»
-            dialogs.OnDialog = async vm =>
+            await InOpenDimensions(async (dims, axis) =>
             {
-                if (vm is XbrlConverter.App.UIDialogs.OpenDimensionsDlg.InputBoxViewModel input)
-                {
-                    input.Text = texts.Dequeue();
-                    input.OKCommand.Execute(null);
-                    return;
-                }
-                var dims = (XbrlConverter.App.UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel)vm;
-                var axis = dims.Axises.Single(a => a.Dimension.Qname.Name == "CounterpartyAxis");
                 dims.SelectedItem = axis.Members.Single(m => m.Label == "7701000001");
                 for (int i = 0; i < 4; i++) // renamed twice, then «   » and an existing id with a trailing space
                     await dims.ChangeTypedMemberCommand.ExecuteAsync(null);
                 dims.SelectedItem = axis.Members.Single(m => m.Label == "7702000002");
                 await dims.ChangeTypedMemberCommand.ExecuteAsync(null);
                 await dims.DeleteTypedMemberCommand.ExecuteAsync(null);
-                await dims.OKCommand.ExecuteAsync(null);
-            };
-            await main.EditOpenDimensionsCommand.ExecuteAsync(null);
+            }, "7709000009", "7708000008", "   ", "7702000002 ", "7707000007");
 
             Assert.Equal(new[] { "Элемент с таким именем уже существует" }, dialogs.Errors);
             Assert.Equal(new[] { "7708000008" }, data.Package.OpenedDimensions.Single(d => d.Qname.Name == "CounterpartyAxis").Domains.Select(d => d.DisplayName));
