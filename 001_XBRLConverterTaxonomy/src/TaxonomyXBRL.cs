@@ -356,6 +356,8 @@ namespace XBRLConverter.Taxonomy {
             schemaLocations.Clear();
             linkbaseRefs.Clear();
             elementsById.Clear();
+            concepts.Clear();
+            conceptByQname.Clear();
             ReadRefsFromXsdInt(file, CreateTaxonomyElementFile(file, file));
         }
 
@@ -502,7 +504,7 @@ namespace XBRLConverter.Taxonomy {
         }
 
         private static void ReadHref(XmlReader r, string elementName, List<string> list, string file) {
-            if (r.Name == elementName) {
+            if (r.LocalName == elementName) {
                 if (r.HasAttributes) {
                     for (int i = 0; i < r.AttributeCount; i++) {
                         r.MoveToAttribute(i);
@@ -564,7 +566,8 @@ namespace XBRLConverter.Taxonomy {
             object taxonomyElement = null;
             using (StringReader r1 = new StringReader(element)) {
                 using (XmlReader reader1 = GetXmlReader(r1)) {
-                    while (reader1.Read()) {
+                    reader1.Read();
+                    while (!reader1.EOF) {
                         switch (reader1.NodeType) {
                             case XmlNodeType.Element:
                                 string typename = reader1.NamespaceURI + "#" + reader1.LocalName;
@@ -592,11 +595,13 @@ namespace XBRLConverter.Taxonomy {
                                         }
 
                                         ReadElements(element1, newTaxonomyElement, typename);
+                                        continue;
                                     }
 
                                 }
                                 break;
                         }
+                        reader1.Read();
                     }
                 }
             }
@@ -616,7 +621,8 @@ namespace XBRLConverter.Taxonomy {
             XmlParserContext xmlParserContext = new XmlParserContext(null, xmlNamespaceManager, null, XmlSpace.None);
             using (StreamReader r = new StreamReader(file)) {
                 using (XmlReader reader = XmlReader.Create(r, readerSettings, xmlParserContext)) {
-                    while (reader.Read()) {
+                    reader.Read();
+                    while (!reader.EOF) {
                         switch (reader.NodeType) {
                             case XmlNodeType.Element:
                                 string typename = reader.NamespaceURI + "#" + reader.LocalName;
@@ -624,9 +630,11 @@ namespace XBRLConverter.Taxonomy {
                                 if (ElementTypeDict.TryGetValue(typename, out t)) {
                                     string element = reader.ReadOuterXml();
                                     ReadElements(element, null);
+                                    continue;
                                 }
                                 break;
                         }
+                        reader.Read();
                     }
                 }
             }
