@@ -41,7 +41,7 @@ namespace TaxonomyReader.Controller
             // The first call skips the reset because the tables start empty; every later call
             // clears the tables and indexes built by the previous call, so a second read starts
             // from an empty state instead of appending duplicate links, arcs and locators.
-            if (_needReInit) ReInitMembers(); else _needReInit = true;
+            if (_needReInit) ReInitMembers(); _needReInit = true;
             // FillMembers must run before BuildDefinitionLinkbaseObject, because the build reads
             // only the in-memory tables and hash indexes that parsing fills.
             FillMembers(); return BuildDefinitionLinkbaseObject();
@@ -601,6 +601,7 @@ namespace TaxonomyReader.Controller
             string pathVal = string.Empty;
             using (XmlTextReader linkbaseReader = new XmlTextReader(_definitionLinkPath))
             {
+                linkbaseReader.XmlResolver = null;
                 while (linkbaseReader.Read())
                 {
                     if (linkbaseReader.NodeType.Equals(XmlNodeType.Element))
