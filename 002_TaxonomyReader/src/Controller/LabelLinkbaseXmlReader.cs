@@ -57,8 +57,7 @@ namespace TaxonomyReader.Controller
             // clears the previous run first so ids restart at zero and results do not pile up.
             if (_needReInit)
                 ReInitMembers();
-            else
-                _needReInit = true;
+            _needReInit = true;
 
             FillMembers();
             return BuildLabelLinkbaseObject();
