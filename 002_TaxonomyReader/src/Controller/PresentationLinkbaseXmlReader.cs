@@ -70,6 +70,7 @@ namespace TaxonomyReader.Controller
             if (_needReInit)
             {
                 ReInitMembers();
+                _needReInit = true;
             }
             else
             {
