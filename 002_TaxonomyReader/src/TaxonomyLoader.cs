@@ -207,6 +207,16 @@ namespace TaxonomyReader
         /// <returns>XSD object</returns>
         private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd)
         {
+            return CheckTaxonomyLoaded(xsdName, xsd, new HashSet<XsdBO>());
+        }
+
+        /// <summary>
+        /// Searches the schema tree, visiting each schema once so that import cycles end.
+        /// </summary>
+        private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd, HashSet<XsdBO> visited)
+        {
+            if (!visited.Add(xsd))
+                return null;
             // Schemas are matched by file name only, not by full path. Two different schemas with
             // the same file name are treated as one, and only the first is loaded.
             if (xsd.XsdName == xsdName)
@@ -215,7 +225,7 @@ namespace TaxonomyReader
             {
                 foreach (XsdBO xsdTemp in xsd.ImportedXsds)
                 {
-                    var tempXsd = CheckTaxonomyLoaded(xsdName, xsdTemp);
+                    var tempXsd = CheckTaxonomyLoaded(xsdName, xsdTemp, visited);
                     if (tempXsd != null)
                         return tempXsd;
                 }
@@ -917,9 +927,9 @@ namespace TaxonomyReader
                 labels.Add(row["label"].ToString());
                 firstRow = false;
             }
-            // When no locator matches, the filter starts with " and", and the invalid expression
-            // throws from the RowFilter setter.
-            var rowsDefArc = GetRowsFromFilter(_mDtDefArc, rowLabelFilter + " and arcrole='http://xbrl.org/int/dim/arcrole/domain-member' and definitionLink_id=" + defLinkId, "from", labels);
+            // When no locator matches, the filter starts with empty parentheses, and the invalid
+            // expression throws from the RowFilter setter.
+            var rowsDefArc = GetRowsFromFilter(_mDtDefArc, "(" + rowLabelFilter + ") and arcrole='http://xbrl.org/int/dim/arcrole/domain-member' and definitionLink_id=" + defLinkId, "from", labels);
             foreach (DataRowView drv in rowsDefArc)
             {
                 StopLoadingIfUserCanceled(worker);
@@ -1312,8 +1322,8 @@ namespace TaxonomyReader
             var s = href.Split('#');
             if (s[0].Contains('/'))
             {
-                s = s[0].Split('/');
-                s[0] = s[s.Length - 1];
+                var parts = s[0].Split('/');
+                s[0] = parts[parts.Length - 1];
             }
             return s[0] + "#" + s[1];
         }
