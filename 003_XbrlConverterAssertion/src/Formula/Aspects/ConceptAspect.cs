@@ -60,10 +60,11 @@ namespace XbrlConverter.Assertion.Formula.Aspects
                 string localName = qnameAspect.Value.GetLocalName();
                 XNamespace @namespace = "";
                 // An unprefixed qname gets no namespace and is not given a default namespace. The
-                // prefix is resolved against the root element of the document only.
+                // prefix is resolved against the qname element and its ancestors, then the document root.
                 if (prefix != String.Empty)
                 {
-                    @namespace = parentDocument.ThisXDocument.Root.GetNamespaceOfPrefix(prefix);
+                    @namespace = qnameAspect.GetNamespaceOfPrefix(prefix)
+                        ?? parentDocument.ThisXDocument.Root.GetNamespaceOfPrefix(prefix);
                 }
                 this.Qname = @namespace + localName;
             }
