@@ -69,11 +69,12 @@ namespace XbrlConverter.Assertion.Formula.Aspects
 				Source = unitAspect.Attribute("source").Value;
 			}
 
-			// Augment defaults to true when the attribute is absent. Boolean.Parse accepts only
-			// "true" or "false" in any case, so a value such as "1" throws FormatException.
+			// Augment defaults to true when the attribute is absent. The numeric forms "1" and "0"
+			// are accepted as well as "true" or "false" in any case.
 			if (unitAspect.Attribute("augment") != null)
 			{
-				Augment = Boolean.Parse(unitAspect.Attribute("augment").Value);
+				string augmentValue = unitAspect.Attribute("augment").Value.Trim();
+				Augment = augmentValue == "1" || (augmentValue != "0" && Boolean.Parse(augmentValue));
 			}
 			else
 			{
