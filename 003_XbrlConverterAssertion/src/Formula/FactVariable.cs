@@ -3,6 +3,7 @@ using XbrlConverter.Assertion.Linkbase;
 using XbrlConverter.Assertion.Utilities;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
@@ -154,13 +155,13 @@ namespace XbrlConverter.Assertion.Formula
             {
                 if (item.Name.LocalName.Equals("nils"))
                 {
-                    // Boolean.Parse accepts only "true" or "false", in any case. Other text throws
+                    // Accepts "1", "0", or "true" or "false" in any case. Other text throws
                     // a FormatException, and construction fails.
-                    Nils = Boolean.Parse(item.Value);
+                    Nils = item.Value.Trim() == "1" || (item.Value.Trim() != "0" && Boolean.Parse(item.Value));
                 }
                 if (item.Name.LocalName.Equals("matches"))
                 {
-                    Matches = Boolean.Parse(item.Value);
+                    Matches = item.Value.Trim() == "1" || (item.Value.Trim() != "0" && Boolean.Parse(item.Value));
                 }
                 if (item.Name.LocalName.Equals("fallbackValue"))
                 {
@@ -171,7 +172,7 @@ namespace XbrlConverter.Assertion.Formula
                     FallbackString = Regex.Replace(FallbackString, @"\s+", " ");
                     // The normalized text is kept in FallbackString even when the evaluated result
                     // is not a decimal and FallbackValue is null.
-                    if (decimal.TryParse(this.EvaluateExpression(FallbackString), out decimal result))
+                    if (decimal.TryParse(this.EvaluateExpression(FallbackString), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal result))
                     {
                         FallbackValue = result;
                     }
