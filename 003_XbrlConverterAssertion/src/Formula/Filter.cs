@@ -579,7 +579,10 @@ namespace XbrlConverter.Assertion.Formula
                     filter = new MatchDimensionFilter(filterResource, variableSet, dts);
                     {
                         filter.Complement = Boolean.Parse((string?)variableFilterArc.ArcElement.Attribute("complement") ?? string.Empty);
-                        filter.Cover = Boolean.Parse((string?)variableFilterArc.ArcElement.Attribute("cover") ?? string.Empty);
+                        if (variableFilterArc.ArcElement.Attribute("cover") != null)
+                        {
+                            filter.Cover = Boolean.Parse((string?)variableFilterArc.ArcElement.Attribute("cover") ?? string.Empty);
+                        }
                     }
                     filter.ResourceName = "matchDimension";
                     break;
