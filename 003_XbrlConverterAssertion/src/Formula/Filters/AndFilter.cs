@@ -24,13 +24,16 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 return itemsToFilter;
             else
             {
-                // Each sub-filter narrows the output of the previous one. Complement is applied
-                // only in CheckMatch.
+                // Each sub-filter narrows the output of the previous one. Complement keeps the
+                // facts that the conjunction drops.
+                var conjunction = itemsToFilter;
                 foreach (var filter in SubFilters)
                 {
-                    itemsToFilter = filter.EvaluateFilter(variableSet, itemsToFilter, dts);
+                    conjunction = filter.EvaluateFilter(variableSet, conjunction, dts);
                 }
-                return itemsToFilter;
+                if (Complement)
+                    return itemsToFilter.FindAll(item => !conjunction.Contains(item));
+                return conjunction;
             }
         }
         /// <summary>
