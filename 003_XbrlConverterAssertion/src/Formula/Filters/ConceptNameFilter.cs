@@ -93,7 +93,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
 
 					IEnumerable<FactItem> related;
 					// With Complement each name yields all facts except its own concept, and the
-					// results are unioned, so with two or more names nearly every fact passes.
+					// results are intersected, so only facts matching none of the names pass.
 					if (Complement)
 					{
 						related = itemsToFilter.Where((t) =>
@@ -108,12 +108,12 @@ namespace XbrlConverter.Assertion.Formula.Filters
 							return t.Concept.Qname.Equals(relatedConcept.Qname);
 						});
 					}
-					if (related.Any())
+					if (related.Any() || Complement)
 					{
 						if (results != null)
 						{
 							// Union drops duplicates, so a fact matched by two names appears once.
-							results = results.Union(related).ToList();
+							results = Complement ? results.Intersect(related).ToList() : results.Union(related).ToList();
 
 						}
 						else
