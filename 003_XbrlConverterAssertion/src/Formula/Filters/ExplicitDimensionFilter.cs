@@ -255,6 +255,12 @@ namespace XbrlConverter.Assertion.Formula.Filters
                                             Complement == false && itemDimensionValue.GetLocalName().Equals(this.Dimension.GetLocalName()) == true && IsAxisSatisfied(member, explicitMemberLocator, conceptM, item, explicitMem.Value)) /* no negation */
                                         {
                                             finalItems.Add(item);
+                                            if (Complement == false)
+                                                break;
+                                        }
+                                        if (Complement == true && itemDimensionValue.GetLocalName().Equals(this.Dimension.GetLocalName()) && IsAxisSatisfied(member, explicitMemberLocator, conceptM, item, explicitMem.Value))
+                                        {
+                                            factItems.Add(item);
                                             break;
                                         }
                                     }
@@ -262,9 +268,9 @@ namespace XbrlConverter.Assertion.Formula.Filters
                             }
                         }
 
-                        // Returns without removing factItems, so duplicates from several matching
-                        // members are kept.
-                        return finalItems;
+                        // Returns with factItems removed, and duplicates from several matching
+                        // members dropped.
+                        return finalItems.Except(factItems).Distinct().ToList();
                     }
                     else if (member.Variable != null)
                     {
@@ -328,9 +334,9 @@ namespace XbrlConverter.Assertion.Formula.Filters
                             }
                         }
 
-                        // This also returns before the final Except and Distinct, so the removals
-                        // recorded in factItems are not applied here.
-                        return finalItems;
+                        // The removals recorded in factItems and the Distinct are applied here as
+                        // well.
+                        return finalItems.Except(factItems).Distinct().ToList();
                     }
                     else
                     {
