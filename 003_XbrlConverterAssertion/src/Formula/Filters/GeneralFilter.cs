@@ -278,9 +278,8 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 }
                 else
                 {
-                    // Unlike CheckMatch, any other error keeps every input fact instead of being
-                    // thrown.
-                    return itemsToFilter;
+                    // As in CheckMatch, any other error is rethrown.
+                    throw;
                 }
             }
         }
