@@ -95,8 +95,8 @@ namespace XbrlConverter.Assertion.Formula.Filters
         }
 
         /// <summary>
-        /// A fact without a context passes unless the filter is complemented. A fact only fails
-        /// otherwise, even when complemented, because the fall-through returns false.
+        /// A fact without a context passes unless the filter is complemented. A fact that does
+        /// not match fails, or passes when the filter is complemented.
         /// </summary>
         public override bool CheckMatch(FactItem currentFact)
         {
@@ -105,7 +105,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
             if (modelDate != null && currentFact.ContextRef.IsInstantPeriod)
                 if (currentFact.ContextRef.InstantDate.Equals(modelDate))
                     return !Complement;
-            return false;
+            return Complement;
         }
     }
 }
