@@ -66,9 +66,9 @@ namespace XbrlConverter.Assertion.Formula.Filters
 
         public override bool CheckMatch(FactItem currentFact)
         {
-            // Complement makes this return false for every fact; MatchFilter.CheckMatch then
-            // inverts the result.
-            return _conceptId != null && currentFact.Concept.Id.Equals(_conceptId) && !Complement;
+            // Complement is applied here, as ValueAssertion calls this directly; through
+            // MatchFilter.CheckMatch the result is inverted again.
+            return _conceptId != null && currentFact.Concept.Id.Equals(_conceptId) != Complement;
         }
     }
 }
