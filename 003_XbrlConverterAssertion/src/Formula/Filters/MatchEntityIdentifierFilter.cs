@@ -36,18 +36,21 @@ namespace XbrlConverter.Assertion.Formula.Filters
             {
 
                 // Indexing throws KeyNotFoundException when the variable is not in variableItems.
-                // An empty list keeps nothing.
+                // An empty list keeps nothing, or everything when the filter is a complement.
                 List<FactItem> variableValue = variableSet.variableItems[this.Variable];
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
-                    // Complement keeps a fact if any one variable fact has a different identifier,
-                    // so with two distinct identifiers every fact passes.
-                    if (Complement ? !finding.ContextRef.Identifier.Equals(variableValue[i].ContextRef.Identifier) : finding.ContextRef.Identifier.Equals(variableValue[i].ContextRef.Identifier))
+                    // A fact matches if any one variable fact has the same identifier;
+                    // complement keeps only facts that match none.
+                    if (finding.ContextRef.Identifier.Equals(variableValue[i].ContextRef.Identifier))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
