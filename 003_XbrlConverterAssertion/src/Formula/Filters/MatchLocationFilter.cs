@@ -37,16 +37,19 @@ namespace XbrlConverter.Assertion.Formula.Filters
             {
 
                 List<FactItem> variableValue = variableSet.variableItems[this.Variable];
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
                     // Equals on XElement compares references, so only the very same parent node
                     // matches, not an equal copy.
-                    if (Complement ? !finding.FactElement.Parent.Equals(variableValue[i].FactElement.Parent) : finding.FactElement.Parent.Equals(variableValue[i].FactElement.Parent))
+                    if (finding.FactElement.Parent.Equals(variableValue[i].FactElement.Parent))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
