@@ -50,6 +50,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 // A context without a scenario gives null, and DeepEquals of two nulls is true, so
                 // two contexts without a scenario match.
                 XElement findingScenario = cloneFindingScenario.Descendants(instanceNamespace + "scenario").FirstOrDefault();
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
                     // A fresh copy is made for every fact of the variable, for every fact being
@@ -60,12 +61,14 @@ namespace XbrlConverter.Assertion.Formula.Filters
                     XElement valueScenario = cloneValueScenario.Descendants(instanceNamespace + "scenario").FirstOrDefault();
                     // A scenario that held only dimensional members is left empty and not null, so
                     // it does not match a context that has no scenario.
-                    if (Complement ? !XNode.DeepEquals(findingScenario, valueScenario) : XNode.DeepEquals(findingScenario, valueScenario))
+                    if (XNode.DeepEquals(findingScenario, valueScenario))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (Complement ? !matched : matched)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
