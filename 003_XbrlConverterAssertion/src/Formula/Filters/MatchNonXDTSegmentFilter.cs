@@ -48,6 +48,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 cloneFindingSegment.Descendants(dimensionInstanceNamespace + "typedMember").Remove();
                 // A missing segment gives null, and two nulls compare as equal through DeepEquals.
                 XElement findingSegment = cloneFindingSegment.Descendants(instanceNamespace + "segment").FirstOrDefault();
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
                     XElement cloneValueSegment = new XElement(variableValue[i].ContextRef.ContextElement);
@@ -55,12 +56,14 @@ namespace XbrlConverter.Assertion.Formula.Filters
                     cloneValueSegment.Descendants(dimensionInstanceNamespace + "typedMember").Remove();
                     XElement valueSegment = cloneValueSegment.Descendants(instanceNamespace + "segment").FirstOrDefault();
                     // A segment left empty after the removals is not equal to a missing segment.
-                    if (Complement ? !XNode.DeepEquals(findingSegment, valueSegment) : XNode.DeepEquals(findingSegment, valueSegment))
+                    if (XNode.DeepEquals(findingSegment, valueSegment))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
