@@ -167,18 +167,19 @@ public abstract class PeriodFilter : PeriodCoverFilter, IPeriodFilter
 
         DateTime dateTime;
 
-        // A date already carrying "T00:00:00" has those 9 characters plus the preceding separator
-        // removed by the 10-character cut; the explicit time then replaces midnight. E.g.
-        // "2020-12-31T00:00:00" with "12:00:00" parses as "2020-12-3 12:00:00", so the cut is one
-        // character too long for this form.
+        // A date already carrying "T00:00:00" has those 9 characters removed by the 9-character
+        // cut; the explicit time then replaces midnight. E.g.
+        // "2020-12-31T00:00:00" with "12:00:00" parses as "2020-12-31 12:00:00".
         if (dateValue.EndsWith("T00:00:00") && timeValue != "00:00:00")
         {
-            dateTime = DateTime.Parse(dateValue.Substring(0, dateValue.Length - 10) + " " + timeValue);
+            dateTime = DateTime.Parse(dateValue.Substring(0, dateValue.Length - 9) + " " + timeValue);
         }
         else
         {
-            // Otherwise the time expression is ignored and the date value is parsed as is.
-            dateTime = DateTime.Parse(dateValue);
+            // Otherwise a plain date is joined with the time value; a date-time is parsed as is.
+            dateTime = dateValue.Contains("T")
+                ? DateTime.Parse(dateValue)
+                : DateTime.Parse(dateValue + " " + timeValue);
         }
 
         return dateTime;
