@@ -56,10 +56,14 @@ public class ScenarioFilter : Filter
 
         foreach (var itemToFilter in itemsToFilter)
         {
-            // Facts with no scenario are dropped in both modes, so Complement only inverts among
-            // facts that have one.
+            // Facts with no scenario never match the test, so they are kept only when Complement
+            // is set.
             if (itemToFilter.ContextRef.ScenarioElement == null)
             {
+                if (this.Complement)
+                {
+                    matchingFacts.Add(itemToFilter);
+                }
                 continue;
             }
 
