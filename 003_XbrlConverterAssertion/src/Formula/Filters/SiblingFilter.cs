@@ -64,17 +64,20 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 for (int i = 0; i < items.Count; i++)
                 {
                     // A fact matches when its XML parent equals the parent of any fact the named
-                    // variable selects. In complement mode one differing parent is enough to keep
-                    // it, so with two or more distinct parents every fact is kept.
+                    // variable selects. In complement mode a fact is kept only when none of those
+                    // parents equals its own.
                     if (!this.Complement && item.FactElement.Parent.Equals(items[i].FactElement.Parent))
                     {
                         result.Add(item);
                         break;
                     }
-                    else if (Complement && !(item.FactElement.Parent.Equals(items[i].FactElement.Parent)))
+                    else if (Complement && item.FactElement.Parent.Equals(items[i].FactElement.Parent))
+                    {
+                        break;
+                    }
+                    else if (Complement && i == items.Count - 1)
                     {
                         result.Add(item);
-                        break;
                     }
                 }
             }
