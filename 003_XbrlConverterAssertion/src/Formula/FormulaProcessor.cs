@@ -85,6 +85,7 @@ namespace XbrlConverter.Assertion.Formula
 
             msg.AssertionType = assertion.GetType().ToString();
             msg.VariableSetAssertionId = assertion.Id;
+            EvaluationResults?.Add (msg);
             }
 
         public void LogAssertionEvaluationResult (VariableSetAssertion assertion, AssertionEvaluationResult evaluationResult)
