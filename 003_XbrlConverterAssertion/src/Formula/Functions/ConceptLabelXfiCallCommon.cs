@@ -58,16 +58,16 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
                 // MoveNext tells whether each optional argument was supplied. Current is read only
                 // after it returns true.
-                bool labelRoleIsOk = arguments[1].MoveNext();
-                bool labelLangIsOk = arguments[2].MoveNext();
+                bool labelRoleIsOk = arguments.Length > 1 && arguments[1].MoveNext();
+                bool labelLangIsOk = arguments.Length > 2 && arguments[2].MoveNext();
 
                 // When the fourth argument yields no item, the result is the empty sequence before
                 // any lookup is made.
-                if (!arguments[3].MoveNext()) return EmptyEnumerator<XdmItem>.INSTANCE;
+                if (arguments.Length > 3 && !arguments[3].MoveNext()) return EmptyEnumerator<XdmItem>.INSTANCE;
 
                 string labelRole = labelRoleIsOk ? arguments[1].Current.ToString() : "";
                 string labelLang = labelLangIsOk ? arguments[2].Current.ToString() : "";
-                string labelType = arguments[3].Current.ToString();
+                string labelType = arguments.Length > 3 ? arguments[3].Current.ToString() : "";
 
                 String id = "";
                 if (!schema.Equals(""))
