@@ -4,7 +4,7 @@ using Saxon.Api;
 namespace XbrlConverter.Assertion.Formula.Functions
 {
     /// <summary>
-    /// Registers xfi:context-entity, which goes from the argument to a child context and then to
+    /// Registers xfi:context-entity, which takes a context element as the argument and goes to
     /// that context's entity.
     /// </summary>
     public class ContextEntityXfi : ExtensionFunctionDefinition
@@ -53,9 +53,9 @@ namespace XbrlConverter.Assertion.Formula.Functions
             XdmNode node = null;
             if (arguments[0].MoveNext())
             {
-                // Go to the child element context of Arguments[0] and from there to its child element entity
-                IEnumerator contexts = ((XdmNode)arguments[0].Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-                // Only the first context child is examined; any others are ignored.
+                // Take Arguments[0] itself as the context element and from there go to its child element entity
+                IEnumerator contexts = ((XdmNode)arguments[0].Current).EnumerateAxis(XdmAxis.Self, new QName("http://www.xbrl.org/2003/instance", "context"));
+                // Only an argument that is a context element is examined.
                 if (contexts.MoveNext())
                 {
                     IEnumerator entities = ((XdmNode)contexts.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
