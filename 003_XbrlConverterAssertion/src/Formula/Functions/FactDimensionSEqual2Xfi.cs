@@ -15,11 +15,11 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
         public override int MinimumNumberOfArguments
         {
-            get { return 1; }
+            get { return 3; }
         }
 
         /// <summary>
-        /// Accepts from one to three arguments, typed by ArgumentTypes below.
+        /// Accepts exactly three arguments, typed by ArgumentTypes below.
         /// </summary>
         public override int MaximumNumberOfArguments
         {
