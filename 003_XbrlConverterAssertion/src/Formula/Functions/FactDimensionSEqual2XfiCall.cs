@@ -23,9 +23,9 @@ namespace XbrlConverter.Assertion.Formula.Functions
             XdmNode explicitMemberAtr1, explicitMemberAtr2;
             // This is compared as literal text with the dimension attribute, so its prefix must be
             // the same as the one used in the instance.
-            string dimension = arguments[2].Current.ToString();
+            string dimension = arguments[2].Current?.ToString();
             // An empty first argument gives the empty sequence rather than false.
-            if (Atr1)
+            if (Atr1 && Atr2)
             {
                 XdmNode Atr1_node = (XdmNode)arguments[0].Current;
                 var Atr_1 = GetContextOfItem(context, Atr1_node).EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
