@@ -67,10 +67,11 @@ namespace XbrlConverter.Assertion.Formula.Functions
             XdmNode nodeExplicitMember = new XdmNode();
 
             bool hasFact = arguments[0].MoveNext();
-            // The second argument is always read, even when the fact is empty, so dimensionName is
+            // The second argument, when supplied, is read even when the fact is empty, so dimensionName is
             // computed before the fact is checked.
-            arguments[1].MoveNext();
-            string dimensionName = arguments[1].Current.ToString();
+            string dimensionName = null;
+            if (arguments.Length > 1 && arguments[1].MoveNext())
+                dimensionName = arguments[1].Current.ToString();
 
             if (hasFact)
             {
@@ -116,7 +117,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
                 }
 
-                while (explicitMember != null && explicitMember.MoveNext())
+                while (result == null && explicitMember != null && explicitMember.MoveNext())
                 {
                     nodeExplicitMember = (XdmNode)explicitMember.Current;
 
@@ -135,8 +136,12 @@ namespace XbrlConverter.Assertion.Formula.Functions
 					}
 				}
 
-                // Returns the member text; when nothing matches, result stays null.
-                return ((XdmValue)new XdmAtomicValue(result)).GetEnumerator();
+                // Returns the member as a QName; when nothing matches, the result is empty.
+                if (result == null)
+                {
+                    return EmptyEnumerator<XdmItem>.INSTANCE;
+                }
+                return ((XdmValue)new XdmAtomicValue(new QName(result.Trim(), nodeExplicitMember))).GetEnumerator();
 			}
 
             return EmptyEnumerator<XdmItem>.INSTANCE;
