@@ -9,9 +9,10 @@ public class MeasureNameXfiCall : ExtensionFunctionCall
     {
         if (arguments[0].MoveNext())
         {
-            // Returns the measure's text, for example "iso4217:USD", as a string atomic value, not
-            // a resolved QName.
-            return new XdmAtomicValue(((XdmNode)arguments[0].Current).StringValue).GetEnumerator();
+            // Returns the measure's text, for example "iso4217:USD", as a QName resolved against
+            // the in-scope namespaces of the measure element.
+            var measure = (XdmNode)arguments[0].Current;
+            return new XdmAtomicValue(new QName(measure.StringValue.Trim(), measure)).GetEnumerator();
         }
         else
         {
