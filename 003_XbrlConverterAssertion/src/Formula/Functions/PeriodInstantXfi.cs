@@ -75,9 +75,11 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 //Convert to dateTime
                 XdmAtomicValue dateTime = null;
                 Processor processor = new Processor();
-                // Parsing depends on the current culture; no day is added, unlike period-end.
+                // Parsing depends on the current culture; a date without a time part is moved to the end of that day.
                 if (DateTime.TryParse(dateValue, out DateTime date))
                 {
+                    if (!dateValue.Contains("T"))
+                        date = date.AddDays(1);
                     dateTime = new XdmAtomicValue(date.ToString("yyyy-MM-ddTHH:mm:ss"), new QName("http://www.w3.org/2001/XMLSchema", "dateTime"), processor);
                 }
 
