@@ -1,5 +1,7 @@
 using Saxon.Api;
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace XPath2ExpressionNet.Functions;
 
@@ -20,9 +22,20 @@ public class PrecisionXfiCall : ExtensionFunctionCall
             }
             if (precision == null)
             {
-                // A fact without precision raises xfie:ItemIsNotNumeric, even if the fact is
-                // numeric but gives decimals.
-                throw new XfiException("xfie:ItemIsNotNumeric");
+                // A fact with decimals instead of precision gets the inferred precision; a fact
+                // with neither raises xfie:ItemIsNotNumeric.
+                var fact = (XdmNode)arguments[0].Current;
+                string decimals = null;
+                var decimalsAttributes = fact.EnumerateAxis(XdmAxis.Attribute, new QName("decimals"));
+                while (decimalsAttributes.MoveNext())
+                {
+                    decimals = ((XdmNode)decimalsAttributes.Current).StringValue;
+                }
+                if (decimals == null)
+                {
+                    throw new XfiException("xfie:ItemIsNotNumeric");
+                }
+                precision = InferPrecision(fact.StringValue.Trim(), decimals.Trim());
             }
             // Returns the attribute text as a string atomic value, not a parsed integer.
             return new XdmAtomicValue(precision).GetEnumerator();
@@ -31,5 +44,20 @@ public class PrecisionXfiCall : ExtensionFunctionCall
         {
             return EmptyEnumerator<XdmItem>.INSTANCE;
         }
+    }
+
+    private static string InferPrecision(string value, string decimals)
+    {
+        if (decimals == "INF")
+        {
+            return "INF";
+        }
+        double number = double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+        if (number == 0)
+        {
+            return "0";
+        }
+        long result = (long)Math.Floor(Math.Log10(Math.Abs(number))) + 1 + long.Parse(decimals, CultureInfo.InvariantCulture);
+        return Math.Max(result, 0L).ToString(CultureInfo.InvariantCulture);
     }
 }
