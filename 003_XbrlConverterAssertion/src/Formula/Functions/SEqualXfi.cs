@@ -65,8 +65,12 @@ namespace XbrlConverter.Assertion.Formula.Functions
         {
             if (arguments[0].MoveNext())
             {
-                XdmValue arg1 = arguments[0].Current;
-                XdmValue arg2 = arguments[1].Current;
+                var items1 = new List<XdmItem> { arguments[0].Current };
+                while (arguments[0].MoveNext()) items1.Add(arguments[0].Current);
+                var items2 = new List<XdmItem>();
+                while (arguments[1].MoveNext()) items2.Add(arguments[1].Current);
+                XdmValue arg1 = new XdmValue(items1);
+                XdmValue arg2 = new XdmValue(items2);
 
                 // Checked first so the indexed loop in EqualXdmValues never reads past the end of
                 // the right list.
