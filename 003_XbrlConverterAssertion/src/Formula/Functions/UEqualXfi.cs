@@ -21,20 +21,21 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
         public override int MinimumNumberOfArguments
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public override int MaximumNumberOfArguments
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public override XdmSequenceType[] ArgumentTypes
         {
             get
             {
-                XdmSequenceType[] types = new XdmSequenceType[1];
-                types[0] = new XdmSequenceType(XdmNodeKind.Element, '?');
+                XdmSequenceType[] types = new XdmSequenceType[2];
+                types[0] = new XdmSequenceType(XdmNodeKind.Element, '*');
+                types[1] = new XdmSequenceType(XdmNodeKind.Element, '*');
                 return types;
             }
         }
@@ -63,10 +64,15 @@ namespace XbrlConverter.Assertion.Formula.Functions
     {
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>?[] arguments, DynamicContext context)
         {
-            if (arguments[0].MoveNext())
+            List<XdmItem> items1 = new List<XdmItem>();
+            List<XdmItem> items2 = new List<XdmItem>();
+            while (arguments[0].MoveNext()) { items1.Add(arguments[0].Current); }
+            while (arguments[1].MoveNext()) { items2.Add(arguments[1].Current); }
+
+            if (items1.Count > 0)
             {
-                XdmValue arg1 = arguments[0].Current;
-                XdmValue arg2 = arguments[1].Current;
+                XdmValue arg1 = new XdmValue(items1);
+                XdmValue arg2 = new XdmValue(items2);
                
                 // Sequences of different length are never unit-equal; checking first also keeps
                 // the indexed loop in range.
@@ -123,6 +129,11 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 XdmNode unit1 = GetUnit(context, treeItem1);
                 treeItem2 = GetUnit(context, x);
 
+                if (unit1 == null || treeItem2 == null)
+                {
+                    return unit1 == null && treeItem2 == null;
+                }
+
                 XmlNamespaceManager mngr = new XmlNamespaceManager(new NameTable());
                 // Prefix registered with an empty URI so that the fragment parses even when its
                 // prefix is not declared in the serialized text.
@@ -145,7 +156,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         /// </summary>
         private static XdmNode GetUnit(DynamicContext context, XdmNode nodeA)
         {
-            IEnumerator attributes = nodeA.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "unitRef"));
+            IEnumerator attributes = nodeA.EnumerateAxis(XdmAxis.Attribute, new QName("", "unitRef"));
 
             // With no unitRef attribute the search looks for a unit whose id is empty.
             string unitRefValue = "";
