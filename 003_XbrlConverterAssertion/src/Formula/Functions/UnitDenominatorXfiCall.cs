@@ -7,17 +7,15 @@ public class UnitDenominatorXfiCall : ExtensionFunctionCall
 {
     public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
     {
-        XdmNode item = new XdmNode();
+        XdmNode item = null;
         if (arguments[0].MoveNext())
         {
             var unit = (XdmNode)arguments[0].Current;
-            // A unit without divide returns its first direct measure, the same as unit-numerator
-            // does.
+            // A unit without divide has no denominator and returns an empty sequence.
             var unitMeasure = unit.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
             if (unitMeasure.MoveNext())
             {
-                item = (XdmNode)unitMeasure.Current;
-                return (item).GetEnumerator();
+                return EmptyEnumerator<XdmItem>.INSTANCE;
             }
 
             var divide = unit.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
