@@ -7,7 +7,7 @@ public class UnitNumeratorXfiCall : ExtensionFunctionCall
 {
     public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
     {
-        XdmNode item = new XdmNode();
+        XdmNode item = null;
         if (arguments[0].MoveNext())
         {
             var unit = (XdmNode)arguments[0].Current;
@@ -31,7 +31,7 @@ public class UnitNumeratorXfiCall : ExtensionFunctionCall
                     unitMeasure = ((XdmNode)unitDivide.Current).EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
                     if (unitMeasure.MoveNext())
                     {
-                        // A unit with neither form keeps the initial node value.
+                        // A unit with neither form keeps the initial null value.
                         item = (XdmNode)unitMeasure.Current;
                     }
                 }
