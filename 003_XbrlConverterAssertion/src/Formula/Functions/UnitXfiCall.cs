@@ -9,8 +9,8 @@ public class UnitXfiCall : ExtensionFunctionCall
 {
     public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
     {
-        // Starts non-null, so the empty-result branch below is not reached through this path.
-        XdmNode item = new XdmNode();
+        // Stays null when no matching unit is found, so the empty-result branch below is reached.
+        XdmNode item = null;
         if (arguments[0].MoveNext())
         {
             var factAxis = ((XdmNode)arguments[0].Current).EnumerateAxis(XdmAxis.Attribute);
@@ -45,14 +45,9 @@ public class UnitXfiCall : ExtensionFunctionCall
                     {
                         if (unitItem.StringValue == factUnitRef)
                         {
-                            // Returns the first child of the matched unit that is itself named
-                            // xbrli:unit, not the unit element.
-                            var unitMeasure = proc.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unit"));
-                            if (unitMeasure.MoveNext())
-                            {
-                                item = (XdmNode)unitMeasure.Current;
-                                break;
-                            }
+                            // Returns the matched unit element.
+                            item = proc;
+                            break;
                         }
                     }
                 }
