@@ -427,7 +427,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Gets the segment of the context named by the fact's contextRef.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // Reads the fact's attributes to find the contextRef that names its context.
@@ -555,7 +555,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Returns a segment that sits directly under the given entity.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // Only direct xbrli:segment children of the argument are considered, so the
@@ -564,6 +564,10 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 while (resultnode.MoveNext())
                 {
                     result = (XdmNode)resultnode.Current;
+                }
+                if (result == null)
+                {
+                    return EmptyEnumerator<XdmItem>.INSTANCE;
                 }
                 return ((XdmValue)result).GetEnumerator();
             }
@@ -691,7 +695,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         {
             // Gets the scenario of the context named by the fact's contextRef, first from the
             // context dictionary and then by scanning the document.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 IEnumerator resultnode = ((XdmNode)arguments[0].Current).EnumerateAxis(XdmAxis.Attribute);
@@ -827,7 +831,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Returns the scenario found anywhere within the given subtree.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // Searches all descendants of the argument, and the last xbrli:scenario found
@@ -836,6 +840,10 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 while (resultnode.MoveNext())
                 {
                     result = (XdmNode)resultnode.Current;
+                }
+                if (result == null)
+                {
+                    return EmptyEnumerator<XdmItem>.INSTANCE;
                 }
                 return ((XdmValue)result).GetEnumerator();
             }
