@@ -20,20 +20,21 @@ namespace XbrlConverter.Assertion.Formula
 
             public override int MinimumNumberOfArguments
             {
-                get { return 1; }
+                get { return 2; }
             }
 
             public override int MaximumNumberOfArguments
             {
-                get { return 1; }
+                get { return 2; }
             }
 
             public override XdmSequenceType[] ArgumentTypes
             {
                 get
                 {
-                    XdmSequenceType[] types = new XdmSequenceType[1];
+                    XdmSequenceType[] types = new XdmSequenceType[2];
                     types[0] = new XdmSequenceType(XdmNodeKind.Element, '*');
+                    types[1] = new XdmSequenceType(XdmNodeKind.Element, '*');
                     return types;
                 }
             }
@@ -64,8 +65,17 @@ namespace XbrlConverter.Assertion.Formula
                 // When the first argument is empty the result is an empty sequence, not false.
                 if (arguments[0].MoveNext())
                 {
-                    XdmValue arg1 = arguments[0].Current;
-                    XdmValue arg2 = arguments[1].Current;
+                    List<XdmItem> arg1 = new List<XdmItem>();
+                    do
+                    {
+                        arg1.Add(arguments[0].Current);
+                    }
+                    while (arguments[0].MoveNext());
+                    List<XdmItem> arg2 = new List<XdmItem>();
+                    while (arguments[1].MoveNext())
+                    {
+                        arg2.Add(arguments[1].Current);
+                    }
 
                     // Differing counts settle the result before any item is searched.
                     if (arg1.Count != arg2.Count)
@@ -73,12 +83,18 @@ namespace XbrlConverter.Assertion.Formula
                         return ((XdmValue)new XdmAtomicValue(false)).GetEnumerator();
                     }
 
-                    // Each item of the first sequence must appear in the second. With counts
-                    // equal, duplicates in one sequence can still match a different mix in the
-                    // other, e.g. (a, a) against (a, b).
-                    foreach (var item in arg1.GetList())
+                    // Each item of either sequence must appear in the other, so duplicates in
+                    // one sequence cannot match a different mix in the other.
+                    foreach (var item in arg1)
                     {
-                        if (!arg2.GetList().Contains(item))
+                        if (!arg2.Contains(item))
+                        {
+                            return ((XdmValue)new XdmAtomicValue(false)).GetEnumerator();
+                        }
+                    }
+                    foreach (var item in arg2)
+                    {
+                        if (!arg1.Contains(item))
                         {
                             return ((XdmValue)new XdmAtomicValue(false)).GetEnumerator();
                         }
