@@ -40,7 +40,7 @@ namespace XbrlConverter.Assertion.Formula
 
             public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
             {
-                return new XdmSequenceType(XdmNodeKind.Element, '?');
+                return new XdmSequenceType(XdmNodeKind.Element, '*');
             }
 
             public override bool TrustResultType
