@@ -42,7 +42,7 @@ namespace XbrlConverter.Assertion.Formula
 
             public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
             {
-                return new XdmSequenceType(XdmNodeKind.Element, '?');
+                return new XdmSequenceType(XdmNodeKind.Element, '*');
             }
 
             public override bool TrustResultType
@@ -76,7 +76,7 @@ namespace XbrlConverter.Assertion.Formula
                         // The namespace tests drop children such as contexts, units and links,
                         // which also lack contextRef but are not tuples.
                         if (current.NodeKind == System.Xml.XmlNodeType.Element 
-                            && !current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext()
+                            && !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext()
                             && !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/instance")
                             && !current.NodeName.ToXmlQualifiedName().Namespace.Equals("http://www.xbrl.org/2003/linkbase"))
                         {
