@@ -40,7 +40,7 @@ namespace XbrlConverter.Assertion.Formula
 
             public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
             {
-                return new XdmSequenceType(XdmNodeKind.Element, '?');
+                return new XdmSequenceType(XdmNodeKind.Element, '*');
             }
 
             public override bool TrustResultType
@@ -57,7 +57,7 @@ namespace XbrlConverter.Assertion.Formula
         }
 
         /// <summary>
-        /// Returns every direct child element that lacks xbrli:contextRef.
+        /// Returns every direct child element that lacks a contextRef attribute.
         /// </summary>
         public class TuplesInTupleXfiCall : ExtensionFunctionCall
         {
@@ -76,7 +76,7 @@ namespace XbrlConverter.Assertion.Formula
 
                         // Unlike tuples-in-instance, no namespace filter is applied, so any child
                         // element without contextRef counts.
-                        if (current.NodeKind == System.Xml.XmlNodeType.Element && !current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+                        if (current.NodeKind == System.Xml.XmlNodeType.Element && !current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
                         {
                             itemsWithContext.Add(current);
                         }
