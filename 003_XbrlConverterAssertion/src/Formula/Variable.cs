@@ -48,7 +48,7 @@ namespace XbrlConverter.Assertion.Formula
 
             var selector = GetSelector(expression, compiler);
             // EvaluateSingle takes the first item of the result.
-            return selector.EvaluateSingle().ToString();
+            return selector.EvaluateSingle()?.ToString() ?? string.Empty;
         }
     }
 }
