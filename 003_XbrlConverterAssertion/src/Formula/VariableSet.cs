@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -402,7 +403,7 @@ namespace XbrlConverter.Assertion.Formula
 
         /// <summary>
         /// Binds only this instance's parameters, matched by the arc's To against the parameter
-        /// label. A value whose text parses as a double under the current culture is bound as
+        /// label. A value whose text parses as a double under the invariant culture is bound as
         /// xs:double: "5" binds 5.0, while "abc" binds the stored value unchanged.
         /// </summary>
         internal void BindParameters(XPathSelector selector, VariableSet variableSet)
@@ -419,7 +420,7 @@ namespace XbrlConverter.Assertion.Formula
                             var prefix = variableArc.Name.GetPrefix();
                             if (prefix.Length > 0)
                             {
-                                if (double.TryParse(parameter.Value.ToString(), out doubleValue))
+                                if (double.TryParse(parameter.Value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleValue))
                                 {
                                     selector.SetVariable(new QName(variableSet.namespaces[prefix], variableArc.Name), new XdmAtomicValue(doubleValue));
                                 }
@@ -428,7 +429,7 @@ namespace XbrlConverter.Assertion.Formula
                                     selector.SetVariable(new QName(variableSet.namespaces[prefix], variableArc.Name), parameter.Value);
                                 }
                             }
-                            else if (double.TryParse(parameter.Value.ToString(), out doubleValue))
+                            else if (double.TryParse(parameter.Value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out doubleValue))
                             {
                                 selector.SetVariable(new QName(variableArc.Name), new XdmAtomicValue(doubleValue));
                             }
@@ -665,8 +666,8 @@ namespace XbrlConverter.Assertion.Formula
 
         /// <summary>
         /// Requires AddVertices first, because edges are drawn only to names already present as
-        /// vertices. General variables are scanned the same textual way through their select
-        /// expression.
+        /// vertices. General variables are scanned textually through their select expression,
+        /// where a reference may also end the expression.
         /// </summary>
         protected void AddEdges(Graph g)
         {
@@ -684,7 +685,7 @@ namespace XbrlConverter.Assertion.Formula
                 {
                     foreach (Vertex v in g.vertices())
                     {
-                        string pattern = @"(?<=\$)" + v.name + @"(\W+)";
+                        string pattern = @"(?<=\$)" + v.name + @"(\W+|$)";
                         if (System.Text.RegularExpressions.Regex.IsMatch(generalVariable.Select, pattern, RegexOptions.IgnoreCase))
                         {
                             g.addEdge(variableSet.Name, v.name);
