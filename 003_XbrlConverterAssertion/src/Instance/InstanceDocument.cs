@@ -104,7 +104,7 @@ public class InstanceDocument : XbrlDocument, IInstance, IDisposable
 		// is missing. The xml prefix is predefined in XmlNamespaceManager.
 		var es = ThisXDocument.Root.Elements().Where(c => c.Name.LocalName.Equals("schemaRef")).First();
 		var xns = NamespaceManager.LookupNamespace("xml") ?? string.Empty;
-		return (string) es.Attribute(xns + "base") ?? string.Empty;
+		return (string) es.Attribute(XNamespace.Get(xns) + "base") ?? string.Empty;
 	}
 
 	/// <summary>
