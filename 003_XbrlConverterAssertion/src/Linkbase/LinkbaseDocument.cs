@@ -252,7 +252,7 @@ namespace XbrlConverter.Assertion.Linkbase
                                                 foreach (var lab in list3)
                                                 {
                                                     var labAttr = lab.Attributes().ToList();
-                                                    var labRole = labAttr.FirstOrDefault(a => a.Name.LocalName == "role").Value;
+                                                    var labRole = labAttr.FirstOrDefault(a => a.Name.LocalName == "role")?.Value ?? "http://www.xbrl.org/2003/role/label";
                                                     // "lang" is matched by local name, so this reads
                                                     // xml:lang.
                                                     var labLang = labAttr.FirstOrDefault(a => a.Name.LocalName == "lang").Value;
