@@ -515,7 +515,7 @@ namespace XbrlConverter.Assertion.Taxonomy
             string file = GetFileName(path);
             foreach (LinkbaseDocument doc in this.LinkbaseDocuments)
             {
-                if (doc.FileName.Equals(file))
+                if (doc.FileName.Equals(file) && loadedLinkbasePaths.Contains(path))
                 {
                     return true;
                 }
@@ -762,6 +762,7 @@ namespace XbrlConverter.Assertion.Taxonomy
             namespaces?.Clear();
             schemaLocations?.Clear();
             linkbaseRefs?.Clear();
+            loadedLinkbasePaths.Clear();
             conceptByQname?.Clear();
             conceptById?.Clear();
             concepts?.Clear();
@@ -825,6 +826,9 @@ namespace XbrlConverter.Assertion.Taxonomy
         public Dictionary<string, Concept> conceptById = new Dictionary<string, Concept>();
         public List<Concept> concepts = new List<Concept>();
         public Dictionary<string, schema> schemas = new Dictionary<string, schema>();
+        private readonly HashSet<string> loadedLinkbasePaths = new HashSet<string>();
+        private readonly HashSet<string> includedSchemaFiles = new HashSet<string>();
+        private readonly HashSet<string> readSchemaFiles = new HashSet<string>();
 
         #endregion
 
@@ -865,6 +869,9 @@ namespace XbrlConverter.Assertion.Taxonomy
             linkbaseRefs.Clear();
             concepts.Clear();
             conceptById.Clear();
+            conceptByQname.Clear();
+            includedSchemaFiles.Clear();
+            readSchemaFiles.Clear();
 
             ReadRefsFromXsdInt(file);
         }
@@ -896,13 +903,17 @@ namespace XbrlConverter.Assertion.Taxonomy
                 {
                     schema s = (schema)serializer.Deserialize(sr);
                     // Schemas are keyed by targetNamespace. A later file with a namespace already
-                    // read returns false without reading its elements or following its links, and
-                    // that includes a file brought in by include. This check is what ends the
-                    // recursion on cyclic imports.
-                    if (!schemas.Keys.Contains(s.targetNamespace))
+                    // read returns false without reading its elements or following its links,
+                    // except a file brought in by include, which is read once. This check is what
+                    // ends the recursion on cyclic imports.
+                    if (!schemas.Keys.Contains(s.targetNamespace) || (includedSchemaFiles.Contains(fullPathFile) && !readSchemaFiles.Contains(fullPathFile)))
                     {
                         result = true;
-                        schemas.Add(s.targetNamespace, s);
+                        readSchemaFiles.Add(fullPathFile);
+                        if (!schemas.ContainsKey(s.targetNamespace))
+                        {
+                            schemas.Add(s.targetNamespace, s);
+                        }
                         if (s.Items != null)
                         {
                             foreach (var od in s.Items)
@@ -916,6 +927,7 @@ namespace XbrlConverter.Assertion.Taxonomy
                                 else if (od is include inc)
                                 {
                                     AddIfNew(linksSchema, inc.schemaLocation);
+                                    includedSchemaFiles.Add(Path.GetFullPath(Path.Combine(currentFolder, AddressChanger.ChangeHttpAddressToLocal(inc.schemaLocation))));
                                 }
                             }
                         }
@@ -1039,9 +1051,9 @@ namespace XbrlConverter.Assertion.Taxonomy
 
             void AddHref(XmlReader r, string elementName, List<string> list)
             {
-                // Name is the qualified name as written in the file, so only elements written
-                // without a prefix match these names.
-                if (r.Name == elementName)
+                // LocalName ignores the prefix, so elements match whether or not they are
+                // written with one.
+                if (r.LocalName == elementName)
                 {
                     if (r.HasAttributes)
                     {
@@ -1112,8 +1124,8 @@ namespace XbrlConverter.Assertion.Taxonomy
         {
             foreach (string link in this.linkbaseRefs)
             {
-                // The check goes by file name only, so a second linkbase with the same file name
-                // in another folder is taken as already loaded.
+                // The check goes by the path as listed, so a linkbase with the same file name
+                // in another folder is still loaded.
                 if (!this.ContainsLinkbase(link))
                 {
                     log.Debug("Creating LinkbaseDocument(" + link + ") in schema.");
@@ -1142,6 +1154,7 @@ namespace XbrlConverter.Assertion.Taxonomy
 
 
                     this.LinkbaseDocuments.Add(doc);
+                    loadedLinkbasePaths.Add(link);
 
                     foreach (Object oNs in doc.NamespaceManager)
                     {
