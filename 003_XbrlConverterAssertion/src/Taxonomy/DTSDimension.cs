@@ -203,10 +203,11 @@ namespace XbrlConverter.Assertion.Taxonomy
                         dimensionDomain.EffectiveRole = (relationship.TargetRole == null ? dimensionDomain.SourceRole : dimensionDomain.TargetRole.AbsoluteUri);
 
                         dimensionDomain.ArcCR = relationship;
-                        // Boolean.Parse treats a missing usable attribute as true. Any text other
-                        // than true or false, in any case, throws FormatException and stops
-                        // construction.
-                        dimensionDomain.Usable = Boolean.Parse(relationship.Usable == null ? "true" : relationship.Usable);
+                        // A missing usable attribute is treated as true, and 1 or 0 as true or
+                        // false. Any other text than true or false, in any case, throws
+                        // FormatException and stops construction.
+                        string usable = relationship.Usable == null ? "true" : relationship.Usable.Trim();
+                        dimensionDomain.Usable = usable == "1" || (usable != "0" && Boolean.Parse(usable));
                     }
                     this.dimensionDomains.Add(networkGraph.TupleNG.Item2, dimensionDomain);
                 }
@@ -251,11 +252,8 @@ namespace XbrlConverter.Assertion.Taxonomy
             // Discovery Default Dimensions relationships 
             if (arcRoleType.Equals("http://xbrl.org/int/dim/arcrole/dimension-default"))
             {
-                // One DimensionDefault is made per graph, and each matching arc overwrites its
-                // fields, so it ends up holding the last matching arc. Each Dimension still
-                // receives its own default. The object is added even when no arc matched, in which
-                // case its Dimension stays null.
-                var dimensionDefault = new DimensionDefault();
+                // One DimensionDefault is made and added per matching arc. Each Dimension also
+                // receives its own default.
                 foreach (var relationship in networkGraph.NetworkRelationships)
                 {
                     // Uses the arc's own locators rather than looking them up through the extended
@@ -264,6 +262,7 @@ namespace XbrlConverter.Assertion.Taxonomy
                     Dimension dimension = this.GetDimensionById(relationship.FromLocator.HrefResourceId);
                     if (dimension != null)
                     {
+                        var dimensionDefault = new DimensionDefault();
                         dimensionDefault.Dimension = dimension;
                         dimensionDefault.DefaultValue = conceptDefault;
                         dimensionDefault.SourceRole = networkGraph.TupleNG.Item2;
@@ -273,9 +272,9 @@ namespace XbrlConverter.Assertion.Taxonomy
                         dimension.DefaultConcept = conceptDefault;
                         dimension.DefaultDimensionArc = relationship;
                         dimension.DefaultDimensionRole = networkGraph.TupleNG.Item2;
+                        this.dimensionDefaults.Add(networkGraph.TupleNG.Item2, dimensionDefault);
                     }
                 }
-                this.dimensionDefaults.Add(networkGraph.TupleNG.Item2, dimensionDefault);
             }
         }
 
@@ -491,7 +490,7 @@ namespace XbrlConverter.Assertion.Taxonomy
                 {
                     foreach (var dimensionDomain in this.dimensionDomains[itemDimensionDomain])
                     {
-                        if (hd.Dimension.Concept.Id.Equals(dimensionDomain.Dimension.Concept.Id))
+                        if (hd.Dimension != null && hd.Dimension.Concept.Id.Equals(dimensionDomain.Dimension.Concept.Id))
                         {
                             if ((hd.TargetRole == null ? hd.SourceRole.Equals(dimensionDomain.SourceRole) : hd.TargetRole.Equals(dimensionDomain.SourceRole)))
                             {
@@ -515,7 +514,7 @@ namespace XbrlConverter.Assertion.Taxonomy
                 {
                     foreach (var dimensionDefault in this.dimensionDefaults[itemDimensionDefault])
                     {
-                        if (hd.Dimension.Concept.Id.Equals(dimensionDefault.Dimension.Concept.Id))
+                        if (hd.Dimension != null && hd.Dimension.Concept.Id.Equals(dimensionDefault.Dimension.Concept.Id))
                         {
                             if ((hd.TargetRole == null ? hd.SourceRole.Equals(dimensionDefault.SourceRole) : hd.TargetRole.Equals(dimensionDefault.SourceRole)))
                             {
@@ -555,15 +554,15 @@ namespace XbrlConverter.Assertion.Taxonomy
                                     crs.Members.AddRange(GetAllDescendents2(domainMember.Member, domainMemberList));
                                 }
 
-                                // With a target role, every usable arc in that role's list is
-                                // taken, not only the arcs starting at this member. Each of those
-                                // arcs also brings its descendants from the same list.
+                                // With a target role, the usable arcs in that role's list that
+                                // start at this member are taken. Each of those arcs also brings
+                                // its descendants from the same list.
                                 if (domainMember.TargetRole != null && DomainMembers.Keys.Contains(domainMember.TargetRole.AbsoluteUri))
                                 {
                                     List<DomainMember> domainMemberInnerList = this.DomainMembers[domainMember.TargetRole.AbsoluteUri];
                                     foreach (var domainMemberInner in domainMemberInnerList)
                                     {
-                                        if (domainMemberInner.Usable)
+                                        if (domainMemberInner.Usable && domainMemberInner.Domain != null && domainMemberInner.Domain.Id.Equals(domainMember.Member.Id))
                                         {
                                             crs.DomainMembers.Add(domainMemberInner);
                                             crs.DomainMembers.AddRange(GetAllDescendents(domainMemberInner.Member, domainMemberInnerList));
