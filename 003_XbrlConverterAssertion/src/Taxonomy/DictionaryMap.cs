@@ -51,6 +51,7 @@ namespace XbrlConverter.Assertion.Taxonomy
                     lv = new List<V>();
                     _dictionary[key] = lv;
                 }
+                _dictionary[key] = value;
             }
         }
 
