@@ -31,7 +31,7 @@ namespace XbrlConverter.Assertion.Utilities
 			// MessageRole is ignored by XmlSerializer, so the role is saved and restored through
 			// this taxonomy name string. On load, a name that does not resolve to a MessageRole
 			// leaves MessageRole null.
-			get { return MessageRole.TaxonomyName; }
+			get { return MessageRole?.TaxonomyName; }
 			set { MessageRole = MessageRole.Parse(value); }
 		}
 
@@ -128,7 +128,7 @@ namespace XbrlConverter.Assertion.Utilities
 			// which compares their numeric values.
 			if (Messages == null || Messages.Count < 1)
 				return null;
-			return Messages.FirstOrDefault(msg => msg.MessageRole.Equals(messageRole))?.TaxonomyMessageString;
+			return Messages.FirstOrDefault(msg => msg.MessageRole != null && msg.MessageRole.Equals(messageRole))?.TaxonomyMessageString;
 		}
 	}
 
