@@ -15,7 +15,7 @@ namespace XbrlConverter.Assertion.Utilities
             // "C:\t\pkg.zip\dir\a.xsd" opens "dir/a.xsd" inside "C:\t\pkg.zip".
             if (File.Exists(fileName))
             {
-                s = new FileStream(fileName, FileMode.Open);
+                s = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 return s;
             }
             else
