@@ -159,12 +159,14 @@ namespace XbrlConverter.Assertion.XbrlDimension
          */
         public virtual bool containsDomainMember(Concept domainMember, bool usable)
         {
-            IEnumerator domainMemberSet = this.domainMemberSet.GetEnumerator();
+            IEnumerator<KeyValuePair<string, Concept>> domainMemberSet = this.domainMemberSet.GetEnumerator();
             while (domainMemberSet.MoveNext())
             {
-                ExtendedLinkElement arc = (ExtendedLinkElement)domainMemberSet.Current;
+                KeyValuePair<string, Concept> pair = domainMemberSet.Current;
 
-				arc.IsLocator();
+				if (pair.Value == domainMember) {
+					return true;
+				}
             }
             return false;
         }
