@@ -215,6 +215,7 @@ namespace TaxonomyReader.Controller
             if (_needReInit)
             {
                 ReInitMembers();
+                _needReInit = true;
             }
             else
             {
