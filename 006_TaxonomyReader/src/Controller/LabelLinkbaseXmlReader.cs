@@ -38,8 +38,7 @@ namespace TaxonomyReader.Controller
             // clears what the previous read left, so one instance can be read repeatedly.
             if (_needReInit)
                 ReInitMembers();
-            else
-                _needReInit = true;
+            _needReInit = true;
 
             FillMembers();
 
@@ -479,7 +478,7 @@ namespace TaxonomyReader.Controller
             _roleRefs.Clear();
 
             _currentLabelLink_Id = 0;
-            // Reset to false so the next ReadLabelLinkbase skips a redundant clear before reading.
+            // Reset to false so a ReadLabelLinkbase after Dispose skips a redundant clear before reading.
             _needReInit = false;
         }
         public void Dispose()
