@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 
 using TaxonomyReader.Helper;
@@ -66,6 +67,7 @@ namespace TaxonomyReader.Controller
             if (_needReInit)
             {
                 ReInitMembers();
+                _needReInit = true;
             }
             else
             {
@@ -244,14 +246,12 @@ namespace TaxonomyReader.Controller
                                     };
 
                                     double order;
-                                    // Order is read culture-sensitively first.
-                                    if (!double.TryParse(presentationArc.Order, out order))
+                                    // Order is read with the invariant culture first.
+                                    if (!double.TryParse(presentationArc.Order, NumberStyles.Float, CultureInfo.InvariantCulture, out order))
                                     {
-                                        // When the culture-aware parse fails, the order is retried
-                                        // with '.' replaced by ','. Under a culture whose decimal
-                                        // separator is a comma, "1.5" fails the first parse, and
-                                        // "1,5" then parses as 1.5. If both parses fail, Order
-                                        // keeps its default value.
+                                        // When the invariant parse fails, the order is retried
+                                        // culture-sensitively with '.' replaced by ','. If both
+                                        // parses fail, Order keeps its default value.
                                         if (double.TryParse(presentationArc.Order.Replace(".", ","), out order))
                                         {
                                             childPresentationBO.Order = order;
