@@ -93,7 +93,7 @@ public class HashTable<TKey, TValue>
     }
 
     /// <summary>
-    /// Add, Update, Clear and Remove all take this lock.
+    /// Add, Update, Clear, Remove and the lookups all take this lock.
     /// </summary>
     private object lockObject = new();
 
@@ -184,8 +184,13 @@ public class HashTable<TKey, TValue>
     {
         lock (lockObject)
         {
-            // Inside the array, a key whose bucket is empty is ignored without an error. A key
-            // missing from a non-empty bucket throws.
+            // Inside the array, a key whose bucket is empty is ignored without an error, so a
+            // missing key is checked here.
+            if (!_array.TryGetValue(key, out _))
+            {
+                throw new ArgumentException(string.Format("Ключ {0} не найден", key), "key");
+            }
+
             _array.Update(key, value);
         }
     }
@@ -233,8 +238,11 @@ public class HashTable<TKey, TValue>
     /// <returns>Возвращает истину, если найдено значение по ключу</returns>
     public bool TryGetValue(TKey key, out TValue value)
     {
-        // This reads straight from the current array without taking the lock.
-        return _array.TryGetValue(key, out value);
+        // This reads from the current array while holding the lock.
+        lock (lockObject)
+        {
+            return _array.TryGetValue(key, out value);
+        }
     }
 
     /// <summary>
@@ -246,13 +254,16 @@ public class HashTable<TKey, TValue>
     {
         bool result = false;
 
-        foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
+        lock (lockObject)
         {
-            // This is a full linear scan over all pairs, not a lookup by bucket.
-            if (pair.Key.Equals(key))
+            foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
             {
-                result = true;
-                break;
+                // This is a full linear scan over all pairs, not a lookup by bucket.
+                if (pair.Key.Equals(key))
+                {
+                    result = true;
+                    break;
+                }
             }
         }
 
@@ -268,13 +279,16 @@ public class HashTable<TKey, TValue>
     {
         bool result = false;
 
-        foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
+        lock (lockObject)
         {
-            // The static Equals is used so that null values compare without throwing.
-            if (Equals(pair.Value, value))
+            foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
             {
-                result = true;
-                break;
+                // The static Equals is used so that null values compare without throwing.
+                if (Equals(pair.Value, value))
+                {
+                    result = true;
+                    break;
+                }
             }
         }
 
