@@ -1099,8 +1099,8 @@ namespace TaxonomyReader
                 catch { }
                 // Weight and order are converted without a fallback, so a missing or malformed
                 // value throws here.
-                child.Weight = Convert.ToDouble(dv["weight"]);
-                child.Order = Convert.ToDouble(dv["order"]);
+                child.Weight = Convert.ToDouble(dv["weight"], System.Globalization.CultureInfo.InvariantCulture);
+                child.Order = Convert.ToDouble(dv["order"], System.Globalization.CultureInfo.InvariantCulture);
                 try { child.Title = dv["title"].ToString(); }
                 catch { }
 
