@@ -277,6 +277,7 @@ namespace XBRLConverter.Assertion.Formula
                         
                         if (evaluatePrecondition)
                         {
+                            evaluateResult = false;
                             string sourceAttribute = formula.Source;
                             FactItem factListCheck = null;
 
@@ -330,6 +331,12 @@ namespace XBRLConverter.Assertion.Formula
                             {
                                 return false;
                             }
+                            // A combination whose candidates match no bound item is skipped in non-strict
+                            // mode.
+                            if (!Strict && factListCheck == null)
+                            {
+                                continue;
+                            }
 
                             // Both radius attributes together make a configuration error that
                             // fails formula validation.
@@ -347,7 +354,7 @@ namespace XBRLConverter.Assertion.Formula
                             bool valid = false;
                             // A result that is not numeric leaves valid false, and the string
                             // comparisons below are used instead.
-                            if (result != null && double.TryParse(result.ToString(), out resultValue))
+                            if (result != null && factListCheck != null && double.TryParse(result.ToString(), out resultValue))
                             {
                                 resultValue = Round(resultValue, formula, factListCheck.Precision);
                                 valid = true;
@@ -435,10 +442,10 @@ namespace XBRLConverter.Assertion.Formula
                                 }
                             }
 
-                            else
+                            else if (AbsoluteAcceptanceRadius != null || ProportionalAcceptanceRadius != null)
                             {
-                                // This branch is reached when the result is not numeric.
-                                if (result.ToString() == factListCheck.Value)
+                                // This branch is reached when the result is not numeric and an acceptance radius is set.
+                                if (result != null && factListCheck != null && result.ToString() == factListCheck.Value)
                                 {
                                     evaluateResult = true;
                                 }
