@@ -3,6 +3,7 @@ namespace XBRLConverter.Assertion.Formula
     using System.Collections.Generic;
     using System.Linq;
     using System.Xml.Linq;
+    using System.Text.RegularExpressions;
     using Linkbase;
     using Instance;
     using XBRLConverter.Assertion.Utilities;
@@ -74,9 +75,9 @@ namespace XBRLConverter.Assertion.Formula
             {
                 if ((v.Variable is FactVariable) || (v.Variable is GeneralVariable))
                 {
-                    // The check is a plain substring match on the test text. A variable name that
-                    // appears inside another word also trips it.
-                    if (this.test.Contains(v.Name))
+                    // The check looks for a reference to the variable, such as $name, in the test
+                    // text.
+                    if (Regex.IsMatch(this.test, @"\$\s*" + Regex.Escape(v.Name) + @"(?![\w.\-:])"))
                     {
                         VariableSet.log.Error("Error: The Existence Assertion: " + Label + " . the existence-assertion expression has a variable dependency on a general variable or a fact variable.");
                         // Marks the whole formula validation as failed, and the assertion is not
@@ -140,32 +141,29 @@ namespace XBRLConverter.Assertion.Formula
 
             variableAsSequenceEntries.Clear();
 
-            // With implicit filtering and more than one variable, the test runs once per
-            // combination. A combination that matches passes the total count, and one that does
-            // not passes 0. Only the first result is logged.
+            // With implicit filtering and more than one variable, the test runs once on the
+            // number of combinations that match.
             if (this.ImplicitFiltering && variableItems.Count > 1)
             {
+                int matched = 0;
                 foreach (var p in combinations)
                 {
                     if (ImplicitlyMatchItems(p.ToArray(), variableNamesAsItem, variableSequences, null, this))
                     {
-                        selector.ContextItem = new XdmAtomicValue(combinations.Count);
+                        matched++;
                     }
-                    else
-                    {
-                        selector.ContextItem = new XdmAtomicValue(0);
-                    }
-
-                    log4net.GlobalContext.Properties["assertionId"] = this.Id + " (evaluation " + satisfies + ")";
-                    bool result = bool.Parse(selector.Evaluate().ToString());
-                    if (!oneMessageDone)
-                    {
-                        BuildMessage4Expression(result, formulaProcessor, []);
-                        oneMessageDone = true;
-                    }
-
-                    satisfies++;
                 }
+
+                selector.ContextItem = new XdmAtomicValue(matched);
+                log4net.GlobalContext.Properties["assertionId"] = this.Id + " (evaluation " + satisfies + ")";
+                bool result = bool.Parse(selector.Evaluate().ToString());
+                if (!oneMessageDone)
+                {
+                    BuildMessage4Expression(result, formulaProcessor, []);
+                    oneMessageDone = true;
+                }
+
+                satisfies++;
             }
             else
             {
