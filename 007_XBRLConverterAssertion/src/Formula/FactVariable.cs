@@ -123,7 +123,7 @@ namespace XBRLConverter.Assertion.Formula
             }
         }
 
-        public List<Linkbase::Arc> VariableFilterArcs
+        public List<Linkbase.Arc> VariableFilterArcs
         {
             get
             {
@@ -136,7 +136,7 @@ namespace XBRLConverter.Assertion.Formula
             }
         }
 
-        public Linkbase::ExtendedLink ExtLink
+        public Linkbase.ExtendedLink ExtLink
         {
             get
             {
