@@ -51,9 +51,9 @@ namespace XBRLConverter.Assertion.Formula
             {
                 if (attribute.Name.LocalName.Equals("bindAsSequence"))
                 {
-                    // Boolean.Parse accepts only "true" or "false" (any case, trimmed), so the XML
-                    // Schema forms "1" and "0" throw a FormatException here.
-                    BindAsSequence = Boolean.Parse(attribute.Value);
+                    // The XML Schema forms "1" and "0" are read directly; other values go to
+                    // Boolean.Parse, which accepts "true" or "false" (any case, trimmed).
+                    BindAsSequence = attribute.Value.Trim() == "1" || (attribute.Value.Trim() != "0" && Boolean.Parse(attribute.Value));
                     break;
                 }
             }
@@ -99,7 +99,7 @@ namespace XBRLConverter.Assertion.Formula
 
             // EvaluateSingle yields one item, so a multi-item result is reduced to its first item
             // as a string.
-            return contextSelector.EvaluateSingle().ToString();
+            return contextSelector.EvaluateSingle()?.ToString() ?? string.Empty;
 
 
         }
