@@ -782,7 +782,8 @@ namespace XBRLConverter.Assertion.Formula
 
         internal bool MatchUncoveredAspectInternal(FactItem item1, FactItem item2, VariableSet assertionOrFormula, FactVariable factVariable1, FactVariable factVariable2)
         {
-            // The value "all" in AspectsCoveredInFilter skips the concept, unit and period checks.
+            // The value "all" in AspectsCoveredInFilter skips the concept, unit, period, entity
+            // identifier, segment and scenario checks.
             // The dimension check still runs.
             bool factVariable1IsAllAspectsCovered = factVariable1.AspectsCoveredInFilter.Contains("all");
             bool factVariable2IsAllAspectsCovered = factVariable2.AspectsCoveredInFilter.Contains("all");
@@ -801,6 +802,25 @@ namespace XBRLConverter.Assertion.Formula
                 }
 
                 if (!MatchPeriod(item1, item2, factVariable1, factVariable2))
+                {
+                    return false;
+                }
+
+                if (!MatchIdentifier(item1, item2, factVariable1, factVariable2))
+                {
+                    return false;
+                }
+
+                if (assertionOrFormula.IsAspectModelDimensional)
+                {
+                    if (!MatchNonXDTSegment(item1, item2, factVariable1, factVariable2)
+                        || !MatchNonXDTScenario(item1, item2, factVariable1, factVariable2))
+                    {
+                        return false;
+                    }
+                }
+                else if (!MatchCompleteSegment(item1, item2, factVariable1, factVariable2)
+                    || !MatchCompleteScenario(item1, item2, factVariable1, factVariable2))
                 {
                     return false;
                 }
@@ -955,11 +975,11 @@ namespace XBRLConverter.Assertion.Formula
             {
                 // A copy is taken so that removing dimension members leaves the context's own
                 // segment untouched.
-                var d1 = new XElement(itemToCompare1.ContextRef.SegmentElement);
+                var d1 = new XElement(itemToCompare1.ContextRef.SegmentElement ?? new XElement("segment"));
                 d1.Descendants(xbrldi + "explicitMember").Remove();
                 d1.Descendants(xbrldi + "typedMember").Remove();
 
-                var d2 = new XElement(itemToCompare2.ContextRef.SegmentElement);
+                var d2 = new XElement(itemToCompare2.ContextRef.SegmentElement ?? new XElement("segment"));
                 d2.Descendants(xbrldi + "explicitMember").Remove();
                 d2.Descendants(xbrldi + "typedMember").Remove();
 
@@ -993,11 +1013,11 @@ namespace XBRLConverter.Assertion.Formula
                 && !factVariable2IsNonXDTScenarioCovered
             )
             {
-                var d1 = new XElement(itemToCompare1.ContextRef.ScenarioElement);
+                var d1 = new XElement(itemToCompare1.ContextRef.ScenarioElement ?? new XElement("scenario"));
                 d1.Descendants(xbrldi + "explicitMember").Remove();
                 d1.Descendants(xbrldi + "typedMember").Remove();
 
-                var d2 = new XElement(itemToCompare2.ContextRef.ScenarioElement);
+                var d2 = new XElement(itemToCompare2.ContextRef.ScenarioElement ?? new XElement("scenario"));
                 d2.Descendants(xbrldi + "explicitMember").Remove();
                 d2.Descendants(xbrldi + "typedMember").Remove();
 
@@ -1222,9 +1242,9 @@ namespace XBRLConverter.Assertion.Formula
                     foreach (var vertex in g.vertices())
                     {
                         // A general variable depends on any vertex whose name appears as "$name"
-                        // followed by a non-word character in its select expression. The match
-                        // ignores case.
-                        string variableRegEx = "(?<=\\$)" + vertex.name + "(\\W+)";
+                        // followed by a non-word character or the end of its select expression.
+                        // The match ignores case.
+                        string variableRegEx = "(?<=\\$)" + vertex.name + "(\\W+|$)";
                         if (System.Text.RegularExpressions.Regex.IsMatch(gVar.Select, variableRegEx, RegexOptions.IgnoreCase))
                         {
                             g.addEdge(variableSet.Name, vertex.name);
