@@ -134,15 +134,14 @@ namespace XBRLConverter.Assertion.Formula
                             VariableSet vset = new VariableSet(arc, VariableSet.dts);
                             this.VariableSetArcs.Add(vset);
                             List<Resource> listVarSetResource = null;
-                            // The list in DictResource is the link's own list, so AddRange here
-                            // adds the resolved locator resources to that shared entry as well. A
-                            // second arc with the same ToId would therefore see them twice.
+                            // The list in DictResource is the link's own list, so a copy is made
+                            // before the resolved locator resources are added.
                             parentLink.DictResource.TryGetValue(arc.ToId, out listVarSetResource);
                             if (listVarSetResource == null)
                             {
                                 listVarSetResource = new List<Resource>();
                             }
-                            listVarSetResource.AddRange(GetResolvedResources(arc.ToLocators, parentLink));
+                            listVarSetResource = listVarSetResource.Concat(GetResolvedResources(arc.ToLocators, parentLink)).ToList();
                             foreach (Resource varSet in listVarSetResource)
                             {
                                 if (varSet.LocalName.Equals("parameter"))
@@ -193,7 +192,7 @@ namespace XBRLConverter.Assertion.Formula
                         {
                             resMessages = new List<Resource>();
                         }
-                        resMessages.AddRange(GetResolvedResources(arc.ToLocators, parentLink));
+                        resMessages = resMessages.Concat(GetResolvedResources(arc.ToLocators, parentLink)).ToList();
                         resMessages = resMessages.Where(res => res.LocalName.Equals("message")).ToList();
                         if (resMessages != null && resMessages.Count > 0)
                         {
@@ -209,7 +208,7 @@ namespace XBRLConverter.Assertion.Formula
                         {
                             resMessages = new List<Resource>();
                         }
-                        resMessages.AddRange(GetResolvedResources(arc.ToLocators, parentLink));
+                        resMessages = resMessages.Concat(GetResolvedResources(arc.ToLocators, parentLink)).ToList();
 
                         resMessages = resMessages.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -271,7 +270,7 @@ namespace XBRLConverter.Assertion.Formula
                                     {
                                         listVarSetResource = new List<Resource>();
                                     }
-                                    listVarSetResource.AddRange(GetResolvedResources(arc.ToLocators, linkParent));
+                                    listVarSetResource = listVarSetResource.Concat(GetResolvedResources(arc.ToLocators, linkParent)).ToList();
 
                                     foreach (Resource varSet in listVarSetResource)
                                     {
@@ -313,7 +312,7 @@ namespace XBRLConverter.Assertion.Formula
                                     {
                                         resMessages = new List<Resource>();
                                     }
-                                    resMessages.AddRange(GetResolvedResources(arc.ToLocators, linkParent));
+                                    resMessages = resMessages.Concat(GetResolvedResources(arc.ToLocators, linkParent)).ToList();
                                     resMessages = resMessages.Where(res => res.LocalName.Equals("message")).ToList();
                                     if (resMessages != null && resMessages.Count > 0)
                                     {
@@ -329,7 +328,7 @@ namespace XBRLConverter.Assertion.Formula
                                     {
                                         resMessages = new List<Resource>();
                                     }
-                                    resMessages.AddRange(GetResolvedResources(arc.ToLocators, linkParent));
+                                    resMessages = resMessages.Concat(GetResolvedResources(arc.ToLocators, linkParent)).ToList();
                                     resMessages = resMessages.Where(res => res.LocalName.Equals("message")).ToList();
                                     if (resMessages != null && resMessages.Count > 0)
                                     {
@@ -344,13 +343,15 @@ namespace XBRLConverter.Assertion.Formula
 
             string debugFactId = "";
 
-            // One try covers all fact variables, so an exception while building filters for one
-            // variable stops filter building for every variable after it. debugFactId shows which
+            // Each fact variable has its own try, so an exception while building filters for one
+            // variable does not stop filter building for the others. debugFactId shows which
             // variable was being processed.
             try
             {
                 foreach (FactVariable fv in FactVariables)
                 {
+                    try
+                    {
                     debugFactId = fv.Id;
                     List<Arc> arcsV;
                     fv.ExtLink.DictArcs.TryGetValue(fv.Label, out arcsV);
@@ -369,7 +370,7 @@ namespace XBRLConverter.Assertion.Formula
                                 {
                                     resFilters = new List<Resource>();
                                 }
-                                resFilters.AddRange(GetResolvedResources(arc.ToLocators, fv.ExtLink));
+                                resFilters = resFilters.Concat(GetResolvedResources(arc.ToLocators, fv.ExtLink)).ToList();
 
                                 foreach (Resource resFilter in resFilters)
                                 {
@@ -403,7 +404,7 @@ namespace XBRLConverter.Assertion.Formula
                                             {
                                                 resFilters = new List<Resource>();
                                             }
-                                            resFilters.AddRange(GetResolvedResources(arc.ToLocators, linkParent));
+                                            resFilters = resFilters.Concat(GetResolvedResources(arc.ToLocators, linkParent)).ToList();
 
                                             foreach (Resource resFilter in resFilters)
                                             {
@@ -416,6 +417,11 @@ namespace XBRLConverter.Assertion.Formula
                                 }
                             }
                         }
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        log.Info("FactVariable build " + this.Label + " FactId=" + debugFactId + "\n " + e.Message);
                     }
                 }
             }
@@ -910,11 +916,10 @@ namespace XBRLConverter.Assertion.Formula
                 {
                     IExpression variableInMessage = iXpath2ExpressionFactory.GetExpression(variableName);
 
-                    // factVars is reassigned, so each later placeholder is evaluated against the
-                    // variables chosen for the placeholder before it.
-                    factVars = GetVariableVals4Expression(variableInMessage.GetExpressionVariableNames(), factVars, false);
+                    // Each placeholder chooses its variables from the full factVars list.
+                    List<IExpressionVariable> messageVars = GetVariableVals4Expression(variableInMessage.GetExpressionVariableNames(), factVars, false);
 
-                    newString = variableInMessage.EvaluateExpression<string>(iExpressionContextFactory.GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), factVars);
+                    newString = variableInMessage.EvaluateExpression<string>(iExpressionContextFactory.GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), messageVars);
 
                     orgString = orgString.Replace(matches.Value, newString);
                 }
