@@ -29,7 +29,7 @@ namespace XBRLConverter.Assertion.Instance
 
         /// <summary>
         /// The single current instance. CreateInstanceDocument replaces it, and Clear and Dispose
-        /// reset it to null.
+        /// on the current instance reset it to null.
         /// </summary>
         private static InstanceDocument _instanceDocument;
 
@@ -233,15 +233,21 @@ namespace XBRLConverter.Assertion.Instance
             this.FootnoteLinks?.Clear();
             // These factory caches are shared, so clearing them here affects every later
             // evaluation, not just this document.
-            XPath2ExpressionFactory.Instance.Clear();
-            XPath2ExpressionContextFactory.Instance.Clear();
-            _instanceDocument = null;
+            if (ReferenceEquals(_instanceDocument, this))
+            {
+                XPath2ExpressionFactory.Instance.Clear();
+                XPath2ExpressionContextFactory.Instance.Clear();
+                _instanceDocument = null;
+            }
         }
 
         public void Dispose()
         {
             this.Clear();
-            _instanceDocument = null;
+            if (ReferenceEquals(_instanceDocument, this))
+            {
+                _instanceDocument = null;
+            }
         }
         #endregion
 
