@@ -45,7 +45,7 @@ namespace XBRLConverter.Assertion.Taxonomy
         /// </summary>
         private static void xmlSchemaSet_ValidationEventHandler(object sender, ValidationEventArgs e)
         {
-            if (!e.Exception.Message.Contains("has already been declared"))
+            if (e.Severity == XmlSeverityType.Error && !e.Exception.Message.Contains("has already been declared"))
                 throw e.Exception;
         }
 
@@ -84,6 +84,7 @@ namespace XBRLConverter.Assertion.Taxonomy
                 xmlSchema = XmlSchema.Read(reader, null);
 
                 xmlSchemaSet = new XmlSchemaSet();
+                xmlSchemaSet.ValidationEventHandler += xmlSchemaSet_ValidationEventHandler;
                 if (resolver != null) xmlSchemaSet.XmlResolver = resolver;
 
                 _conceptById = new SortedDictionary<string, Concept>();
