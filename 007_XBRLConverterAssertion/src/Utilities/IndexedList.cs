@@ -46,8 +46,11 @@ namespace XBRLConverter.Assertion.Utilities
                 // repeated keys fails construction.
                 _indexedCollectionById.Add(item.IdIndexable, item);
                 _mainCollectionById.Add(item);
-                // This constructor does not fill the string lookup, so GetByStringName will not
-                // find items passed in here.
+                // This constructor also fills the string lookup when it is available.
+                if (_namedCollection != null)
+                {
+                    _namedCollection.Add(item);
+                }
                 _indexedCollectionByName.Add(item.NameIndexable, item);
                 _mainCollectionByName.Add(item);
             }
@@ -144,10 +147,12 @@ namespace XBRLConverter.Assertion.Utilities
                         _indexedCollectionById.Add(value.IdIndexable, value);
                     }
                 }
-                // Adding an item whose key is already present is ignored by the string lookup.
+                // The old item is removed first, since adding an item whose key is already present is
+                // ignored by the string lookup.
                 if (_namedCollection != null)
                 {
-                    _namedCollection.Add(prevItem);
+                    _namedCollection.Remove(prevItem);
+                    _namedCollection.Add(value);
                 }                
             }
         }
