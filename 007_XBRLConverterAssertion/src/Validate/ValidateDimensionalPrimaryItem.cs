@@ -47,13 +47,13 @@ namespace XBRLConverter.Assertion.Validate
                 foreach (Context context in dts.InstanceXbrlDoc.Contexts)
                 {
                     // For an instance without facts, the context-level checks set the result
-                    // directly. The expression is assigned rather than combined with the earlier
-                    // value, so each context replaces what the previous one wrote.
+                    // directly. The expression is combined with the earlier value, so a failure
+                    // recorded for an earlier context is kept.
                     if (dts.InstanceXbrlDoc.Facts.Count == 0)
                     {
                         // The && operators short-circuit, so once one check fails the later checks
                         // are not run and write no log entries.
-                        dts.ValidatedInstance = IsValidExplicitDimensionMultipleValues(context) && IsValidTypedDimensionMultipleValues(context) && IsValidDimensionContents(context);
+                        dts.ValidatedInstance &= IsValidExplicitDimensionMultipleValues(context) && IsValidTypedDimensionMultipleValues(context) && IsValidDimensionContents(context);
                     }
                     // These two run for every context whether or not facts exist. They can only
                     // set ValidatedInstance to false, never back to true.
@@ -873,7 +873,8 @@ namespace XBRLConverter.Assertion.Validate
                 {
                     members.Add(dimensionDomain.Domain.Concept);
                 }
-                members.AddRange(GetAllDescendents(dimensionDomain.Domain.Concept, crs));
+                if (dimensionDomain.Dimension.Concept.Id.Equals(dimension.Concept.Id))
+                    members.AddRange(GetAllDescendents(dimensionDomain.Domain.Concept, crs));
             }
 
             foreach (var domainMember in crs.DomainMembers)
