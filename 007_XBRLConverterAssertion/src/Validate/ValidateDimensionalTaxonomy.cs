@@ -217,23 +217,42 @@ namespace XBRLConverter.Assertion.Validate
         }
 
         /// <summary>
-        /// Checks a 'notAll' arc. Unlike the 'all' check, this compares the groups directly and
-        /// does not resolve a Null group through its head element. A concept whose group is a
-        /// custom head is reported as an error here.
+        /// Checks a 'notAll' arc. Like the 'all' check, a Null group is resolved through its head
+        /// element.
         /// </summary>
         private void ValidateConstraintsOnNotAllArcs(Arc arc, Locator from, Concept conceptFrom, Locator to, Concept conceptTo)
         {
-            if (conceptFrom.SubstitutionGroup != Concept.EnumSubstitutionGroup.Item)
+            if (conceptFrom.SubstitutionGroup != Concept.EnumSubstitutionGroup.Null && conceptFrom.SubstitutionGroup != Concept.EnumSubstitutionGroup.Item)
             {
                 log.Error("Validation error on dimensional taxonomy: " + " if the source of an 'not all' arc is not a primary item declaration. Id of source: " + from.HrefResourceId);
                 dts.ValidatedDimension = false;
             }
+            else
+                if (conceptFrom.SubstitutionGroup == Concept.EnumSubstitutionGroup.Null)
+                {
+                    Concept ff = dts.GetConceptByName(conceptFrom.SchemaElement.SubstitutionGroup.Namespace, conceptFrom.SchemaElement.SubstitutionGroup.Name);
+                    if (ff.SubstitutionGroup != Concept.EnumSubstitutionGroup.Item)
+                    {
+                        log.Error("Validation error on dimensional taxonomy: " + " if the source of an 'not all' arc is not a primary item declaration. Id of source: " + from.HrefResourceId);
+                        dts.ValidatedDimension = false;
+                    }
+                }
 
-            if (conceptTo.SubstitutionGroup != Concept.EnumSubstitutionGroup.HypercubeItem)
+            if (conceptTo.SubstitutionGroup != Concept.EnumSubstitutionGroup.Null && conceptTo.SubstitutionGroup != Concept.EnumSubstitutionGroup.HypercubeItem)
             {
                 log.Error("Validation error on dimensional taxonomy: the target of an 'not all' arc is not a hypercube declaration. Id of target: " + to.HrefResourceId);
                 dts.ValidatedDimension = false;
             }
+            else
+                if (conceptTo.SubstitutionGroup == Concept.EnumSubstitutionGroup.Null)
+                {
+                    Concept ff = dts.GetConceptByName(conceptTo.SchemaElement.SubstitutionGroup.Namespace, conceptTo.SchemaElement.SubstitutionGroup.Name);
+                    if (ff.SubstitutionGroup != Concept.EnumSubstitutionGroup.HypercubeItem)
+                    {
+                        log.Error("Validation error on dimensional taxonomy: the target of an 'not all' arc is not a hypercube declaration. Id of target: " + to.HrefResourceId);
+                        dts.ValidatedDimension = false;
+                    }
+                }
 
             if (arc.ContextElement == null)
             {
@@ -504,9 +523,9 @@ namespace XBRLConverter.Assertion.Validate
 			        {
 				        foreach (XbrlDimension.Dimension dim in dts.DtsDimension.Dimensions)
 				        {
-					        // The concept is looked up by the arc's to-label used as an ID.
+					        // The concept is looked up through the locator the arc's to-label names.
 					        // Domains.Contains then compares concept references.
-					        if (dim.Domains.Contains( dts.GetConceptByID(arc.ToId)))
+					        if (dim.Domains.Contains( dts.GetConceptByID(GetLocator(arc.ExtendedLinkParent.Locators, arc.ToId).HrefResourceId)))
 					        {
 						        log.Error("Validation error on dimensional taxonomy: " +"The default member indicated in a dimension-default arc is used in other arc dimension-domain. Default member: " + arc.ToId);
 						        dts.ValidatedDimension = false;
