@@ -258,7 +258,7 @@ namespace XBRLConverter.Assertion.Validate
             foreach (XElement item in linkbase.ThisXDocument.Root.Elements().Where(c => c.Name.LocalName.Equals("roleRef")))
             {
                 string roleURI = (string)item.Attribute("roleURI") ?? string.Empty;
-                if (roleURI.Equals(roleType.RoleUri.ToString()))
+                if (roleType.RoleUri != null && roleURI.Equals(roleType.RoleUri.ToString()))
                 {
                     return true;
                 }
@@ -359,9 +359,9 @@ namespace XBRLConverter.Assertion.Validate
                             if (complexType.ContentModel is XmlSchemaComplexContent)
                             {
                                 // Any other complex content is accepted only when the element's
-                                // resolved schema type itself has the local name fractionItemType.
-                                // The namespace is not checked.
-                                if (!concept.SchemaElement.ElementSchemaType.QualifiedName.Name.Equals("fractionItemType"))
+                                // resolved schema type or one of its base types has the local name
+                                // fractionItemType. The namespace is not checked.
+                                if (!IsDerivedFromFractionItemType(concept.SchemaElement.ElementSchemaType))
                                 {
                                     log.Error("Validation error on schema: An item type in a taxonomy can never have complex content unless it is derived by restriction from fractionItemType. Concept: " + concept.Name);
                                     this.dts.ValidatedSchema = false;
@@ -436,7 +436,10 @@ namespace XBRLConverter.Assertion.Validate
                         {
                             foreach (XmlSchemaObject xmlSchemaObjectChoice in ((XmlSchemaChoice)xmlSchemaObject).Items)
                             {
-                                this.VerifyIfElementIsGlobal(concept, xmlSchemaObjectChoice);
+                                if (xmlSchemaObjectChoice is XmlSchemaElement)
+                                {
+                                    this.VerifyIfElementIsGlobal(concept, xmlSchemaObjectChoice);
+                                }
                             }
                         }
                     }
@@ -456,6 +459,19 @@ namespace XBRLConverter.Assertion.Validate
                 log.Error("Validation error on schema: In the declaration of any tuple in a taxonomy schema,declarations of child elements of that tuple MUST be references to global element declarations that are in a substitution group that has either item or tuple as its head. Concept: " + concept.Name);
                 this.dts.ValidatedSchema = false;
             }
+        }
+
+        private static bool IsDerivedFromFractionItemType(XmlSchemaType schemaType)
+        {
+            for (XmlSchemaType type = schemaType; type != null; type = type.BaseXmlSchemaType)
+            {
+                if (type.QualifiedName.Name.Equals("fractionItemType"))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>
