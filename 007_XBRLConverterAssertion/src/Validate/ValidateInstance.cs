@@ -52,6 +52,12 @@ namespace XBRLConverter.Assertion.Validate
             ValidateXbrlInstance();
             ValidateContextRefs();
             ValidateUnitRefs();
+            ValidatePeriodTypeInConcept();
+            ValidateItems();
+            ValidateFootnoteArcs();
+            ValidateFootnoteLocations();
+            ValidateFootnoteResources();
+            ValidateRoleRefAndArcRoleRef();
             
             // The empty message clears the status text raised at the start.
             Controller.Instance.RaiseModelChange(this, new ModelChangeEventArgs(""));
@@ -479,8 +485,10 @@ namespace XBRLConverter.Assertion.Validate
             // Occurrences are counted by name only among top-level facts, not inside tuples. If
             // the "from" concept appears 3 times and the "to" concept twice, this reports an
             // error. Equal counts pass.
-            int fromConceptOccurances = CountFactInstances(fromLocator.HrefResourceId);
-            int toConceptOccurances = CountFactInstances(toLocator.HrefResourceId);
+            Concept fromConcept = Dts.GetConceptByID(fromLocator.HrefResourceId);
+            Concept toConcept = Dts.GetConceptByID(toLocator.HrefResourceId);
+            int fromConceptOccurances = CountFactInstances(fromConcept != null ? fromConcept.Name : fromLocator.HrefResourceId);
+            int toConceptOccurances = CountFactInstances(toConcept != null ? toConcept.Name : toLocator.HrefResourceId);
 
             if (fromConceptOccurances > toConceptOccurances)
             {
@@ -705,7 +713,7 @@ namespace XBRLConverter.Assertion.Validate
                 return false;
             }
 
-            // Only the folders are compared, not the file names. A bare file name is first placed
+            // The folders are compared, and then the file names. A bare file name is first placed
             // under the instance's folder, so "a.xml" and the instance at "C:\x\inst.xml" both
             // give "C:\x\".
             string thisFileName = GetPath(xbrlInstance.PathFile);
@@ -720,7 +728,7 @@ namespace XBRLConverter.Assertion.Validate
             }
             string fileNameInHref = GetPath(uriSpecifiedInHref);
 
-            if (thisFileName.Equals(fileNameInHref))
+            if (thisFileName.Equals(fileNameInHref) && xbrlInstance.PathFile.Substring(thisFileName.Length).Equals(uriSpecifiedInHref.Substring(fileNameInHref.Length)))
             {
                 return true;
             }
@@ -962,7 +970,7 @@ namespace XBRLConverter.Assertion.Validate
                         // References are compared by identity, so a reference is never matched
                         // with itself. The inner loop stops at the first duplicate, so each
                         // duplicated URI is logged once for each reference that has it.
-                        if (instanceRoleRef != roleRef)
+                        if (instanceRoleRef != roleRef && instanceRoleRef.ParentDocument == roleRef.ParentDocument)
                         {
                             if (instanceRoleRef.roleUri.Equals(roleUri))
                             {
@@ -982,7 +990,7 @@ namespace XBRLConverter.Assertion.Validate
                     string arcroleUri = arcroleRef.arcroleURI;
                     foreach (ArcRoleRef instanceArcroleRef in Dts.ArcRoleRefs)
                     {
-                        if (instanceArcroleRef != arcroleRef)
+                        if (instanceArcroleRef != arcroleRef && instanceArcroleRef.parentDocument == arcroleRef.parentDocument)
                         {
                             if (instanceArcroleRef.arcroleURI.Equals(arcroleUri))
                             {
