@@ -314,8 +314,12 @@ namespace XBRLConverter.Assertion.Validate
                     if (formula.PeriodAspectFormula.Source.Equals(variableSetArc.Name))
                     {
                         // The match is by xlink label, so the arc's To label must equal the fact
-                        // variable's Label; a null return here is dereferenced on the next line.
+                        // variable's Label; an arc with no matching fact variable is skipped.
                         FactVariable factVariable = GetFactVariable(formula, variableSetArc);
+                        if (factVariable == null)
+                        {
+                            continue;
+                        }
                         // Binding as a sequence gives the period rule several facts to read from,
                         // where it needs exactly one.
                         if (factVariable.BindAsSequence == true)
