@@ -611,6 +611,10 @@ namespace XBRLConverter.Assertion.Validate
                     {
                         Concept fromConcept = LocateConcept(arc.FromLocator);
                         Concept toConcept = LocateConcept(arc.ToLocator);
+                        if (fromConcept == null || toConcept == null)
+                        {
+                            continue;
+                        }
                         
                         if (fromConcept.BalanceType == Concept.EnumBalanceType.Credit && toConcept.BalanceType == Concept.EnumBalanceType.Credit
                             || fromConcept.BalanceType == Concept.EnumBalanceType.Debit && toConcept.BalanceType == Concept.EnumBalanceType.Debit)
@@ -674,7 +678,7 @@ namespace XBRLConverter.Assertion.Validate
                         // The href fragment may be percent-encoded, so it is decoded before the
                         // concept id lookup.
                         Concept summationConcept = dts.GetConceptByID(HttpUtility.UrlDecode(arc.FromLocator.HrefResourceId));
-                        if (!Normalization.IsNumeric(summationConcept.SchemaElement.ElementSchemaType))
+                        if (summationConcept != null && !Normalization.IsNumeric(summationConcept.SchemaElement.ElementSchemaType))
                         {
                             log.Error("Validation error: Summation side of arc not numeric. Summation: " + summationConcept.Name);
                             dts.ValidatedLinkbases = false;
@@ -682,7 +686,7 @@ namespace XBRLConverter.Assertion.Validate
 
                         Concept itemConcept = dts.GetConceptByID(HttpUtility.UrlDecode(arc.ToLocator.HrefResourceId));
 
-                        if (!Normalization.IsNumeric(itemConcept.SchemaElement.ElementSchemaType) && !IsCustomArcRole(arc))
+                        if (itemConcept != null && !Normalization.IsNumeric(itemConcept.SchemaElement.ElementSchemaType) && !IsCustomArcRole(arc))
                         {
                             log.Error("Validation error: Item side of arc not numeric. Item: " + itemConcept.Name);
                             dts.ValidatedLinkbases = false;
@@ -743,11 +747,11 @@ namespace XBRLConverter.Assertion.Validate
                     List<Arc> arcList = new List<Arc>(arcs);
 
                     // The pairwise comparison is quadratic: 5000 arcs already means 25 million
-                    // pairs. This return leaves the whole method, so any base sets not yet visited
-                    // are not processed.
+                    // pairs. Such a base set is skipped, and the remaining base sets are still
+                    // processed.
                     if (arcs.Count > 5000)
                     {
-                        return;
+                        continue;
                     }
                     
                     HashSet<Arc> prohibitingArcs = new HashSet<Arc>();
@@ -1033,9 +1037,9 @@ namespace XBRLConverter.Assertion.Validate
                             }
                         }
                     }
-                    bool fromIgnore = false;
                     foreach (Arc arc in extendedLink.Arcs)
                     {
+                        bool fromIgnore = false;
                         foreach (Resource resource in extendedLink.Resources)
                         {
                             if (arc.ToId.Equals(resource.Label))
