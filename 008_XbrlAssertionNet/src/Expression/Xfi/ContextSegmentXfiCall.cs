@@ -39,7 +39,7 @@ namespace XbrlAssertionNet.Expression.Xfi
 				{
 					throw new DynamicError("Не найден контекст contextRef = " + contextRef);
 				}
-				XdmNode itemNode = ctx.Scenario.XdmNode;
+				XdmNode itemNode = ctx.Entity.Segment?.XdmNode;
 				// A missing node gives an empty result.
 				if (itemNode != null)
 					yield return itemNode;
