@@ -38,12 +38,12 @@ namespace XbrlAssertionNet.Expression.Xfi
 			get { return true; }
 		}
 		/// <summary>
-		/// Declared as any node zero or more times, although the call yields atomic values; Saxon
+		/// Declared as any item zero or more times, which covers the atomic values the call yields; Saxon
 		/// does not check this because TrustResultType is true.
 		/// </summary>
 		public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
 		{
-			return new XdmSequenceType(XdmAnyNodeType.Instance, '*');
+			return new XdmSequenceType(XdmAnyItemType.Instance, '*');
 		}
 	}
 }
