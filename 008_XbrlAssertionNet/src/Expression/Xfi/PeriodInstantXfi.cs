@@ -30,7 +30,7 @@ internal class PeriodInstantXfi(Processor processor) : ExtensionFunctionDefiniti
 
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, ' ');
+        return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(new QName("http://www.w3.org/2001/XMLSchema", "dateTime")), '?');
     }
 }
 
@@ -50,12 +50,12 @@ internal class PeriodInstantXfiCall(Processor processor) : ExtensionFunctionCall
             IEnumerator<XdmNode>? results =
                 ((XdmNode)arguments[0].Current).EnumerateAxis(XdmAxis.Child,
                     new QName("http://www.xbrl.org/2003/instance", "instant"));
-            if (results == null)
+            if (results == null || !results.MoveNext())
             {
                 throw new XfiException("error xfie:PeriodIsNotInstant");
             }
 
-            if (results.MoveNext())
+            if (results.Current != null)
             {
                 if (results.Current.StringValue != null)
                 {
@@ -64,7 +64,7 @@ internal class PeriodInstantXfiCall(Processor processor) : ExtensionFunctionCall
             }
 
             XdmAtomicValue? date = null;
-            // If there is no instant child or its text does not parse, dateString stays null or
+            // If the instant text does not parse, dateString stays null or
             // fails TryParse, and the function returns empty without raising an error.
             if (DateTime.TryParse(dateString, out DateTime dateTime))
             { 
