@@ -158,9 +158,9 @@ namespace XbrlAssertionNet.Filters;
             // A literal name takes precedence over an expression.
             if (dimensionModel.Qname != null) return dimensionModel.Qname;
 
-            // An expression is evaluated only when the filter depends on fact variables; otherwise
+            // An expression is evaluated when present; otherwise
             // null is returned.
-            if (!string.IsNullOrEmpty(dimensionModel.QnameExpression) && IsDependOnFactVariables)
+            if (!string.IsNullOrEmpty(dimensionModel.QnameExpression))
             {
                 var varNames = Utils.GetVaribles(xpath2ExpressionEvaluator.NamespaceManager,
                     dimensionModel.QnameExpression);
