@@ -102,11 +102,11 @@ namespace XbrlAssertionNet.Filters
 
                 if (!IsComplement)
                 {
-                    return itemList.Where(p => p is Fact && ((Fact)p).ConceptExactDataType.Equals(this.ConceptDataType)).ToList();
+                    return itemList.Where(p => p is Fact && ((Fact)p).ConceptExactDataType.GetConceptDataType().Equals(this.ConceptDataType)).ToList();
                 }
                 else
                 {
-                    return itemList.Where(p => p is Fact && !((Fact)p).ConceptExactDataType.Equals(this.ConceptDataType)).ToList();
+                    return itemList.Where(p => p is Fact && !((Fact)p).ConceptExactDataType.GetConceptDataType().Equals(this.ConceptDataType)).ToList();
                 }
             }
         }
