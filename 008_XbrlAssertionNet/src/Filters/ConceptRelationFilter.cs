@@ -476,24 +476,31 @@ namespace XbrlAssertionNet.Filters
         {
             // Найдем все линки по роли
             IList<XbrlTaxonomyNet.Link> links = Taxonomy.GetTaxonomyLinkByRole(Linkrole);
-            // The start concept is looked up by Qname on every pass, and a null result makes the
-            // href access throw.
+            // The start concept is looked up by Qname on every pass, and a null result skips the
+            // link.
             foreach (var link in links)
             {
                 // Найдем концепцию по qname
-                XbrlTaxonomyNet.IConcept concept = Taxonomy.GetConceptByQname(Qname);
+                XbrlTaxonomyNet.IConcept concept = Qname != null ? Taxonomy.GetConceptByQname(Qname) : null;
+                if (concept == null)
+                {
+                    continue;
+                }
                 // Найдем все локаторы ссссылающиеся на данную концепцию
                 IList<Locator> locators = Taxonomy.GetLocatorByHref(link, concept.href);
                 foreach (var loc in locators)
                 {
-                    // For these axes the start concept is included itself, and generations counts
-                    // levels below it. For example, 0 gives the start concept only, and 2 gives it
-                    // plus its children and grandchildren.
+                    // For these axes the start concept is included itself, except for the descendant
+                    // axis, and generations counts levels below it. For example, 0 gives all levels,
+                    // and 2 gives the children and grandchildren.
                     if (Axis == ConceptRelationAxisEnum.descendant || Axis == ConceptRelationAxisEnum.descendantorself ||
                         Axis == ConceptRelationAxisEnum.siblingorself ||
                         Axis == ConceptRelationAxisEnum.siblingordescendant)
                     {
-                        conceptQnames.Add(concept.Qname);
+                        if (Axis != ConceptRelationAxisEnum.descendant)
+                        {
+                            conceptQnames.Add(concept.Qname);
+                        }
                         // Добирем дочерние узлы в соответствии флагом и себя добавляем если соответсвует условию
                         if (generations > 0)
                         {
@@ -501,14 +508,18 @@ namespace XbrlAssertionNet.Filters
                             // level before it checks the counter.
                             AddChildNodes(link, concept.Qname, generations - 1);
                         }
+                        else
+                        {
+                            // A negative value means no depth limit.
+                            AddChildNodes(link, concept.Qname, -1);
+                        }
                     }
-                    // For the child axis the start concept is not included. With generations 0
-                    // only direct children are added, and with generations 1 the grandchildren are
-                    // added as well. No other axis adds concepts in this method.
+                    // For the child axis the start concept is not included. Only direct children
+                    // are added, whatever generations is. No other axis adds concepts in this method.
                     if (Axis == ConceptRelationAxisEnum.child)
                     {
                         // Добавим дочерние концепции
-                        AddChildNodes(link, concept.Qname, generations);
+                        AddChildNodes(link, concept.Qname, 0);
                     }
                 }
 
@@ -519,8 +530,8 @@ namespace XbrlAssertionNet.Filters
         /// <summary>
         /// Adds every Concept that is an arc target of a locator for startConceptId within the
         /// given link, then recurses while generations is above 0. Each call adds one level, so a
-        /// call with generations g reaches g + 1 levels. The depth counter alone ends the
-        /// recursion, even if the network has cycles.
+        /// call with generations g reaches g + 1 levels. A negative generations means no depth
+        /// limit; then the recursion stops at concepts already in the set, even if the network has cycles.
         /// </summary>
         private void AddChildNodes(XbrlTaxonomyNet.Link link, XmlQualifiedName startConceptId, int generations)
         {
@@ -548,9 +559,9 @@ namespace XbrlAssertionNet.Filters
                                 // skipped and not descended into.
                                 if (elem is Concept)
                                 {
-                                    conceptQnames.Add(((Concept)elem).Qname);
+                                    bool added = conceptQnames.Add(((Concept)elem).Qname);
                                     // Если запросили несколько уровней глубины нужно рекурсивно пройти по узлам
-                                    if (generations > 0)
+                                    if (generations > 0 || (generations < 0 && added))
                                     {
                                         AddChildNodes(link, ((Concept)elem).Qname, generations - 1);
                                     }
