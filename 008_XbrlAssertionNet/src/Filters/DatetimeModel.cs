@@ -103,21 +103,19 @@ namespace XbrlAssertionNet.Filters
                         xpath2ExpressionEvaluator.InstanceDocument.XdmNode).GetString();
 
                 string timeValue = EMPTY_TIME;
-                // The time expression never gets variable values, so only a time that does not
-                // depend on variables evaluates correctly.
+                // The time expression gets the same variable values as the date expression.
                 if (!string.IsNullOrEmpty(Time) && !EMPTY_TIME.Equals(Time))
                 {
-                    timeValue = xpath2ExpressionEvaluator.EvaluateExpression(Time, new List<IExpressionVariable>(),
+                    timeValue = xpath2ExpressionEvaluator.EvaluateExpression(Time, dependOnVariablesValues,
                         xpath2ExpressionEvaluator.InstanceDocument.XdmNode).GetString();
                 }
 
-                // The test and the cut length use the Date expression text, while the characters
-                // are taken from the evaluated value. The first Date.Length - 10 characters are
-                // kept, then joined with "T" and the time. DateTime.Parse throws FormatException
-                // on text it cannot read.
-                if (date.EndsWith("T00:00:00") && time != EMPTY_TIME)
+                // When a time is given and the evaluated date is a plain date or ends with
+                // midnight, its date part is joined with "T" and the time. DateTime.Parse throws
+                // FormatException on text it cannot read.
+                if (time != EMPTY_TIME && (dateValue.EndsWith("T00:00:00") || !dateValue.Contains("T")))
                 {
-                    dateTime = DateTime.Parse(dateValue.Substring(0, date.Length - 10) + "T" + timeValue);
+                    dateTime = DateTime.Parse(dateValue.Split('T')[0] + "T" + timeValue);
                 }
                 else
                 {
@@ -154,13 +152,13 @@ namespace XbrlAssertionNet.Filters
             string timeValue = EMPTY_TIME;
             if (!string.IsNullOrEmpty(Time) && !EMPTY_TIME.Equals(Time))
             {
-                timeValue = xpath2ExpressionEvaluator.EvaluateExpression(Time, new List<IExpressionVariable>(),
+                timeValue = xpath2ExpressionEvaluator.EvaluateExpression(Time, dependOnVariablesValues,
                     factItem.XdmNode).GetString();
             }
 
-            if (date.EndsWith("T00:00:00") && time != EMPTY_TIME)
+            if (time != EMPTY_TIME && (dateValue.EndsWith("T00:00:00") || !dateValue.Contains("T")))
             {
-                retVal = DateTime.Parse(dateValue.Substring(0, date.Length - 10) + "T" + timeValue);
+                retVal = DateTime.Parse(dateValue.Split('T')[0] + "T" + timeValue);
             }
             else
             {
