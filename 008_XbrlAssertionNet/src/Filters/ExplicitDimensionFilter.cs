@@ -41,6 +41,7 @@ public class ExplicitDimensionFilter : DimensionFilter
     private void InitMembers(Xpath2ExpressionEvaluator xpath2ExpressionEvaluator,
         VariableSet variableSet)
     {
+        membersQname.Clear();
         foreach (var memberModel in memberModels)
         {
             XmlQualifiedName? memberDimensionQname;
@@ -86,8 +87,8 @@ public class ExplicitDimensionFilter : DimensionFilter
             }
         }
 
-        // The flag is set here, yet EvaluateFilter calls this on every evaluation; member QNames
-        // only accumulate in the set and are never cleared between calls.
+        // The flag is set here, yet EvaluateFilter calls this on every evaluation; the member set
+        // is cleared at the start of each call and rebuilt.
         membersInitialized = true;
     }
 
