@@ -33,12 +33,25 @@ namespace XbrlAssertionNet.Filters
             }
 
             // A set, so a fact kept by several sub-filters appears once; the result order follows
-            // the set, not the input list.
+            // the set, not the input list, unless the filter is complemented.
             HashSet<IFactItem> matchedItemSet = new HashSet<IFactItem>();
 
             foreach (Filter filter in SubFilters)
             {
                 matchedItemSet.UnionWith(filter.EvaluateFilter(xpath2ExpressionEvaluator, itemList));
+            }
+
+            if (IsComplement)
+            {
+                List<IFactItem> restItems = new List<IFactItem>();
+                foreach (IFactItem item in itemList)
+                {
+                    if (!matchedItemSet.Contains(item))
+                    {
+                        restItems.Add(item);
+                    }
+                }
+                return restItems;
             }
 
             return new List<IFactItem>(matchedItemSet);
