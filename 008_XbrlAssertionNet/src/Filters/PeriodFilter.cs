@@ -74,7 +74,7 @@ namespace XbrlAssertionNet.Filters
             {
                 return itemList.Where(p =>
                 {
-                    if (p is Fact fact)
+                    if (p is Fact fact && fact.Context != null)
                     {
                         // An empty variable list is passed because this path runs only when the
                         // test uses no fact variables.
@@ -87,7 +87,7 @@ namespace XbrlAssertionNet.Filters
             {
                 return itemList.Where(p =>
                 {
-                    if (p is Fact fact)
+                    if (p is Fact fact && fact.Context != null)
                     {
                         return !CheckTest(xpath2ExpressionEvaluator, fact, new List<IExpressionVariable>());
                     }
@@ -113,7 +113,7 @@ namespace XbrlAssertionNet.Filters
             // combination.
             var filterValirables = GetExpressionVarsFromCombination(dependentVariableValues);
            
-            if (itemToFilter is Fact fact)
+            if (itemToFilter is Fact fact && fact.Context != null)
             {
                 var matched = CheckTest(xpath2ExpressionEvaluator, fact, filterValirables);
                 return IsComplement? !matched : matched;
