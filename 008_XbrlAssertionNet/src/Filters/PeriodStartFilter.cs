@@ -76,7 +76,7 @@ namespace XbrlAssertionNet.Filters
         }
 
         /// <summary>
-        /// IsComplement is not applied here, unlike in EvaluateFilter.
+        /// IsComplement is applied here, as in EvaluateFilter.
         /// </summary>
         public override bool CheckMatch(Xpath2ExpressionEvaluator xpath2ExpressionEvaluator, IFactItem itemToFilter, IList<IFactItem> dependentVariableValues)
         {
@@ -91,10 +91,10 @@ namespace XbrlAssertionNet.Filters
                 {
                     // The date is recomputed per fact because it may depend on this fact and the
                     // bound variable values.
-                    return GetDateTime(xpath2ExpressionEvaluator, fact, dependentVariableValues).Equals(periodDuration.StartDate);
+                    return GetDateTime(xpath2ExpressionEvaluator, fact, dependentVariableValues).Equals(periodDuration.StartDate) != IsComplement;
                 }
             }
-            return false;
+            return IsComplement && itemToFilter is Fact;
         }
     }
 }
