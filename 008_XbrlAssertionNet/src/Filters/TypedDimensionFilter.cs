@@ -133,7 +133,7 @@ public class TypedDimensionFilter : DimensionFilter {
         if (IsDependOnFactVariables) {
             var factList = new List<IFactItem>();
             foreach (var item in itemList)
-                if (!testContainsVars) {
+                if (!testContainsVars && !string.IsNullOrEmpty(Test)) {
                     if (IsComplement) {
                         if (item is Fact fact && !CheckFactDimensionAndTest(xpath2ExpressionEvaluator, fact,
                                 Dimension, new List<IExpressionVariable>())) factList.Add(item);
