@@ -258,7 +258,7 @@ namespace XbrlAssertionNet.ImplicitFilter {
             if (remainImplicitDimension.Count > 0) {// Compare Q1 to Q2 with implicit dimension missed in V2
                 foreach (var dim1 in dimensionMembers2) {
                     var dimension = dim1.Dimension;
-                    foreach (var dim2 in remainImplicitDimension) {
+                    foreach (var dim2 in remainImplicitDimension.ToList()) {
                         if (dim2.Equals(dimension)) {
                             if (factVariable1.AspectIncludeDimensions.Any() || factVariable1.AspectExcludeDimensions.Any() || !factVariable1.AspectsCovered.Contains(AspectCoverAspectEnum.dimensions)) {
                                 if (!factVariable1.AspectIncludeDimensions.Contains(dimension)) {
@@ -277,6 +277,7 @@ namespace XbrlAssertionNet.ImplicitFilter {
                                 }
                             }
                             size--;
+                            remainImplicitDimension.Remove(dim2);
                         }
                     }
                 }
