@@ -61,10 +61,10 @@ namespace XbrlAssertionNet.ImplicitFilter;
             if (this == o) return true;
             if (o == null || GetType() != o.GetType()) return false;
             var facts1 = (FactsCombination)o;
-            // Compares this combination's keys against o, so a key missing from o throws rather
-            // than returning false.
+            if (facts.Count != facts1.facts.Count) return false;
+            // Compares this combination's keys against o; a key missing from o returns false.
             foreach (var p in facts)
-                if (!Equals(facts1.facts[p.Key], p.Value))
+                if (!facts1.facts.TryGetValue(p.Key, out var other) || !Equals(other, p.Value))
                     return false;
             return true;
         }
@@ -103,12 +103,15 @@ namespace XbrlAssertionNet.ImplicitFilter;
             private int? minFallbackIndex;
 
             /// <summary>
-            /// minFallbackIndex is not copied from the cloned combination; it is set only by later
-            /// AddFact calls.
+            /// minFallbackIndex is copied from the cloned combination; later AddFact calls set it
+            /// only if it is still unset.
             /// </summary>
             public Builder cloneCombination(FactsCombination combination)
             {
                 fallbackIndexes = new HashSet<int>(combination.FallbackIndexes);
+                minFallbackIndex = combination.minFallbackIndex == int.MaxValue
+                    ? (int?)null
+                    : combination.minFallbackIndex;
                 facts = new Dictionary<XmlQualifiedName, IFactItem>(combination.Facts);
                 return this;
             }
