@@ -22,7 +22,7 @@ namespace XbrlAssertionNet.Instance
                     case "enumerationItemType":
                         if (nsp == "http://xbrl.org/2020/extensible-enumerations-2.0")
                         {
-                            return ConceptDataTypeEnum.EnumeratedMultipleValues;
+                            return ConceptDataTypeEnum.Enum2ItemType;
                         }
                         // for https://www.xbrl.org/2015/enumerations
                         return ConceptDataTypeEnum.Enum2ItemType;
