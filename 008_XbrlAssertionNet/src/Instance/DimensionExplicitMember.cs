@@ -36,7 +36,7 @@ namespace XbrlAssertionNet.Instance
             while (childAxis.MoveNext())
             {
                 XdmNode childNode = childAxis.Current;
-                string[] parts = childNode.StringValue.Split(':');
+                string[] parts = childNode.StringValue.Trim().Split(':');
 
                 if (parts.Length == 2)
                 {
