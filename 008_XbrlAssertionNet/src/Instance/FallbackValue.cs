@@ -45,10 +45,11 @@ namespace XbrlAssertionNet.Instance
         }
 
         /// <summary>
-        /// This property does not override the interface's IsFallback() method, so calls through
-        /// IFactItem still use the default.
+        /// This property does not override the interface's IsFallback() method; the explicit
+        /// implementation below answers calls made through IFactItem.
         /// </summary>
         public bool IsFallback=> true;
+        bool IFactItem.IsFallback() => true;
         public string Value => xdmValue.ToString();
 
         public XdmValue GetXdmValue()
