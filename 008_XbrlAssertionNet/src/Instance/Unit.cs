@@ -32,6 +32,17 @@ namespace XbrlAssertionNet.Instance
             this.xdmNode = xdmNode;
             Id = xdmNode.GetAttributeValue(InstanceDocument.IdAttributeQName);
             (Measure, measureXdmNode) = GetMeasureQname(xdmNode);
+            if (measureXdmNode != null && namespaceManager != null)
+            {
+                string prefix = Utils.GetPrefix(measureXdmNode.StringValue);
+                string ns = string.IsNullOrEmpty(prefix) || InstanceDocument.Iso4217Prefix.Equals(prefix)
+                    ? null
+                    : namespaceManager.LookupNamespace(prefix);
+                if (!string.IsNullOrEmpty(ns))
+                {
+                    Measure = new QName(ns, Measure.LocalName);
+                }
+            }
             divide = GetDivide(xdmNode);
         }
 
