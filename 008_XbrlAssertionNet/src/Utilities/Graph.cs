@@ -41,7 +41,7 @@ namespace XbrlAssertionNet.Utilities
         public void AddEdge(XmlQualifiedName from, XmlQualifiedName to)
         {
             // Both loops scan the whole vertex list, so with duplicate names every matching pair
-            // gets an edge. When no vertex is named "to", edge stays null and a null is appended
+            // gets an edge. When no vertex is named "to", edge stays null and nothing is appended
             // to OutEdges.
             Edge edge = null;
             foreach (Vertex v in vertexCollect)
@@ -59,7 +59,8 @@ namespace XbrlAssertionNet.Utilities
                             n.InEdges.AddLast(edge);
                         }
                     }
-                    v.OutEdges.AddLast(edge);
+                    if (edge != null)
+                        v.OutEdges.AddLast(edge);
                 }
             }
         }
@@ -193,8 +194,7 @@ namespace XbrlAssertionNet.Utilities
             {
                 Vertex v = st.Pop(); // выталкиваем вершину из стека
                 result.AddLast(v);
-                // Marks the vertex here rather than at push time. The start vertex is already
-                // marked, so for it this is a repeat.
+                // Vertices are already marked when pushed, so this is a repeat.
                 pm.Add(v);
 
                 // помещаем адкацентные непосещенные вершины в стек
@@ -202,6 +202,7 @@ namespace XbrlAssertionNet.Utilities
                 {
                     if (pm.Contains(n))
                         continue; // уже отмеченные вершины не ставим в стек 
+                    pm.Add(n);
                     st.Push(n);
                 }
             }
