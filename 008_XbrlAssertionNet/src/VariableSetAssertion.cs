@@ -92,9 +92,9 @@ namespace XbrlAssertionNet
         public List<Message> SatisfiedMessage { get => satisfiedMessage; }
 
         /// <summary>
-        /// Stays ok when the taxonomy links no severity to this assertion.
+        /// Stays error when the taxonomy links no severity to this assertion.
         /// </summary>
-        AssertionUnsatisfiedSeverityEnum assertionUnsatisfiedSeverity = AssertionUnsatisfiedSeverityEnum.ok;
+        AssertionUnsatisfiedSeverityEnum assertionUnsatisfiedSeverity = AssertionUnsatisfiedSeverityEnum.error;
 
         public AssertionUnsatisfiedSeverityEnum AssertionUnsatisfiedSeverity { get => assertionUnsatisfiedSeverity; }
 
