@@ -144,7 +144,7 @@ namespace XbrlAssertionNet
                                 {
                                     if (val != null)
                                     {
-                                        var newLevelVars = new List<IExpressionVariable>(oldFactVars);
+                                        var newLevelVars = oldFactVars.Where(p => !p.Name.Equals(v.Name)).ToList();
                                         if (val is XdmItem)
                                         {
                                             var v2 = new XPath2ExpressionVariable(v.Name, new FactValue((XdmItem)val), v.BindAsSequence);
