@@ -58,8 +58,8 @@ namespace XBRLConverter.Behaviors
 
             if (searchId.Value != null)
             {
-                var row = grid.CurrentItem as TreeItem;
-                for (int j = 0; j < row.Values.Length; j++)
+                var row = searchId.Path.LastOrDefault() as TreeItem;
+                for (int j = 0; row != null && j < row.Values.Length; j++)
                 {
                     var cell = row.Values[j];
                     if (cell.FoundCellId == searchId.Id)
