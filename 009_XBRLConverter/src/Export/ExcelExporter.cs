@@ -287,6 +287,8 @@ namespace XBRLConverter.Export
                                 // count.
                                 exportedReportsCount++;   
                             }
+
+                            if (result.Result != ExportProcessResultType.Ok) break;
                         }
 
                         allTimer.Stop();
@@ -379,6 +381,7 @@ namespace XBRLConverter.Export
                                 default:
                                     break;
                             }
+                            processResult = exportResult;
                         }
                     }
                 }
