@@ -21,10 +21,18 @@ namespace XBRLConverter.Helpers
             if (!Directory.Exists(directory)) Directory.CreateDirectory(directory);
             string PathNameFile = Path.Combine(directory, fileName);
 
-            // A file that fails to load comes back as an empty list, so the rewrite below keeps
-            // only this entry. Find takes the first entry with a matching Id, and later duplicates
-            // are left as they are.
-            List<EPInfo> list = LoadDefaultFilter(version, fileName);
+            // Read errors are not caught here, so an unreadable file makes this throw before
+            // anything is rewritten. Find takes the first entry with a matching Id, and later
+            // duplicates are left as they are.
+            List<EPInfo> list = new List<EPInfo>();
+            if (File.Exists(PathNameFile))
+            {
+                XmlSerializer reader = new XmlSerializer(typeof(List<EPInfo>));
+                using (FileStream fs = new FileStream(PathNameFile, FileMode.Open, FileAccess.Read))
+                {
+                    list = (List<EPInfo>)reader.Deserialize(fs);
+                }
+            }
             EPInfo ep = list.Find(x => x.Id == Id);
 
             if (ep != null)
@@ -84,7 +92,7 @@ namespace XBRLConverter.Helpers
         }
 
         /// <summary>
-        /// Unlike the default filter save, read errors are not caught here, so an unreadable file
+        /// As in the default filter save, read errors are not caught here, so an unreadable file
         /// makes this throw before anything is rewritten.
         /// </summary>
         public static void SaveCustomFilter(SerializableDictionary<string, List<AxisFilter>> filter, string version, string epID, string fileName)
