@@ -161,7 +161,7 @@ namespace XBRLConverter.Model
                 && p.DateStart == DateTime.MinValue && p.DateEnd == DateTime.MinValue) || (p.Aspect.AspectName != "period" && p.ExplicitMember == null
                 && string.IsNullOrEmpty(p.TypedMember))))
                 {
-                    if (!instanceContextULs.Contains(listmt))
+                    if (!instanceContextULs.Any(l => SameTuple(l, listmt)))
                         instanceContextULs.Add(listmt);
                 }
 
@@ -190,11 +190,11 @@ namespace XBRLConverter.Model
                     // Explicit wins over typed, and typed over period. A duration needs both ends,
                     // so a period with only one end leaves the cell null.
                     if (aspectul.ExplicitMember!=null)
-                        res[i, t] = new TupleMemberExplicit(_aspects[t].AspectName, aspectul.ExplicitMember.ToString(), null);
+                        res[i, t] = new TupleMemberExplicit(aspectul.Aspect.AspectName, aspectul.ExplicitMember.ToString(), null);
                     else
                     {
                         if (aspectul.TypedMember!=null)
-                            res[i, t] = new TupleMemberTyped(_aspects[t].AspectName, aspectul.TypedMember, null);
+                            res[i, t] = new TupleMemberTyped(aspectul.Aspect.AspectName, aspectul.TypedMember, null);
                         else
                         {
                             if (aspectul.DateInstant != DateTime.MinValue)
@@ -207,6 +207,13 @@ namespace XBRLConverter.Model
             }
 
             return res;
+        }
+
+        private static bool SameTuple(List<AspectTupleContextMember> a, List<AspectTupleContextMember> b)
+        {
+            return a.Count == b.Count && a.Zip(b, (x, y) => x.Aspect == y.Aspect
+                && Equals(x.ExplicitMember, y.ExplicitMember) && Equals(x.TypedMember, y.TypedMember)
+                && x.DateInstant == y.DateInstant && x.DateStart == y.DateStart && x.DateEnd == y.DateEnd).All(s => s);
         }
     }
 }
