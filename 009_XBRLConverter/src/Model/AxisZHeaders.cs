@@ -121,8 +121,8 @@ namespace XBRLConverter.Model
             get => _selectedZHeadersChangedCommand ?? (_selectedZHeadersChangedCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(() =>
                     {
                         AxisZHeaderCombination headerCmb = GetSelectedHeaders();
-                        if ((headerCmb != null && SelectedZHeaders == null) ||
-                            (SelectedZHeaders != null && !SelectedZHeaders.Equals(headerCmb)))
+                        if ((headerCmb != null && _selectedZHeaders == null) ||
+                            (_selectedZHeaders != null && !_selectedZHeaders.Equals(headerCmb)))
                         {
                             SelectedZHeaders = headerCmb;
                             _mediator.Notify(MessageType.AzisZSelected, SelectedZHeaders);
