@@ -55,7 +55,7 @@ namespace XBRLConverter.Model
             if (File.Exists(itemPath))
             {
                 var ser = new XmlSerializer(typeof(ConfigUpdateProg));
-                using (var dfg = new FileStream(itemPath, FileMode.Open))
+                using (var dfg = new FileStream(itemPath, FileMode.Open, FileAccess.Read))
                 {
                     XmlReader rd = XmlReader.Create(dfg);
                     itm = (ConfigUpdateProg)ser.Deserialize(rd);
