@@ -283,16 +283,17 @@ namespace XbrlConverter.Model
                         EndDate = new DateTime(_year.Value, 6, 30)
                     });
                     break;
-                // A single period dated today's month and day in the chosen year.
+                // A single period dated today's month and day in the chosen year, the day capped
+                // at the length of that month.
                 case "r":
                 case "s":
                     resList.Add(new ReportPeriod()
                     {
                         EntryPoint = _reportPeriodType.EntryPoint,
                         ReportPeriodType = _reportPeriodType,
-                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day),
-                        StartDatePackage = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day),
-                        EndDate = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day)
+                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month))),
+                        StartDatePackage = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month))),
+                        EndDate = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month)))
                     });
                     break;
                 case "w":
@@ -300,7 +301,7 @@ namespace XbrlConverter.Model
                     {
                         EntryPoint = _reportPeriodType.EntryPoint,
                         ReportPeriodType = _reportPeriodType,
-                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day)
+                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month)))
                     });
                     break;
                 case "d":
@@ -308,9 +309,9 @@ namespace XbrlConverter.Model
                     {
                         EntryPoint = _reportPeriodType.EntryPoint,
                         ReportPeriodType = _reportPeriodType,
-                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day),
-                        StartDatePackage = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day),
-                        EndDate = new DateTime(_year.Value, DateTime.Today.Month, DateTime.Today.Day)
+                        StartDate = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month))),
+                        StartDatePackage = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month))),
+                        EndDate = new DateTime(_year.Value, DateTime.Today.Month, Math.Min(DateTime.Today.Day, DateTime.DaysInMonth(_year.Value, DateTime.Today.Month)))
                     });
                     break;
             }
