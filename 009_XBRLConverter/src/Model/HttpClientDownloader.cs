@@ -102,8 +102,8 @@ namespace XBRLConverter.Model
             response.EnsureSuccessStatusCode();
             var totalBytes = response.Content.Headers.ContentLength;
 
-            // Without a positive Content-Length no file is created.
-            if (totalBytes is null || totalBytes <= 0) return;
+            // Without a positive Content-Length the size is passed as 0, meaning unknown.
+            if (totalBytes is null || totalBytes <= 0) totalBytes = 0;
 
             using (var contentStream = await response.Content.ReadAsStreamAsync())
             {
@@ -137,8 +137,8 @@ namespace XBRLConverter.Model
         /// <returns>Returns when the stream has been read completed.</returns>
         private async Task ProcessContentStream(long totalDownloadSize, Stream inputStream, Stream outputStream)
         {
-            // Callers check the size first, so zero or a missing length never reaches here.
-            if (totalDownloadSize <= 0) throw new ArgumentException("Значение аргумента должно быть больше ноля.", nameof(totalDownloadSize));
+            // Zero means the size is unknown; progress is then reported without a percentage.
+            if (totalDownloadSize < 0) throw new ArgumentException("Значение аргумента не должно быть отрицательным.", nameof(totalDownloadSize));
             if (inputStream is null) throw new ArgumentNullException(nameof(inputStream));
             if (outputStream is null) throw new ArgumentNullException(nameof(outputStream));
 
@@ -182,7 +182,7 @@ namespace XBRLConverter.Model
 
             // Rounded to two places. For example, 409,600 of 1,638,400 bytes gives 25.
             double? progressPercentage = null;
-            if (totalDownloadSize.HasValue)
+            if (totalDownloadSize > 0)
                 progressPercentage = Math.Round((double)totalBytesRead / totalDownloadSize.Value * 100, 2);
 
             this.ProgressChanged(totalDownloadSize, totalBytesRead, progressPercentage);
