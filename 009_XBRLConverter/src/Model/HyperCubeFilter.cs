@@ -88,7 +88,7 @@ namespace XBRLConverter.Model
         /// <summary>
         /// Collects the Ids of concepts that are targets of arcs marked not usable in the
         /// definition link of the given role. Callers here only test the keys, and every value is
-        /// false. A concept reached by two such arcs makes Add throw on the repeated key.
+        /// false. A concept reached by two such arcs is recorded once.
         /// </summary>
         public static Dictionary<string, bool> GetUnusableMembers(string definitionExtendedLinkRole, IDataService dataService)
         {
@@ -109,7 +109,7 @@ namespace XBRLConverter.Model
                         {
                             var topElement = toElement as Concept;
                             if (topElement != null)
-                                result.Add(topElement.Id, false);
+                                result[topElement.Id] = false;
 
                         }
 
@@ -314,7 +314,7 @@ namespace XBRLConverter.Model
                                         axis.Members.Add(member);
 
                                     if (domain.ChildDomains.Any())
-                                        hyperCubeFilter.AddAxisMembers(axis, domain.ChildDomains, unusableMembersForDimension).ForEach(p =>
+                                        hyperCubeFilter.AddAxisMembers(axis, domain.ChildDomains, unusableMembersForDimension, axisFilter).ForEach(p =>
                                         {
                                             axis.Members.Add(p);
                                         });
@@ -477,10 +477,10 @@ namespace XBRLConverter.Model
                 string label = string.Empty;
                 var domainTaxonomy = Builder.GetElement(domain.Href, ref label, true, "", domain.Initial_Domain_Href);
                 
-                var member = new AxisMember(source, domain) { Id = domainTaxonomy.Id, Label = String.IsNullOrEmpty(label) ? domain.Domain_Label : label, ParentMember = null };                                
+                var member = new AxisMember(source, domain) { Id = domainTaxonomy != null ? domainTaxonomy.Id : domain.DisplayName, Label = String.IsNullOrEmpty(label) ? domain.Domain_Label : label, ParentMember = null };                                
                 
                 if (axisFilter != null)
-                    member.IsSelected = GetSelected(domainTaxonomy.Id, axisFilter);
+                    member.IsSelected = GetSelected(member.Id, axisFilter);
                 else
                     member.IsSelected = true;
 
