@@ -81,13 +81,13 @@ namespace XBRLConverter.Model.Table
 
 
             TableTuples tuples = null;
-            // With Z headers present, only Z-axis combinations that match the selected Z header
-            // are taken, so an X or Y axis always gets an empty list in this branch.
+            // With Z headers present, only combinations of this axis that match the selected Z
+            // header are taken.
             if (_mvm.ZHeaders?.SelectedZHeaders != null && _mvm.ZHeaders.ZHeaders.Count > 0)
             {
                 tuples = tupless.Where(p =>
-                    (axis == Axis.Z && p.Axistype == Axis.Z)
-                        && p.AxisZ.Equals(_mvm.ZHeaders?.SelectedZHeaders)
+                    (axis == p.Axistype)
+                        && Equals(p.AxisZ, _mvm.ZHeaders?.SelectedZHeaders)
               ).FirstOrDefault();
             }
             else
