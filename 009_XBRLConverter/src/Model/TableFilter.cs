@@ -358,13 +358,10 @@ namespace XBRLConverter.Model
                                 aspect = new AspectExplicitDimension(_data.TaxonomyInfo, f.Dimension.Qname, false, fm.Qname, string.Empty);
 
                             bool res = filterPair.Item1.CheckAspect(aspect);
-                            // Each filter's result replaces the running value rather than being
-                            // combined with it. The result is inverted only while the running
-                            // value is still true and the pair's second item is set. For example,
-                            // with the running value true, the second item set and the check true,
-                            // the outcome is false; with the running value already false, the same
-                            // pair gives true.
-                            pass_filter = (pass_filter && filterPair.Item2) ? !res : res;
+                            // Each filter's result, inverted when the pair's second item is set,
+                            // is combined with the running value, so a member must pass every
+                            // filter to be kept.
+                            pass_filter = pass_filter && (filterPair.Item2 ? !res : res);
                         }
 
                         if (pass_filter)
