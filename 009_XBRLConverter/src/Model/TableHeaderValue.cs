@@ -864,12 +864,11 @@ namespace XBRLConverter.Model
                         if (_data.Package.TableTuples.TryGetValue(_mvm.SelectedTable.Role, out tuples))
                         {
                             TableTuples tableTuples = null;
-                            // When a Z combination is selected, only Z-axis tuple sets for that
-                            // combination are considered. An X or Y header never matches in this
-                            // branch.
+                            // When a Z combination is selected, only tuple sets of the header's
+                            // axis stored for that combination are considered.
                             if (_mvm.ZHeaders?.SelectedZHeaders != null && _mvm.ZHeaders?.ZHeaders.Count > 0)
                             {
-                                tableTuples = tuples.Where(p => (axis == Axis.z && p.Axistype == Axis.z && p.AxisZ.Equals(_mvm.ZHeaders?.SelectedZHeaders)))?.FirstOrDefault();
+                                tableTuples = tuples.Where(p => (axis == Axis.z && p.Axistype == Axis.z && p.AxisZ.Equals(_mvm.ZHeaders?.SelectedZHeaders)) || (axis != Axis.z && p.Axistype == axis && p.AxisZ?.Equals(_mvm.ZHeaders?.SelectedZHeaders) == true))?.FirstOrDefault();
                             }
                             else
                             {
