@@ -105,14 +105,14 @@ namespace XBRLConverter.Model
 			var other = obj as TableIndexerTable;
 			return other != null &&
 				   role == other.role &&
-				   EqualityComparer<IList<string>>.Default.Equals(zHeaders, other.zHeaders);
+				   (zHeaders == null ? other.zHeaders == null : other.zHeaders != null && zHeaders.SequenceEqual(other.zHeaders));
 		}
 
 		public override int GetHashCode()
 		{
 			var hashCode = 5201074;
 			hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(role);
-			hashCode = hashCode * -1521134295 + EqualityComparer<IList<string>>.Default.GetHashCode(zHeaders);
+			hashCode = hashCode * -1521134295 + (zHeaders == null ? 0 : zHeaders.Aggregate(17, (h, s) => h * 31 + EqualityComparer<string>.Default.GetHashCode(s)));
 			return hashCode;
 		}
 
