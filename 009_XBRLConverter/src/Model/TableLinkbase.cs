@@ -219,6 +219,7 @@ namespace XBRLConverter.Model
         {
             // This must run before tab is replaced, because it captures the current array.
             DisposeCells();
+            Init();
             //Инициализация элементов массива
             tab = new ITableCell[tableLengthX, tableLengthY];
             for (int x = 0; x < headerYDepth; x++)
@@ -818,7 +819,7 @@ namespace XBRLConverter.Model
                 }
             }
             // Rows with no open node, or with a data entry node, are never removed.
-            if (!hasOpenNode || forDataEntry)
+            if (!hasOpenNode || forDataEntry || xHeader == null)
                 return false;
 
             //check: удаляем строку если в ней нет ячеек с данными
@@ -874,7 +875,7 @@ namespace XBRLConverter.Model
                     }
                 }
             }
-            if (!hasOpenNode || forDataEntry)
+            if (!hasOpenNode || forDataEntry || yHeader == null)
                 return false;
 
             //check: удаляем колонку если в ней нет ячеек с данными
