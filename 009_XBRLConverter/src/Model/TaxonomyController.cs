@@ -471,7 +471,7 @@ namespace XBRLConverter.Model
         {
             DownloadFromHttpResult result = new DownloadFromHttpResult();
 
-            zipName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "Temp", GetArchiveFileName(taxonomy.Archive));
+            zipName = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location), "Temp", System.IO.Path.GetFileName(GetArchiveFileName(taxonomy.Archive)));
             string message = "";
             // The trailing slash works as in ReadFileFromHttp, so a relative Archive path is
             // appended to the update URL.
@@ -1138,7 +1138,7 @@ namespace XBRLConverter.Model
                             // disappears on disk. With rootPath "Tax5/", the entry
                             // "Tax5/META-INF/description.xml" extracts as
                             // "META-INF/description.xml".
-                            zipEntry.FileName = zipEntry.FileName.Replace(rootPath, String.Empty);
+                            zipEntry.FileName = zipEntry.FileName.Substring(rootPath.Length);
                             // The check runs on the stripped name, because that is the name
                             // Extract writes below extractDirectory. A rejected entry stops the
                             // loop, but entries already extracted stay on disk.
