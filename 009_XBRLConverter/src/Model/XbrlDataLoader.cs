@@ -97,6 +97,8 @@ namespace XBRLConverter.Model
             // load do not count as duplicates or matches here.
             loadedContexts.Clear();
             loadedUnits.Clear();
+            rejectedContexts.Clear();
+            rejectedUnits.Clear();
             loadedFacts.Clear();
             processedUnits.Clear();
             processedContexts.Clear();
@@ -110,7 +112,8 @@ namespace XBRLConverter.Model
                 // facts are checked against the rejected sets and resolved through the loaded
                 // maps. Footnotes are written before facts so that SetFootNotes reuses them by
                 // value.
-                CheckAndLoadInstanceParams(xbrl, ip, source);
+                if (!CheckAndLoadInstanceParams(xbrl, ip, source))
+                    return;
                 CheckAndLoadContexts(xbrl, ip, source, autoCreatePeriods);
                 CheckAndLoadUnits(xbrl, ip, source);
                 CheckFootnotes(xbrl, ip, source);
