@@ -496,7 +496,7 @@ namespace XbrlConverter.Model.Xlsx
                                 for (int j = 0; j < levX; j++)
                                 {
                                     var value = XlsxUtils.GetCellStringValue(xtab.Cells[i, j + widthOffsetRc])?.Trim();
-                                    if (xtab.Cells[i, j] != null && !string.IsNullOrEmpty(value))
+                                    if (xtab.Cells[i, j + widthOffsetRc] != null && !string.IsNullOrEmpty(value))
                                     {
                                         if (!string.IsNullOrEmpty(aspectYArray[j]))
                                         {
