@@ -14,7 +14,10 @@ namespace XBRLConverter.Model.Xlsx
             if (cell == null)
                 return "";
             string value;
-            if (cell.CellType != NPOI.SS.UserModel.CellType.Numeric)
+            NPOI.SS.UserModel.CellType type = cell.CellType == NPOI.SS.UserModel.CellType.Formula ? cell.CachedFormulaResultType : cell.CellType;
+            if (type == NPOI.SS.UserModel.CellType.Boolean)
+                value = cell.BooleanCellValue ? "true" : "false";
+            else if (type != NPOI.SS.UserModel.CellType.Numeric)
                 value = cell.StringCellValue;
             else
             {
