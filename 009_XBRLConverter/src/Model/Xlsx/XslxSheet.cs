@@ -125,6 +125,8 @@ namespace XBRLConverter.Model.Xlsx
                 TLBUiModel tableUi = informationProvider.GetTable(xbrlReportRole.Role, zLevel, true);
 
                 XlsxZLevelTable zLevelTable = GetZLevelTable(tableUi, periodLevel, z);
+                if (zLevelTable == null)
+                    continue;
                 // Filled rows and columns are merged across every Z table before anything is
                 // drawn. This way each Z slice shows the same set of open rows and columns, and
                 // the tables line up.
@@ -295,9 +297,9 @@ namespace XBRLConverter.Model.Xlsx
                                     // The shift is reset only per header row.
                                     if(isNeedDrawOpenAxisHeader && past_mult > tab.HeaderYDepth - 1)
                                         shift = 1;
-                                    // The run's cell goes at its source column index, not at a
-                                    // compacted position.
-                                    ICell nCell = GetRow(i + 5).CreateCell(past_mult + leftX + shift);
+                                    // The run's cell goes at its compacted column position, so
+                                    // unfilled open columns leave no gaps.
+                                    ICell nCell = GetRow(i + 5).CreateCell(CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift);
                                     ITableCellHeader th = tab.Tab[past_mult, i] as ITableCellHeader;
                                     // Data-entry headers whose value ends with "test" or
                                     // "0001-01-01" are written as empty cells.
@@ -311,7 +313,7 @@ namespace XBRLConverter.Model.Xlsx
                                     if (current_mult > 1)
                                     {
                                         CellRangeAddress region = new CellRangeAddress(i + 5, i + 5,
-                                            past_mult + leftX + shift, past_mult + leftX + shift + current_mult - 1);
+                                            CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift, CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift + current_mult - 1);
                                         // The border is applied to every cell of the region before
                                         // merging, so the merged cell shows a full outline.
                                         setRegionBorder(getCellStyleHeader().BorderBottom, region);
@@ -343,7 +345,7 @@ namespace XBRLConverter.Model.Xlsx
                         {
                             if (isNeedDrawOpenAxisHeader && past_mult > tab.HeaderYDepth - 1)
                                 shift = 1;
-                            ICell sCell = this.GetRow(i + 5).CreateCell(past_mult + leftX + shift);
+                            ICell sCell = this.GetRow(i + 5).CreateCell(CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift);
                             ITableCellHeader th2 = tab.Tab[past_mult, i] as ITableCellHeader;
                             if ((th2 != null && th2.ForDataEntry) && (th2.UiValue.EndsWith("test") || th2.UiValue.EndsWith("0001-01-01")))
                                 sCell.SetCellValue("");
@@ -354,7 +356,7 @@ namespace XBRLConverter.Model.Xlsx
                             if (current_mult > 1)
                             {
                                 CellRangeAddress region = new CellRangeAddress(i + 5, i + 5,
-                                    past_mult + leftX + shift, past_mult + leftX + shift + current_mult - 1);
+                                    CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift, CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift + current_mult - 1);
                                 setRegionBorder(getCellStyleHeader().BorderBottom, region);
                                 sheet.AddMergedRegion(region);
                             }
@@ -541,7 +543,7 @@ namespace XBRLConverter.Model.Xlsx
                         ITableCell tabVal = tab.Tab[j, i];
                         string value = tabVal?.UiValue;
 
-                        NPOI.SS.UserModel.ICell valueCell = GetRow(openAxisShiftY + openAxisHeaderRowNum).CreateCell(j + leftX + enumDrawT);
+                        NPOI.SS.UserModel.ICell valueCell = GetRow(openAxisShiftY + openAxisHeaderRowNum).CreateCell(CompactColumn(tab, filledColsIdxs, j) + leftX + enumDrawT);
                         openAxisShiftY++;
 
                         // The table counts as drawn only if at least one value is non-blank. Each
@@ -584,6 +586,13 @@ namespace XBRLConverter.Model.Xlsx
             }
             
             return isDrawn;
+        }
+
+        private int CompactColumn(TLBUiModel tab, ISet<int> filledColsIdxs, int col)
+        {
+            if (!tab.HasOpenNodesX || col < tab.HeaderYDepth)
+                return col;
+            return tab.HeaderYDepth + filledColsIdxs.Count(p => p >= tab.HeaderYDepth && p < col);
         }
 
         /// <summary>
