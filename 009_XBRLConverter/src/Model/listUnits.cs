@@ -52,7 +52,7 @@ namespace XBRLConverter.Model
             if (File.Exists(fullPath))
             {
                 var formatter = new XmlSerializer(typeof(listUnits));
-                using (var stream = new FileStream(fullPath, FileMode.Open))
+                using (var stream = new FileStream(fullPath, FileMode.Open, FileAccess.Read))
                 {
                     var reader = XmlReader.Create(stream);
                     var newPP = (listUnits)formatter.Deserialize(reader);
@@ -120,9 +120,9 @@ namespace XBRLConverter.Model
         public void SaveObj()
         {
             var exePath = Assembly.GetExecutingAssembly().Location;
-            // The list is written to a different file than LoadObj reads, so saved changes are not
-            // read back by LoadObj.
-            var fullPath = Path.Combine(Path.GetDirectoryName(exePath), @"Config", "ProgrammConfig.xml");
+            // The list is written to the same file that LoadObj reads, so saved changes are read
+            // back by LoadObj.
+            var fullPath = Path.Combine(Path.GetDirectoryName(exePath), @"Config", "UnitsFullList.xml");
             var formatter = new XmlSerializer(typeof(listUnits));
             using (var stream = new FileStream(fullPath, FileMode.Create, FileAccess.Write))
             {
