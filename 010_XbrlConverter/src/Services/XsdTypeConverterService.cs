@@ -115,7 +115,7 @@ namespace XbrlConverter.Services
                             if (isValid) returnValue = dt.Date;
                         }
 
-                        if (!isValid)
+                        if (!isString || !isValid)
                         {
                             try
                             {
@@ -149,7 +149,7 @@ namespace XbrlConverter.Services
                             if (isValid) returnValue = date;
                         }
 
-                        if (!isValid)
+                        if (!isString || !isValid)
                         {
                             try
                             {
@@ -198,7 +198,7 @@ namespace XbrlConverter.Services
                             if (isValid) returnValue = num;
                         }
 
-                        if (!isValid)
+                        if (!isString || !isValid)
                         {
                             try
                             {
@@ -252,7 +252,7 @@ namespace XbrlConverter.Services
                                 if (isValid) returnValue = l;
                             }
 
-                            if (!isValid)
+                            if (!isString || !isValid)
                             {
                                 try
                                 {
