@@ -48,7 +48,7 @@ namespace XBRLConverter.UIDialogs
         /// <summary>
         /// OK is enabled only after the filter has been changed.
         /// </summary>
-        public RelayCommand OKCommand => _okCommand ?? (_okCommand = new RelayCommand(OKPressed, () => Filter.FilterChanged));
+        public RelayCommand OKCommand => _okCommand ?? (_okCommand = new RelayCommand(OKPressed, () => Filter?.FilterChanged ?? false));
 
         void CancelPressed()
         {
