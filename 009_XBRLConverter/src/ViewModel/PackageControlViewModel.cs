@@ -920,7 +920,7 @@ namespace XBRLConverter.ViewModel
 
 								if (CurrentEntryPoint != null)
 								{
-									XsdPointEntryName = System.IO.Path.Combine(_taxonomVersionPath, CurrentEntryPoint.PathToXsd);
+									XsdPointEntryName = _taxonomVersionPath + CurrentEntryPoint.PathToXsd;
 									 
 								}
 							}
