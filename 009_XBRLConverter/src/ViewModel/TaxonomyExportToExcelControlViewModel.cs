@@ -161,19 +161,30 @@ namespace XBRLConverter.ViewModel
         /// </summary>
         private async void SetTreeReports()
         {
-            if (IsFullExport)
+            try
             {
-                if (_excelExportBuilder == null) await GetExcelExportBuilder();
-                _fullReports = _excelExportBuilder.TreeViewItems;
-                TreeReports = _fullReports;
+                if (IsFullExport)
+                {
+                    if (_excelExportBuilder == null) await GetExcelExportBuilder();
+                    _fullReports = _excelExportBuilder.TreeViewItems;
+                    TreeReports = _fullReports;
+                }
+                else
+                {
+                    // Fact reports are built from _excelExportBuilder, so that builder has to exist by
+                    // this point.
+                    if (_factReports == null)
+                    {
+                        if (_excelExportBuilder == null) await GetExcelExportBuilder();
+                        await GetFactReports();
+                    }
+                    
+                    TreeReports = _factReports;
+                }
             }
-            else
+            catch (Exception e)
             {
-                // Fact reports are built from _excelExportBuilder, so that builder has to exist by
-                // this point.
-                if(_factReports == null) await GetFactReports();
-                
-                TreeReports = _factReports;
+                _log.Write("Ошибка при подготовке данных для выгрузки в Excel", LogLevelEnum.Error, e);
             }
         }
 
@@ -501,14 +512,12 @@ namespace XBRLConverter.ViewModel
             if (string.IsNullOrWhiteSpace(path))
             {
                 error = "Должен быть указан путь к директории выгрузки.";
-                HasErrorDirectoryTable = true;
             }
             else
             {
                 if (path.Length > ExportFolderPathMaxLength)
                 {
                     error = string.Format("Превышена допустимая длина пути к директории выгрузки. Допустимая длина {0}. Текущая длина {1}.", ExportFolderPathMaxLength, path.Length);
-                    HasErrorDirectoryTable = true;
                 }
                 else
                 {
@@ -516,7 +525,6 @@ namespace XBRLConverter.ViewModel
                     if (!DirectoryOperations.CheckingDirectoryPathForForbiddenCharacters(path, out disallowedChar))
                     {
                         error = string.Format("Путь к директории выгрузки содержит {0}.", disallowedChar);
-                        HasErrorDirectoryTable = true;
                     }
                 }
             }
