@@ -66,18 +66,23 @@ namespace XBRLConverter.ViewModel
                     _filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "", "ConfigUpdateTax.xml");
                     if (File.Exists(_filePath))
                     {
+                        Settings = new UpdateTaxonomiesSettings();
                         try
                         {
                             // Чтение файла конфигурации
                             using (var sr = new FileStream(_filePath, FileMode.Open))
                             {
                                 var ser = new XmlSerializer(typeof(UpdateTaxonomiesSettings));
-                                Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr);
+                                Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr) ?? new UpdateTaxonomiesSettings();
                             }
                         }
                         catch (IOException ioe)
                         {
                             Logger.Log.Error("При чтении конфигурации загрузки произошла ошибка файловой системы.", ioe);
+                        }
+                        catch (InvalidOperationException ioe)
+                        {
+                            Logger.Log.Error("При чтении конфигурации загрузки произошла ошибка формата файла.", ioe);
                         }
                     }
                     else
@@ -103,8 +108,6 @@ namespace XBRLConverter.ViewModel
                     Logger.Log.Error("При чтении файла конфигурации произошла ошибка файловой системы", ioe);
                 }
 
-                // If Settings is still null here, the exception goes to the outer catch and the
-                // taxonomy list is not loaded.
                 Settings.PropertyChanged += Settings_PropertyChanged;
                 // Raises the Can* notifications once for the settings just loaded. The handler
                 // ignores its arguments, so nulls are fine.
@@ -466,14 +469,14 @@ namespace XBRLConverter.ViewModel
                         // separator.
                         item.PathToXsd = item.PathToXsd.Replace(@"/", @"\");
 
-                        // Only the first ".." is collapsed, together with the one folder before
-                        // it, and only when it is not at the very start. For example,
+                        // Each ".." is collapsed in turn, together with the one folder before
+                        // it, while one stands after a folder. For example,
                         // "\a\b\..\c.xsd" gives i = 5 and j = 2, so the result is "\a\c.xsd".
-                        int i = item.PathToXsd.IndexOf("..", StringComparison.Ordinal);
-                        if (i > 0)
+                        int i;
+                        while ((i = item.PathToXsd.IndexOf("..", StringComparison.Ordinal)) > 1)
                         {
                             int j = item.PathToXsd.LastIndexOf("\\", i - 2, StringComparison.Ordinal);
-                            item.PathToXsd = item.PathToXsd.Substring(0, j) + item.PathToXsd.Substring(i+2);
+                            item.PathToXsd = item.PathToXsd.Substring(0, j + 1) + item.PathToXsd.Substring(i + 3);
                         }
 
                         _entryPoints.Add(item);
