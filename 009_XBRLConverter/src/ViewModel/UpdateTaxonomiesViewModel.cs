@@ -267,6 +267,15 @@ namespace XBRLConverter.ViewModel
         private void BwFindData_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsBusy = false;
+            if (e.Error != null || e.Cancelled)
+            {
+                if (e.Error != null)
+                    Logger.Log.Error(e.Error);
+                MessageBox.Show("Ошибка загрузки: \r\n" + (e.Error != null ? e.Error.Message : "Загрузка была прервана"), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                RemoveExtractedFiles();
+                return;
+            }
             if (e.Result.ToString() == "")
             {
                 var f = ListFile.Where(f1 => !f1.EndDate.HasValue);
@@ -625,6 +634,7 @@ namespace XBRLConverter.ViewModel
             }
             catch (Exception e)
             {
+                IsBusy = false;
                 Logger.Log.Error(e);
             }
         }
