@@ -698,7 +698,7 @@ namespace XBRLConverter.Xbrl_Handle
                 // Created once and cached for the life of this fact.
                 if(_decimalsUnitsParameters == null)
                 {
-                    _decimalsUnitsParameters = _data.Package.GetDecimalsUnitsParameters("RootViewTreeItem?.Href");
+                    _decimalsUnitsParameters = _data.Package.GetDecimalsUnitsParameters(RootViewTreeItem?.Href);
                 }
                 return _decimalsUnitsParameters;
             }
