@@ -80,7 +80,7 @@ namespace XBRLConverter.Xbrl_Handle
                 // second one.
                 if (!contextsToRemoveWithId.TryGetValue(cont.Id, out bool val))
                 {
-                    contextsToRemoveWithId.Add(cont.Id, true);
+                    contextsToRemoveWithId.Add(cont.Id, !usedContexts.Any(u => u.Id == cont.Id));
                 }
             }
 
@@ -89,7 +89,7 @@ namespace XBRLConverter.Xbrl_Handle
             {
                 ValueClass vc = FactsValuesObjects[key];
                 if (vc.Context != null && !String.IsNullOrEmpty(vc.Context.Id))
-                    if (contextsToRemoveWithId.TryGetValue(vc.Context.Id, out bool val))
+                    if (contextsToRemoveWithId.TryGetValue(vc.Context.Id, out bool val) && val)
                         valuesWithContext.Add(vc);
             }
             // Cached cell values are matched by context Id rather than by object. They lose their
@@ -100,11 +100,11 @@ namespace XBRLConverter.Xbrl_Handle
             if (contextsToRemoveWithId.Any())
             {
                 // Walks backwards so that RemoveAt does not shift the indices still to be visited.
-                // Matching is by Id, so every context carrying a listed Id is removed.
+                // Only the contexts selected for removal are removed, even if another context shares their Id.
                 for (int i = package.XBRLInstance.Contexts.Count() - 1; i >= 0; i--)
                 {
                     var ourCont = package.XBRLInstance.Contexts.ElementAt(i);
-                    if (contextsToRemoveWithId.TryGetValue(ourCont.Id, out bool val))
+                    if (contextsToRemoveWithId.TryGetValue(ourCont.Id, out bool val) && contextsToRemove.Contains(ourCont))
                         package.XBRLInstance.Contexts.RemoveAt(i);
                 }
             }
