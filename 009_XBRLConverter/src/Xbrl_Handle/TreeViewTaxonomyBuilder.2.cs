@@ -358,11 +358,14 @@ namespace XBRLConverter.Xbrl_Handle
         {
 			if(doms !=null && doms.Count > 0)
             {
-				foreach(HycDomain d in doms)
+				for (int i = 0; i < doms.Count; i++)
                 {
-					if (!doms.Contains(d))
-						doms.Add(d);
-					GetAllDomainsWithChildren(d.ChildDomains);
+					HycDomain d = doms[i];
+					if (d.ChildDomains == null)
+						continue;
+					foreach (HycDomain c in d.ChildDomains)
+						if (!doms.Contains(c))
+							doms.Add(c);
                 }
             }
         }
