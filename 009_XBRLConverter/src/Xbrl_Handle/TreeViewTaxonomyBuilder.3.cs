@@ -884,9 +884,10 @@ namespace XBRLConverter.Xbrl_Handle
                         res = true;
                     }
 
+                    int countBefore = listOfNodesHrefs.Count;
                     if (FindAllPresentationElementInPresentationBO(presentation, id, labelRole, listOfNodesHrefs, token))
                     {
-                        foreach (var nodesHrefs in listOfNodesHrefs)
+                        foreach (var nodesHrefs in listOfNodesHrefs.Skip(countBefore))
                         {
                             if (token.IsCancellationRequested)
                                 return false;
