@@ -24,7 +24,7 @@ namespace XBRLConverter.Xbrl_Handle
                 {
                     SetElementToTaxonomyObject(lItem);
                     if (lItem.Element == null)
-                        return;
+                        continue;
                     List<PresentationBO> linePrChildren = new List<PresentationBO>();
                     if (lineItemPr != null && lineItemPr.Children != null)
                         linePrChildren = lineItemPr.Children.Where(p => p.Href == lItem.Href).ToList();
@@ -220,8 +220,8 @@ namespace XBRLConverter.Xbrl_Handle
                 {
                     // Dimensions are read from the scenario when there is one, otherwise from the
                     // entity segment.
-                    ExplicitMemberCollection explMems = fact.Context.Scenario == null ? fact.Context.Entity.Segment.ExplicitMembers : fact.Context.Scenario.ExplicitMembers;
-                    TypedMemberCollection typedMems = fact.Context.Scenario == null ? fact.Context.Entity.Segment.TypedMembers : fact.Context.Scenario.TypedMembers;
+                    ExplicitMemberCollection explMems = fact.Context.Scenario != null ? fact.Context.Scenario.ExplicitMembers : (fact.Context.Entity.Segment != null ? fact.Context.Entity.Segment.ExplicitMembers : null);
+                    TypedMemberCollection typedMems = fact.Context.Scenario != null ? fact.Context.Scenario.TypedMembers : (fact.Context.Entity.Segment != null ? fact.Context.Entity.Segment.TypedMembers : null);
                     foreach (Model.Axis axis in axises)
                     {
                         Model.AxisMember memBers = null;
@@ -234,12 +234,13 @@ namespace XBRLConverter.Xbrl_Handle
                         {
                             // The dimension name may be the bare local name or the prefixed form,
                             // but the namespace must be the full URI.
-                            var axFromContext = typedMems.FirstOrDefault(a => (a.Dimension.Name == axHref || a.Dimension.Name == nmspAndName) && a.Dimension.Namespace == fullNmsp);
-                            memBers = axis.Members.FirstOrDefault(a => a.Label == axFromContext.Value);
+                            var axFromContext = typedMems == null ? null : typedMems.FirstOrDefault(a => (a.Dimension.Name == axHref || a.Dimension.Name == nmspAndName) && a.Dimension.Namespace == fullNmsp);
+                            if (axFromContext != null)
+                                memBers = axis.Members.FirstOrDefault(a => a.Label == axFromContext.Value);
                         }
                         else
                         {
-                            var axFromContext = explMems.FirstOrDefault(a => (a.Dimension.Name == axHref || a.Dimension.Name == nmspAndName) && a.Dimension.Namespace == fullNmsp);
+                            var axFromContext = explMems == null ? null : explMems.FirstOrDefault(a => (a.Dimension.Name == axHref || a.Dimension.Name == nmspAndName) && a.Dimension.Namespace == fullNmsp);
                             if (axFromContext != null)
                             {
                                 string domFromContNmsp = GetPrefixByFullNmsp(axFromContext.Value.Namespace);
