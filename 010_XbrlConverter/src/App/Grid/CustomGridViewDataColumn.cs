@@ -218,6 +218,7 @@ namespace XbrlConverter.App.Grid
                         var enumItemsBinding = new Binding("EnumItems");
                         var cb = new ComboBox()
                         {
+                            DataContext = value,
                             DisplayMemberBinding = new Binding("Label")
                         };
 
