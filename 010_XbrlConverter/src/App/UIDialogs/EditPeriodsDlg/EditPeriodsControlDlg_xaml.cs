@@ -72,9 +72,9 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
             {
                 return;
             }
-            if (notify.HasErrors)
+            if (notify.HasErrors && e.EditAction == global::Avalonia.Controls.DataGridEditAction.Commit)
             {
-                // Keeps the cell in edit mode while the row reports errors.
+                // Keeps the cell in edit mode while a commit is attempted and the row reports errors.
                 e.Cancel = true;
             }
         }
