@@ -786,8 +786,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
 
     /// <summary>
     /// Checks run in order: empty path, then length, then forbidden characters; only the first
-    /// failure is reported. Every failure sets HasErrorDirectoryTable, whatever tab is being
-    /// checked.
+    /// failure is reported. The caller sets the error flag of the tab being checked.
     /// </summary>
     private string CheckPath(string? path)
     {
@@ -795,19 +794,16 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
         if (string.IsNullOrWhiteSpace(path))
         {
             result = "Должен быть указан путь к директории выгрузки.";
-            HasErrorDirectoryTable = true;
         }
         else if (path.Length > ExportFolderPathMaxLength)
         {
             result = $"Превышена допустимая длина пути к директории выгрузки. Допустимая длина {ExportFolderPathMaxLength}. Текущая длина {path.Length}.";
-            HasErrorDirectoryTable = true;
         }
         else
         {
             if (!DirectoryOperations.CheckingDirectoryPathForForbiddenCharacters(path, out char foundSymbol))
             {
                 result = $"Путь к директории выгрузки содержит {foundSymbol}.";
-                HasErrorDirectoryTable = true;
             }
         }
 
