@@ -96,7 +96,12 @@ namespace XbrlConverter.App.UIDialogs.PackageEditDlg
             {
                 if (e.Key == Key.Back)
                 {
+                    bool hadSelection = !String.IsNullOrEmpty(tb.SelectedText) && tb.SelectionStart != tb.SelectionEnd;
                     RemoveSelectedText(tb);
+                    if (hadSelection)
+                    {
+                        e.Handled = true;
+                    }
                 }
                 else if (e.Key == Key.Space)
                 {
