@@ -110,7 +110,7 @@ namespace XbrlConverter.App.UIDialogs.SelectItemsDlg
         private ObservableCollection<string> selectedItems;
         public ObservableCollection<string> SelectedItems
         {
-            get => selectedItems ?? (SelectedItems = new ObservableCollection<string>());
+            get { if (selectedItems == null) SelectedItems = new ObservableCollection<string>(); return selectedItems; }
             set
             {
                 // Unhooks the old collection so a replaced list no longer drives the header tick
