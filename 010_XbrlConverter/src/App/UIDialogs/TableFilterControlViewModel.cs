@@ -247,7 +247,7 @@ namespace XbrlConverter.App.UIDialogs
 
     private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-      OnPropertyChanged(nameof(Filter_PropertyChanged));
+      OnPropertyChanged(nameof(Filter));
     }
 
     private List<FilterDimension> _dimensions;
