@@ -247,13 +247,13 @@ namespace XbrlConverter.App.UIDialogs
         }
 
         /// <summary>
-        /// Results goes to null but Result is left as it was, so the main view's SearchId keeps its
-        /// last value until Result is set again.
+        /// Results and Result both go to null, so the main view's SearchId is cleared as well.
         /// </summary>
         private void ClearSearch()
         {
             SearchString = string.Empty;
             SearchMessage = string.Empty;
+            Result = null;
             Results = null;
         }
 
