@@ -260,13 +260,14 @@ namespace XbrlConverter.App.UIDialogs
         }
 
         /// <summary>
-        /// The three assignments run before the first await point, so callers that ignore the
-        /// returned task still see the search cleared when the call returns. Result is not reset.
+        /// The assignments run before the first await point, so callers that ignore the
+        /// returned task still see the search cleared when the call returns. Result is reset too.
         /// </summary>
         private async Task ClearSearch()
         {
             SearchString = string.Empty;
             SearchMessage = string.Empty;
+            Result = null;
             Results = null;
         }
 
@@ -278,6 +279,7 @@ namespace XbrlConverter.App.UIDialogs
             WeakReferenceMessenger.Default.Send(new TableSearchCanceledMessage());
             // Relies on TreeHypercube having been built by a selection message. FindCommand only
             // checks Hc.
+            Result = null;
             Results = new ObservableCollection<TreeSearchResult>(TreeHypercube!.FindCells(SearchString, CellTypeSearchMode!.Value, SelectionSearchMode!.Value));
             // A search with no hits leaves an empty collection, not null, and shows the message.
             if (Results.Count == 0)
