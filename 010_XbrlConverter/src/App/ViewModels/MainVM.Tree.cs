@@ -314,6 +314,7 @@ namespace XbrlConverter.App.ViewModels
         {
             bool differentUnit = false;
             bool differentFormat = false;
+            bool first = true;
 
             Unit unit = null;
             int? format = null;
@@ -321,7 +322,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 if (cell is ITableCellValue cv)
                 {
-                    if (cv.UnitRef != unit && unit == null && !differentUnit)
+                    if (first)
                     {
                         unit = cv.UnitRef;
                     }
@@ -339,6 +340,7 @@ namespace XbrlConverter.App.ViewModels
                         format = null;
                         differentFormat = true;
                     }
+                    first = false;
                 }
             }
             // These setters also push the value back into the selection. The value is either the
