@@ -259,6 +259,10 @@ namespace XbrlConverter.App.ViewModels
                     throw;
                 }
             }
+            catch (OperationCanceledException)
+            {
+                throw;
+            }
             catch (Exception e)
             {
                 internalException = e;
@@ -333,10 +337,12 @@ namespace XbrlConverter.App.ViewModels
                     indexTask.Start();
                     validationTask.Start();
 
-                    // If cancellation happens, WaitAll throws OperationCanceledException, and the
-                    // catch below still parses whatever partial log PerformFormulaValidation
-                    // stored.
-                    Task.WaitAll(new []{indexTask, validationTask}, CurentAsyncOperationCancellationTokenSource.Token);
+                    // Both tasks are allowed to finish first. If cancellation happens, an
+                    // OperationCanceledException is thrown, and the catch below still parses
+                    // whatever partial log PerformFormulaValidation stored.
+                    Task.WhenAll(indexTask, validationTask).ContinueWith(_ => { }).Wait();
+                    CurentAsyncOperationCancellationTokenSource.Token.ThrowIfCancellationRequested();
+                    Task.WaitAll(new []{indexTask, validationTask});
 
                     BusyContent = $"Формирование журнала проверки";
 
