@@ -599,7 +599,8 @@ namespace XbrlTaxonomyNet
                                  IParentChild parent,
                                  string parentElementKey = "")
         {
-            while (reader.Read())
+            reader.Read();
+            while (!reader.EOF)
             {
                 XmlNodeType nType = reader.NodeType;
                 // Обработка элемента
@@ -659,6 +660,7 @@ namespace XbrlTaxonomyNet
                                         countdownEvent.Signal();
                                     }
                                 });
+                                continue;
                             }
                         }
                         break;
@@ -671,6 +673,7 @@ namespace XbrlTaxonomyNet
                         }
                         break;
                 }
+                reader.Read();
             }
         }
 
