@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using XbrlTaxonomyNet;
 using XbrlTaxonomyNet.Dimension;
@@ -47,6 +49,32 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.Empty(taxonomy.GetTaxonomyLinkByRole("http://www.example.com/xbrl/test/role/None"));
             // The parameter's as="xs:decimal" resolves through the prefixes the loader collected.
             Assert.Equal(new[] { "minRatio", "refPeriodEnd", "refPeriodStart" }, taxonomy.Parameters.Select(p => p.Name.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void LoadEP_ReadsEveryElementOfALinkbaseWrittenWithoutWhitespace()
+        {
+            string dir = Directory.CreateTempSubdirectory("taxonomy-").FullName;
+            try
+            {
+                foreach (string file in Directory.GetFiles(TestData.Path("taxonomy"), "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(dir, Path.GetRelativePath(TestData.Path("taxonomy"), file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+                string labels = Path.Combine(dir, "www.example.com", "xbrl", "test", "ep-lab-en.xml");
+                File.WriteAllText(labels, Regex.Replace(File.ReadAllText(labels), @">\s+<", "><"));
+
+                var expected = Load();
+                var taxonomy = Load(dir);
+                Assert.Equal(expected.Concepts.Select(c => string.Join("|", expected.GetConceptLabelByHref(c.href, "en"))).Order(),
+                    taxonomy.Concepts.Select(c => string.Join("|", taxonomy.GetConceptLabelByHref(c.href, "en"))).Order());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
