@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml;
 using TaxonomyReader.Model.XmlObject;
 using TaxonomyReader.Helper;
@@ -520,11 +521,11 @@ namespace TaxonomyReader.Controller
                                     Id_Title = siblingLocator.Title,
                                     Use = defArc.Use,
                                 };
-                                // Order is parsed with the current culture first. The second
-                                // attempt swaps '.' for ',' to cover cultures whose decimal
-                                // separator is a comma. If neither parse works, or the attribute
-                                // is absent, Order keeps its default.
-                                if (double.TryParse(defArc.Order, out double val))
+                                // Order is parsed with the invariant culture first. The second
+                                // attempt swaps '.' for ',' and uses the current culture. If
+                                // neither parse works, or the attribute is absent, Order keeps
+                                // its default.
+                                if (double.TryParse(defArc.Order, NumberStyles.Float, CultureInfo.InvariantCulture, out double val))
                                 {
                                     hycElement.Order = val;
                                 }
