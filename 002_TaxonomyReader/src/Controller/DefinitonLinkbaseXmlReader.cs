@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml;
@@ -439,13 +440,12 @@ namespace TaxonomyReader.Controller
                                             Use = da.Use
                                         };
                                     double order;
-                                    // The value is first parsed with the current culture. If that
-                                    // fails, the dot is swapped for a comma and the parse is tried
-                                    // again. For example, with a comma-decimal culture, "1.5"
-                                    // fails the first parse and then succeeds as "1,5" = 1.5. When
-                                    // both parses fail, Order keeps its default value. A null
-                                    // Order would throw on Replace.
-                                    if (!double.TryParse(da.Order, out order))
+                                    // The value is first parsed with the invariant culture. If
+                                    // that fails, the dot is swapped for a comma and the parse is
+                                    // tried again with the current culture. When both parses fail,
+                                    // Order keeps its default value. A null Order would throw on
+                                    // Replace.
+                                    if (!double.TryParse(da.Order, NumberStyles.Float, CultureInfo.InvariantCulture, out order))
                                     {
                                         if (double.TryParse(da.Order.Replace('.', ','), out order))
                                         {
