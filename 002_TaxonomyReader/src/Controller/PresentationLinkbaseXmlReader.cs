@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using TaxonomyReader.Hash;
@@ -233,11 +234,10 @@ namespace TaxonomyReader.Controller
                                         Children = new List<PresentationBO>()
                                     };
                                     double num;
-                                    // The first parse uses the current culture. If that fails, '.'
-                                    // is swapped for ',' so a value like "1.5" still parses where
-                                    // comma is the decimal separator. If both fail, Order keeps
-                                    // its default.
-                                    if (!double.TryParse(presentationArc.Order, out num))
+                                    // The first parse uses the invariant culture. If that fails,
+                                    // '.' is swapped for ',' and the current culture is tried. If
+                                    // both fail, Order keeps its default.
+                                    if (!double.TryParse(presentationArc.Order, NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                                     {
                                         if (double.TryParse(presentationArc.Order.Replace(".", ","), out num))
                                         {
