@@ -204,6 +204,16 @@ namespace TaxonomyReader
         /// <returns></returns>
         private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd)
         {
+            return CheckTaxonomyLoaded(xsdName, xsd, new HashSet<XsdBO>());
+        }
+
+        /// <summary>
+        /// Searches the schema tree, visiting each schema once so that import cycles end.
+        /// </summary>
+        private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd, HashSet<XsdBO> visited)
+        {
+            if (!visited.Add(xsd))
+                return null;
             if (xsd.XsdName == xsdName)
                 return xsd;
 
@@ -211,7 +221,7 @@ namespace TaxonomyReader
             {
                 foreach (XsdBO item in xsd.ImportedXsds)
                 {
-                    XsdBO res = CheckTaxonomyLoaded(xsdName, item);
+                    XsdBO res = CheckTaxonomyLoaded(xsdName, item, visited);
                     if (res != null)
                         return res;
                 }
