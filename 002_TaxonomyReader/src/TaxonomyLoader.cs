@@ -1078,8 +1078,8 @@ namespace TaxonomyReader
                 try { tempChildCalculation.Element_Title = drvHref["title"].ToString(); }
                 catch (Exception) { }
 
-                tempChildCalculation.Weight = Convert.ToDouble(drv["weight"]);
-                tempChildCalculation.Order = Convert.ToDouble(drv["order"]);
+                tempChildCalculation.Weight = Convert.ToDouble(drv["weight"], System.Globalization.CultureInfo.InvariantCulture);
+                tempChildCalculation.Order = Convert.ToDouble(drv["order"], System.Globalization.CultureInfo.InvariantCulture);
 
                 try { tempChildCalculation.Title = drv["title"].ToString(); }
                 catch (Exception) { }
