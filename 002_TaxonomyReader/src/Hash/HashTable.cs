@@ -215,8 +215,11 @@ namespace TaxonomyReader.Hash
         /// <returns></returns>
         public bool TryGetValue(TKey key, out TValue value)
         {
-            // This read does not take the lock, so it can run while Add is replacing the array.
-            return _array.TryGetValue(key, out value);
+            // This read takes the lock, so it cannot run while Add is replacing the array.
+            lock (lockObject)
+            {
+                return _array.TryGetValue(key, out value);
+            }
         }
 
         /// <summary>
@@ -229,14 +232,17 @@ namespace TaxonomyReader.Hash
             bool yes = false;
 
             // This is a linear scan over every pair rather than a bucket lookup, and it runs
-            // without the lock.
-            foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
+            // under the lock.
+            lock (lockObject)
             {
-                // A pair whose key is null would throw here.
-                if (pair.Key.Equals(key))
+                foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
                 {
-                    yes = true;
-                    break;
+                    // A pair whose key is null would throw here.
+                    if (pair.Key.Equals(key))
+                    {
+                        yes = true;
+                        break;
+                    }
                 }
             }
 
@@ -252,13 +258,16 @@ namespace TaxonomyReader.Hash
         {
             bool yes = false;
 
-            foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
+            lock (lockObject)
             {
-                // A stored null value would throw NullReferenceException here.
-                if (pair.Value.Equals(value))
+                foreach (HashTableItemPair<TKey, TValue> pair in _array.Items)
                 {
-                    yes = true;
-                    break;
+                    // A stored null value would throw NullReferenceException here.
+                    if (pair.Value.Equals(value))
+                    {
+                        yes = true;
+                        break;
+                    }
                 }
             }
 
