@@ -226,6 +226,12 @@ namespace XbrlConverter.Assertion.Formula.Filters
                                                 Complement == false && itemDimensionValue.GetLocalName().Equals(this.Dimension.GetLocalName()) == true && IsAxisSatisfied(member, explicitMemberLocator, conceptM, item, explicitMem.Value)) /* no negation */
                                             {
                                                 finalItems.Add(item);
+                                                if (Complement == false)
+                                                    break;
+                                            }
+                                            if (Complement == true && itemDimensionValue.GetLocalName().Equals(this.Dimension.GetLocalName()) && IsAxisSatisfied(member, explicitMemberLocator, conceptM, item, explicitMem.Value))
+                                            {
+                                                factItems.Add(item);
                                                 break;
                                             }
                                         }
