@@ -617,7 +617,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Returns the segment found anywhere within the given subtree.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // Searches all descendants, so a context, an entity or a larger subtree may be
@@ -626,6 +626,10 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 while (resultnode.MoveNext())
                 {
                     result = (XdmNode)resultnode.Current;
+                }
+                if (result == null)
+                {
+                    return EmptyEnumerator<XdmItem>.INSTANCE;
                 }
                 return ((XdmValue)result).GetEnumerator();
             }
