@@ -55,7 +55,7 @@ namespace XbrlConverter.Assertion.Formula
         }
 
         /// <summary>
-        /// Returns the direct children of the tuple that carry an xbrli:contextRef attribute.
+        /// Returns the direct children of the tuple that carry a contextRef attribute.
         /// </summary>
         public class ItemsInTupleXfiCall : ExtensionFunctionCall
         {
@@ -74,7 +74,7 @@ namespace XbrlConverter.Assertion.Formula
                         XdmNode current = (XdmNode)items.Current;
 
                         // Items nested more deeply inside child tuples are not included.
-                        if (current.NodeKind == System.Xml.XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("http://www.xbrl.org/2003/instance", "contextRef")).MoveNext())
+                        if (current.NodeKind == System.Xml.XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef")).MoveNext())
                         {
                             itemsWithContext.Add(current);
                         }
