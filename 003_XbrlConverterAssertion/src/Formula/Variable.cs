@@ -20,7 +20,7 @@ namespace XbrlConverter.Assertion.Formula
             {
                 if (variableAttribute.Name.LocalName.Equals("bindAsSequence"))
                 {
-                    BindAsSequence = bool.Parse(variableAttribute.Value);
+                    BindAsSequence = variableAttribute.Value.Trim() == "1" || (variableAttribute.Value.Trim() != "0" && bool.Parse(variableAttribute.Value));
                     return;
                 }
             }
