@@ -45,11 +45,12 @@ namespace XbrlConverter.Assertion.Formula.Filters
             DateTime analogDate = DateTime.Now;
 
             // A variable with no bound facts gives an empty list, so the inner loop never runs and
-            // nothing is output.
+            // nothing is output, or everything when the filter is a complement.
             List<FactItem> variableValues = (variableSet.variableItems.ContainsKey(this.Variable)) ? variableSet.variableItems[this.Variable] : (new List<FactItem>());
 
             foreach (FactItem findingFact in itemsToFilter)
             {
+                bool matched = false;
                 foreach (FactItem analogFact in variableValues)
                 {
                     if (analogFact.ContextRef.IsDurationPeriod)
@@ -66,16 +67,17 @@ namespace XbrlConverter.Assertion.Formula.Filters
                         }
                     }
 
-                    if (Complement ? !(findingFact.ContextRef.IsInstantPeriod && findingFact.ContextRef.InstantDate.Equals(analogDate))
-                        : findingFact.ContextRef.IsInstantPeriod && findingFact.ContextRef.InstantDate.Equals(analogDate))
+                    if (findingFact.ContextRef.IsInstantPeriod && findingFact.ContextRef.InstantDate.Equals(analogDate))
                     {
-                        outputItems.Add(findingFact);
+                        matched = true;
 
-                        // One matching variable fact is enough; the break stops a fact from being
-                        // added twice.
+                        // One matching variable fact is enough; complement keeps only facts that
+                        // match none.
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(findingFact);
             }
 
             return outputItems;
