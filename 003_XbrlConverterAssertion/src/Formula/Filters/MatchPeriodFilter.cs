@@ -37,16 +37,19 @@ namespace XbrlConverter.Assertion.Formula.Filters
             {
 
                 List<FactItem> variableValue = variableSet.variableItems[this.Variable];
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
                     // DeepEquals compares the XML structure, so equal dates written differently,
                     // for example with a time part, do not match.
-                    if (Complement ? !XNode.DeepEquals(finding.ContextRef.PeriodElement, variableValue[i].ContextRef.PeriodElement) : XNode.DeepEquals(finding.ContextRef.PeriodElement, variableValue[i].ContextRef.PeriodElement))
+                    if (XNode.DeepEquals(finding.ContextRef.PeriodElement, variableValue[i].ContextRef.PeriodElement))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
