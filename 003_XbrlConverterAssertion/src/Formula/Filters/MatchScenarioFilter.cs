@@ -37,18 +37,21 @@ namespace XbrlConverter.Assertion.Formula.Filters
             {
 
                 // Throws when the variable is absent from variableItems; an empty list keeps
-                // nothing.
+                // nothing, or everything when the filter is a complement.
                 List<FactItem> variableValue = variableSet.variableItems[this.Variable];
+                bool matched = false;
                 for (int i = 0; i < variableValue.Count; i++)
                 {
                     // Two contexts that both lack a scenario match only if ScenarioElement is null
                     // for both, because DeepEquals treats two nulls as equal.
-                    if (Complement ? !XNode.DeepEquals(finding.ContextRef.ScenarioElement, variableValue[i].ContextRef.ScenarioElement) : XNode.DeepEquals(finding.ContextRef.ScenarioElement, variableValue[i].ContextRef.ScenarioElement))
+                    if (XNode.DeepEquals(finding.ContextRef.ScenarioElement, variableValue[i].ContextRef.ScenarioElement))
                     {
-                        outputItems.Add(finding);
+                        matched = true;
                         break;
                     }
                 }
+                if (matched != Complement)
+                    outputItems.Add(finding);
             }
             return outputItems;
         }
