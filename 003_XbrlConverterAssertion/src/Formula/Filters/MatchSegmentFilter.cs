@@ -49,19 +49,22 @@ public class MatchSegmentFilter(Resource resource, DTS dts) : MatchFilter(resour
             // variableItems.
             var comparedItems = variableSet.variableItems[this.Variable];
 
+            bool matched = false;
             for (int i = 0; i < comparedItems.Count; i++)
             {
-                // With Complement, one differing compared fact is enough to keep the item; an
-                // empty compared list keeps nothing in either mode.
-                if (this.Complement ? !XNode.DeepEquals(itemToFilter.ContextRef.SegmentElement,
-                        comparedItems[i].ContextRef.SegmentElement)
-                        : XNode.DeepEquals(itemToFilter.ContextRef.SegmentElement,
+                // With Complement, the item is kept only when no compared fact matches; an
+                // empty compared list keeps nothing, or everything when complemented.
+                if (XNode.DeepEquals(itemToFilter.ContextRef.SegmentElement,
                             comparedItems[i].ContextRef.SegmentElement))
                 {
-                    matchingFacts.Add(itemToFilter);
+                    matched = true;
                     // Stops at the first hit so each fact is added at most once.
                     break;
                 }
+            }
+            if (matched != this.Complement)
+            {
+                matchingFacts.Add(itemToFilter);
             }
         }
 
