@@ -40,19 +40,23 @@ public class MatchUnitFilter(Resource resource, DTS dts) : MatchFilter(resource,
         foreach (var itemToFilter in itemsToFilter)
         {
 
-            // A variable missing from variableItems throws; an empty list yields no matches, even
-            // with Complement.
+            // A variable missing from variableItems throws; an empty list yields no matches, so
+            // with Complement every item is kept.
             var comparedItems = variableSet.variableItems[this.Variable];
 
+            bool matched = false;
             for (int i = 0; i < comparedItems.Count; i++)
             {
-                if (this.Complement ? !itemToFilter.UnitEquals(comparedItems[i])
-                        : itemToFilter.UnitEquals(comparedItems[i]))
+                if (itemToFilter.UnitEquals(comparedItems[i]))
                 {
-                    matchingFacts.Add(itemToFilter);
+                    matched = true;
                     // Prevents duplicate adds when several compared facts match.
                     break;
                 }
+            }
+            if (matched != this.Complement)
+            {
+                matchingFacts.Add(itemToFilter);
             }
         }
 
