@@ -140,7 +140,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
                 if (currentFact.ContextRef.getDimensionItemByName(_dimension) == null)
                     return !Complement;
             }
-            return false;
+            return Complement;
         }
     }
 }
