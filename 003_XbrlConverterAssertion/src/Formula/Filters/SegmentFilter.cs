@@ -76,9 +76,16 @@ namespace XbrlConverter.Assertion.Formula.Filters
             List<FactItem> result = new List<FactItem>();
             foreach (FactItem item in itemsToFilter)
             {
-                // Facts whose context has no segment are dropped in both plain and complement
-                // mode, so complement never selects a segment-less fact.
-                if (item.ContextRef.SegmentElement is not null)
+                // Facts whose context has no segment never match the test, so they are kept only
+                // in complement mode.
+                if (item.ContextRef.SegmentElement is null)
+                {
+                    if (Complement)
+                    {
+                        result.Add(item);
+                    }
+                }
+                else
                 {
                     string dimension = this.EvaluateExpression<string>(this.Test, variableSet, item.ContextRef.SegmentElement, null);
                     // An empty-sequence result excludes the fact either way; otherwise any result
