@@ -30,10 +30,15 @@ public class OrFilter(Resource resource, DTS dts) : BooleanFilter(resource, dts)
         foreach (var subFilter in this.SubFilters)
         {
             // Except drops facts already collected, keeping the union free of duplicates in
-            // first-found order; Complement is not applied in this path.
+            // first-found order.
             matchingFacts.AddRange(subFilter.EvaluateFilter(variableSet, itemsToFilter, dts)
                 .Except(matchingFacts));
 
+        }
+        // Complement keeps the facts that no sub-filter keeps.
+        if (this.Complement)
+        {
+            return itemsToFilter.FindAll(item => !matchingFacts.Contains(item));
         }
         return matchingFacts;
     }
