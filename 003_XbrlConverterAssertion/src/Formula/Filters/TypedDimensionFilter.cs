@@ -445,14 +445,14 @@ namespace XbrlConverter.Assertion.Formula.Filters
             catch (Exception ex)
             {
                 // This one type error, an atomic 0 passed where a node was required, empties the
-                // result; any other failure returns the input unfiltered.
+                // result; any other failure is rethrown.
                 if (ex.Message.StartsWith($"The required item type of the first argument of") && ex.Message.EndsWith("the supplied value 0 is an atomic value"))
                 {
                     return new List<FactItem>();
                 }
                 else
                 {
-                    return itemsToFilter;
+                    throw;
                 }
             }
             return result;
