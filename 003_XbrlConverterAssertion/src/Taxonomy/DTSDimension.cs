@@ -235,10 +235,10 @@ namespace XbrlConverter.Assertion.Taxonomy
                     domainMember.EffectiveRole = (relationship.TargetRole == null ? domainMember.SourceRole : domainMember.TargetRole.AbsoluteUri);
 
                     domainMember.ArcCR = relationship;
-                    // A missing usable attribute gives true, but text that cannot be parsed gives
-                    // false instead of throwing.
+                    // A missing usable attribute gives true, and 1 gives true; other text that
+                    // cannot be parsed gives false instead of throwing.
                     Boolean.TryParse(relationship.Usable == null ? "true" : relationship.Usable, out bool u);
-                    domainMember.Usable = u;
+                    domainMember.Usable = u || relationship.Usable?.Trim() == "1";
 
                     this.domainMembers.Add(networkGraph.TupleNG.Item2, domainMember);
                     domainMemberBaseSet.DomainMembers.Add(domainMember);
