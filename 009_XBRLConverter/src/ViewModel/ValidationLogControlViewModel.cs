@@ -111,7 +111,7 @@ namespace XBRLConverter.ViewModel
         {
             if (msgList == null)
                 return "";
-            var message = msgList.FirstOrDefault(msg => msg.MessageRole.Equals(displayRole));
+            var message = msgList.FirstOrDefault(msg => msg.MessageRole != null && msg.MessageRole.Equals(displayRole));
             return message == null ? "" : message.TaxonomyMessageString;
         }
 
