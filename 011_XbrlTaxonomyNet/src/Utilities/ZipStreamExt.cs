@@ -13,7 +13,7 @@ namespace XbrlTaxonomyNet.Utilities
         {
             if (File.Exists(fileName))
             {
-                s = new FileStream(fileName, FileMode.Open);
+                s = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 return s;
             }
 
