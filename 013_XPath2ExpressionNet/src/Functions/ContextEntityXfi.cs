@@ -3,8 +3,8 @@ using Saxon.Api;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Declares xfi:context-entity, which takes an element that holds xbrli:context children and
-    /// returns one entity element.
+    /// Declares xfi:context-entity, which takes an xbrli:context element and returns its entity
+    /// element.
     /// </summary>
     public class ContextEntityXfi : ExtensionFunctionDefinition
     {

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Collects the xbrli:entity of the contexts that are direct children of the argument.
+    /// Returns the xbrli:entity of the context given as the argument.
     /// </summary>
     public class ContextEntityXfiCall : ExtensionFunctionCall
     {
@@ -15,19 +15,11 @@ namespace XPath2ExpressionNet.Functions
             if ((arguments[0]).MoveNext())
             {
                 XdmNode source = (XdmNode)((IEnumerator)(arguments[0])).Current;
-                IEnumerator i = source.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "context"));
-                // The outer loop does not break, so when there are several contexts the entity of
-                // the last one that has an entity is returned.
-                while (i.MoveNext())
+                IEnumerator k = source.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
+                while (k.MoveNext())
                 {
-                    XdmNode child = (XdmNode)i.Current;
-
-                    IEnumerator k = child.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "entity"));
-                    while (k.MoveNext())
-                    {
-                        resnode = (XdmNode)k.Current;
-                        break;
-                    }
+                    resnode = (XdmNode)k.Current;
+                    break;
                 }
                 IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
 
