@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Saxon.Api;
 using net.sf.saxon.om;
@@ -22,8 +23,12 @@ namespace XPath2ExpressionNet.Functions
             // An empty first sequence gives an empty result.
             if (arguments[0].MoveNext())
             {
-                XdmValue nodesFirst = (XdmValue)arguments[0].Current;
-                XdmValue nodesSecond = (XdmValue)arguments[1].Current;
+                var itemsFirst = new List<XdmItem> { arguments[0].Current };
+                while (arguments[0].MoveNext()) itemsFirst.Add(arguments[0].Current);
+                var itemsSecond = new List<XdmItem>();
+                while (arguments[1].MoveNext()) itemsSecond.Add(arguments[1].Current);
+                XdmValue nodesFirst = new XdmValue(itemsFirst);
+                XdmValue nodesSecond = new XdmValue(itemsSecond);
 
                 // The length test runs first, so EqualXdmValues can index the right list by the
                 // left list's positions without going out of range.
