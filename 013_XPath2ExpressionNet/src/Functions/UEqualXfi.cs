@@ -4,7 +4,7 @@ using Saxon.Api;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Declares xfi:u-equal with one optional element argument and an optional boolean result; the
+    /// Declares xfi:u-equal with two element sequence arguments and an optional boolean result; the
     /// behaviour is in UEqualXfiCall.
     /// </summary>
     public class UEqualXfi : ExtensionFunctionDefinition
@@ -24,7 +24,7 @@ namespace XPath2ExpressionNet.Functions
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
@@ -32,7 +32,7 @@ namespace XPath2ExpressionNet.Functions
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
@@ -42,7 +42,8 @@ namespace XPath2ExpressionNet.Functions
             {
                 return new XdmSequenceType[]
                 {
-                    new XdmSequenceType(XdmNodeKind.Element, '?')
+                    new XdmSequenceType(XdmNodeKind.Element, '*'),
+                    new XdmSequenceType(XdmNodeKind.Element, '*')
                 };
             }
         }

@@ -23,9 +23,12 @@ namespace XPath2ExpressionNet.Functions
       // never read.
       if (arguments[0].MoveNext())
       {
-        arguments[1].MoveNext();
-        XdmValue nodesA = (XdmValue)(arguments[0].Current);
-        XdmValue nodesB = (XdmValue)(arguments[1].Current);
+        var itemsA = new List<XdmItem> { arguments[0].Current };
+        while (arguments[0].MoveNext()) itemsA.Add(arguments[0].Current);
+        var itemsB = new List<XdmItem>();
+        while (arguments[1].MoveNext()) itemsB.Add(arguments[1].Current);
+        XdmValue nodesA = new XdmValue(itemsA);
+        XdmValue nodesB = new XdmValue(itemsB);
 
         // Sequences of different length are never unit-equal, so this returns false before any
         // unit lookup.
@@ -93,6 +96,12 @@ namespace XPath2ExpressionNet.Functions
 
         unitA = GetUnit(context, nodeA);
         unitB = GetUnit(context, nodeB);
+
+        // Facts without a unit are u-equal only to each other.
+        if (unitA == null || unitB == null)
+        {
+          return unitA == null && unitB == null;
+        }
 
         // Unit A is parsed with a namespace manager that maps the fact's prefix to an empty URI,
         // while unit B is parsed plainly. The two unit elements therefore go through different
@@ -170,7 +179,7 @@ namespace XPath2ExpressionNet.Functions
         }
       }
 
-      // Returns null when no unit matches. The caller then reads OuterXml from that null.
+      // Returns null when no unit matches.
       return null;
     }
 
