@@ -55,7 +55,7 @@ namespace XPath2ExpressionNet.Functions
 
 		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
 
-			Saxon.Api.XdmNode node = new XdmNode();
+			Saxon.Api.XdmNode node = null;
 			IEnumerator ie = arguments[0];
 
 			// With no argument item the result is an empty sequence, matching the '?' occurrence
@@ -66,12 +66,10 @@ namespace XPath2ExpressionNet.Functions
 				IEnumerator ienum;
 				XdmNode enumTemp;
 
-				// A simple unit (measure children only) is treated as its own denominator here,
-				// returning the first measure.
+				// A simple unit (measure children only) has no denominator.
 				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
 				while (ienum.MoveNext()) {
-					node = (XdmNode)ienum.Current;
-					return (IXdmEnumerator)node.GetEnumerator();
+					return EmptyEnumerator.INSTANCE;
 				}
 
 				//divide mode
@@ -91,6 +89,9 @@ namespace XPath2ExpressionNet.Functions
 					}
 				}
 
+				if (node == null) {
+					return EmptyEnumerator.INSTANCE;
+				}
 				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
 				return e;
 			}
