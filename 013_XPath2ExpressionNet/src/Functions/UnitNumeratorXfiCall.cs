@@ -11,7 +11,7 @@ namespace XPath2ExpressionNet.Functions
 
 		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
 
-			Saxon.Api.XdmNode node = new XdmNode();
+			Saxon.Api.XdmNode node = null;
 			IEnumerator ie = arguments[0];
 
 			if (ie.MoveNext()) {
@@ -47,6 +47,9 @@ namespace XPath2ExpressionNet.Functions
 					}
 				}
 
+				if (node == null) {
+					return EmptyEnumerator.INSTANCE;
+				}
 				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
 				return e;
 			}
