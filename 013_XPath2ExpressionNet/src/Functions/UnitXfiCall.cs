@@ -7,7 +7,7 @@ namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
     /// Reads the fact's unitRef and finds the xbrli:unit child of the context item with that id. It
-    /// returns the first child of that unit named xbrli:unit.
+    /// returns that unit.
     /// </summary>
     public class UnitXfiCall : ExtensionFunctionCall
     {
@@ -15,8 +15,8 @@ namespace XPath2ExpressionNet.Functions
         public override IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, DynamicContext context)
         {
             IXdmEnumerator returnNodes;
-            // If nothing matches, this default node's enumerator is what gets returned.
-            XdmNode returnNode = new XdmNode();
+            // Stays null if nothing matches, and the result is then empty.
+            XdmNode returnNode = null;
             
             // An empty argument sequence gives an empty result.
             if (arguments[0].MoveNext())
@@ -55,18 +55,17 @@ namespace XPath2ExpressionNet.Functions
                         {
                             if (nodeAttr.StringValue == contextId)
                             {
-                                IEnumerator utIter = nodeChild.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unit"));
-                                while (utIter.MoveNext())
-                                {
-                                    returnNode = (XdmNode)utIter.Current;
-                                    break;
-                                }
+                                returnNode = nodeChild;
                                 // Ends only this unit's attribute scan. Later units are still
                                 // checked.
                                 break;
                             }
                         }
                     }
+                }
+                if (returnNode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
                 }
                 returnNodes = returnNode.GetEnumerator();
                 return returnNodes;
