@@ -15,7 +15,7 @@ namespace XPath2ExpressionNet.Functions
 
             
             
-            XdmNode contextSegmentNode = new XdmNode();
+            XdmNode contextSegmentNode = null;
 
             //Casting the argument to XdmNode
             if (arguments[0].MoveNext())
@@ -31,6 +31,10 @@ namespace XPath2ExpressionNet.Functions
                     contextSegmentNode = (XdmNode)segmentNode.Current;
                 }
 
+                if (contextSegmentNode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator positions = contextSegmentNode.GetEnumerator();
 
                 return positions;
