@@ -16,7 +16,7 @@ namespace XPath2ExpressionNet.Functions
 
             
 
-            XdmNode entitySegment = new XdmNode();
+            XdmNode entitySegment = null;
      
 
             // An empty argument sequence yields an empty result instead of an error.
@@ -34,6 +34,10 @@ namespace XPath2ExpressionNet.Functions
                     
                 }
 
+                if (entitySegment == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 // Enumerates the segment node itself as a one-item sequence.
                 IXdmEnumerator positions = entitySegment.GetEnumerator();
                 return positions;
