@@ -14,7 +14,7 @@ namespace XPath2ExpressionNet.Functions
         {
 
 
-            XdmNode contextScenarioNode = new XdmNode();
+            XdmNode contextScenarioNode = null;
 
             //Casting the argument to XdmNode
             if (arguments[0].MoveNext())
@@ -31,6 +31,10 @@ namespace XPath2ExpressionNet.Functions
                     contextScenarioNode = (XdmNode)scenarioNode.Current;
                 }
 
+                if (contextScenarioNode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator positions = contextScenarioNode.GetEnumerator();
 
                 return positions;
