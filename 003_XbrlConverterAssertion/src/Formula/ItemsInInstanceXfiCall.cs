@@ -29,7 +29,7 @@ namespace XbrlConverter.Assertion.Formula
 
                         // Only direct children are examined, so items nested inside tuples are not
                         // returned.
-                        if(current.NodeKind == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute,new QName("http://www.xbrl.org/2003/instance","contextRef")).MoveNext())
+                        if(current.NodeKind == XmlNodeType.Element && current.EnumerateAxis(XdmAxis.Attribute,new QName("","contextRef")).MoveNext())
                         {
                             itemsWithContext.Add(current);
                         }
