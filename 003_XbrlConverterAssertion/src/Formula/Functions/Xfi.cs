@@ -880,7 +880,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         }
         public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
         {
-            return new XdmSequenceType(XdmNodeKind.Element, '?');
+            return new XdmSequenceType(XdmNodeKind.Element, '*');
         }
         public override bool TrustResultType
         {
