@@ -38,9 +38,8 @@ namespace XPath2ExpressionNet.Functions
                     if (element.NodeKind == XmlNodeType.Element)
                     {
                         // An element counts as an item exactly when it carries a contextRef
-                        // attribute in the XBRL instance namespace. An unqualified contextRef
-                        // attribute is not matched by this name.
-                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName(@"http://www.xbrl.org/2003/instance", "contextRef"));
+                        // attribute, which is unqualified.
+                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef"));
 
                         if (attributes.MoveNext())
                         {
