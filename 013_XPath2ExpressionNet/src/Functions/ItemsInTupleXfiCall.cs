@@ -32,9 +32,9 @@ namespace XPath2ExpressionNet.Functions
 
                     if (element.NodeKind == XmlNodeType.Element)
                     {
-                        // A child counts as an item exactly when it has a contextRef attribute in
-                        // the XBRL instance namespace.
-                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName(@"http://www.xbrl.org/2003/instance", "contextRef"));
+                        // A child counts as an item exactly when it has a contextRef attribute,
+                        // which is unqualified.
+                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef"));
 
                         if (attributes.MoveNext())
                         {
