@@ -35,10 +35,10 @@ namespace XPath2ExpressionNet.Functions
 
                     if (element.NodeKind == XmlNodeType.Element)
                     {
-                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName(@"http://www.xbrl.org/2003/instance", "contextRef"));
+                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef"));
 
                         // A child is taken as a tuple when all three tests hold: it has no
-                        // namespaced contextRef, and it is in neither the instance nor the
+                        // contextRef, and it is in neither the instance nor the
                         // linkbase namespace. This excludes context, unit and schemaRef elements
                         // as well as link elements.
                         if (!attributes.MoveNext() && !element.NodeName.ToXmlQualifiedName().Namespace.Equals(@"http://www.xbrl.org/2003/instance") && !element.NodeName.ToXmlQualifiedName().Namespace.Equals(@"http://www.xbrl.org/2003/linkbase"))
