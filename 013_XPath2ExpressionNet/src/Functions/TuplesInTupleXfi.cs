@@ -46,12 +46,11 @@ namespace XPath2ExpressionNet.Functions
         }
 
         /// <summary>
-        /// The result is declared as at most one element although Call can return several, and it
-        /// is trusted unchecked.
+        /// The result is any number of elements, as Call can return several.
         /// </summary>
         public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
         {
-            return new XdmSequenceType(XdmNodeKind.Element, '?');
+            return new XdmSequenceType(XdmNodeKind.Element, '*');
         }
 
         public override bool TrustResultType

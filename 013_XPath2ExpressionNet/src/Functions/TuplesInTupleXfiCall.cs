@@ -30,9 +30,9 @@ namespace XPath2ExpressionNet.Functions
 
                     if (element.NodeKind == XmlNodeType.Element)
                     {
-                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName(@"http://www.xbrl.org/2003/instance", "contextRef"));
+                        IEnumerator attributes = element.EnumerateAxis(XdmAxis.Attribute, new QName("", "contextRef"));
 
-                        // Every child element without a namespaced contextRef is returned, with no
+                        // Every child element without a contextRef is returned, with no
                         // namespace filter as in TuplesInInstanceXfiCall, so any such child
                         // element counts as a tuple here.
                         if (!attributes.MoveNext())
