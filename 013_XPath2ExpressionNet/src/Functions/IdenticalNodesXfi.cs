@@ -4,7 +4,7 @@ using Saxon.Api;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Declares xfi:identical-nodes, which takes an element sequence of any length and returns an
+    /// Declares xfi:identical-nodes, which takes two element sequences of any length and returns an
     /// optional boolean.
     /// </summary>
     public class IdenticalNodesXfi : ExtensionFunctionDefinition
@@ -20,14 +20,13 @@ namespace XPath2ExpressionNet.Functions
         }
 
         /// <summary>
-        /// The minimum and maximum are both one, so only a single argument is accepted at the
-        /// declaration level.
+        /// The minimum and maximum are both two: the two node sequences to compare.
         /// </summary>
         public override int MinimumNumberOfArguments
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
@@ -35,7 +34,7 @@ namespace XPath2ExpressionNet.Functions
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
@@ -45,6 +44,7 @@ namespace XPath2ExpressionNet.Functions
             {
                 return new XdmSequenceType[]
                 {
+                    new XdmSequenceType(XdmNodeKind.Element, '*'),
                     new XdmSequenceType(XdmNodeKind.Element, '*')
                 };
             }

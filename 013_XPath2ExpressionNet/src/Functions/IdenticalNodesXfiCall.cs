@@ -20,8 +20,12 @@ namespace XPath2ExpressionNet.Functions
             // An empty first sequence returns an empty result rather than false.
             if (arguments[0].MoveNext())
             {
-                XdmValue nodesFirst = (XdmValue)arguments[0].Current;
-                XdmValue nodesSecond = (XdmValue)arguments[1].Current;
+                var itemsFirst = new List<XdmItem> { arguments[0].Current };
+                while (arguments[0].MoveNext()) itemsFirst.Add(arguments[0].Current);
+                var itemsSecond = new List<XdmItem>();
+                while (arguments[1].MoveNext()) itemsSecond.Add(arguments[1].Current);
+                XdmValue nodesFirst = new XdmValue(itemsFirst);
+                XdmValue nodesSecond = new XdmValue(itemsSecond);
 
                   
                 
@@ -38,8 +42,9 @@ namespace XPath2ExpressionNet.Functions
                     IList firstList = nodesFirst.GetList();
                     IList secondList = nodesSecond.GetList();
                     
-                    // Each item of the first list must be contained in the second. Order does not
-                    // matter, so with equal lengths, (a, b) compared with (b, a) is true.
+                    // Each item of either list must be contained in the other. Order does not
+                    // matter, so with equal lengths, (a, b) compared with (b, a) is true, while
+                    // (a, a) compared with (a, b) is false.
                     foreach (XdmItem item in firstList)
                     {
 
@@ -49,6 +54,14 @@ namespace XPath2ExpressionNet.Functions
                             result = new XdmAtomicValue(false);
                             return result.GetEnumerator();
 
+                        }
+                    }
+                    foreach (XdmItem item in secondList)
+                    {
+                        if (!firstList.Contains(item))
+                        {
+                            result = new XdmAtomicValue(false);
+                            return result.GetEnumerator();
                         }
                     }
 
