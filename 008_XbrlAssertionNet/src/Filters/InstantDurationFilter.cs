@@ -71,25 +71,19 @@ public class InstantDurationFilter : VariableDependentFilter, IPeriodFilters
                         // example, a duration starting on the 2nd matches an instant on the 1st.
                         if (Boundary == InstantDurationBoundaryEnum.start)
                         {
-                            return IsComplement ?
-                            !checkedFactInstantPeriod
-                                    .Instant.Equals(modelPeriod.StartDate.AddDays(-1)) :
-                                checkedFactInstantPeriod
+                            return checkedFactInstantPeriod
                                     .Instant.Equals(modelPeriod.StartDate.AddDays(-1));
                         }
                         else if (Boundary == InstantDurationBoundaryEnum.end)
                         {
-                            return IsComplement ?
-                                !checkedFactInstantPeriod
-                                    .Instant.Equals(modelPeriod.EndDate) :
-                                checkedFactInstantPeriod
+                            return checkedFactInstantPeriod
                                     .Instant.Equals(modelPeriod.EndDate);
                         }
                     }
                 }
 
                 // If either period is not of the expected type (model a duration, fact an
-                // instant), the result is false even under complement.
+                // instant), the fact does not match. CheckMatchFactToModel applies the complement.
                 return false;
             });
     }
