@@ -70,14 +70,14 @@ namespace XPath2ExpressionNet.Functions
 
       bool moveNextA = arguments[0].MoveNext();
 
-      // The second argument is advanced before checking the first, because the dimension string is
-      // needed in both branches.
-      bool moveNextB = arguments[1].MoveNext();
-      XdmValue nodes = (XdmValue)(arguments[1].Current);
+      // The second argument, when supplied, is advanced before checking the first, because the
+      // dimension string is needed in both branches.
       // The dimension is matched as the raw attribute text, so the prefix must match exactly. For
       // example "dim:Region" does not match "d:Region" even when both prefixes bind the same
       // namespace.
-      string dimension = nodes.ToString();
+      string dimension = null;
+      if (arguments.Length > 1 && arguments[1].MoveNext())
+        dimension = arguments[1].Current.ToString();
 
       if (moveNextA)
       {
@@ -135,9 +135,9 @@ namespace XPath2ExpressionNet.Functions
           }
         }
 
-        // The break below exits only the attribute loop, so scanning continues over later
-        // explicitMembers. A later member with the same dimension overwrites xdm.
-        while (explicitDimensionElements != null && explicitDimensionElements.MoveNext())
+        // The first explicitMember with the dimension wins, and explicitDimensionChildElement
+        // stays on it.
+        while (xdm == null && explicitDimensionElements != null && explicitDimensionElements.MoveNext())
         {
           explicitDimensionChildElement = (XdmNode)explicitDimensionElements.Current;
           System.Collections.IEnumerator childNodeIterator2 = explicitDimensionChildElement.EnumerateAxis(XdmAxis.Attribute);
@@ -159,8 +159,17 @@ namespace XPath2ExpressionNet.Functions
           }
         }
 
-        // When nothing matches, xdm is still null at this point and is wrapped as-is.
-        XdmAtomicValue xdmValue = new XdmAtomicValue(xdm);
+        // When nothing matches, the result is empty; otherwise the member is returned as a QName
+        // resolved against the namespaces in scope on the explicitMember.
+        if (xdm == null)
+        {
+          return EmptyEnumerator.INSTANCE;
+        }
+        xdm = xdm.Trim();
+        string prefix = xdm.Contains(':') ? xdm.Substring(0, xdm.IndexOf(':')) : "";
+        IEnumerator namespaces = explicitDimensionChildElement.EnumerateAxis(XdmAxis.Namespace, new QName(prefix));
+        string uri = namespaces.MoveNext() ? ((XdmNode)namespaces.Current).StringValue : "";
+        XdmAtomicValue xdmValue = new XdmAtomicValue(new QName(prefix, uri, xdm.Substring(xdm.IndexOf(':') + 1)));
 
         return (IXdmEnumerator)xdmValue.GetEnumerator(); 
       }
