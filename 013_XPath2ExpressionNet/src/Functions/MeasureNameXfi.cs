@@ -48,8 +48,8 @@ namespace XPath2ExpressionNet.Functions
 	}
 
 	/// <summary>
-	/// Returns the argument's string value as an atomic value, e.g. a measure element containing
-	/// "iso4217:USD" yields that text.
+	/// Returns the argument's string value as a QName, e.g. a measure element containing
+	/// "iso4217:USD" yields that name with the namespace its prefix is bound to.
 	/// </summary>
 	public class MeasureNameXfiCall : ExtensionFunctionCall {
 
@@ -61,10 +61,12 @@ namespace XPath2ExpressionNet.Functions
 			// An absent argument returns the empty sequence rather than an empty string.
 			if (ie.MoveNext()) {
 				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
-				measureName = enum0.StringValue;
-				// The value is built from the string, so it is a string atom despite the xs:QName
-				// result type trusted on the definition.
-				XdmAtomicValue xav = new XdmAtomicValue(measureName);
+				measureName = enum0.StringValue.Trim();
+				// The prefix is resolved against the namespaces in scope on the measure element.
+				string prefix = measureName.Contains(':') ? measureName.Substring(0, measureName.IndexOf(':')) : "";
+				IEnumerator namespaces = enum0.EnumerateAxis(XdmAxis.Namespace, new QName(prefix));
+				string uri = namespaces.MoveNext() ? ((XdmNode)namespaces.Current).StringValue : "";
+				XdmAtomicValue xav = new XdmAtomicValue(new QName(prefix, uri, measureName.Substring(measureName.IndexOf(':') + 1)));
 				return (IXdmEnumerator)xav.GetEnumerator();
 			}
 
