@@ -8,6 +8,7 @@ using XbrlConverter.Assertion.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace XbrlConverter.Assertion.Formula
@@ -76,12 +77,11 @@ namespace XbrlConverter.Assertion.Formula
             // check if any of the variables is not a fact variable or general variable, otherwise log as error
             foreach (VariableSet v in VariableSetArcs)
             {
-                // Contains is a plain substring test on the expression text. Any fact or general
-                // variable whose name appears there marks the whole formula set invalid and
-                // produces no result.
+                // Any fact or general variable referenced as $name in the expression text marks
+                // the whole formula set invalid and produces no result.
                 if (v.Variable is FactVariable || v.Variable is GeneralVariable)
                 {
-                    if (this.test.Contains(v.Name))
+                    if (Regex.IsMatch(this.test, @"\$\s*" + Regex.Escape(v.Name) + @"(?![\w.\-:])"))
                     {
                         VariableSet.log.Error("Error: The Existence Assertion: " + Label + " . the existence-assertion expression has a variable dependency on a general variable or a fact variable.");
                         VariableSet.dts.ValidatedFormula = false;
