@@ -155,14 +155,14 @@ namespace XBRLConverter.Assertion.Formula
             {
                 if (attr.Name.LocalName.Equals("nils"))
                 {
-                    // bool.Parse takes only "true" or "false", ignoring case. Other XML boolean
-                    // forms such as "1" throw.
-                    this.Nils = bool.Parse(attr.Value);
+                    // The XML Schema forms "1" and "0" are read directly; other values go to
+                    // bool.Parse, which takes only "true" or "false", ignoring case.
+                    this.Nils = attr.Value.Trim() == "1" || (attr.Value.Trim() != "0" && bool.Parse(attr.Value));
                 }
 
                 if (attr.Name.LocalName.Equals("matches"))
                 {
-                    this.Matches = bool.Parse(attr.Value);
+                    this.Matches = attr.Value.Trim() == "1" || (attr.Value.Trim() != "0" && bool.Parse(attr.Value));
                 }
 
                 if (attr.Name.LocalName.Equals("fallbackValue"))
