@@ -270,7 +270,7 @@ namespace XbrlConverter.Assertion.Formula
                             res = new List<Resource>();
                         }
 
-                        res.AddRange(GetResolvedResources(arc.ToLocators, xel));
+                        res = res.Concat(GetResolvedResources(arc.ToLocators, xel)).ToList();
 
                         res = res.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -288,7 +288,7 @@ namespace XbrlConverter.Assertion.Formula
                             res = new List<Resource>();
                         }
 
-                        res.AddRange(GetResolvedResources(arc.ToLocators, xel));
+                        res = res.Concat(GetResolvedResources(arc.ToLocators, xel)).ToList();
 
                         res = res.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -386,7 +386,7 @@ namespace XbrlConverter.Assertion.Formula
                                         variableRes = new List<Resource>();
                                     }
 
-                                    variableRes.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    variableRes = variableRes.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     foreach (Resource res1 in variableRes)
                                     {
@@ -449,7 +449,7 @@ namespace XbrlConverter.Assertion.Formula
                                         res1 = new List<Resource>();
                                     }
 
-                                    res1.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    res1 = res1.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     res1 = res1.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -467,7 +467,7 @@ namespace XbrlConverter.Assertion.Formula
                                         res1 = new List<Resource>();
                                     }
 
-                                    res1.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    res1 = res1.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     res1 = res1.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -511,7 +511,7 @@ namespace XbrlConverter.Assertion.Formula
                                     filters = new List<Resource>();
                                 }
 
-                                filters.AddRange(GetResolvedResources(a.ToLocators, factVariable.ExtLink));
+                                filters = filters.Concat(GetResolvedResources(a.ToLocators, factVariable.ExtLink)).ToList();
 
                                 foreach (Resource r in filters)
                                 {
@@ -552,7 +552,7 @@ namespace XbrlConverter.Assertion.Formula
                                                 filters = new List<Resource>();
                                             }
 
-                                            filters.AddRange(GetResolvedResources(a.ToLocators, xeli));
+                                            filters = filters.Concat(GetResolvedResources(a.ToLocators, xeli)).ToList();
 
                                             foreach (Resource r in filters)
                                             {
