@@ -481,13 +481,16 @@ namespace XbrlConverter.Assertion.Formula
             }
             #region Построение объектов фильтров
             // Holds the id of the variable whose filters are being built, so the log can name it.
-            // One exception stops filter building for all later variables as well.
+            // Each variable has its own try, so one exception does not stop filter building for
+            // later variables.
             string failedFactId = "";
 
             try
             {
                 foreach (FactVariable factVariable in FactVariables)
                 {
+                    try
+                    {
                     failedFactId = factVariable.Id;
 
                     List<Arc> arc = null;
@@ -566,6 +569,11 @@ namespace XbrlConverter.Assertion.Formula
                             }
 
                         }
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        log.Info($"FactVariable build {Label} FactId={failedFactId}\n {e.Message}");
                     }
                 }
             }
