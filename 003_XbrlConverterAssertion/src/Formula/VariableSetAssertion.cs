@@ -1286,12 +1286,11 @@ namespace XbrlConverter.Assertion.Formula
                 {
                     IExpression xpath2Expression = xpath2ExpressionFactory.GetExpression(mRecExpr, "");
 
-                    // factVars is replaced by the result for each placeholder, so later
-                    // placeholders receive that list rather than the caller's.
-                    factVars = GetVariableVals4Expression(xpath2Expression.GetExpressionVariableNames(), factVars);
+                    // Each placeholder chooses its variables from the full factVars list.
+                    List<IExpressionVariable> messageVars = GetVariableVals4Expression(xpath2Expression.GetExpressionVariableNames(), factVars);
 
                     string strEvaluated = xpath2Expression.EvaluateExpression<string>(xpath2ExpressionContextFactory.
-                                                GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), factVars);
+                                                GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), messageVars);
 
                     // Replace swaps every identical occurrence of the placeholder, not just the
                     // current match.
