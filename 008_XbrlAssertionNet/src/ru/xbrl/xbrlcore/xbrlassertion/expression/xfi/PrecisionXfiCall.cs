@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using Saxon.Api;
 using XbrlAssertionNet.Instance;
 
@@ -14,10 +15,15 @@ class PrecisionXfiCall : ExtensionFunctionCall {
 
         // Элемент
         if (iterator.Current is XdmNode elementNode) {
-            // A missing precision attribute is reported with the ItemIsNotNumeric error.
+            // A fact with decimals instead of precision gets the inferred precision; a fact with
+            // neither is reported with the ItemIsNotNumeric error.
             var precision = elementNode.GetAttributeValue(new QName("", "precision"));
             if (precision == null) {
-                throw new DynamicError("Не найдено атрибут precision (xfie:ItemIsNotNumeric)");
+                var decimals = elementNode.GetAttributeValue(new QName("", "decimals"));
+                if (decimals == null) {
+                    throw new DynamicError("Не найдено атрибут precision (xfie:ItemIsNotNumeric)");
+                }
+                precision = InferPrecision(elementNode.StringValue.Trim(), decimals.Trim());
             }
 
             // "INF" is returned as a string and any other value as an integer. For example, "2"
@@ -33,5 +39,17 @@ class PrecisionXfiCall : ExtensionFunctionCall {
                 throw new DynamicError("Атрибут precision не является целым числом (xfie:ItemIsNotNumeric)");
             }
         }
+    }
+
+    private static string InferPrecision(string value, string decimals) {
+        if (decimals == "INF") {
+            return "INF";
+        }
+        double number = double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture);
+        if (number == 0) {
+            return "0";
+        }
+        long result = (long)Math.Floor(Math.Log10(Math.Abs(number))) + 1 + long.Parse(decimals, CultureInfo.InvariantCulture);
+        return Math.Max(result, 0L).ToString(CultureInfo.InvariantCulture);
     }
 }
