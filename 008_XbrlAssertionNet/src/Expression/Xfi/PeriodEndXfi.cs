@@ -29,7 +29,7 @@ internal class PeriodEndXfi(Processor processor) : ExtensionFunctionDefinition
 
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, ' ');
+        return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(new QName("http://www.w3.org/2001/XMLSchema", "dateTime")), '?');
     }
 
 }
