@@ -36,12 +36,12 @@ internal class PrecisionXfi : ExtensionFunctionDefinition
     }
 
     /// <summary>
-    /// This result type allows any number of nodes, while the other xfi functions here declare
+    /// This result type allows any number of items, while the other xfi functions here declare
     /// exactly one.
     /// </summary>
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, '*');
+        return new XdmSequenceType(XdmAnyItemType.Instance, '*');
     }
 
 }
