@@ -39,7 +39,7 @@ internal class IsInstantPeriodXfi : ExtensionFunctionDefinition
 
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, ' ');
+        return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
     }
 }
 
