@@ -35,7 +35,7 @@ internal class IsDurationPeriodXfi : ExtensionFunctionDefinition
 
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, ' ');
+        return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
     }
 }
 
