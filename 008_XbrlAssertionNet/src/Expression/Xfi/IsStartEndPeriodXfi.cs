@@ -37,7 +37,7 @@ internal class IsStartEndPeriodXfi : ExtensionFunctionDefinition
 
     public override XdmSequenceType ResultType(XdmSequenceType[] ArgumentTypes)
     {
-        return new XdmSequenceType(XdmAnyNodeType.Instance, ' ');
+        return new XdmSequenceType(XdmAtomicType.BuiltInAtomicType(QName.XS_BOOLEAN), '?');
     }
 }
 
