@@ -26,9 +26,11 @@ namespace XbrlAssertionNet.Filters;
             if (SubFilters.Count == 0) return itemList;
 
             // Each sub-filter narrows the list produced by the previous one, so an empty list
-            // stays empty.
+            // stays empty. Under complement the facts the conjunction drops are kept.
+            var allItems = itemList;
             foreach (var filter in SubFilters) itemList = filter.EvaluateFilter(xpath2ExpressionEvaluator, itemList);
 
+            if (IsComplement) return allItems.Where(p => !itemList.Contains(p)).ToList();
             return itemList;
         }
 
