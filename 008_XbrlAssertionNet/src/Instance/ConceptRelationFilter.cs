@@ -340,7 +340,11 @@ namespace XbrlAssertionNet.Instance
             IList<Link> links = Taxonomy.GetTaxonomyLinkByRole(this.Linkrole);
             foreach (Link link in links)
             {
-                var concept = Taxonomy.GetConceptByQname(this.Qname);
+                var concept = this.Qname != null ? Taxonomy.GetConceptByQname(this.Qname) : null;
+                if (concept == null)
+                {
+                    continue;
+                }
                 // A start concept located twice in one link is walked twice. The set absorbs the
                 // repeats.
                 foreach (Locator locator in Taxonomy.GetLocatorByHref(link, concept.href))
@@ -360,11 +364,10 @@ namespace XbrlAssertionNet.Instance
                         }
                     }
 
-                    // The child axis goes down generations+1 levels. With generations 0 it adds
-                    // the direct children only; with 1 it adds the children and grandchildren.
+                    // The child axis adds the direct children only, whatever generations is.
                     if (axis == ConceptRelationAxisEnum.child)
                     {
-                        this.AddChildNodes(link, concept.Qname, this.generations);
+                        this.AddChildNodes(link, concept.Qname, 0);
                     }
                 }
             }
