@@ -85,6 +85,24 @@ namespace XbrlConverter.Tests.Assertion
         }
 
         [Fact]
+        public void Evaluate_UnsatisfiedAssertionWithoutSeverityIsAnError()
+        {
+            var report = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xbrl");
+            File.WriteAllText(report, File.ReadAllText(TestData.Path("report.xbrl")).Replace(">600000<", ">2000000<"));
+            try
+            {
+                var result = Evaluate(b => b.WithAssertionFilter(p => p.Id == "va_assets"), report)["va_assets"];
+
+                Assert.Equal(EvaluationResultEnum.NotSatsified, result.EvaluationResult);
+                Assert.Equal(SeverityEnum.ERROR, result.SeverityId);
+            }
+            finally
+            {
+                File.Delete(report);
+            }
+        }
+
+        [Fact]
         public void Evaluate_CancelledStops()
         {
             var cancellation = new CancellationTokenSource();
