@@ -32,6 +32,12 @@ namespace XbrlConverter.Tests.XPath2
         }
 
         [Fact]
+        public void PrecisionIsInferredFromDecimals()
+        {
+            Assert.Equal("7", Evaluate("string(xfi:precision(//ex:Assets))").GetString());
+        }
+
+        [Fact]
         public void UnsuppliedVariableIsRetriedAsEmptyString()
         {
             Assert.Equal("v=", Evaluate("concat('v=', $missing)").GetString());
