@@ -39,7 +39,7 @@ namespace XbrlAssertionNet.Expression.Xfi
 				{
 					throw new DynamicError("Не найден контекст contextRef = " + contextRef);
 				}
-				XdmNode itemNode = ctx.Scenario.XdmNode;
+				XdmNode itemNode = ctx.Scenario?.XdmNode;
 				// A context with no scenario node gives an empty sequence.
 				if (itemNode != null)
 					yield return itemNode;
