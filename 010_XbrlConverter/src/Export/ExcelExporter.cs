@@ -156,8 +156,8 @@ namespace XbrlConverter.Export
 
                                 using (var ctrl = new ExportToExcelController(controllerParams, generatedSheets))
                                 {
-                                    // A non-Ok result from BeginExport or the walk ends only this
-                                    // role's hypercube loop. The next role still runs.
+                                    // A non-Ok result from BeginExport or the walk ends this
+                                    // role's hypercube loop and then the role loop.
                                     result = ctrl.BeginExport(exportItem.Label, token);
                                     if (result.Result == ExportProcessResultType.Ok)
                                     {
@@ -192,6 +192,8 @@ namespace XbrlConverter.Export
                                 // out never reaches this line.
                                 countRows++;
                             }
+
+                            if (result.Result != ExportProcessResultType.Ok) break;
                         }
 
                         sw.Stop();
@@ -293,6 +295,7 @@ namespace XbrlConverter.Export
                                     default:
                                         break;
                                 }
+                                result = ceResult;
                             }
                         }
                     }
