@@ -144,11 +144,11 @@ public class AspectTupleInstanceParser
                 var item = row[i];
                 if (item.ExplicitMember != null)
                 {
-                    tupleTuple[j, i] = new TupleMemberExplicit(listAspects[i].AspectName, item.ExplicitMember.ToString());
+                    tupleTuple[j, i] = new TupleMemberExplicit(item.Aspect.AspectName, item.ExplicitMember.ToString());
                 }
                 else if (item.TypedMember != null)
                 {
-                    tupleTuple[j, i] = new TupleMemberTyped(listAspects[i].AspectName, item.TypedMember);
+                    tupleTuple[j, i] = new TupleMemberTyped(item.Aspect.AspectName, item.TypedMember);
                 }
                 else if (item.DateInstant != DateTime.MinValue)
                 {
