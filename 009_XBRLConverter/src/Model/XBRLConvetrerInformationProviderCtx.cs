@@ -159,12 +159,12 @@ namespace XBRLConverter.Model
 
 
                     // With a Z header selected, a Z-axis request takes the saved entry whose AxisZ
-                    // equals the selected headers, and X/Y requests take the Z-typed entry with no
-                    // AxisZ. Without one, Z takes any Z entry and X/Y take their own axis with no
-                    // AxisZ. The first match wins.
+                    // equals the selected headers, and X/Y requests take their own axis's entry
+                    // for the selected headers. Without one, Z takes any Z entry and X/Y take their
+                    // own axis with no AxisZ. The first match wins.
                     if (_ctx.SelectedZHeaders != null && _ctx.ZHeadersCount > 0) // есть заголовок по Z =ai+
                         tableTuples = l.Where(p => ((axis == Axis.Z && p.Axistype == Axis.Z && p.AxisZ != null && p.AxisZ.Equals(_ctx.SelectedZHeaders))
-                         || (axis != Axis.Z && p.Axistype == Axis.Z && p.AxisZ == null))).FirstOrDefault();
+                         || (axis != Axis.Z && p.Axistype == axis && p.AxisZ != null && p.AxisZ.Equals(_ctx.SelectedZHeaders)))).FirstOrDefault();
                     else // нет заголовка по Z
                         tableTuples = l.Where(p => ((axis == Axis.Z && p.Axistype == Axis.Z)
                       || (axis == p.Axistype && p.AxisZ == null))).FirstOrDefault();
