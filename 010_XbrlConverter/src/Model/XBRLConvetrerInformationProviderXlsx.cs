@@ -230,13 +230,10 @@ namespace XbrlConverter.Model
                                 foreach (var filterTuple in aspectNode.Filters)
                                 {
                                     bool checkResult = filterTuple.Item1.CheckAspect(aspect);
-                                    // Folds each filter into the running result in order: while
-                                    // the result is still true and the filter is marked as
-                                    // negating, the result becomes the inverse of its check;
-                                    // otherwise it simply becomes that check. So a later filter
-                                    // can turn an earlier rejection back into acceptance, and the
-                                    // order of Filters matters.
-                                    addToResult = (addToResult && filterTuple.Item2) ? (!checkResult) : (checkResult);
+                                    // Each filter's check, inverted when the filter is marked
+                                    // as negating, is combined with the running result, so a
+                                    // member must pass every filter.
+                                    addToResult = addToResult && (filterTuple.Item2 ? !checkResult : checkResult);
                                 }
                             }
 
@@ -410,10 +407,8 @@ namespace XbrlConverter.Model
                                                                                 {
                                                                                     bool checkResult = filterTuple.Item1.CheckAspect(aspect);
                                                                                     // The same fold as for stored explicit members: a
-                                                                                    // negating filter inverts its check only while the
-                                                                                    // running result is still true, and otherwise the
-                                                                                    // filter's own check replaces the result.
-                                                                                    addToResult = (addToResult && filterTuple.Item2) ? (!checkResult) : (checkResult);
+                                                                                    // member must pass every filter.
+                                                                                    addToResult = addToResult && (filterTuple.Item2 ? !checkResult : checkResult);
                                                                                 }
                                                                             }
 
@@ -453,9 +448,8 @@ namespace XbrlConverter.Model
                                                                         foreach (var filterTuple in aspectNode.Filters)
                                                                         {
                                                                             bool checkResult = filterTuple.Item1.CheckAspect(aspect);
-                                                                            // The same filter fold as above; a later filter can
-                                                                            // override the outcome of an earlier one.
-                                                                            addToResult = (addToResult && filterTuple.Item2) ? (!checkResult) : (checkResult);
+                                                                            // The same filter fold as above.
+                                                                            addToResult = addToResult && (filterTuple.Item2 ? !checkResult : checkResult);
                                                                         }
                                                                     }
                                                                     // Проверка по фильтру
