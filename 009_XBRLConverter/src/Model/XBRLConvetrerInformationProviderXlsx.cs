@@ -222,11 +222,9 @@ namespace XBRLConverter.Model
                                 {
                                     var apsectValue = fiter.Item1.CheckAspect(test);
                                     // A member is kept only if filterTransferValue is still true
-                                    // after every filter. While the value is still true, a filter
-                                    // whose Item2 is set inverts its CheckAspect result. Otherwise
-                                    // the raw result is taken, so a single false ends the chain
-                                    // unless a later check returns true.
-                                    filterTransferValue = (filterTransferValue && fiter.Item2) ? !apsectValue : apsectValue;
+                                    // after every filter. A filter whose Item2 is set inverts its
+                                    // CheckAspect result, so a single false ends the chain.
+                                    filterTransferValue = filterTransferValue && (fiter.Item2 ? !apsectValue : apsectValue);
                                 }
                             }
                             if (!filterTransferValue)
@@ -338,7 +336,7 @@ namespace XBRLConverter.Model
                                                                                 foreach (var fiter in childOpenAspectNode.Filters)
                                                                                 {
                                                                                     var apsectValue = fiter.Item1.CheckAspect(aed);
-                                                                                    filterTransferValue = (filterTransferValue && fiter.Item2) ? !apsectValue : apsectValue;
+                                                                                    filterTransferValue = filterTransferValue && (fiter.Item2 ? !apsectValue : apsectValue);
                                                                                 }
                                                                             }
                                                                             if (filterTransferValue)
@@ -371,7 +369,7 @@ namespace XBRLConverter.Model
                                                                         foreach (var fiter in childOpenAspectNode.Filters)
                                                                         {
                                                                             var apsectValue = fiter.Item1.CheckAspect(aed);
-                                                                            filterTransferValue = (filterTransferValue && fiter.Item2) ? !apsectValue : apsectValue;
+                                                                            filterTransferValue = filterTransferValue && (fiter.Item2 ? !apsectValue : apsectValue);
                                                                         }
                                                                     }
                                                                     // A member is skipped only when the user filter
