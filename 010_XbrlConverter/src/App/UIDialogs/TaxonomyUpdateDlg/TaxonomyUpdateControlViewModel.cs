@@ -205,7 +205,7 @@ namespace XbrlConverter.App.UIDialogs.TaxonomyUpdateDlg
             TaxonomiesTaxonomyDescription taxonomy = TaxonomiesConfig.Instance.Taxonomies.TaxonomyDescriptions?.FirstOrDefault(t => t.Version == ver);
             if (taxonomy == null)
                 return;
-            string zipName = Path.Combine(_path.TempFolderPath, taxonomy.Archive.Substring(taxonomy.Archive.LastIndexOf('/') + 1));
+            string zipName = Path.Combine(_path.TempFolderPath, Path.GetFileName(taxonomy.Archive));
             IsBusy = true;
             BusyContent = "Загружается архив версии " + ver + " ...";
             Directory.CreateDirectory(_path.TempFolderPath);
