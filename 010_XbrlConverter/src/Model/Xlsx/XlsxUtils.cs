@@ -15,9 +15,13 @@ namespace XbrlConverter.Model.Xlsx
                 return "";
             }
             string value;
-            // Non-numeric cells are read as text; formula and boolean cells depend on how NPOI
-            // returns StringCellValue for them.
-            if (cell.CellType != CellType.Numeric)
+            // A formula cell is read by its cached result; boolean cells read as true or false and
+            // other non-numeric cells as text.
+            CellType type = cell.CellType == CellType.Formula ? cell.CachedFormulaResultType : cell.CellType;
+            if (type == CellType.Boolean)
+            {
+                value = cell.BooleanCellValue ? "true" : "false";
+            } else if (type != CellType.Numeric)
             {
                 value = cell.StringCellValue;
             } else if (DateUtil.IsCellDateFormatted(cell))
@@ -29,7 +33,9 @@ namespace XbrlConverter.Model.Xlsx
                 // Other numbers use the cell's display format so the text matches what the sheet
                 // shows, written as the program writes numbers (NBSP groups, '.' decimal point)
                 // whatever the machine's locale, so a table cell reads it back.
-                value = XlsxUtils.formatter.FormatCellValue(cell);
+                value = cell.CellType == CellType.Formula
+                    ? XlsxUtils.formatter.FormatRawCellContents(cell.NumericCellValue, cell.CellStyle.DataFormat, cell.CellStyle.GetDataFormatString())
+                    : XlsxUtils.formatter.FormatCellValue(cell);
             }
             return value;
         }
