@@ -304,7 +304,7 @@ namespace XbrlConverter.Model.Xlsx
                                     additionalOffset = 1;
                                 }
 
-                                ICell cell = GetRow(headerDepthIdx + rowNum).CreateCell(prevCellHeaderStartIdx + leftX + additionalOffset);
+                                ICell cell = GetRow(headerDepthIdx + rowNum).CreateCell(CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset);
 
                                 var cellHeaderAlter = table.Tab[prevCellHeaderStartIdx, headerDepthIdx] as ITableCellHeader;
                                 // Placeholder headers of entry columns, whose label ends in "test"
@@ -327,8 +327,8 @@ namespace XbrlConverter.Model.Xlsx
                                     CellRangeAddress cra = new CellRangeAddress(
                                         headerDepthIdx + rowNum,
                                         headerDepthIdx + rowNum,
-                                        prevCellHeaderStartIdx + leftX + additionalOffset,
-                                        prevCellHeaderStartIdx + leftX + additionalOffset + prevCellHeaderCount - 1);
+                                        CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset,
+                                        CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset + prevCellHeaderCount - 1);
                                     setRegionBorder(CELL_STYLE_HEADER.BorderBottom, cra);
                                     sheet.AddMergedRegion(cra);
                                 }
@@ -364,7 +364,7 @@ namespace XbrlConverter.Model.Xlsx
                             additionalOffset = 1;
                         }
 
-                        ICell cell = GetRow(headerDepthIdx + rowNum).CreateCell(prevCellHeaderStartIdx + leftX + additionalOffset);
+                        ICell cell = GetRow(headerDepthIdx + rowNum).CreateCell(CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset);
 
                         var cellHeaderAlter = table.Tab[prevCellHeaderStartIdx, headerDepthIdx] as ITableCellHeader;
                         if (cellHeaderAlter?.ForDataEntry == true
@@ -384,8 +384,8 @@ namespace XbrlConverter.Model.Xlsx
                             CellRangeAddress cra = new CellRangeAddress(
                                             headerDepthIdx + rowNum,
                                             headerDepthIdx + rowNum,
-                                            prevCellHeaderStartIdx + leftX + additionalOffset,
-                                            prevCellHeaderStartIdx + leftX + additionalOffset + prevCellHeaderCount - 1);
+                                            CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset,
+                                            CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset + prevCellHeaderCount - 1);
                             setRegionBorder(CELL_STYLE_HEADER.BorderBottom, cra);
                             sheet.AddMergedRegion(cra);
                         }
@@ -711,7 +711,7 @@ namespace XbrlConverter.Model.Xlsx
                                 // grid keeps its borders.
                                 hasValue |= string.IsNullOrWhiteSpace(val) == false;
 
-                                ICell cell = GetRow(rowOffset + rowNum).CreateCell(colIdx + leftX + additionalXOffset);
+                                ICell cell = GetRow(rowOffset + rowNum).CreateCell(CompactColumn(table, filledColsIdxs, colIdx) + leftX + additionalXOffset);
                                 rowOffset++;
                                 if (numVal.HasValue)
                                 {
@@ -760,6 +760,17 @@ namespace XbrlConverter.Model.Xlsx
                 }
             }
             return hasValue;
+        }
+
+        /// <summary>
+        /// With open X nodes, a data column is placed after the filled data columns before it, so
+        /// unfilled columns leave no gaps and the columns fit the table's width.
+        /// </summary>
+        private static int CompactColumn(ITableLinkbase table, ISet<int> filledColsIdxs, int col)
+        {
+            if (!table.HasOpenNodesX || col < table.HeaderYDepth)
+                return col;
+            return table.HeaderYDepth + filledColsIdxs.Count(p => p >= table.HeaderYDepth && p < col);
         }
 
         /// <summary>
