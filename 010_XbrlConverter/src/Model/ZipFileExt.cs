@@ -203,7 +203,7 @@ namespace XbrlConverter.Model
         {
             if (File.Exists(fileName))
             {
-                s = new FileStream(fileName, FileMode.Open);
+                s = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
                 return s;
             }
             // сложная конструкция для отыскания файла в архиве   
