@@ -255,7 +255,7 @@ namespace XbrlConverter.Model
         public void PutAttachmentFromFile(string attachmrntFilePath, string name="")
         {
             CheckIsDisposed();
-            using (FileStream fs = new FileStream(attachmrntFilePath, FileMode.Open))
+            using (FileStream fs = new FileStream(attachmrntFilePath, FileMode.Open, FileAccess.Read))
             {
                 string zipFileName = Path.GetFileName(attachmrntFilePath);
                 // The full path is passed on; PutAttachment keeps only the file name.
