@@ -177,7 +177,7 @@ namespace XBRLConverter.Helpers
                 {
                     List<EPCustomInfo> list;
                     XmlSerializer serializer = new XmlSerializer(typeof(List<EPCustomInfo>));
-                    using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                    using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
                         list = (List<EPCustomInfo>)serializer.Deserialize(fs);
                     }
@@ -218,7 +218,7 @@ namespace XBRLConverter.Helpers
                 if (File.Exists(fileName))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(List<EPInfo>));
-                    using (FileStream fs = new FileStream(fileName, FileMode.Open))
+                    using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
                         filter = (List<EPInfo>)serializer.Deserialize(fs);
                     }
