@@ -78,7 +78,7 @@ namespace XBRLConverter.Model
                 if (File.Exists(fileName))
                 {
                     var ser = new XmlSerializer(typeof(List<AxisWithSelectedMembers>));
-                    using (var stream = new FileStream(fileName, FileMode.Open))
+                    using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
                     {
                         XmlReader rd = XmlReader.Create(stream);
                         items = (List<AxisWithSelectedMembers>)ser.Deserialize(rd);
