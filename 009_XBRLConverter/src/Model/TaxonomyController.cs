@@ -1268,7 +1268,7 @@ namespace XBRLConverter.Model
                     break;
                 }
                 XmlSerializer serializer = new XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (FileStream stream = new FileStream(file.FullName, FileMode.Open))
+                using (FileStream stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read))
                 {
                     XmlReader xmlReader = XmlReader.Create(stream);
                     HashSet<EntryPoint> newEntryPoints = (HashSet<EntryPoint>)serializer.Deserialize(xmlReader);
@@ -1326,7 +1326,7 @@ namespace XBRLConverter.Model
                 string rootFolder = Path.Combine(_taxonomiesPath, taxonomy.Version.ToString()) + "\\";
                 XmlSerializer serializer = new XmlSerializer(typeof(HashSet<TaxonomyReader.EntryPoint>));
 
-                using (System.IO.FileStream fileXml = new FileStream(Path.Combine(rootFolder, "entry_point.xml"), FileMode.Open))
+                using (System.IO.FileStream fileXml = new FileStream(Path.Combine(rootFolder, "entry_point.xml"), FileMode.Open, FileAccess.Read))
                 {
                     XmlReader xmlReader = XmlReader.Create(fileXml);
 
