@@ -908,7 +908,7 @@ namespace XBRLConverter.ViewModel
 							System.Xml.Serialization.XmlSerializer serializer =
 								new System.Xml.Serialization.XmlSerializer(typeof(HashSet<EntryPoint>));
 
-							using (FileStream fs = new FileStream(_file, FileMode.Open))
+							using (FileStream fs = new FileStream(_file, FileMode.Open, FileAccess.Read))
 							{
 								System.Xml.XmlReader xml = System.Xml.XmlReader.Create(fs);
 								HashSet<EntryPoint> tmp2 = (HashSet<EntryPoint>)serializer.Deserialize(xml);
