@@ -62,7 +62,7 @@ namespace XBRLConverter.ViewModel
                     {
                         try
                         {
-                            using (FileStream fs = new FileStream(_filePath, FileMode.Open))
+                            using (FileStream fs = new FileStream(_filePath, FileMode.Open, FileAccess.Read))
                             {
                                 XmlSerializer formatter = new XmlSerializer(typeof(UpdateSettings));
                                 Settings = (UpdateSettings)formatter.Deserialize(fs);
@@ -271,7 +271,7 @@ namespace XBRLConverter.ViewModel
                 {
                     UpdateSettings settings;
 
-                    using (FileStream fs = new FileStream(configFile, FileMode.Open))
+                    using (FileStream fs = new FileStream(configFile, FileMode.Open, FileAccess.Read))
                     {
                         XmlSerializer formatter = new XmlSerializer(typeof(UpdateSettings));
 
