@@ -70,7 +70,7 @@ namespace XBRLConverter.ViewModel
                         try
                         {
                             // Чтение файла конфигурации
-                            using (var sr = new FileStream(_filePath, FileMode.Open))
+                            using (var sr = new FileStream(_filePath, FileMode.Open, FileAccess.Read))
                             {
                                 var ser = new XmlSerializer(typeof(UpdateTaxonomiesSettings));
                                 Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr) ?? new UpdateTaxonomiesSettings();
@@ -90,7 +90,7 @@ namespace XBRLConverter.ViewModel
                         Settings = new UpdateTaxonomiesSettings();
                         try
                         {
-                            using (var sr = new FileStream(_filePath, FileMode.Open))
+                            using (var sr = new FileStream(_filePath, FileMode.Open, FileAccess.Read))
                             {
                                 var ser = new XmlSerializer(typeof(UpdateTaxonomiesSettings));
                                 Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr);
@@ -278,7 +278,7 @@ namespace XBRLConverter.ViewModel
                     if (File.Exists(fileConfig))
                     {
                         var ser = new XmlSerializer(typeof(ObservableCollection<ItemListTaxomInfo>));
-                        using (var sr = new FileStream(fileConfig, FileMode.Open))
+                        using (var sr = new FileStream(fileConfig, FileMode.Open, FileAccess.Read))
                         {
                             var reader = XmlReader.Create(sr);
                             // Invoke blocks until the lambda finishes, so the stream stays open
@@ -449,7 +449,7 @@ namespace XBRLConverter.ViewModel
             foreach (var document in d.GetFiles("Entry_point.xml"))
             {
                 var ser = new XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (var sr = new FileStream(document.FullName, FileMode.Open))
+                using (var sr = new FileStream(document.FullName, FileMode.Open, FileAccess.Read))
                 {
                     var reader = XmlReader.Create(sr);
                     var entries = (HashSet<EntryPoint>)ser.Deserialize(reader);
