@@ -119,7 +119,7 @@ namespace XBRLConverter.ViewModel
             foreach (FileInfo f in d.GetFiles("Entry_point.xml"))
             {
                 XmlSerializer ser = new XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (FileStream fs = new FileStream(f.FullName, FileMode.Open))
+                using (FileStream fs = new FileStream(f.FullName, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fs);
 
@@ -358,7 +358,7 @@ namespace XBRLConverter.ViewModel
             if (File.Exists(xmlEntryPoint))
             {
                 XmlSerializer serr = new System.Xml.Serialization.XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (FileStream fsr = new FileStream(xmlEntryPoint, FileMode.Open))
+                using (FileStream fsr = new FileStream(xmlEntryPoint, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fsr);
 
@@ -402,7 +402,7 @@ namespace XBRLConverter.ViewModel
             if (File.Exists(path))
             {
                 XmlSerializer ser = new XmlSerializer(typeof(ObservableCollection<ItemListTaxomInfo>));
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fs);
 
