@@ -210,7 +210,7 @@ namespace XbrlConverter.App.UIDialogs
 
     private void Filter_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-      OnPropertyChanged(nameof(Filter_PropertyChanged));
+      OnPropertyChanged(nameof(Filter));
     }
 
     private ObservableCollection<FilterDimension> _dimensions;
