@@ -265,6 +265,7 @@ namespace XbrlConverter.App.UIDialogs
             WeakReferenceMessenger.Default.Send(new TableSearchCanceledMessage());
             // Table, CellTypeSearchMode and SelectionSearchMode are assumed non-null here.
             // FindCommand's guard only checks Table and SearchString.
+            Result = null;
             Results = new ObservableCollection<TableSearchResult>(Table!.FindCells(SearchString, CellTypeSearchMode!.Value, SelectionSearchMode!.Value));
             // An empty result still leaves an empty collection rather than null, so
             // ClearSearchCommand stays available.
