@@ -256,6 +256,21 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal(new[] { "Валюта кредита", "Кредиты", "Сумма кредита" }, search.Results.Select(r => r.Header.UiValue).Distinct().OrderBy(n => n));
         }
 
+        [AvaloniaFact]
+        public async Task NewSearchStartsBeforeItsFirstHit()
+        {
+            await OpenLoansTable("Таблица");
+            var search = main.TableSearchControlVM;
+            search.SearchString = "кредит";
+            await search.FindCommand.ExecuteAsync(null);
+            search.ShowNextDownCommand.Execute(null);
+
+            await search.FindCommand.ExecuteAsync(null);
+
+            Assert.Null(main.SearchId);
+            Assert.False(search.ShowNextUpCommand.CanExecute(null));
+        }
+
         private void Select(ITableCell cell)
         {
             main.UserEditMode = UserEditModeEnum.Table;
