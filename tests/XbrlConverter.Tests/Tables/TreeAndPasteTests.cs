@@ -131,6 +131,22 @@ namespace XbrlConverter.Tests.Tables
             Assert.Equal("100000", counterparty.Children.First().Values[0].Value);
         }
 
+        [AvaloniaFact]
+        public async Task NewTreeSearchStartsBeforeItsFirstHit()
+        {
+            await CreatePackage("Дерево");
+            await OpenTreeBranch("Головной офис");
+            var search = main.TreeSearchControlVM;
+            search.SearchString = "Валюта";
+            await search.FindCommand.ExecuteAsync(null);
+            search.ShowNextDownCommand.Execute(null);
+
+            await search.FindCommand.ExecuteAsync(null);
+
+            Assert.Null(main.TreeSearchId);
+            Assert.False(search.ShowNextUpCommand.CanExecute(null));
+        }
+
         /// <summary>
         /// A counterparty added in the open dimensions dialog, then the Loans role chosen in the
         /// tree: the concept rows under the counterparty of the given branch.
