@@ -738,7 +738,7 @@ namespace XbrlConverter.App.ViewModels
         // with decimals 2, 2, 0 gives null, and 2, 2 gives 2.
         private void SelectedTableValues_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            bool foundDifUnits = false, foundDifDecimals = false;
+            bool foundDifUnits = false, foundDifDecimals = false, first = true;
             Unit unitRef = null;
 
             int? tableDecimals = null;
@@ -749,7 +749,7 @@ namespace XbrlConverter.App.ViewModels
 
                 if (tableCellValue != null)
                 {
-                    if (tableCellValue.UnitRef != unitRef && unitRef == null && !foundDifUnits)
+                    if (first)
                     {
                         unitRef = tableCellValue.UnitRef;
                     }
@@ -768,6 +768,7 @@ namespace XbrlConverter.App.ViewModels
                         tableDecimals = null;
                         foundDifDecimals = true;
                     }
+                    first = false;
                 }
             }
 
