@@ -2,6 +2,7 @@ using log4net;
 using Saxon.Api;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -653,7 +654,7 @@ namespace XBRLConverter.Assertion.Formula
                         string prefix = variableSetArc.Name.GetPrefix();
                         if (prefix.Length > 0)
                         {
-                            if (double.TryParse(parameter.Value, out parsedDoubleValue))
+                            if (double.TryParse(parameter.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedDoubleValue))
                             {
                                 selector.SetVariable(new QName(namespaces[prefix], variableSetArc.Name), new XdmAtomicValue(parsedDoubleValue));
                             }
@@ -664,7 +665,7 @@ namespace XBRLConverter.Assertion.Formula
                         }
                         else
                         {
-                            if (double.TryParse(parameter.Value, out parsedDoubleValue))
+                            if (double.TryParse(parameter.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedDoubleValue))
                             {
                                 selector.SetVariable(new QName(variableSetArc.Name), new XdmAtomicValue(parsedDoubleValue));
                             }
