@@ -36,7 +36,7 @@ public class InstanceDocument : XbrlDocument, IInstance, IDisposable
 
 	public bool ValidatedInstance { get; set; } = true;
 	/// <summary>
-	/// Only one document is current at a time; CreateInstanceDocument replaces it and Clear drops
+	/// Only one document is current at a time; CreateInstanceDocument replaces it and Clear on the current document drops
 	/// it.
 	/// </summary>
 	private static InstanceDocument _instanceDocument;
@@ -145,16 +145,21 @@ public class InstanceDocument : XbrlDocument, IInstance, IDisposable
 		Facts?.Clear();
 		Units?.Clear();
 		FootnoteLinks?.Clear();
-		XPath2ExpressionFactory.Instance.Clear();
-		XPath2ExpressionContextFactory.Instance.Clear();
-		// The shared reference is cleared even when this is not the current document.
-		_instanceDocument = null;
+		if (ReferenceEquals(_instanceDocument, this))
+		{
+			XPath2ExpressionFactory.Instance.Clear();
+			XPath2ExpressionContextFactory.Instance.Clear();
+			_instanceDocument = null;
+		}
 	}
 
 	public void Dispose()
 	{
 		Clear();
-		_instanceDocument = null;
+		if (ReferenceEquals(_instanceDocument, this))
+		{
+			_instanceDocument = null;
+		}
 	}
 
 	/// <summary>
