@@ -939,7 +939,8 @@ namespace XbrlConverter.Assertion.Taxonomy
                     members.Add(dimensionDomain.Domain.Concept);
                 }
 
-                members.AddRange(GetAllDescendents(dimensionDomain.Domain.Concept, crs));
+                if (dimensionDomain.Dimension.Concept.Id.Equals(dimension.Concept.Id))
+                    members.AddRange(GetAllDescendents(dimensionDomain.Domain.Concept, crs));
 
             }
 
