@@ -5,6 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.DependencyInjection;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using XbrlConverter.App.UIDialogs.AddReportDataDlg;
 using XbrlConverter.App.UIDialogs.ExportToExcelDlg;
 using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
@@ -23,6 +25,37 @@ namespace XbrlConverter.Tests.ImportExport
         [AvaloniaFact]
         public async Task ExportedWorkbookImportsTheSameFacts()
         {
+            var expected = await ExportAndImport(null);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(4, expected.Count);
+            Assert.Equal(expected, Loans(data.Package.XBRLInstance));
+        }
+
+        /// <summary>
+        /// A value that the user turned into a formula is imported as the formula's result.
+        /// </summary>
+        [AvaloniaFact]
+        public async Task FormulaCellImportsItsResult()
+        {
+            var expected = await ExportAndImport(workbook =>
+            {
+                var cell = Enumerable.Range(0, workbook.NumberOfSheets).Select(workbook.GetSheetAt).SelectMany(s => s.Cast<IRow>())
+                    .SelectMany(r => r.Cells).First(c => c.CellType == CellType.Numeric && c.NumericCellValue == 100000);
+                cell.SetCellFormula("50000*2");
+                workbook.GetCreationHelper().CreateFormulaEvaluator().EvaluateAll();
+            });
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(expected, Loans(data.Package.XBRLInstance));
+        }
+
+        /// <summary>
+        /// Exports the report's tables to Excel, lets an edit change the workbook, and imports it into
+        /// the same report emptied; gives the loans before the export.
+        /// </summary>
+        private async Task<List<string>> ExportAndImport(Action<IWorkbook> edit)
+        {
             await OpenReport();
             var export = new ExportToExcelControlViewModel(main);
             export.OnLoaded();
@@ -34,6 +67,15 @@ namespace XbrlConverter.Tests.ImportExport
             string workbook = Path.Combine(folder, data.Package.Name + ".xlsx");
             Assert.True(File.Exists(workbook));
             var expected = Loans(data.Package.XBRLInstance);
+            if (edit != null)
+            {
+                IWorkbook book;
+                using (var stream = File.OpenRead(workbook))
+                    book = new XSSFWorkbook(stream);
+                edit(book);
+                using (var stream = File.Create(workbook))
+                    book.Write(stream);
+            }
 
             // The same report emptied: a package of the same taxonomy and period without facts.
             Ioc.Default.GetService<IPackageService>().ClosePackage();
@@ -41,10 +83,7 @@ namespace XbrlConverter.Tests.ImportExport
             data.Package.XBRLInstance.Facts.Clear();
             var import = new AddReportDataControlViewModel(main) { IsReportDataXBRL = false, IsReportDataXLSX = true, XlsxDataFileName = workbook };
             await ImportTests.Load(import);
-
-            Assert.Empty(dialogs.Errors);
-            Assert.Equal(4, expected.Count);
-            Assert.Equal(expected, Loans(data.Package.XBRLInstance));
+            return expected;
         }
 
         /// <summary>
