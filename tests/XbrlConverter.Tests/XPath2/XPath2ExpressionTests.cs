@@ -29,6 +29,8 @@ namespace XbrlConverter.Tests.XPath2
             Assert.Equal("2025-12-31", Evaluate("string(xfi:period(//ex:Assets)/xbrli:instant)").GetString());
             Assert.Equal("c_typed", Evaluate("string(xfi:context(//ex:LoanAmount[@id='f_loan1'])/@id)").GetString());
             Assert.True(Evaluate("xfi:is-instant-period(xfi:period(//ex:Assets))").GetResult<bool>());
+            Assert.True(Evaluate("xfi:s-equal(//ex:Assets, //ex:Assets)").GetResult<bool>());
+            Assert.Equal("9", Evaluate("string(count(xfi:items-in-instance(/xbrli:xbrl)))").GetString());
         }
 
         [Fact]
