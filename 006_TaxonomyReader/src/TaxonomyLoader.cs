@@ -204,6 +204,16 @@ namespace TaxonomyReader
         /// <returns></returns>
         private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd)
         {
+            return CheckTaxonomyLoaded(xsdName, xsd, new HashSet<XsdBO>());
+        }
+
+        /// <summary>
+        /// Searches the schema tree, visiting each schema once so that import cycles end.
+        /// </summary>
+        private XsdBO CheckTaxonomyLoaded(string xsdName, XsdBO xsd, HashSet<XsdBO> visited)
+        {
+            if (!visited.Add(xsd))
+                return null;
             if (xsd.XsdName == xsdName)
                 return xsd;
 
@@ -211,7 +221,7 @@ namespace TaxonomyReader
             {
                 foreach (XsdBO item in xsd.ImportedXsds)
                 {
-                    XsdBO res = CheckTaxonomyLoaded(xsdName, item);
+                    XsdBO res = CheckTaxonomyLoaded(xsdName, item, visited);
                     if (res != null)
                         return res;
                 }
@@ -1099,8 +1109,8 @@ namespace TaxonomyReader
                 catch { }
                 // Weight and order are converted without a fallback, so a missing or malformed
                 // value throws here.
-                child.Weight = Convert.ToDouble(dv["weight"]);
-                child.Order = Convert.ToDouble(dv["order"]);
+                child.Weight = Convert.ToDouble(dv["weight"], System.Globalization.CultureInfo.InvariantCulture);
+                child.Order = Convert.ToDouble(dv["order"], System.Globalization.CultureInfo.InvariantCulture);
                 try { child.Title = dv["title"].ToString(); }
                 catch { }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml;
@@ -41,7 +42,7 @@ namespace TaxonomyReader.Controller
             // The first call skips the reset because the tables start empty; every later call
             // clears the tables and indexes built by the previous call, so a second read starts
             // from an empty state instead of appending duplicate links, arcs and locators.
-            if (_needReInit) ReInitMembers(); else _needReInit = true;
+            if (_needReInit) ReInitMembers(); _needReInit = true;
             // FillMembers must run before BuildDefinitionLinkbaseObject, because the build reads
             // only the in-memory tables and hash indexes that parsing fills.
             FillMembers(); return BuildDefinitionLinkbaseObject();
@@ -439,13 +440,12 @@ namespace TaxonomyReader.Controller
                                             Use = da.Use
                                         };
                                     double order;
-                                    // The value is first parsed with the current culture. If that
-                                    // fails, the dot is swapped for a comma and the parse is tried
-                                    // again. For example, with a comma-decimal culture, "1.5"
-                                    // fails the first parse and then succeeds as "1,5" = 1.5. When
-                                    // both parses fail, Order keeps its default value. A null
-                                    // Order would throw on Replace.
-                                    if (!double.TryParse(da.Order, out order))
+                                    // The value is first parsed with the invariant culture. If
+                                    // that fails, the dot is swapped for a comma and the parse is
+                                    // tried again with the current culture. When both parses fail,
+                                    // Order keeps its default value. A null Order would throw on
+                                    // Replace.
+                                    if (!double.TryParse(da.Order, NumberStyles.Float, CultureInfo.InvariantCulture, out order))
                                     {
                                         if (double.TryParse(da.Order.Replace('.', ','), out order))
                                         {
@@ -601,6 +601,7 @@ namespace TaxonomyReader.Controller
             string pathVal = string.Empty;
             using (XmlTextReader linkbaseReader = new XmlTextReader(_definitionLinkPath))
             {
+                linkbaseReader.XmlResolver = null;
                 while (linkbaseReader.Read())
                 {
                     if (linkbaseReader.NodeType.Equals(XmlNodeType.Element))

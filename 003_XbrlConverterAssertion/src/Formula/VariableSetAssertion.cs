@@ -270,7 +270,7 @@ namespace XbrlConverter.Assertion.Formula
                             res = new List<Resource>();
                         }
 
-                        res.AddRange(GetResolvedResources(arc.ToLocators, xel));
+                        res = res.Concat(GetResolvedResources(arc.ToLocators, xel)).ToList();
 
                         res = res.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -288,7 +288,7 @@ namespace XbrlConverter.Assertion.Formula
                             res = new List<Resource>();
                         }
 
-                        res.AddRange(GetResolvedResources(arc.ToLocators, xel));
+                        res = res.Concat(GetResolvedResources(arc.ToLocators, xel)).ToList();
 
                         res = res.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -386,7 +386,7 @@ namespace XbrlConverter.Assertion.Formula
                                         variableRes = new List<Resource>();
                                     }
 
-                                    variableRes.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    variableRes = variableRes.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     foreach (Resource res1 in variableRes)
                                     {
@@ -449,7 +449,7 @@ namespace XbrlConverter.Assertion.Formula
                                         res1 = new List<Resource>();
                                     }
 
-                                    res1.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    res1 = res1.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     res1 = res1.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -467,7 +467,7 @@ namespace XbrlConverter.Assertion.Formula
                                         res1 = new List<Resource>();
                                     }
 
-                                    res1.AddRange(GetResolvedResources(arc.ToLocators, xeli));
+                                    res1 = res1.Concat(GetResolvedResources(arc.ToLocators, xeli)).ToList();
 
                                     res1 = res1.Where(res => res.LocalName.Equals("message")).ToList();
 
@@ -481,13 +481,16 @@ namespace XbrlConverter.Assertion.Formula
             }
             #region Построение объектов фильтров
             // Holds the id of the variable whose filters are being built, so the log can name it.
-            // One exception stops filter building for all later variables as well.
+            // Each variable has its own try, so one exception does not stop filter building for
+            // later variables.
             string failedFactId = "";
 
             try
             {
                 foreach (FactVariable factVariable in FactVariables)
                 {
+                    try
+                    {
                     failedFactId = factVariable.Id;
 
                     List<Arc> arc = null;
@@ -511,7 +514,7 @@ namespace XbrlConverter.Assertion.Formula
                                     filters = new List<Resource>();
                                 }
 
-                                filters.AddRange(GetResolvedResources(a.ToLocators, factVariable.ExtLink));
+                                filters = filters.Concat(GetResolvedResources(a.ToLocators, factVariable.ExtLink)).ToList();
 
                                 foreach (Resource r in filters)
                                 {
@@ -552,7 +555,7 @@ namespace XbrlConverter.Assertion.Formula
                                                 filters = new List<Resource>();
                                             }
 
-                                            filters.AddRange(GetResolvedResources(a.ToLocators, xeli));
+                                            filters = filters.Concat(GetResolvedResources(a.ToLocators, xeli)).ToList();
 
                                             foreach (Resource r in filters)
                                             {
@@ -566,6 +569,11 @@ namespace XbrlConverter.Assertion.Formula
                             }
 
                         }
+                    }
+                    }
+                    catch (Exception e)
+                    {
+                        log.Info($"FactVariable build {Label} FactId={failedFactId}\n {e.Message}");
                     }
                 }
             }
@@ -1278,12 +1286,11 @@ namespace XbrlConverter.Assertion.Formula
                 {
                     IExpression xpath2Expression = xpath2ExpressionFactory.GetExpression(mRecExpr, "");
 
-                    // factVars is replaced by the result for each placeholder, so later
-                    // placeholders receive that list rather than the caller's.
-                    factVars = GetVariableVals4Expression(xpath2Expression.GetExpressionVariableNames(), factVars);
+                    // Each placeholder chooses its variables from the full factVars list.
+                    List<IExpressionVariable> messageVars = GetVariableVals4Expression(xpath2Expression.GetExpressionVariableNames(), factVars);
 
                     string strEvaluated = xpath2Expression.EvaluateExpression<string>(xpath2ExpressionContextFactory.
-                                                GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), factVars);
+                                                GetExpressionContext(VariableSet.dts.InstanceXbrlDoc.ThisXDocument.Root), messageVars);
 
                     // Replace swaps every identical occurrence of the placeholder, not just the
                     // current match.

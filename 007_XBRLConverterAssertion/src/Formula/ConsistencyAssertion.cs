@@ -2,6 +2,7 @@ using log4net;
 using Saxon.Api;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -277,6 +278,7 @@ namespace XBRLConverter.Assertion.Formula
                         
                         if (evaluatePrecondition)
                         {
+                            evaluateResult = false;
                             string sourceAttribute = formula.Source;
                             FactItem factListCheck = null;
 
@@ -330,6 +332,12 @@ namespace XBRLConverter.Assertion.Formula
                             {
                                 return false;
                             }
+                            // A combination whose candidates match no bound item is skipped in non-strict
+                            // mode.
+                            if (!Strict && factListCheck == null)
+                            {
+                                continue;
+                            }
 
                             // Both radius attributes together make a configuration error that
                             // fails formula validation.
@@ -347,7 +355,7 @@ namespace XBRLConverter.Assertion.Formula
                             bool valid = false;
                             // A result that is not numeric leaves valid false, and the string
                             // comparisons below are used instead.
-                            if (result != null && double.TryParse(result.ToString(), out resultValue))
+                            if (result != null && factListCheck != null && double.TryParse(result.ToString(), out resultValue))
                             {
                                 resultValue = Round(resultValue, formula, factListCheck.Precision);
                                 valid = true;
@@ -435,10 +443,10 @@ namespace XBRLConverter.Assertion.Formula
                                 }
                             }
 
-                            else
+                            else if (AbsoluteAcceptanceRadius != null || ProportionalAcceptanceRadius != null)
                             {
-                                // This branch is reached when the result is not numeric.
-                                if (result.ToString() == factListCheck.Value)
+                                // This branch is reached when the result is not numeric and an acceptance radius is set.
+                                if (result != null && factListCheck != null && result.ToString() == factListCheck.Value)
                                 {
                                     evaluateResult = true;
                                 }
@@ -646,7 +654,7 @@ namespace XBRLConverter.Assertion.Formula
                         string prefix = variableSetArc.Name.GetPrefix();
                         if (prefix.Length > 0)
                         {
-                            if (double.TryParse(parameter.Value, out parsedDoubleValue))
+                            if (double.TryParse(parameter.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedDoubleValue))
                             {
                                 selector.SetVariable(new QName(namespaces[prefix], variableSetArc.Name), new XdmAtomicValue(parsedDoubleValue));
                             }
@@ -657,7 +665,7 @@ namespace XBRLConverter.Assertion.Formula
                         }
                         else
                         {
-                            if (double.TryParse(parameter.Value, out parsedDoubleValue))
+                            if (double.TryParse(parameter.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedDoubleValue))
                             {
                                 selector.SetVariable(new QName(variableSetArc.Name), new XdmAtomicValue(parsedDoubleValue));
                             }

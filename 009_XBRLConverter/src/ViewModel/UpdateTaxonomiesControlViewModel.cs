@@ -66,18 +66,23 @@ namespace XBRLConverter.ViewModel
                     _filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "", "ConfigUpdateTax.xml");
                     if (File.Exists(_filePath))
                     {
+                        Settings = new UpdateTaxonomiesSettings();
                         try
                         {
                             // Чтение файла конфигурации
-                            using (var sr = new FileStream(_filePath, FileMode.Open))
+                            using (var sr = new FileStream(_filePath, FileMode.Open, FileAccess.Read))
                             {
                                 var ser = new XmlSerializer(typeof(UpdateTaxonomiesSettings));
-                                Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr);
+                                Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr) ?? new UpdateTaxonomiesSettings();
                             }
                         }
                         catch (IOException ioe)
                         {
                             Logger.Log.Error("При чтении конфигурации загрузки произошла ошибка файловой системы.", ioe);
+                        }
+                        catch (InvalidOperationException ioe)
+                        {
+                            Logger.Log.Error("При чтении конфигурации загрузки произошла ошибка формата файла.", ioe);
                         }
                     }
                     else
@@ -85,7 +90,7 @@ namespace XBRLConverter.ViewModel
                         Settings = new UpdateTaxonomiesSettings();
                         try
                         {
-                            using (var sr = new FileStream(_filePath, FileMode.Open))
+                            using (var sr = new FileStream(_filePath, FileMode.Open, FileAccess.Read))
                             {
                                 var ser = new XmlSerializer(typeof(UpdateTaxonomiesSettings));
                                 Settings = (UpdateTaxonomiesSettings)ser.Deserialize(sr);
@@ -103,8 +108,6 @@ namespace XBRLConverter.ViewModel
                     Logger.Log.Error("При чтении файла конфигурации произошла ошибка файловой системы", ioe);
                 }
 
-                // If Settings is still null here, the exception goes to the outer catch and the
-                // taxonomy list is not loaded.
                 Settings.PropertyChanged += Settings_PropertyChanged;
                 // Raises the Can* notifications once for the settings just loaded. The handler
                 // ignores its arguments, so nulls are fine.
@@ -275,7 +278,7 @@ namespace XBRLConverter.ViewModel
                     if (File.Exists(fileConfig))
                     {
                         var ser = new XmlSerializer(typeof(ObservableCollection<ItemListTaxomInfo>));
-                        using (var sr = new FileStream(fileConfig, FileMode.Open))
+                        using (var sr = new FileStream(fileConfig, FileMode.Open, FileAccess.Read))
                         {
                             var reader = XmlReader.Create(sr);
                             // Invoke blocks until the lambda finishes, so the stream stays open
@@ -446,7 +449,7 @@ namespace XBRLConverter.ViewModel
             foreach (var document in d.GetFiles("Entry_point.xml"))
             {
                 var ser = new XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (var sr = new FileStream(document.FullName, FileMode.Open))
+                using (var sr = new FileStream(document.FullName, FileMode.Open, FileAccess.Read))
                 {
                     var reader = XmlReader.Create(sr);
                     var entries = (HashSet<EntryPoint>)ser.Deserialize(reader);
@@ -466,14 +469,14 @@ namespace XBRLConverter.ViewModel
                         // separator.
                         item.PathToXsd = item.PathToXsd.Replace(@"/", @"\");
 
-                        // Only the first ".." is collapsed, together with the one folder before
-                        // it, and only when it is not at the very start. For example,
+                        // Each ".." is collapsed in turn, together with the one folder before
+                        // it, while one stands after a folder. For example,
                         // "\a\b\..\c.xsd" gives i = 5 and j = 2, so the result is "\a\c.xsd".
-                        int i = item.PathToXsd.IndexOf("..", StringComparison.Ordinal);
-                        if (i > 0)
+                        int i;
+                        while ((i = item.PathToXsd.IndexOf("..", StringComparison.Ordinal)) > 1)
                         {
                             int j = item.PathToXsd.LastIndexOf("\\", i - 2, StringComparison.Ordinal);
-                            item.PathToXsd = item.PathToXsd.Substring(0, j) + item.PathToXsd.Substring(i+2);
+                            item.PathToXsd = item.PathToXsd.Substring(0, j + 1) + item.PathToXsd.Substring(i + 3);
                         }
 
                         _entryPoints.Add(item);

@@ -119,7 +119,7 @@ namespace XBRLConverter.ViewModel
             foreach (FileInfo f in d.GetFiles("Entry_point.xml"))
             {
                 XmlSerializer ser = new XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (FileStream fs = new FileStream(f.FullName, FileMode.Open))
+                using (FileStream fs = new FileStream(f.FullName, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fs);
 
@@ -267,6 +267,15 @@ namespace XBRLConverter.ViewModel
         private void BwFindData_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             IsBusy = false;
+            if (e.Error != null || e.Cancelled)
+            {
+                if (e.Error != null)
+                    Logger.Log.Error(e.Error);
+                MessageBox.Show("Ошибка загрузки: \r\n" + (e.Error != null ? e.Error.Message : "Загрузка была прервана"), "Ошибка", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                RemoveExtractedFiles();
+                return;
+            }
             if (e.Result.ToString() == "")
             {
                 var f = ListFile.Where(f1 => !f1.EndDate.HasValue);
@@ -349,7 +358,7 @@ namespace XBRLConverter.ViewModel
             if (File.Exists(xmlEntryPoint))
             {
                 XmlSerializer serr = new System.Xml.Serialization.XmlSerializer(typeof(HashSet<EntryPoint>));
-                using (FileStream fsr = new FileStream(xmlEntryPoint, FileMode.Open))
+                using (FileStream fsr = new FileStream(xmlEntryPoint, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fsr);
 
@@ -393,7 +402,7 @@ namespace XBRLConverter.ViewModel
             if (File.Exists(path))
             {
                 XmlSerializer ser = new XmlSerializer(typeof(ObservableCollection<ItemListTaxomInfo>));
-                using (FileStream fs = new FileStream(path, FileMode.Open))
+                using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read))
                 {
                     var reader = System.Xml.XmlReader.Create(fs);
 
@@ -625,6 +634,7 @@ namespace XBRLConverter.ViewModel
             }
             catch (Exception e)
             {
+                IsBusy = false;
                 Logger.Log.Error(e);
             }
         }

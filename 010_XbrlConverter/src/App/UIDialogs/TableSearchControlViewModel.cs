@@ -247,13 +247,13 @@ namespace XbrlConverter.App.UIDialogs
         }
 
         /// <summary>
-        /// Results goes to null but Result is left as it was, so the main view's SearchId keeps its
-        /// last value until Result is set again.
+        /// Results and Result both go to null, so the main view's SearchId is cleared as well.
         /// </summary>
         private void ClearSearch()
         {
             SearchString = string.Empty;
             SearchMessage = string.Empty;
+            Result = null;
             Results = null;
         }
 
@@ -265,6 +265,7 @@ namespace XbrlConverter.App.UIDialogs
             WeakReferenceMessenger.Default.Send(new TableSearchCanceledMessage());
             // Table, CellTypeSearchMode and SelectionSearchMode are assumed non-null here.
             // FindCommand's guard only checks Table and SearchString.
+            Result = null;
             Results = new ObservableCollection<TableSearchResult>(Table!.FindCells(SearchString, CellTypeSearchMode!.Value, SelectionSearchMode!.Value));
             // An empty result still leaves an empty collection rather than null, so
             // ClearSearchCommand stays available.
