@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Saxon.Api;
+using XPath2ExpressionNet.Utilities;
 
 namespace XPath2ExpressionNet.Functions
 {
@@ -20,12 +21,8 @@ namespace XPath2ExpressionNet.Functions
             // An empty first sequence returns an empty result rather than false.
             if (arguments[0].MoveNext())
             {
-                var itemsFirst = new List<XdmItem> { arguments[0].Current };
-                while (arguments[0].MoveNext()) itemsFirst.Add(arguments[0].Current);
-                var itemsSecond = new List<XdmItem>();
-                while (arguments[1].MoveNext()) itemsSecond.Add(arguments[1].Current);
-                XdmValue nodesFirst = new XdmValue(itemsFirst);
-                XdmValue nodesSecond = new XdmValue(itemsSecond);
+                XdmValue nodesFirst = arguments[0].ToXdmValue(arguments[0].Current);
+                XdmValue nodesSecond = arguments[1].ToXdmValue();
 
                   
                 

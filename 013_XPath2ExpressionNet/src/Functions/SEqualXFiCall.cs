@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Saxon.Api;
+using XPath2ExpressionNet.Utilities;
 using net.sf.saxon.om;
 using System.Xml;
 using System.Xml.Linq;
@@ -23,12 +24,8 @@ namespace XPath2ExpressionNet.Functions
             // An empty first sequence gives an empty result.
             if (arguments[0].MoveNext())
             {
-                var itemsFirst = new List<XdmItem> { arguments[0].Current };
-                while (arguments[0].MoveNext()) itemsFirst.Add(arguments[0].Current);
-                var itemsSecond = new List<XdmItem>();
-                while (arguments[1].MoveNext()) itemsSecond.Add(arguments[1].Current);
-                XdmValue nodesFirst = new XdmValue(itemsFirst);
-                XdmValue nodesSecond = new XdmValue(itemsSecond);
+                XdmValue nodesFirst = arguments[0].ToXdmValue(arguments[0].Current);
+                XdmValue nodesSecond = arguments[1].ToXdmValue();
 
                 // The length test runs first, so EqualXdmValues can index the right list by the
                 // left list's positions without going out of range.

@@ -23,12 +23,8 @@ namespace XPath2ExpressionNet.Functions
       // never read.
       if (arguments[0].MoveNext())
       {
-        var itemsA = new List<XdmItem> { arguments[0].Current };
-        while (arguments[0].MoveNext()) itemsA.Add(arguments[0].Current);
-        var itemsB = new List<XdmItem>();
-        while (arguments[1].MoveNext()) itemsB.Add(arguments[1].Current);
-        XdmValue nodesA = new XdmValue(itemsA);
-        XdmValue nodesB = new XdmValue(itemsB);
+        XdmValue nodesA = arguments[0].ToXdmValue(arguments[0].Current);
+        XdmValue nodesB = arguments[1].ToXdmValue();
 
         // Sequences of different length are never unit-equal, so this returns false before any
         // unit lookup.

@@ -106,6 +106,20 @@ namespace XPath2ExpressionNet.Utilities
 		}
 
 		/// <summary>
+		/// The rest of a sequence argument as one value, after the item its MoveNext has already
+		/// read, when one is given.
+		/// </summary>
+		public static XdmValue ToXdmValue(this IEnumerator<XdmItem> items, XdmItem current = null)
+		{
+			var list = new List<XdmItem>();
+			if (current != null)
+				list.Add(current);
+			while (items.MoveNext())
+				list.Add(items.Current);
+			return new XdmValue(list);
+		}
+
+		/// <summary>
 		/// The first item of type T, or default when there is none.
 		/// </summary>
 		public static T GetFirst<T>(this IEnumerator enumerator)
