@@ -141,11 +141,12 @@ namespace XBRLConverter.Assertion.Formula
 
             variableAsSequenceEntries.Clear();
 
-            // With implicit filtering and more than one variable, the test runs once on the
-            // number of combinations that match.
+            // The test runs once: with implicit filtering and more than one variable, on the
+            // number of combinations that match; without it, on the total number of combinations.
+            int matched = combinations.Count;
             if (this.ImplicitFiltering && variableItems.Count > 1)
             {
-                int matched = 0;
+                matched = 0;
                 foreach (var p in combinations)
                 {
                     if (ImplicitlyMatchItems(p.ToArray(), variableNamesAsItem, variableSequences, null, this))
@@ -153,37 +154,22 @@ namespace XBRLConverter.Assertion.Formula
                         matched++;
                     }
                 }
-
-                selector.ContextItem = new XdmAtomicValue(matched);
-                log4net.GlobalContext.Properties["assertionId"] = this.Id + " (evaluation " + satisfies + ")";
-                bool result = bool.Parse(selector.Evaluate().ToString());
-                if (!oneMessageDone)
-                {
-                    BuildMessage4Expression(result, formulaProcessor, []);
-                    oneMessageDone = true;
-                }
-
-                satisfies++;
             }
-            else
+
+            selector.ContextItem = new XdmAtomicValue(matched);
+            log4net.GlobalContext.Properties["assertionId"] = this.Id + " (evaluation " + satisfies + ")";
+            bool result = bool.Parse(selector.Evaluate().ToString());
+            if (!oneMessageDone)
             {
-                // Without implicit filtering, the test runs once on the total number of
-                // combinations.
-                selector.ContextItem = new XdmAtomicValue(combinations.Count);
-                log4net.GlobalContext.Properties["assertionId"] = this.Id + " (evaluation " + satisfies + ")";
-                bool result = bool.Parse(selector.Evaluate().ToString());
-                if (!oneMessageDone)
-                {
-                    BuildMessage4Expression(result, formulaProcessor, []);
-                    oneMessageDone = true;
-                }
-
-                satisfies++;
+                BuildMessage4Expression(result, formulaProcessor, []);
+                oneMessageDone = true;
             }
+
+            satisfies++;
 
             bool resultForCombinationItemsZero = false;
             // With no combinations, the test runs on 0. Its result is logged only if nothing was
-            // logged before. The branches above always log once, so this log is reached only in
+            // logged before. The evaluation above always logs once, so this log is reached only in
             // that case.
             if (combinations.Count == 0)
             {
