@@ -313,7 +313,7 @@ namespace XBRLConverter.Model.Xlsx
                                     if (current_mult > 1)
                                     {
                                         CellRangeAddress region = new CellRangeAddress(i + 5, i + 5,
-                                            CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift, CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift + current_mult - 1);
+                                            nCell.ColumnIndex, nCell.ColumnIndex + current_mult - 1);
                                         // The border is applied to every cell of the region before
                                         // merging, so the merged cell shows a full outline.
                                         setRegionBorder(getCellStyleHeader().BorderBottom, region);
@@ -356,7 +356,7 @@ namespace XBRLConverter.Model.Xlsx
                             if (current_mult > 1)
                             {
                                 CellRangeAddress region = new CellRangeAddress(i + 5, i + 5,
-                                    CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift, CompactColumn(tab, filledColsIdxs, past_mult) + leftX + shift + current_mult - 1);
+                                    sCell.ColumnIndex, sCell.ColumnIndex + current_mult - 1);
                                 setRegionBorder(getCellStyleHeader().BorderBottom, region);
                                 sheet.AddMergedRegion(region);
                             }

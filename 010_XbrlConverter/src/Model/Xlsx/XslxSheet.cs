@@ -327,8 +327,8 @@ namespace XbrlConverter.Model.Xlsx
                                     CellRangeAddress cra = new CellRangeAddress(
                                         headerDepthIdx + rowNum,
                                         headerDepthIdx + rowNum,
-                                        CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset,
-                                        CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset + prevCellHeaderCount - 1);
+                                        cell.ColumnIndex,
+                                        cell.ColumnIndex + prevCellHeaderCount - 1);
                                     setRegionBorder(CELL_STYLE_HEADER.BorderBottom, cra);
                                     sheet.AddMergedRegion(cra);
                                 }
@@ -384,8 +384,8 @@ namespace XbrlConverter.Model.Xlsx
                             CellRangeAddress cra = new CellRangeAddress(
                                             headerDepthIdx + rowNum,
                                             headerDepthIdx + rowNum,
-                                            CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset,
-                                            CompactColumn(table, filledColsIdxs, prevCellHeaderStartIdx) + leftX + additionalOffset + prevCellHeaderCount - 1);
+                                            cell.ColumnIndex,
+                                            cell.ColumnIndex + prevCellHeaderCount - 1);
                             setRegionBorder(CELL_STYLE_HEADER.BorderBottom, cra);
                             sheet.AddMergedRegion(cra);
                         }
