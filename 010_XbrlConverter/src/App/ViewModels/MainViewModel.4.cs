@@ -252,8 +252,8 @@ namespace XbrlConverter.App.ViewModels
                     {
                         if (cell.HasComments)
                         {
-                            // HasComments is cleared after removing this one link even if the fact
-                            // still has arcs to other comments.
+                            // HasComments is read from the arcs left, so it stays set while the fact
+                            // still has arcs to other comments; the setter only notifies.
                             FootnoteUtility.UnlinkFootNote(_data.Package.XBRLInstance, cellValue.InstanceFact, footNoteLabel);
                             cell.HasComments = false;
                             // The cell is pushed back to the model after its flag changes, so the
@@ -596,11 +596,11 @@ namespace XbrlConverter.App.ViewModels
 
         public void Receive(TreeFilterAppliedMessage message)
         {
-            // The null-conditional guards the reload, but the next line still reads Children
-            // without a check.
+            // Both the reload and the read of Children are skipped when no tree hypercube is current.
             CurrentTreeHypercube?.ReloadChildren();
 
-            TreeItems = new ObservableCollection<XbrlConverter.Model.Tree.TreeItem>(CurrentTreeHypercube.Children); 
+            if (CurrentTreeHypercube != null)
+                TreeItems = new ObservableCollection<XbrlConverter.Model.Tree.TreeItem>(CurrentTreeHypercube.Children); 
         }
 
         public void Receive(CustomFilterChangedMessage message)
