@@ -298,7 +298,7 @@ namespace XbrlConverter.App.ViewModels
                     await clu.ShowInformation($"Сравнение закончено. Расхождений найдено: {log.Count} (см. \"Журнал сравнения предыдущих периодов\")"+ absentFiles);
                 }
                 else
-                    await clu.ShowInformation("Сравнение закончено. Ошибок не выявлено.");
+                    await clu.ShowInformation("Сравнение закончено. Ошибок не выявлено." + absentFiles);
             }
         }
         #endregion
