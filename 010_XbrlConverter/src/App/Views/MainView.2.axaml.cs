@@ -89,11 +89,11 @@ namespace XbrlConverter.App.Views
                     // Selection is moved to the target so it follows the edited cell.
                     if (treeDataGrid.Source is FlatTreeDataGridSource<TableRow> flatsource)
                     {
-                        flatsource.CellSelection?.SetSelectedRange(new CellIndex(colIndex, rowIndex), 1, 1);
+                        flatsource.CellSelection?.SetSelectedRange(new CellIndex(colIndex, flatsource.Rows.RowIndexToModelIndex(rowIndex)), 1, 1);
                     }
-                    else if (treeDataGrid.Source is HierarchicalTreeDataGridSource<TableRow> heirsource)
+                    else if (treeDataGrid.Source is HierarchicalTreeDataGridSource<TreeItem> heirsource)
                     {
-                        heirsource.CellSelection?.SetSelectedRange(new CellIndex(colIndex, rowIndex), 1, 1);
+                        heirsource.CellSelection?.SetSelectedRange(new CellIndex(colIndex, heirsource.Rows.RowIndexToModelIndex(rowIndex)), 1, 1);
                     }
 
                     // Send F2 to the target cell
@@ -431,22 +431,24 @@ namespace XbrlConverter.App.Views
                     {
                         for (int col = minCol.Value; col <= maxCol.Value; col++)
                         {
-                            var rowCell = tableCell[col + colOffset];
+                            var rowCell = (col + colOffset >= 0) ? tableCell[col + colOffset] : null;
+
+                            if (col != minCol.Value)
+                                linebuilder.Append("\t");
 
                             if (rowCell is not null)
                             {
                                 string value = rowCell.UiValue ?? "";
 
-                                if (col != minCol.Value)
-                                    linebuilder.Append("\t");
-
-                                // A value containing a line break is wrapped in quotes. The
-                                // tab-delimited CSV parse on paste then reads it back as one field
-                                // instead of splitting the row.
-                                if (value.Contains('\n'))
+                                // A value containing a line break or tab, or a quote when more
+                                // than one cell is copied, is wrapped in quotes, with inner quotes
+                                // doubled. The tab-delimited CSV parse on paste then reads it back
+                                // as one field instead of splitting the row; a single value is
+                                // pasted as it is.
+                                if (value.Contains('\n') || value.Contains('\t') || (value.Contains('"') && (minRow != maxRow || minCol != maxCol)))
                                 {
                                     linebuilder.Append("\"");
-                                    linebuilder.Append(value);
+                                    linebuilder.Append(value.Replace("\"", "\"\""));
                                     linebuilder.Append("\"");
                                 }
                                 else
