@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.Controls.Primitives;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Avalonia.VisualTree;
 using XbrlConverter.App.ViewModels;
@@ -54,7 +55,7 @@ namespace XbrlConverter.App.Views
 
                 // Walking up from the hit-tested control finds the row whose data context holds
                 // the cell item, whichever child element was hit.
-                var row = hitTestedControl.FindAncestorOfType<DataGridRow>();
+                var row = hitTestedControl.FindAncestorOfType<TreeDataGridRow>();
 
                 if (row?.DataContext is not ObservableObject dataItem)
                 {
