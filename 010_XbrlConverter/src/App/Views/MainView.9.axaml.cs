@@ -45,8 +45,8 @@ namespace XbrlConverter.App.Views
             {
                 NameScope = new WeakReference<INameScope?>(Avalonia.Controls.NameScope.GetNameScope(this))
             });
-            // RemoveIfExists lets the same action drop the class again, so the bold style clears
-            // when another role is selected instead of staying applied.
+            // RemoveIfExists keeps the class from being added twice; a second trigger drops it so
+            // the bold style clears when another role is selected instead of staying applied.
             roleTrigger.Actions.Add(new AddClassAction
             {
                 StyledElement = itemTextBlock,
@@ -54,6 +54,22 @@ namespace XbrlConverter.App.Views
                 RemoveIfExists = true
             });
             Interaction.GetBehaviors(itemTextBlock).Add(roleTrigger);
+
+            var otherRoleTrigger = new DataTriggerBehavior
+            {
+                ComparisonCondition = ComparisonConditionType.NotEqual
+            };
+            otherRoleTrigger.Bind(DataTriggerBehavior.BindingProperty, new Binding("Role"));
+            otherRoleTrigger.Bind(DataTriggerBehavior.ValueProperty, new Binding("#MainViewControl.DataContext.SelectedTreeRole.Role")
+            {
+                NameScope = new WeakReference<INameScope?>(Avalonia.Controls.NameScope.GetNameScope(this))
+            });
+            otherRoleTrigger.Actions.Add(new RemoveClassAction
+            {
+                StyledElement = itemTextBlock,
+                ClassName = "isCurrentlySelected"
+            });
+            Interaction.GetBehaviors(itemTextBlock).Add(otherRoleTrigger);
 
             // A separate tooltip block caps long labels at 1024 pixels and wraps them rather than
             // stretching the tooltip across the screen.
