@@ -139,12 +139,12 @@ namespace XbrlConverter.Export
                 result.Message = CANCEL_EXPORT_MESSAGE;
             }
 
-            // The flag is set again below even when an export is already in progress, and
-            // execution continues, so the error result can be overwritten by a successful start.
+            // An export already in progress is left untouched and an error result is returned.
             if (_inProgress)
             {
                 result.Result = ExportProcessResultType.Error;
                 result.Message = string.Format(ERROR_START_EXPORT_IN_PROGRESS, CurrentExportKey);
+                return result;
             }
             _inProgress = true;
 
@@ -182,6 +182,7 @@ namespace XbrlConverter.Export
                 }
 
                 CurrentExportKey = fileName;
+                _currentRowIndex = 1;
                 // Releases the previous workbook and stream before new ones are created for this
                 // file.
                 DisposeCurrentExportSettings();
@@ -270,6 +271,7 @@ namespace XbrlConverter.Export
                 message = $"{ERROR_CREATE_EXPORT_SETTINGS}. Папка для выгрузки {fileNameFullPath}";
                 return false;
             }
+            decimalStylesDict.Clear();
             CurrentExportSettings = newSettings;
             return true;
         }
@@ -742,7 +744,7 @@ namespace XbrlConverter.Export
         }
 
         /// <summary>
-        /// The cache is keyed by style objects of the current workbook. It is never cleared when a
+        /// The cache is keyed by style objects of the current workbook. It is cleared when a
         /// new workbook is created.
         /// </summary>
         private Dictionary<ICellStyle, Dictionary<int, ICellStyle>> decimalStylesDict = new Dictionary<ICellStyle, Dictionary<int, ICellStyle>>();
@@ -915,8 +917,8 @@ namespace XbrlConverter.Export
                 {
                     ExportedKeys.Add(CurrentExportKey);
 
-                    // The new name is built from the current key with its last "_" segment
-                    // removed, so a numbered suffix is replaced instead of stacked.
+                    // The new name is built from the current key with its extension and a numeric
+                    // last "_" segment removed, so a numbered suffix is replaced instead of stacked.
                     exportKey = CurrentExportKey = ExportFileNameNewVersionGenerator(exportKey);
                     row.Index = 1;
                     _currentRowIndex = 1;
@@ -1026,7 +1028,13 @@ namespace XbrlConverter.Export
                 throw new ArgumentNullException("fileName");
             }
 
-            return ExportFileNameGenerator(ExcludeStringItemAterEndSplitter(fileName, '_'));
+            string baseName = Path.GetFileNameWithoutExtension(fileName);
+            string lastPart = baseName.Split('_').Last();
+            if (baseName.Contains("_") && lastPart.Length > 0 && lastPart.All(char.IsDigit))
+            {
+                baseName = ExcludeStringItemAterEndSplitter(baseName, '_');
+            }
+            return ExportFileNameGenerator(baseName);
         }
 
         private string ExcludeStringItemAterEndSplitter(string str, char splitter)
