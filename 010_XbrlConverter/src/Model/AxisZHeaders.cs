@@ -150,8 +150,8 @@ namespace XbrlConverter.Model
                     _selectedZHeadersChangedCommand = new RelayCommand(() =>
                     {
                         var h = GetSelectedHeaders();
-                        if (h != null && SelectedZHeaders == null ||
-                            SelectedZHeaders != null && !SelectedZHeaders.Equals(h))
+                        if (h != null && _selectedZHeaders == null ||
+                            _selectedZHeaders != null && !_selectedZHeaders.Equals(h))
                         {
                             SelectedZHeaders = h;
                             WeakReferenceMessenger.Default.Send(new AxisZSelectedMessage());
