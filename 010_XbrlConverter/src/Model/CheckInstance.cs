@@ -43,7 +43,7 @@ namespace XbrlConverter.Model
                 {
                     informationProvider.RegisterError("Атрибут xlink:href должен быть URI", sourceFileRelation);
                 }
-                else if (instance.XmlBase.StartsWith("http://") || instance.XmlBase.StartsWith("http://www.cbr.ru/xbrl"))
+                else if (!instance.XmlBase.StartsWith("http://") && !instance.XmlBase.StartsWith("http://www.cbr.ru/xbrl"))
                 {
                     informationProvider.RegisterError("Если URI является относительной ссылкой, его абсолютная версия должна быть определена до его использования (с учетом спецификации XML Base) ", sourceFileRelation);
                 }
@@ -56,7 +56,7 @@ namespace XbrlConverter.Model
 
             // Reported separately from the missing-schemaRef error above, so an instance without
             // schemaRef gets both messages.
-            if (instance.SchemaRef == null || instance.SchemaRef.Count < 1 || instance.SchemaRef.FirstOrDefault()?.Href.Equals(informationProvider.TargetSchemaReferenceHref) != true)
+            if (instance.SchemaRef == null || instance.SchemaRef.Count < 1 || instance.SchemaRef.FirstOrDefault()?.Href?.Equals(informationProvider.TargetSchemaReferenceHref) != true)
             {
                 informationProvider.RegisterError("Атрибут SchemaReference загружаемого файла не совпадает с точкой входа пакета.", sourceFileRelation);
             }
