@@ -13,7 +13,7 @@ namespace XbrlConverter.Model
 {
     public class ClosedDimMembersManager
     {
-        private Dictionary<ClosedDimensionKey, ClosedDimension> dimsDict = new Dictionary<ClosedDimensionKey, ClosedDimension>();
+        private Dictionary<(ClosedDimensionKey, AspectNode), ClosedDimension> dimsDict = new Dictionary<(ClosedDimensionKey, AspectNode), ClosedDimension>();
         private Dictionary<string, List<AspectNode>> openAspectsDict = new Dictionary<string, List<AspectNode>>();
 
         /// <summary>
@@ -92,22 +92,18 @@ namespace XbrlConverter.Model
         }
 
         /// <summary>
-        /// The cache key is the dimension plus the target role only. A result is cached only when
-        /// aspectNode is given, and any later caller with the same key gets that first filtered
-        /// list. Without aspectNode the unfiltered list is rebuilt on every call.
+        /// The cache key is the dimension, the target role and the aspect node, so each aspect
+        /// node's filtered list and the unfiltered list (no aspect node) are cached apart.
         /// </summary>
         public ClosedDimension GetClosedDimension(XmlQualifiedName dimQname, string targetRole, AspectNode aspectNode,
                                                                         InformationProvider informationProvider)
         {
             ClosedDimension result = null;
             ClosedDimensionKey key = new ClosedDimensionKey(dimQname, targetRole);
-            if (!dimsDict.TryGetValue(key, out result))
+            if (!dimsDict.TryGetValue((key, aspectNode), out result))
             {
                 result = GetClosedDimensionInt(key, aspectNode, informationProvider);
-                if (aspectNode != null)
-                {
-                    dimsDict.Add(key, result);
-                }
+                dimsDict.Add((key, aspectNode), result);
             }
             return result;
         }
