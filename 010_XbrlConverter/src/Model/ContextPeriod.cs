@@ -183,7 +183,7 @@ namespace XbrlConverter.Model
 
             foreach (ContextPeriod? cp in _contextPeriods)
             {
-                AddContextPeriod(cp);
+                AddToContextPeriodsByEndDateDict(cp);
             }
         }
         public ContextPeriods(ContextPeriod currentContextPeriod) : this(currentContextPeriod, null, null)
