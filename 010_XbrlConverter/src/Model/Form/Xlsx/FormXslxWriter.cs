@@ -469,7 +469,8 @@ namespace XbrlConverter.Model.Form.Xlsx
                         foreach (List<FormZLevelTable> zTable in zTables)
                         {
                             // Провайдер роли, для которой выгружается таблица
-                            FormXslxSheet roleSheet = new FormXslxSheet(informationProvider, wb, role, actualRoleSheetName);
+                            string groupSheetName = zTable == zTables[0] ? actualRoleSheetName : "_" + finalSheetNames.Count;
+                            FormXslxSheet roleSheet = new FormXslxSheet(informationProvider, wb, role, groupSheetName);
 
                             // Рисуем лист, таблицу и названия
                             roleSheet.DrawRoleSheet(zTable);
