@@ -96,7 +96,7 @@ namespace XbrlConverter.Model.Forms.Xlsx
             {
                 return uiValue;
             }
-            else if (uiValue?.StartsWith(openAxisLabel) == true)
+            else if (uiValue?.StartsWith(openAxisLabel) == true && uiValue.Length >= openAxisLabel.Length + 3)
             {
                 return uiValue?.Substring(openAxisLabel.Length + 3);
             }
@@ -281,7 +281,7 @@ namespace XbrlConverter.Model.Forms.Xlsx
                                 }
                                 prevCell = cXml;
                                 prevCellI = i;
-                                if (!hasOpenAxisInXHeader) cellsCount = 1; else cellsCount = 0;
+                                cellsCount = 1;
                             }
                             // 5100 is in 1/256 of a character width, which is about 20 characters
                             // per column.
