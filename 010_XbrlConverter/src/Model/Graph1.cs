@@ -90,9 +90,9 @@ namespace XbrlConverter.Model
                             v.inEdges.AddLast(nEdge);
                         }
                     }
-                    // When no vertex is named To, a null edge is still appended here, so readers
-                    // of outEdges must allow null entries.
-                    d.outEdges.AddLast(nEdge);
+                    // When no vertex is named To, no edge is appended here.
+                    if (nEdge != null)
+                        d.outEdges.AddLast(nEdge);
                 }
             }
         }
