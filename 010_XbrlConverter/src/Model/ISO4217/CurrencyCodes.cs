@@ -45,10 +45,9 @@ namespace XbrlConverter.Model.ISO4217
                             HistoryCurrencyCodes.Add(item.Ccy, wthdrwlDt);
                         }
                     }
-                    else
+                    else if (!string.IsNullOrEmpty(item.Ccy))
                     {
-                        // An empty code also lands here; Add throws if Ccy is null or if a second
-                        // empty code appears.
+                        // Entries with an empty code are skipped.
                         HistoryCurrencyCodes.Add(item.Ccy, wthdrwlDt);
                     }
                 }
