@@ -36,9 +36,9 @@ namespace XbrlConverter.Model.Load.Instance
         public void Clear()
         {
             Units.Clear();
-            // Assigning through the indexer only replaces values, never adds or removes keys, so
-            // this loop does not invalidate the key enumeration.
-            foreach (var key in UnitsById.Keys)
+            // The loop enumerates a copy of the keys, so assigning through the indexer does not
+            // invalidate the key enumeration.
+            foreach (var key in new List<string>(UnitsById.Keys))
             {
                 UnitsById[key]?.Clear();
                 UnitsById[key] = null;
