@@ -534,7 +534,8 @@ namespace XbrlConverter.Model {
                 FilterDimension fd = Dimensions.FirstOrDefault(it => it.Qname == hd.Qname);
                 if (fd != null)
                 {
-                    var validDimValies = aspectchecks[hd.Qname];
+                    if (!aspectchecks.TryGetValue(hd.Qname, out var validDimValies))
+                        continue;
                     foreach (FilterMember mem in fd.Members)
                     {
                         if (!validDimValies.Contains(mem.Id))
