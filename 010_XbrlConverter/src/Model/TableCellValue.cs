@@ -1426,12 +1426,12 @@ namespace XbrlConverter.Model
                     }
                     else
                     {
-                        string startDateString = _ctx.DefInstantPeriod.StartDate.ToString("yyyy-MM-dd");
-                        string endDateString = _ctx.DefInstantPeriod.EndDate.ToString("yyyy-MM-dd");
+                        string startDateString = _ctx.DefDurationPeriod.StartDate.ToString("yyyy-MM-dd");
+                        string endDateString = _ctx.DefDurationPeriod.EndDate.ToString("yyyy-MM-dd");
                         if (constList.Any(cc => cc != null && cc.Any(p =>
                         "period".Equals(p.aspect) && p.value.Any.Any(pp => "startDate".Equals(pp.Name) && startDateString.Equals(pp.FirstChild?.Value)) && p.value.Any.Any(pp => "endDate".Equals(pp.Name) && endDateString.Equals(pp.FirstChild?.Value)))))
                         {
-                            result = _ctx.DefInstantPeriod;
+                            result = _ctx.DefDurationPeriod;
                         }
                         else
                             Editable = false;
