@@ -151,6 +151,8 @@ namespace XbrlConverter.Model
             var tml = tableModel;
             if (tml is { })
             {
+                // The instance may have changed since the last run, so combinations are rebuilt.
+                this.SourceContext.AllZHeaderCombinatons = null;
                 var zHeaders = this.GetZHeaders(this.SourceInformationProvider, this.SourceContext, tml);
                 // Without z-axes the table is indexed once with a null header; with z-axes each
                 // combination is filled and indexed as its own slice.
