@@ -155,6 +155,7 @@ namespace XbrlConverter.Model
 			// Builds tab as [column, row]: the corner block, then X header rows, then Y header
 			// columns, then the value cells. Rc-code rows and columns are inserted last.
 			DisposeCells();
+			formulaErrorCellIndex = null;
 
 			//создаем массив для ячеек таблицы
 			tab = new ITableCell[tableLengthX, tableLengthY];
@@ -232,8 +233,8 @@ namespace XbrlConverter.Model
 								cell.Rollup = true;
 							else
 								cell.Value = GetLabels(hdrCell.label);
-							cell.RowIndex = currPos;
-							cell.ColumnIndex = l;
+							cell.RowIndex = l;
+							cell.ColumnIndex = currPos;
 							cell.Name = $"c_{currPos}_{l}";
 							cell.Constraints = hdrCell.constraint?.ToList() ?? new List<constrainttype>();
 							// Taken before the parent's constraints are merged in below, so it
