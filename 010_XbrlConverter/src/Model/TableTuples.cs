@@ -113,7 +113,8 @@ public class TableTuples
     /// </summary>
     public void DelTuplesById(string id)
     {
-        var targetTuples = GetTuplesByMember2Id(id);
+        var targetTuples = new TableTupleSet();
+        targetTuples.UnionWith(GetTuplesByMember2Id(id));
         var ids = targetTuples.Select(p => p.Member2.Id);
 
         bool found = false;
@@ -121,7 +122,7 @@ public class TableTuples
         {
             var foundTuples = ids
                 .Select(p => GetTuplesByMember1Id(p))
-                .Aggregate((p1, p2) =>
+                .Aggregate(new TableTupleSet(), (p1, p2) =>
                     {
                         p1.UnionWith(p2);
                         return p1;
