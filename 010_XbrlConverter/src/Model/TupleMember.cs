@@ -280,7 +280,7 @@ namespace XbrlConverter.Model
                     throw new Exception($"Не найдена открытая ось в пакете \"{concept.TypedDomainRef}\"");
 
                 /// 2) Пользовательский член
-                var member = axis.Domains.FirstOrDefault(p => p.DisplayName?.Trim() == memberDisplayName?.Trim());
+                var member = axis.Domains?.FirstOrDefault(p => p.DisplayName?.Trim() == memberDisplayName?.Trim());
                 if (member != null)
                 {
                     /// 2.1) Пользовательский член - существует
