@@ -21,11 +21,11 @@ namespace XbrlConverter.Model {
 			set { throw new NotImplementedException(); }
 		}
 		public AxisZHeaderCombination SelectedZHeaders {
-			get { return _mvm.ZHeaders.SelectedZHeaders; }
+			get { return _mvm.ZHeaders?.SelectedZHeaders; }
 			set { throw new NotImplementedException(); }
 		}
 		public IList<AxisZHeaderCombination> AllZHeaderCombinatons {
-			get { return _mvm.ZHeaders.GetAllHeaderCombinatons(); }
+			get { return _mvm.ZHeaders?.GetAllHeaderCombinatons(); }
 			set { throw new NotImplementedException(); }
 		}
 		public int ZHeadersCount {
