@@ -109,7 +109,7 @@ namespace XbrlConverter.Model {
 													Concept conceptHead = ihe as Concept;
 													if (conceptHead != null) {
 														explicitMembers.Add(new TupleOpenAspectNode(new AspectExplicitDimension(this, qname, false, conceptHead.Qname,
-															null, targetLink, targetLink.Role), Guid.NewGuid().ToString()
+															null, targetLink, targetLink.Role), Guid.NewGuid().ToString(), idNode
 														));
 														flagAdd = true;
 														break;
@@ -126,7 +126,7 @@ namespace XbrlConverter.Model {
 																if (conceptDomainMember != null) {
 																	explicitMembers.Add(new TupleOpenAspectNode(new AspectExplicitDimension(this, qname, false,
 																		conceptDomainMember.Qname, null, targetLink, targetLink.Role),
-																		Guid.NewGuid().ToString()));
+																		Guid.NewGuid().ToString(), idNode));
 																	flagAdd = true;
 																	break;
 																}
