@@ -184,6 +184,11 @@ namespace XbrlConverter.Model
                               IList<ICheckFootnotes> footnoteValidationRules)
             : this()
         {
+            this.instanceValidationRules = instanceValidationRules ?? this.instanceValidationRules;
+            this.contextValidationRules = contextValidationRules ?? this.contextValidationRules;
+            this.unitValidationRules = unitValidationRules ?? this.unitValidationRules;
+            this.factValidationRules = factValidationRules ?? this.factValidationRules;
+            this.footnoteValidationRules = footnoteValidationRules ?? this.footnoteValidationRules;
         }
         #endregion
 
@@ -220,7 +225,8 @@ namespace XbrlConverter.Model
                 // first. Footnotes are created before facts so that SetFootNote can find them by
                 // value and language.
                 ip.CheckIfUserCancelled();
-                CheckAndLoadInstanceParams(xbrl, ip, source);
+                if (!CheckAndLoadInstanceParams(xbrl, ip, source))
+                    return;
                 CheckAndLoadContexts(xbrl, ip, source, autoCreatePeriods, changeIds);
                 CheckAndLoadUnits(xbrl, ip, source, changeIds);
                 CheckFootnotes(xbrl, ip, source, changeIds);
