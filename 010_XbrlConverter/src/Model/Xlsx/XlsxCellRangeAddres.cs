@@ -35,12 +35,17 @@ namespace XbrlConverter.Model.Xlsx
         public bool IsValid { get => lastCol - firstCol > 1 && lastRow - firstRow > 1; }
 
         /// <summary>
-        /// Removing a column inside the span shrinks it by one. A column before firstCol does not
-        /// shift the span, and the result reports whether it is still valid.
+        /// Removing a column inside the span shrinks it by one. A column before firstCol shifts
+        /// the span left by one, and the result reports whether it is still valid.
         /// </summary>
         public bool UpdateOnDelCol(int idx)
         {
-            if (idx >= firstCol && idx < lastCol)
+            if (idx < firstCol)
+            {
+                firstCol--;
+                lastCol--;
+            }
+            else if (idx <= lastCol)
             {
                 lastCol--;
             }
@@ -49,7 +54,12 @@ namespace XbrlConverter.Model.Xlsx
 
         public bool UpdateOnDelRow(int idx)
         {
-            if (idx >= firstRow && idx < lastRow)
+            if (idx < firstRow)
+            {
+                firstRow--;
+                lastRow--;
+            }
+            else if (idx <= lastRow)
             {
                 lastRow--;
             }
