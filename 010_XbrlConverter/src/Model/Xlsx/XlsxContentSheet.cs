@@ -199,8 +199,7 @@ namespace XbrlConverter.Model.Xlsx
             setComment(cell4A, "The serial number");
             cell4A.CellStyle = CELL_STYLE_TABLE_HEADER;
 
-            // With no roles the headers change to Role and Primary item, but the row loop that
-            // follows still reads roles.
+            // With no roles the headers change to Role and Primary item, and no role rows follow.
             if (roles != null)
             {
                 // Второй столбец - заголовок
@@ -231,7 +230,7 @@ namespace XbrlConverter.Model.Xlsx
             }
 
             List<string> labels = null;
-            labels = roles.Select(p => p.Label).ToList();
+            labels = roles?.Select(p => p.Label).ToList() ?? new List<string>();
             // The generated names must match the names of the report sheets, or the hyperlinks
             // below point to sheets that do not exist.
             List<string> sheetNames = XlsxSheetNameGenerator.generateSheetNames(labels);
