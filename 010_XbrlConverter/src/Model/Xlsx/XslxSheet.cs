@@ -610,8 +610,7 @@ namespace XbrlConverter.Model.Xlsx
                                 if (cellContent is TableCellValue tableCellValue)
                                 {
                                     XsdType elType = tableCellValue.ElType;
-                                    if (elType == XsdType.XsdString ||
-                                        elType == XsdType.XsdDecimal ||
+                                    if (elType == XsdType.XsdDecimal ||
                                         elType == XsdType.XsdMonetary ||
                                         elType == XsdType.XsdDouble ||
                                         elType == XsdType.XsdInteger ||
