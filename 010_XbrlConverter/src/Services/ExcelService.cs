@@ -416,7 +416,12 @@ namespace XbrlConverter.Services
                                     var prop = nestedTabsAttrs[i].Item1;
                                     var shift = nestedTabsAttrs[i].Item2.Shift;
                                     var val = prop.GetValue(obj, null);
-                                    GetNestedTable(val, out var headers, out var rows);
+                                    var headers = new List<ExcelColumnAttribute>();
+                                    var rows = new List<List<string>>();
+                                    if (val != null)
+                                    {
+                                        GetNestedTable(val, out headers, out rows);
+                                    }
                                     // The nested header row is written only when some nested
                                     // column has header text.
                                     if (headers.Any(p => !string.IsNullOrEmpty(p.Header))) //Export nested headers
