@@ -27,7 +27,7 @@ namespace XbrlConverter {
             if (string.IsNullOrEmpty(Result))
             {
                 ///Cut name from Namespace for prefix fild
-                string[] names = ns.Split(new char[] { '/', '\\' });
+                string[] names = ns.Split(new char[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
                 if (names.Length > 0)
                 {
                     Result = names[names.Length - 1];
