@@ -54,14 +54,14 @@ namespace XbrlTaxonomyNet.Aspect
                 {
                     IConcept element = Taxonomy.Taxonomy.GetConceptByQname(Dimension);
                     IList<string> label = GetConceptLabels(element.href);
-                    if (!Omit)
+                    if (!Omit && XmlElementValue != null)
                     {
                         List<string> newList = new List<string>();
 
                         foreach (string item in label)
                         {
-                            // Assumes a non-null literal element with a first child; an XPath-only
-                            // value throws a null reference here.
+                            // Assumes the literal element has a first child; an XPath-only
+                            // value keeps the plain labels.
                             newList.Add(item + " - " + XmlElementValue.FirstChild.Value);
                         }
 
