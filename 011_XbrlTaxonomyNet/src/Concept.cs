@@ -170,7 +170,6 @@ namespace XbrlTaxonomyNet
                         // to the owning file's directory.
                         var xsdPathChenged = Taxonomy.AddressChanger.ChangeHttpAddressesToLocal(s[0]);
                         _typedDomainRef = Path.GetFullPath(Path.Combine(taxonomyFileDirectory, xsdPathChenged)) + "#" + s[1];
-                        _typedDomainRef = _href;
                     }
                 }
                 return _typedDomainRef;
