@@ -54,7 +54,22 @@ namespace XbrlTaxonomyNet
         public override bool Check(string value)
         {
             // Regex.IsMatch throws on a null value.
-            return System.Text.RegularExpressions.Regex.IsMatch(value, Pattern) ? true : false;
+            return System.Text.RegularExpressions.Regex.IsMatch(value, NetPattern(Pattern)) ? true : false;
+        }
+
+        private static string NetPattern(string pattern)
+        {
+            // Inside a character class, e.g. [\i-[:]], \i and \c expand without their own brackets.
+            bool inClass = false;
+            return System.Text.RegularExpressions.Regex.Replace(pattern, @"\\.|\[|\]", m =>
+            {
+                if (m.Value == "[" || m.Value == "]") inClass = m.Value == "[";
+                string set = m.Value == @"\i" || m.Value == @"\I" ? @"_:\p{L}" :
+                    m.Value == @"\c" || m.Value == @"\C" ? @"\-._:\p{L}\p{Nd}\p{Mn}\p{Mc}" : null;
+                if (set == null) return m.Value;
+                if (inClass) return char.IsLower(m.Value[1]) ? set : m.Value;
+                return (char.IsLower(m.Value[1]) ? "[" : "[^") + set + "]";
+            });
         }
 
         public ConceptRestrictionPattern(facet restriction)
@@ -248,8 +263,8 @@ namespace XbrlTaxonomyNet
         public override bool Check(string value)
         {
             // Counts characters after removing separators and spaces, e.g. "1 234,56" becomes
-            // "123456", length 6; a sign or other character also counts, and a null value passes.
-            int? digitsCompare = value?.Replace(",", ".")?.Replace(" ", "")?.Replace("\u00A0", "")?.Replace(".", "")?.Length;
+            // "123456", length 6; a sign is not counted, any other character counts, and a null value passes.
+            int? digitsCompare = value?.Replace(",", ".")?.Replace(" ", "")?.Replace("\u00A0", "")?.Replace(".", "")?.Replace("-", "")?.Replace("+", "")?.Length;
             if (digitsCompare > TotalDigits) return false;
             return true;
         }
