@@ -46,8 +46,8 @@ public class HCCollections
         HypercubeBase thc = null;
         if (isExclusion)
         {
-            // Exclusion cubes are always built open, whatever closed value the caller passes.
-            thc = new ExclusionHypercube(taxonomy, dimensionMembers, defaultMembers, link, hcConcept, false);
+            // Exclusion cubes are built with the closed value the caller passes.
+            thc = new ExclusionHypercube(taxonomy, dimensionMembers, defaultMembers, link, hcConcept, closed);
         }
         else
         {
