@@ -72,13 +72,20 @@ public class HypercubeExplicitDimension : HypercubeDimension
     }
 
     /// <summary>
-    /// Recurses through child members; the Add on EffectiveMembers throws if the same qualified
-    /// name is reached twice.
+    /// Recurses through child members; for a qualified name reached a second time the first
+    /// member found is kept, and only a member read from another link is walked again for its
+    /// own children.
     /// </summary>
     public void AddAllMember(DimensionExplicitMember member)
     {
-        AllMembers.Add(member);
-        EffectiveMembers.Add(member.Qname, member);
+        if (!EffectiveMembers.TryAdd(member.Qname, member))
+        {
+            if (EffectiveMembers[member.Qname] == member)
+            {
+                return;
+            }
+        }
+        else AllMembers.Add(member);
         if (member.Members.Any())
         {
             foreach (var child in member.Members)
