@@ -123,10 +123,14 @@ public class PrimaryItem : IParentChild
                                     if (lncpt != null)
                                     {
                                         chpi = piCollection.GetPI(_taxonomy, link1, lncpt);
-                                        // Leaves only the element loop; later links in the role
-                                        // can still overwrite the child.
+                                        // Leaves the element loop; the link loop stops below
+                                        // once a child is found.
                                         break;
                                     }
+                                }
+                                if (chpi != null)
+                                {
+                                    break;
                                 }
                             }
                             // Throws when no concept was found in any link of the target role.
