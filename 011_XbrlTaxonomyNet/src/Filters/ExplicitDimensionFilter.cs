@@ -75,12 +75,12 @@ public class ExplicitDimensionFilter : DimensionFilter
 
         /// <summary>
         /// Walks the arcs of the given arc role from startConceptId; generations counts depth, so
-        /// the start concept itself matches only for the child and descendant-or-self axes at depth
+        /// the start concept itself matches only for the child-or-self and descendant-or-self axes at depth
         /// 0.
         /// </summary>
         private bool CheckMembers(Link link, System.Xml.XmlQualifiedName startConceptId, MemberModel model, QnameModel qnamemodel, int generations = 0)
         {
-            if (model.Axis == MemberModelAxis.child || model.Axis == MemberModelAxis.descendantorself)
+            if (model.Axis == MemberModelAxis.childorself || model.Axis == MemberModelAxis.descendantorself)
             {
                 if (generations == 0 && startConceptId == qnamemodel.Qname)
                     return true;
