@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Web;
 using XbrlTaxonomyNet.XML.xbrl_org_2014_table;
 using XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase;
@@ -191,9 +192,9 @@ public class Table : IParentChild
                                     // aligned.
                                     if (!cell.emptyNode)
                                     {
-                                        cells.Add(itemCell);
+                                        cells.Add(CloneCell(itemCell));
                                     }
-                                    else cells.Add(new headerCelltype() { emptyNode = true } );
+                                    else cells.Add(new headerCelltype() { emptyNode = true, span = itemCell.span } );
                                 }
 
                                 tempItemsRows[j].cell = cells;
@@ -205,6 +206,11 @@ public class Table : IParentChild
                 header.group[0].header = rowItems.ToArray();
 
                 return header;
+            }
+
+            private static headerCelltype CloneCell(headerCelltype source)
+            {
+                return (headerCelltype)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(source, null);
             }
 
             /// <summary>
