@@ -9,12 +9,19 @@ namespace XbrlTaxonomyNet.XML.Deserializers
         public object Deserialize(XmlReader reader)
         {
             var resource = new XbrlTaxonomyNet.XML.www_xbrl_org_2003_linkbase.reference();
+            bool isEmpty = reader.IsEmptyElement;
             // Attributes must be read before the loop below, because Read moves the reader off the
             // start element.
             Deserialize(reader, resource);
 
             List<XmlElement> parts = new List<XmlElement>();
             List<XmlAttribute> attributes = new List<XmlAttribute>();
+            if (isEmpty)
+            {
+                resource.part = parts.ToArray();
+                resource.AnyAttr = attributes.ToArray();
+                return resource;
+            }
             // Consumes the reader up to the closing reference tag, so the caller continues after
             // this element.
             while (reader.Read())
@@ -27,9 +34,8 @@ namespace XbrlTaxonomyNet.XML.Deserializers
                         if ("part".Equals(reader.LocalName))
                         {
                             XmlElement element = xmlDocument.CreateElement(reader.Prefix, reader.LocalName, reader.NamespaceURI);
-                            // Value on an element node is empty, so each part element is created
-                            // without its text content.
-                            element.Value = reader.Value;
+                            // The text content of the part is read up to its closing tag.
+                            element.InnerText = reader.ReadString();
                             parts.Add(element);
                         }
                         else
