@@ -12,7 +12,7 @@ namespace XPath2ExpressionNet.Functions
     {
         public override IXdmEnumerator Call(IXdmEnumerator[] arguments, DynamicContext context)
         {
-            XdmNode resnode = new XdmNode();
+            XdmNode resnode = null;
             if ((arguments[0]).MoveNext())
             {
                 XdmNode source = (XdmNode)((IEnumerator)(arguments[0])).Current;
@@ -29,6 +29,10 @@ namespace XPath2ExpressionNet.Functions
                         resnode = (XdmNode)k.Current;
                         break;
                     }
+                }
+                if (resnode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
                 }
                 IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
 
