@@ -60,6 +60,10 @@ namespace XBRLConverter.Expression.Functions
                         }
                     }
                 }
+                if (returnContext == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator _iter = returnContext.GetEnumerator();
 
                 return _iter;
