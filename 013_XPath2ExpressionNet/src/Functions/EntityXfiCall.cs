@@ -14,7 +14,7 @@ namespace XPath2ExpressionNet.Functions
     {
         public override IXdmEnumerator Call(IXdmEnumerator[] arguments, DynamicContext context)
         {
-            XdmNode resnode = new XdmNode();
+            XdmNode resnode = null;
             if ((arguments[0]).MoveNext())
             {
 
@@ -75,8 +75,11 @@ namespace XPath2ExpressionNet.Functions
 
                     }
                 }
-                // When nothing matched, resnode is still the default-constructed node rather than
-                // an empty sequence.
+                // When nothing matched, resnode is still null and an empty sequence is returned.
+                if (resnode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
                 
                 return result;
