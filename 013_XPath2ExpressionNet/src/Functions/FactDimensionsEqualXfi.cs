@@ -69,14 +69,14 @@ namespace XPath2ExpressionNet.Functions
       XdmNode nodeA, nodeB;
 
       bool moveNextA = arguments[0].MoveNext();
-      bool moveNextB = arguments[1].MoveNext();
-      // All three arguments are advanced before the check on the first one, so the dimension name
+      bool moveNextB = arguments.Length > 1 && arguments[1].MoveNext();
+      // All supplied arguments are advanced before the check on the first one, so the dimension name
       // is read even when the result will be empty.
-      bool moveNext2 = arguments[2].MoveNext();
-      XdmValue nodes = (XdmValue)(arguments[2].Current);
+      bool moveNext2 = arguments.Length > 2 && arguments[2].MoveNext();
+      XdmValue nodes = moveNext2 ? (XdmValue)(arguments[2].Current) : null;
       // The dimension is taken as the string form of the QName argument and compared to the raw
       // dimension attribute text. The match therefore depends on prefixes, not on namespace URIs.
-      string dimension = nodes.ToString();
+      string dimension = nodes == null ? null : nodes.ToString();
 
       if (moveNextA)
       {
@@ -85,22 +85,22 @@ namespace XPath2ExpressionNet.Functions
         XdmNode contextA = null;
         XdmNode contextB = null;
 
-        // GetContextOfItem returns null when contextRef matches no context, and the next call
-        // reads from its result without a null check.
+        // GetContextOfItem returns null when contextRef matches no context, and then no member
+        // is read for that fact.
         contextA = GetContextOfItem(context, itemA);
 
-        System.Collections.IEnumerator contextAChildNodeIterator = contextA.EnumerateAxis(XdmAxis.Descendant,
+        System.Collections.IEnumerator contextAChildNodeIterator = contextA == null ? null : contextA.EnumerateAxis(XdmAxis.Descendant,
           new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
 
         nodeA = GetDimension(dimension, contextAChildNodeIterator);
 
         // The second fact is read after the first context lookup. If the second argument was
-        // empty, Current is not a valid node here.
-        XdmNode itemB = (XdmNode)(arguments[1].Current);
+        // empty, no node is read here.
+        XdmNode itemB = moveNextB ? (XdmNode)(arguments[1].Current) : null;
 
-        contextB = GetContextOfItem(context, itemB);
+        contextB = itemB == null ? null : GetContextOfItem(context, itemB);
 
-        contextAChildNodeIterator = contextB.EnumerateAxis(XdmAxis.Descendant,
+        contextAChildNodeIterator = contextB == null ? null : contextB.EnumerateAxis(XdmAxis.Descendant,
           new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
 
         nodeB = GetDimension(dimension, contextAChildNodeIterator);
