@@ -14,7 +14,7 @@ namespace XPath2ExpressionNet.Functions
     {
         public override IXdmEnumerator Call(IXdmEnumerator[] arguments, DynamicContext context)
         {
-            XdmNode resnode = new XdmNode();
+            XdmNode resnode = null;
             if ((arguments[0]).MoveNext())
             {
 
@@ -74,8 +74,11 @@ namespace XPath2ExpressionNet.Functions
 
                     }
                 }
-                // If no context matched, a default XdmNode is returned in place of an empty
-                // sequence.
+                // If no context matched, an empty sequence is returned.
+                if (resnode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
                 
                 return result;
