@@ -42,10 +42,12 @@ namespace XPath2ExpressionNet.Functions
                 XdmAtomicValue result = null; ;
                 Processor p = new Processor();
                 DateTime date;
-                // For example "2016-06-30" becomes xs:dateTime "2016-06-30T00:00:00", with no time
-                // zone and no end-of-day adjustment.
+                // For example "2016-06-30" becomes xs:dateTime "2016-07-01T00:00:00", midnight at the
+                // end of that day, with no time zone.
                 if (DateTime.TryParse(res, out date))
                 {
+                    if (res.IndexOf('T') < 0)
+                        date = date.AddDays(1);
                     result = new XdmAtomicValue(date.ToString("yyyy-MM-ddTHH:mm:ss"), new QName("http://www.w3.org/2001/XMLSchema", "dateTime"), p);
                 }
                 else
