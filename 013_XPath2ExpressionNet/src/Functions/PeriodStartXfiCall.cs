@@ -50,6 +50,7 @@ namespace XPath2ExpressionNet.Functions
                 }
                 else
                 {
+                    throw new XfiException("Period start date could not be parsed: " + res);
                 }
                 return (IXdmEnumerator)result.GetEnumerator();
             }
