@@ -57,7 +57,7 @@ namespace XPath2ExpressionNet.Functions
 
 		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
 
-			Saxon.Api.XdmNode node = new XdmNode();
+			Saxon.Api.XdmNode node = null;
 			IEnumerator ie = arguments[0];
 			if (ie.MoveNext()) {
 
@@ -132,8 +132,10 @@ namespace XPath2ExpressionNet.Functions
 
 				}
 
-				// With no matching context, node is still the default-constructed XdmNode that was
-				// set up at the start.
+				// With no matching context, node is still null and the result is empty.
+				if (node == null) {
+					return EmptyEnumerator.INSTANCE;
+				}
 				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
 				return e;
 			}
