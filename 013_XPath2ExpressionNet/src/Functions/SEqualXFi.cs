@@ -4,8 +4,8 @@ using Saxon.Api;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Declares xfi:s-equal with between one and two arguments; ArgumentTypes lists only one type,
-    /// an optional element.
+    /// Declares xfi:s-equal with between one and two arguments; ArgumentTypes lists a sequence
+    /// of any items for each argument.
     /// </summary>
     public class SEqualXfi : ExtensionFunctionDefinition
     {
@@ -41,7 +41,8 @@ namespace XPath2ExpressionNet.Functions
             {
                 return new XdmSequenceType[]
                 {
-                    new XdmSequenceType(XdmNodeKind.Element, '?')
+                    new XdmSequenceType(XdmAnyItemType.Instance, '*'),
+                    new XdmSequenceType(XdmAnyItemType.Instance, '*')
                 };
             }
         }
