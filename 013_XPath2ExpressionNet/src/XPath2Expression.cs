@@ -68,8 +68,8 @@ namespace XPath2ExpressionNet
 				int n2ndQuote = e.Message.IndexOf('"', nQuote + 1);
 				string[] components = e.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1).Split('-');
 
-				// Only the repaired date literal is compiled, not the rest of the expression.
-				_selector = (_compiler.Compile($"xs:date(\"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}\")")).Load();
+				// The whole expression is compiled again with the repaired date literal in place of the bad one.
+				_selector = (_compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(e.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1), $"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}"))).Load();
 			}
 		}
 		/// <summary>
@@ -174,9 +174,10 @@ namespace XPath2ExpressionNet
 				int n2ndQuote = ex.Message.IndexOf('"', nQuote + 1);
 				string[] components = ex.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1).Split('-');
 
-				// The date is rebuilt as in the compile-time retry, but it gets a new selector
-				// with no context item.
-				XPathSelector testSelector = ( _compiler.Compile($"xs:date(\"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}\")")).Load();
+				// The date is rebuilt as in the compile-time retry, and the whole expression gets a
+				// new selector with the same context item.
+				XPathSelector testSelector = ( _compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(ex.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1), $"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}"))).Load();
+				testSelector.ContextItem = item;
 
 				XdmValue value = null;
 				foreach (IExpressionVariable variable in expressionVariables ?? new List<IExpressionVariable>())
