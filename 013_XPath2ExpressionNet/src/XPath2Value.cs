@@ -166,7 +166,7 @@ namespace XPath2ExpressionNet
 						{
 							return (T)(object)node.StringValue;
 						}
-						return (T)Convert.ChangeType(node.StringValue, typeof(T));
+						return (T)Convert.ChangeType(node.StringValue, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
 					}
 				}
 				return (T)Convert.ChangeType(Value.ToString(), typeof(T));
