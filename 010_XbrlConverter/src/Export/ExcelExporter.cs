@@ -134,9 +134,9 @@ namespace XbrlConverter.Export
                                 // written.
                                 exportContext.TreeHypercube = exportItem.Hypercubes[j];
 
-                                // The hypercube's parent is the subtree that is measured here and
-                                // walked below.
-                                var maxIndexOfChildItem = GetMaxHierarchyDepth(exportItem.Hypercubes[j].Parent);
+                                // The hypercube is the subtree that is measured here and walked
+                                // below, one level under the section label.
+                                var maxIndexOfChildItem = GetMaxHierarchyDepth(exportItem.Hypercubes[j], 1);
                                 var controllerParams = new ExportToExcelSettings()
                                 {
                                     ExportFolder = exportFoledPath,
@@ -162,11 +162,12 @@ namespace XbrlConverter.Export
                                     if (result.Result == ExportProcessResultType.Ok)
                                     {
                                         ExportToExcelRow exportedRow = new ExportToExcelRow();
-                                        // Level 1 is the section label. The walk adds the deeper
-                                        // levels.
+                                        // Level 1 is the section label and level 2 the hypercube.
+                                        // The walk adds the deeper levels.
                                         exportedRow.HierarchyLevels.Add(1, exportItem.Label);
-                                        result = ProcessTreeForExport(_data.EnumFactory, exportItem.Hypercubes[j].Parent, ctrl,
-                                                                            exportedRow, 1, token);
+                                        exportedRow.HierarchyLevels.Add(2, exportItem.Hypercubes[j].Label);
+                                        result = ProcessTreeForExport(_data.EnumFactory, exportItem.Hypercubes[j], ctrl,
+                                                                            exportedRow, 2, token);
                                         // Called whatever the walk returned, including an error or
                                         // cancellation.
                                         ctrl.EndExport();
