@@ -220,7 +220,7 @@ namespace XBRLConverter.Export
                                 exportContext.TreeHypercube = exportPrDefRole.Hypercubes[j];
 
                                 // Sets HierarchyLevelsMaxCount for this workbook.
-                                var maxHierarchyDepth = GetMaxHierarchyDepth(exportPrDefRole.Hypercubes[j].Parent);
+                                var maxHierarchyDepth = GetMaxHierarchyDepth(exportPrDefRole.Hypercubes[j], 1);
                                 // OtherContextPeriods skips the current period, and the additional
                                 // one when needed. Example: periods [current, additional, p1, p2]
                                 // with an additional period give [p1, p2]; without one, only the
@@ -253,11 +253,12 @@ namespace XBRLConverter.Export
                                     {
                                         // Стартуем с корня
                                         var exportedRow = new ExportToExcelRow();
-                                        // Level 1 is always the role label; the tree walk adds
-                                        // levels 2 and deeper.
+                                        // Level 1 is always the role label and level 2 the
+                                        // hypercube; the tree walk adds the deeper levels.
                                         exportedRow.HierarchyLevels.Add(1, exportPrDefRole.Label); // Первый уровень — это имя роли
+                                        exportedRow.HierarchyLevels.Add(2, exportPrDefRole.Hypercubes[j].Label);
 
-                                        result = ProcessTreeForExport(_data.EnumFactory, exportPrDefRole.Hypercubes[j].Parent, exportController, exportedRow, 1, token);
+                                        result = ProcessTreeForExport(_data.EnumFactory, exportPrDefRole.Hypercubes[j], exportController, exportedRow, 2, token);
                                         // Runs only after a successful BeginExport, whatever the
                                         // walk returned.
                                         exportController.EndExport();
