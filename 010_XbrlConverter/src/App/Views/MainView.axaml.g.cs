@@ -45,6 +45,23 @@ namespace XbrlConverter.App.Views
             });
             Interaction.GetBehaviors(itemTextBlock).Add(selectionTrigger);
 
+            var otherSelectionTrigger = new DataTriggerBehavior
+            {
+                ComparisonCondition = ComparisonConditionType.NotEqual
+            };
+            otherSelectionTrigger.Bind(DataTriggerBehavior.BindingProperty, new Binding("Role"));
+            otherSelectionTrigger.Bind(DataTriggerBehavior.ValueProperty,
+                new Binding("#MainViewControl.DataContext.SelectedTable.Role")
+                {
+                    NameScope = new WeakReference<INameScope>(nameScope)
+                });
+            otherSelectionTrigger.Actions.Add(new RemoveClassAction
+            {
+                StyledElement = itemTextBlock,
+                ClassName = "isCurrentlySelected"
+            });
+            Interaction.GetBehaviors(itemTextBlock).Add(otherSelectionTrigger);
+
             var toolTipTextBlock = new TextBlock
             {
                 TextWrapping = TextWrapping.Wrap,
