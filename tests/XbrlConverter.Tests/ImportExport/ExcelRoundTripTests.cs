@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
 using CommunityToolkit.Mvvm.DependencyInjection;
@@ -11,8 +12,10 @@ using XbrlConverter.App.UIDialogs.AddReportDataDlg;
 using XbrlConverter.App.UIDialogs.ExportToExcelDlg;
 using XbrlConverter.App.UIDialogs.OpenModeChoiceDlg;
 using XbrlConverter.App.ViewModels;
+using XbrlConverter.Export;
 using XbrlConverter.Services;
 using XbrlConverter.Tests.Package;
+using XbrlConverter.Tests.Panels;
 using Xunit;
 
 namespace XbrlConverter.Tests.ImportExport
@@ -48,6 +51,28 @@ namespace XbrlConverter.Tests.ImportExport
 
             Assert.Empty(dialogs.Errors);
             Assert.Equal(expected, Loans(data.Package.XBRLInstance));
+        }
+
+        /// <summary>
+        /// Past the row limit the tree export goes on in files numbered after the role, and a
+        /// fraction is written in a later file as in the first.
+        /// </summary>
+        [AvaloniaFact]
+        public async Task TreeExportPastTheRowLimitGoesOnInNumberedFiles()
+        {
+            await OpenReport();
+            foreach (var loan in data.Package.XBRLInstance.Facts.Where(f => f.Metric.Name.EndsWith("LoanAmount")))
+                loan.Value += ".5";
+            var export = new ExportToExcelControlViewModel(main);
+            export.OnLoaded();
+
+            // The Loans role gives 18 rows, 8 to a file.
+            var result = await new ExcelExporter().ProcessExportToExcel(data, dialogs, Ioc.Default.GetService<IDispatcherService>(), folder,
+                export.TreeRoles.Select(r => r.Value).Where(r => r.Label == "Кредиты").ToList(), ExportToExcelMode.Default, true, 8, false, false, CancellationToken.None);
+
+            Assert.Equal(ExportProcessResultType.Ok, result.Result);
+            Assert.Equal(new[] { "Кредиты.xlsx", "Кредиты_2.xlsx", "Кредиты_3.xlsx" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal));
+            Assert.Contains(PanelsTests.Rows(Path.Combine(folder, "Кредиты_2.xlsx")), r => r.Contains("|100000.5|"));
         }
 
         /// <summary>
