@@ -32,6 +32,7 @@ namespace XbrlConverter.Tests.Package
             dialogs.Answers.Clear();
             dialogs.Errors.Clear();
             dialogs.Notifications.Clear();
+            dialogs.Informations.Clear();
             Directory.CreateDirectory(folder);
         }
 

@@ -22,6 +22,8 @@ namespace XbrlConverter.Tests.Package
 
         public List<string> Notifications { get; } = new List<string>();
 
+        public List<string> Informations { get; } = new List<string>();
+
         public Func<object, Task> OnDialog { get; set; } = _ => Task.CompletedTask;
 
         /// <summary>
@@ -35,7 +37,11 @@ namespace XbrlConverter.Tests.Package
             return Task.CompletedTask;
         }
 
-        public Task ShowInformation(string message) => Task.CompletedTask;
+        public Task ShowInformation(string message)
+        {
+            Informations.Add(message);
+            return Task.CompletedTask;
+        }
 
         public Task ShowNotification(string message)
         {

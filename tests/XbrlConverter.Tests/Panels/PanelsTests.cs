@@ -117,6 +117,19 @@ namespace XbrlConverter.Tests.Panels
         }
 
         [AvaloniaFact]
+        public async Task ComparisonWithoutDifferencesNamesThePeriodWhoseFileDidNotOpen()
+        {
+            await OpenReport();
+            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2025, 1, 1), new DateTime(2025, 12, 31)) { Name = "2025", XbrlFileName = TestData.Path("report.xbrl") });
+            data.Package.ContextPeriods.Add(new ContextPeriod(new DateTime(2024, 1, 1), new DateTime(2024, 12, 31)) { Name = "2024", XbrlFileName = Path.Combine(folder, "absent.xbrl") });
+
+            await main.ValidatePrevPeriodInstanceCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Contains("2024", Assert.Single(dialogs.Informations));
+        }
+
+        [AvaloniaFact]
         public async Task XbrlCsvCheckFromTheProgramLogsTheFaultOfAPackage()
         {
             // The checker listens on the port of the setting; a free one is taken before the program first starts it.
