@@ -132,6 +132,21 @@ namespace XbrlConverter.Tests.Tables
         }
 
         [AvaloniaFact]
+        public async Task FilterByDataTakesAReportWithNoBranchInItsContexts()
+        {
+            string file = Path.Combine(folder, "report.xbrl"); // the loans of Филиал 1 left out: every fact is in the default branch
+            File.WriteAllText(file, string.Join("\n", File.ReadLines(TestData.Path("report.xbrl")).Where(l => !l.Contains("contextRef=\"c_branch_typed\""))));
+            await Open(true, file);
+            main.SelectedTreeRole = main.TreeRoles.Single(r => r.Label == "Кредиты");
+            await Until(() => main.TreeItems != null && !main.IsBusy);
+
+            dialogs.Answers.Enqueue(true);
+            await main.SetFilterFromFactDataCommand.ExecuteAsync(null);
+
+            Assert.Empty(dialogs.Errors);
+        }
+
+        [AvaloniaFact]
         public async Task NewTreeSearchStartsBeforeItsFirstHit()
         {
             await CreatePackage("Дерево");
