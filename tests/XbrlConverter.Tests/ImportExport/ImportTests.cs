@@ -111,6 +111,18 @@ namespace XbrlConverter.Tests.ImportExport
         }
 
         [AvaloniaFact]
+        public async Task ReportWhoseSchemaRefHasNoHrefIsLoggedAndImported()
+        {
+            await CreatePackage("БезHref");
+            string file = Path.Combine(folder, "report.xbrl");
+            File.WriteAllText(file, File.ReadAllText(TestData.Path("report.xbrl")).Replace(" xlink:href=\"http://www.example.com/xbrl/test/ep.xsd\"", ""));
+            await Load(new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = file });
+
+            Assert.Contains(main.LogLoadCsv, r => r.Comment == "Элемент <schemaRef> должен иметь атрибут xlink:href");
+            Assert.Equal(9, data.Package.XBRLInstance.Facts.Count);
+        }
+
+        [AvaloniaFact]
         public async Task CsvSetFactsAreImported()
         {
             await CreatePackage("ИмпортCsv");
