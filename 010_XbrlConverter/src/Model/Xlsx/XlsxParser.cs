@@ -198,11 +198,10 @@ namespace XbrlConverter.Model.Xlsx
             // With no label, or on the period axis, the value is only trimmed.
             if (string.IsNullOrWhiteSpace(openAxisLabel) || "Период".Equals(openAxisLabel))
                 return uiValue?.Trim();
-            else if (uiValue?.StartsWith(openAxisLabel) ?? false)
+            else if ((uiValue?.StartsWith(openAxisLabel) ?? false) && uiValue.Length >= openAxisLabel.Length + 3)
             {
                 // A value that starts with the label loses the label and the three separator
-                // characters after it. Such a value must be at least three characters longer than
-                // the label.
+                // characters after it. A shorter value is only trimmed.
                 return uiValue?.Substring(openAxisLabel.Length + 3)?.Trim();
             }
             else
