@@ -93,7 +93,7 @@ namespace XBRLConverter.Model.Xlsx
         {
             if(string.IsNullOrWhiteSpace(openAxisLabel) || "Период".Equals(openAxisLabel))
                 return uiValue;
-            else if(uiValue?.StartsWith(openAxisLabel) ?? false)
+            else if((uiValue?.StartsWith(openAxisLabel) ?? false) && uiValue.Length >= openAxisLabel.Length + 3)
                 return uiValue?.Substring(openAxisLabel.Length + 3);
             return uiValue;
         }
