@@ -216,7 +216,7 @@ namespace XBRLConverter.Model
 						throw new Exception("Не найдена открытая ось в пакете \"" + dim.TypedDomainRef + "\"");
 
 					//Если так, то смотрим в domains
-					var existedOpenAspectMem = existedOpenDimension.Domains.FirstOrDefault(p => p.DisplayName == memberDisplayName);
+					var existedOpenAspectMem = existedOpenDimension.Domains?.FirstOrDefault(p => p.DisplayName == memberDisplayName);
 					if (existedOpenAspectMem != null)
 					{
 						var existedFilterMem = filter.Dimensions.FirstOrDefault(p => p.Qname == axisQname);
