@@ -79,7 +79,14 @@ namespace XBRLConverter.Model
             IList<ICheckUnit> unitValidationRules,
             IList<ICheckFact> factValidationRules,
             IList<ICheckFootnotes> footnoteValidationRules)
-            : this() { }
+            : this()
+        {
+            this.instanceValidationRules = instanceValidationRules ?? this.instanceValidationRules;
+            this.contextValidationRules = contextValidationRules ?? this.contextValidationRules;
+            this.unitValidationRules = unitValidationRules ?? this.unitValidationRules;
+            this.factValidationRules = factValidationRules ?? this.factValidationRules;
+            this.footnoteValidationRules = footnoteValidationRules ?? this.footnoteValidationRules;
+        }
 
 
 
