@@ -129,7 +129,7 @@ namespace XBRLConverter.Model.Xlsx
 
             List<string> labels = null;
 
-            labels = roles.Select(p => p.Label).ToList();
+            labels = roles?.Select(p => p.Label).ToList() ?? new List<string>();
             // names[i] is the sheet name for labels[i], so the two lists stay index-aligned. A
             // link only resolves if the workbook has a sheet with that generated name.
             var names = XlsxSheetNameGenerator.generateSheetNames(labels);
