@@ -305,6 +305,8 @@ namespace XBRLConverter.Model
 			TableModel t = tableModel;
 			if (t != null)
 			{
+				// The instance may have changed since the last run, so combinations are rebuilt.
+				SourceContext.AllZHeaderCombinatons = null;
 				IList<AxisZHeaderCombination> zHeaders = GetZHeaders(SourceInformationProvider, SourceContext, t);
 				// A table without z axes is indexed once as a whole, with a null z-header.
 				if (SourceContext.ZHeadersCount > 0)
