@@ -271,6 +271,33 @@ namespace XbrlConverter.Tests.Tables
             Assert.False(search.ShowNextUpCommand.CanExecute(null));
         }
 
+        /// <summary>
+        /// A row of an open axis with two nested rows, each with one of its own, deleted by its id; an id
+        /// that no row has deletes nothing.
+        /// </summary>
+        [AvaloniaFact]
+        public void DeletedRowTakesItsNestedRowsOutOfTheTupleIndexes()
+        {
+            var tuples = new TableTuples();
+            TableTuple Add(TupleMember parent, string id)
+            {
+                var tuple = new TableTuple(parent, new TupleMemberTyped("ex:CounterpartyAxis", id, id));
+                tuples.AddTuple(tuple);
+                return tuple;
+            }
+            var row = Add(TupleMember.RootTupleMember, "a");
+            Add(Add(row.Member2, "b1").Member2, "c1");
+            Add(Add(row.Member2, "b2").Member2, "c2");
+            var other = Add(TupleMember.RootTupleMember, "d");
+
+            tuples.DelTuplesById("x");
+            tuples.DelTuplesById("a");
+
+            Assert.Same(other, Assert.Single(tuples.GetTuplesList()));
+            Assert.Empty(tuples.GetTuplesByMember2Id("a"));
+            Assert.Empty(tuples.GetTuplesByMember1Id("b1").Concat(tuples.GetTuplesByMember1Id("b2")));
+        }
+
         private void Select(ITableCell cell)
         {
             main.UserEditMode = UserEditModeEnum.Table;
