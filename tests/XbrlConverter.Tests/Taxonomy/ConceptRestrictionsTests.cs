@@ -43,5 +43,30 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.True(signed.Check("2024-03-05"));
             Assert.False(signed.Check("05.03.2024"));
         }
+
+        // The schema-only name escapes \i and \c, outside and inside a character class, and a sign,
+        // which totalDigits does not count.
+        private const string NamesAndDigits = @"<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema' targetNamespace='http://www.example.com/xbrl/test'>
+  <xs:element name='Code' id='ex_Code'><xs:simpleType><xs:restriction base='xs:string'><xs:pattern value='\i(\c|\i|\d|(_)|(-))*'/></xs:restriction></xs:simpleType></xs:element>
+  <xs:element name='NCName' id='ex_NCName'><xs:simpleType><xs:restriction base='xs:string'><xs:pattern value='[\i-[:]][\c-[:]]*'/></xs:restriction></xs:simpleType></xs:element>
+  <xs:element name='Delta' id='ex_Delta'><xs:simpleType><xs:restriction base='xs:decimal'><xs:totalDigits value='3'/></xs:restriction></xs:simpleType></xs:element>
+</xs:schema>";
+
+        [Fact]
+        public void Check_ReadsTheSchemaNameEscapesAndDoesNotCountTheSign()
+        {
+            var s = (schema)new XmlSerializer(typeof(schema)).Deserialize(new StringReader(NamesAndDigits));
+            var taxonomy = new TaxonomyXBRL();
+            var code = new Concept(s.targetNamespace, s.element[0], taxonomy, null).Restrictions;
+            var ncname = new Concept(s.targetNamespace, s.element[1], taxonomy, null).Restrictions;
+            var delta = new Concept(s.targetNamespace, s.element[2], taxonomy, null).Restrictions;
+
+            Assert.True(code.Check("ОКУД-0409"));
+            Assert.False(code.Check("1abc"));
+            Assert.True(ncname.Check("Счёт_1.2"));
+            Assert.False(ncname.Check("ex:Account"));
+            Assert.True(delta.Check("-123"));
+            Assert.False(delta.Check("-1234"));
+        }
     }
 }
