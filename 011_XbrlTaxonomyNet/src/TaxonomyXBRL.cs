@@ -682,6 +682,7 @@ namespace XbrlTaxonomyNet
 
         private ISet<string> namespaces = new HashSet<string>();
         private ISet<string> schemaLocations = new HashSet<string>();
+        private ISet<string> includedSchemaFiles = new HashSet<string>();
         private ISet<string> linkbaseRefs = new HashSet<string>();
         public ISet<string> LinkbaseRefs { get => linkbaseRefs; }
         private ConcurrentBag<Concept> concepts = new ConcurrentBag<Concept>();
@@ -714,6 +715,7 @@ namespace XbrlTaxonomyNet
             Dimensions = null;
             namespaces = new HashSet<string>();
             schemaLocations = new HashSet<string>();
+            includedSchemaFiles = new HashSet<string>();
             linkbaseRefs = new HashSet<string>();
             concepts = new ConcurrentBag<Concept>();
             conceptsList = null;
@@ -822,8 +824,10 @@ namespace XbrlTaxonomyNet
                     // the key, so only the first file read for a namespace is parsed. Later files
                     // with the same targetNamespace are skipped whole, including their elements
                     // and references. Files without targetNamespace all share one key, so only the
-                    // first of them is parsed.
-                    if (schemas.TryAdd(ns, null))
+                    // first of them is parsed. A file brought in by include is keyed by its path,
+                    // so it is parsed once although it shares the namespace of its includer.
+                    string key = includedSchemaFiles.Contains(localFile) ? localFile : ns;
+                    if (schemas.TryAdd(key, null))
                     {
                         using (var stream = taxonomyFileProvider.GetFileByName(localFile))
                         {
@@ -837,7 +841,7 @@ namespace XbrlTaxonomyNet
                                     schemaSerializer.Value = new XmlSerializer(typeof(schema));
                                 }
                                 schema s = (schema)schemaSerializer.Value.Deserialize(sr);
-                                schemas[ns] = s;
+                                schemas[key] = s;
                                 result = true;
                                 if (s.Items != null)
                                 {
@@ -851,6 +855,7 @@ namespace XbrlTaxonomyNet
                                                 break;
                                             case include inc:
                                                 AddHref(newSchemaLocations, inc.schemaLocation);
+                                                AddHref(includedSchemaFiles, Path.GetFullPath(Path.Combine(currentDir, AddressChanger.ChangeHttpAddressesToLocal(inc.schemaLocation))));
                                                 break;
                                         }
                                     }
