@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -27,6 +29,34 @@ namespace XbrlConverter.Tests.Taxonomy
 
         private static IConcept Concept(ITaxonomyXBRL taxonomy, string name) =>
             taxonomy.GetConceptByQname(new XmlQualifiedName(name, Ns));
+
+        /// <summary>Loads a copy of the test taxonomy after edit has changed the files in its folder www.example.com/xbrl/test.</summary>
+        private static TaxonomyXBRL LoadEdited(Action<string> edit)
+        {
+            string dir = Directory.CreateTempSubdirectory("taxonomy-").FullName;
+            try
+            {
+                foreach (string file in Directory.GetFiles(TestData.Path("taxonomy"), "*", SearchOption.AllDirectories))
+                {
+                    string target = Path.Combine(dir, Path.GetRelativePath(TestData.Path("taxonomy"), file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    File.Copy(file, target);
+                }
+                edit(Path.Combine(dir, "www.example.com", "xbrl", "test"));
+                return Load(dir);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static void Replace(string file, string text, string with)
+        {
+            string content = File.ReadAllText(file);
+            Assert.Contains(text, content);
+            File.WriteAllText(file, content.Replace(text, with));
+        }
 
         [Theory]
         [InlineData("taxonomy")]
@@ -91,6 +121,60 @@ namespace XbrlConverter.Tests.Taxonomy
             Assert.Equal(new[] { "Branch1", "BranchDomain", "HeadOffice" }, branch.EffectiveMembers.Keys.Select(q => q.Name).Order());
             Assert.Equal(new XmlQualifiedName("BranchDomain", Ns), branch.DefaultMemberQname);
             Assert.IsType<HypercubeTypedDimension>(hypercube.HypercubeDimensions[new XmlQualifiedName("CounterpartyAxis", Ns)]);
+        }
+
+        [Fact]
+        public void LoadEP_ReadsAnIncludedSchemaAndATypedDomainDeclaredInIt()
+        {
+            const string counterpartyId = "  <xsd:element name=\"CounterpartyId\" id=\"ex_CounterpartyId\" type=\"xsd:string\"/>\n";
+            var taxonomy = LoadEdited(test =>
+            {
+                File.WriteAllText(Path.Combine(test, "ep-dom.xsd"), "<xsd:schema xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"" + Ns + "\">\n" + counterpartyId + "</xsd:schema>");
+                string ep = Path.Combine(test, "ep.xsd");
+                Replace(ep, counterpartyId, "");
+                Replace(ep, "xbrldt:typedDomainRef=\"#ex_CounterpartyId\"", "xbrldt:typedDomainRef=\"ep-dom.xsd#ex_CounterpartyId\"");
+                Replace(ep, "  <xsd:import namespace=\"http://www.xbrl.org/2003/instance\"", "  <xsd:include schemaLocation=\"ep-dom.xsd\"/>\n  <xsd:import namespace=\"http://www.xbrl.org/2003/instance\"");
+            });
+
+            var domain = taxonomy.GetElementByHref(Concept(taxonomy, "CounterpartyAxis").TypedDomainRef);
+            Assert.Equal("CounterpartyId", Assert.IsAssignableFrom<IConcept>(Assert.Single(domain)).Name);
+        }
+
+        [Fact]
+        public void Dimensions_TakeAMemberReachedTwiceAndTheClosedValueOfANotAllCube()
+        {
+            var taxonomy = LoadEdited(test =>
+            {
+                Replace(Path.Combine(test, "ep.xsd"), "</xsd:schema>",
+                    "  <xsd:element name=\"Branch2\" id=\"ex_Branch2\" type=\"nonnum:domainItemType\" substitutionGroup=\"xbrli:item\" abstract=\"true\" nillable=\"true\" xbrli:periodType=\"duration\"/>\n" +
+                    "  <xsd:element name=\"BranchHypercube\" id=\"ex_BranchHypercube\" type=\"xbrli:stringItemType\" substitutionGroup=\"xbrldt:hypercubeItem\" abstract=\"true\" nillable=\"true\" xbrli:periodType=\"duration\"/>\n</xsd:schema>");
+                string def = Path.Combine(test, "ep-def.xml");
+                // Branch1 also under HeadOffice; BranchDomain once more from the Purposes role, where it
+                // has Branch2; and a closed notAll cube with the branch axis only.
+                Replace(def, "xlink:to=\"LoanPurposes\" order=\"3\"/>", "xlink:to=\"LoanPurposes\" order=\"3\"/>\n" +
+                    "<link:loc xlink:type=\"locator\" xlink:href=\"ep.xsd#ex_BranchHypercube\" xlink:label=\"BranchHypercube\"/>\n" +
+                    "<link:definitionArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/int/dim/arcrole/domain-member\" xlink:from=\"HeadOffice\" xlink:to=\"Branch1\" order=\"1\"/>\n" +
+                    "<link:definitionArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/int/dim/arcrole/dimension-domain\" xlink:from=\"BranchAxis\" xlink:to=\"BranchDomain\" order=\"2\" xbrldt:targetRole=\"http://www.example.com/xbrl/test/role/Purposes\"/>\n" +
+                    "<link:definitionArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/int/dim/arcrole/notAll\" xlink:from=\"LoansLineItems\" xlink:to=\"BranchHypercube\" order=\"2\" xbrldt:closed=\"true\" xbrldt:contextElement=\"scenario\"/>\n" +
+                    "<link:definitionArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/int/dim/arcrole/hypercube-dimension\" xlink:from=\"BranchHypercube\" xlink:to=\"BranchAxis\" order=\"1\"/>");
+                Replace(def, "xlink:to=\"Refinancing\" order=\"3\"/>", "xlink:to=\"Refinancing\" order=\"3\"/>\n" +
+                    "<link:loc xlink:type=\"locator\" xlink:href=\"ep.xsd#ex_BranchDomain\" xlink:label=\"BranchDomain\"/>\n" +
+                    "<link:loc xlink:type=\"locator\" xlink:href=\"ep.xsd#ex_Branch2\" xlink:label=\"Branch2\"/>\n" +
+                    "<link:definitionArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/int/dim/arcrole/domain-member\" xlink:from=\"BranchDomain\" xlink:to=\"Branch2\" order=\"1\"/>");
+            });
+            var dimensions = taxonomy.Dimensions;
+
+            var hypercube = dimensions.PrimaryItems.FindPI(Concept(taxonomy, "LoansLineItems")).Single().Hypercubes.Single(h => h.HCConcept.Name == "LoansHypercube");
+            var branch = Assert.IsType<HypercubeExplicitDimension>(hypercube.HypercubeDimensions[new XmlQualifiedName("BranchAxis", Ns)]);
+            Assert.Equal(new[] { "Branch1", "Branch2", "BranchDomain", "HeadOffice" }, branch.EffectiveMembers.Keys.Select(q => q.Name).Order());
+            // The closed notAll cube is not satisfied by a fact with a dimension outside it, so it
+            // does not exclude the fact.
+            var members = new List<DimensionMember>
+            {
+                new DimensionExplicitMember(new XmlQualifiedName("BranchAxis", Ns), new XmlQualifiedName("Branch1", Ns)),
+                new DimensionTypedMember(new XmlQualifiedName("CounterpartyAxis", Ns), "7707083893"),
+            };
+            Assert.True(dimensions.PrimaryItems.CheckDimensionalyValid(Concept(taxonomy, "LoanAmount"), members));
         }
 
         private static string[] Labels(headerstype headers, int row) =>
