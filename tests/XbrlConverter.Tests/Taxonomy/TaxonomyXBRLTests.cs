@@ -205,6 +205,29 @@ namespace XbrlConverter.Tests.Taxonomy
         }
 
         [Fact]
+        public void SModel_GivesEveryRowOfAnAxisWithThreeBreakdownsTheSameWidth()
+        {
+            var taxonomy = LoadEdited(test =>
+            {
+                string breakdowns = "";
+                foreach (string n in new[] { "2", "3" })
+                {
+                    breakdowns += $"<table:tableBreakdownArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/table-breakdown\" xlink:from=\"tab_Loans\" xlink:to=\"brk_x{n}\" axis=\"x\" order=\"{n}\"/>\n" +
+                        $"<table:breakdown xlink:type=\"resource\" xlink:label=\"brk_x{n}\" id=\"brk_x{n}\" parentChildOrder=\"parent-first\"/>\n" +
+                        $"<table:breakdownTreeArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/breakdown-tree\" xlink:from=\"brk_x{n}\" xlink:to=\"x{n}_branches\" order=\"1\"/>\n" +
+                        $"<table:dimensionRelationshipNode xlink:type=\"resource\" xlink:label=\"x{n}_branches\" id=\"x{n}_branches\"><table:relationshipSource>ex:BranchDomain</table:relationshipSource>" +
+                        "<table:linkrole>http://www.example.com/xbrl/test/role/Loans</table:linkrole><table:formulaAxis>child</table:formulaAxis><table:dimension>ex:BranchAxis</table:dimension></table:dimensionRelationshipNode>\n";
+                }
+                Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + breakdowns);
+            });
+            var ip = new InformationProvider { Taxonomy = taxonomy };
+
+            var x = new SModel(ip, LoansRole).GetTM(p => p == Axis.x).tableSet[0].table[0].Items.Cast<headerstype>().Single();
+            // three concepts, then two branches under each, then two branches under each of those
+            Assert.Equal(new[] { 12, 12, 12, 12 }, x.group[0].header.Select(h => h.cell.Sum(c => int.TryParse(c.span, out int span) ? span : 1)));
+        }
+
+        [Fact]
         public void Parameter_IsEvaluatedFromSelect()
         {
             var taxonomy = Load();
