@@ -16,6 +16,8 @@ namespace XBRLConverter.Taxonomy {
 
         private List<string> schemaLocations = new List<string>();
 
+        private List<string> includedSchemaFiles = new List<string>();
+
         private List<string> linkbaseRefs = new List<string>();
 
         private List<Concept> concepts = new List<Concept>();
@@ -354,6 +356,7 @@ namespace XBRLConverter.Taxonomy {
             schemas.Clear();
             namespaces.Clear();
             schemaLocations.Clear();
+            includedSchemaFiles.Clear();
             linkbaseRefs.Clear();
             elementsById.Clear();
             concepts.Clear();
@@ -379,10 +382,12 @@ namespace XBRLConverter.Taxonomy {
                 schema sch = (schema)s.Deserialize(r);
                 // A schema whose target namespace was already read is skipped entirely, and the
                 // false return value stops its imports from being followed again. This is what
-                // ends recursion on cyclic imports.
-                if (!schemas.Keys.Contains(sch.targetNamespace)) {
+                // ends recursion on cyclic imports. A file brought in by include is keyed by its
+                // path, so it is read once although it shares the namespace of its includer.
+                string key = includedSchemaFiles.Contains(addr) ? addr : sch.targetNamespace;
+                if (!schemas.Keys.Contains(key)) {
                     schemaFromTaxonomyFile = true;
-                    schemas.Add(sch.targetNamespace, sch);
+                    schemas.Add(key, sch);
                     if (sch.Items != null)
                         foreach (var item in sch.Items) {
                             import import;
@@ -393,6 +398,7 @@ namespace XBRLConverter.Taxonomy {
                             } else {
                                 if ((include = item as include) != null) {
                                     AddStringToList(imports, include.schemaLocation);
+                                    AddStringToList(includedSchemaFiles, Path.GetFullPath(AddressChanger.ChangeHttpAddressesToLocal(include.schemaLocation)));
                                 }
                             }
                         }
