@@ -228,6 +228,29 @@ namespace XbrlConverter.Tests.Taxonomy
         }
 
         [Fact]
+        public void ExplicitDimensionFilter_TakesTheStartMemberOnlyOnTheChildOrSelfAxis()
+        {
+            var taxonomy = LoadEdited(test =>
+            {
+                string filters = "";
+                foreach (string axis in new[] { "child", "child-or-self" })
+                {
+                    filters += $"<df:explicitDimension xmlns:df=\"http://xbrl.org/2008/filter/dimension\" xlink:type=\"resource\" xlink:label=\"flt_{axis}\" id=\"flt_{axis}\">" +
+                        "<df:dimension><df:qname>ex:BranchAxis</df:qname></df:dimension><df:member><df:qname>ex:BranchDomain</df:qname>" +
+                        $"<df:linkrole>{LoansRole}</df:linkrole><df:arcrole>http://xbrl.org/int/dim/arcrole/domain-member</df:arcrole><df:axis>{axis}</df:axis></df:member></df:explicitDimension>\n";
+                }
+                Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + filters);
+            });
+            var ip = new InformationProvider { Taxonomy = taxonomy };
+            bool[] Check(string filter) => new[] { "BranchDomain", "HeadOffice" }.Select(member =>
+                taxonomy.Links.SelectMany(l => taxonomy.GetElementByLabel(l, filter)).OfType<XbrlTaxonomyNet.Filters.ExplicitDimensionFilter>().Single()
+                    .CheckAspect(new XbrlTaxonomyNet.Aspect.AspectExplicitDimension(ip, new XmlQualifiedName("BranchAxis", Ns), false, new XmlQualifiedName(member, Ns), null))).ToArray();
+
+            Assert.Equal(new[] { false, true }, Check("flt_child"));
+            Assert.Equal(new[] { true, true }, Check("flt_child-or-self"));
+        }
+
+        [Fact]
         public void Parameter_IsEvaluatedFromSelect()
         {
             var taxonomy = Load();
