@@ -55,7 +55,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // The result holds the first identifier of the context that matches by id.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             // An empty argument sequence skips all lookups and yields the empty sequence.
             if (arguments[0].MoveNext())
             {
@@ -156,7 +156,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Gets the identifier of a context reached through the given parent element.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // The argument must be the parent of an xbrli:context, not the context itself.
