@@ -28,10 +28,10 @@ namespace XbrlConverter.Assertion.Formula.Functions
             if (Atr1 && Atr2)
             {
                 XdmNode Atr1_node = (XdmNode)arguments[0].Current;
-                var Atr_1 = GetContextOfItem(context, Atr1_node).EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
+                var Atr_1 = GetContextOfItem(context, Atr1_node)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
                 explicitMemberAtr1 = GetDimension(dimension, Atr_1);
                 XdmNode Atr2_node = (XdmNode)arguments[1].Current;
-                var Atr_2 = GetContextOfItem(context, Atr2_node).EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
+                var Atr_2 = GetContextOfItem(context, Atr2_node)?.EnumerateAxis(XdmAxis.Descendant, new QName("http://xbrl.org/2006/xbrldi", "explicitMember"));
                 explicitMemberAtr2 = GetDimension(dimension, Atr_2);
                 // If either context lacks the dimension, the result is false, not the empty
                 // sequence.
