@@ -34,6 +34,15 @@ namespace XbrlConverter.Tests.XPath2
         }
 
         [Fact]
+        public void FactDimensionSEqual2WithMissingArgumentsGivesFalse()
+        {
+            Assert.True(Evaluate("xfi:fact-dimension-s-equal2(//ex:LoanAmount[@id='f_loan2'], //ex:LoanAmount[@id='f_loan2'], xs:QName('ex:BranchAxis'))").GetResult<bool>());
+            Assert.False(Evaluate("xfi:fact-dimension-s-equal2(//ex:LoanAmount[@id='f_loan2'])").GetResult<bool>());
+            Assert.False(Evaluate("xfi:fact-dimension-s-equal2(//ex:LoanAmount[@id='f_loan2'], (), xs:QName('ex:BranchAxis'))").GetResult<bool>());
+            Assert.False(Evaluate("xfi:fact-dimension-s-equal2(//ex:LoanAmount[@id='f_loan2'], //ex:LoanAmount[@id='f_loan2'], ())").GetResult<bool>());
+        }
+
+        [Fact]
         public void PrecisionIsInferredFromDecimals()
         {
             Assert.Equal("7", Evaluate("string(xfi:precision(//ex:Assets))").GetString());
