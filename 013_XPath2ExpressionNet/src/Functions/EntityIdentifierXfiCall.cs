@@ -11,7 +11,7 @@ namespace XPath2ExpressionNet.Functions
     {
         public override IXdmEnumerator Call(IXdmEnumerator[] arguments, DynamicContext context)
         {
-            XdmNode resnode = new XdmNode();
+            XdmNode resnode = null;
             if ((arguments[0]).MoveNext())
             {
                 XdmNode source = (XdmNode)((IEnumerator)(arguments[0])).Current;
@@ -23,6 +23,10 @@ namespace XPath2ExpressionNet.Functions
                     resnode = (XdmNode)i.Current;
                 }
 
+                if (resnode == null)
+                {
+                    return EmptyEnumerator.INSTANCE;
+                }
                 IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
 
                 return result;
