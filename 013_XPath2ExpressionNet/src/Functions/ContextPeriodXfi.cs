@@ -54,7 +54,7 @@ namespace XPath2ExpressionNet.Functions
 
 		public override Saxon.Api.IXdmEnumerator Call(Saxon.Api.IXdmEnumerator[] arguments, Saxon.Api.DynamicContext context) {
 
-			Saxon.Api.XdmNode node = new XdmNode();
+			Saxon.Api.XdmNode node = null;
 			IEnumerator ie = arguments[0];
 
 			if (ie.MoveNext()) {
@@ -72,7 +72,10 @@ namespace XPath2ExpressionNet.Functions
 					break;
 				}
 
-				// If the context has no period, the default-constructed node is enumerated.
+				// If the context has no period, the result is the empty sequence.
+				if (node == null) {
+					return EmptyEnumerator.INSTANCE;
+				}
 				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
 				return e;
 			}
