@@ -228,7 +228,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
         public override IEnumerator<XdmItem> Call(IEnumerator<XdmItem>[] arguments, DynamicContext context)
         {
             // Gets the identifier directly under the given entity.
-            XdmNode result = new XdmNode();
+            XdmNode result = null;
             if (arguments[0].MoveNext())
             {
                 // The argument is expected to be an xbrli:entity element. When several identifier
@@ -237,6 +237,10 @@ namespace XbrlConverter.Assertion.Formula.Functions
                 while (resultnode.MoveNext())
                 {
                     result = (XdmNode)resultnode.Current;
+                }
+                if (result == null)
+                {
+                    return EmptyEnumerator<XdmItem>.INSTANCE;
                 }
                 return ((XdmValue)result).GetEnumerator();
             }
