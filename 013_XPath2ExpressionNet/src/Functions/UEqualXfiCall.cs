@@ -101,13 +101,15 @@ namespace XPath2ExpressionNet.Functions
 
         // Unit A is parsed with a namespace manager that maps the fact's prefix to an empty URI,
         // while unit B is parsed plainly. The two unit elements therefore go through different
-        // parsers before XNode.DeepEquals compares names, attributes and children.
+        // parsers before XNode.DeepEquals compares names, attributes other than id, and children.
         System.Xml.NameTable nt = new System.Xml.NameTable();
         System.Xml.XmlNamespaceManager nsmgr = new System.Xml.XmlNamespaceManager(nt);
 
         nsmgr.AddNamespace(nodeA.NodeName.Prefix, "");
         System.Xml.Linq.XElement elementA = ParseElement(unitA.OuterXml, nsmgr);
         System.Xml.Linq.XElement elementB = System.Xml.Linq.XElement.Parse(unitB.OuterXml);
+        elementA.SetAttributeValue("id", null);
+        elementB.SetAttributeValue("id", null);
 
         if (!System.Xml.Linq.XNode.DeepEquals(elementA, elementB))
         {
@@ -187,6 +189,8 @@ namespace XPath2ExpressionNet.Functions
     {
       System.Xml.XmlParserContext context = new System.Xml.XmlParserContext(null, mngr, null, System.Xml.XmlSpace.None);
       System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(strXml, System.Xml.XmlNodeType.Element, context);
+      // Whitespace-only text is dropped, as XElement.Parse drops it for the other side.
+      reader.WhitespaceHandling = System.Xml.WhitespaceHandling.None;
       return System.Xml.Linq.XElement.Load(reader);
     }
   }
