@@ -4,7 +4,7 @@ using Saxon.Api;
 namespace XPath2ExpressionNet.Functions
 {
     /// <summary>
-    /// Declares xfi:s-equal with between one and two arguments; ArgumentTypes lists a sequence
+    /// Declares xfi:s-equal with two arguments; ArgumentTypes lists a sequence
     /// of any items for each argument.
     /// </summary>
     public class SEqualXfi : ExtensionFunctionDefinition
@@ -23,7 +23,7 @@ namespace XPath2ExpressionNet.Functions
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
