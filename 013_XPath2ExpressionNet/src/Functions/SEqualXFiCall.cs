@@ -123,7 +123,7 @@ namespace XPath2ExpressionNet.Functions
 
 
                 // XNode.DeepEquals compares names, attributes and children in order, so any
-                // difference in child order or whitespace text nodes makes the result false.
+                // difference in child order makes the result false.
                 if (!XNode.DeepEquals(left, right))
                 {
 
@@ -151,6 +151,8 @@ namespace XPath2ExpressionNet.Functions
             XmlTextReader reader = new XmlTextReader(strXml, XmlNodeType.Element, parserContext);
             // A null resolver stops external resources from being fetched during parsing.
             reader.XmlResolver = null;
+            // Whitespace-only text is dropped, as XElement.Parse drops it for the right side.
+            reader.WhitespaceHandling = WhitespaceHandling.None;
 
             return XElement.Load(reader);
         }
