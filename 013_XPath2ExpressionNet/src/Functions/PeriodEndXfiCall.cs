@@ -52,6 +52,7 @@ namespace XPath2ExpressionNet.Functions
                 }
                 else
                 {
+                    throw new XfiException("Period end date could not be parsed: " + res);
                 }
                 return (IXdmEnumerator)result.GetEnumerator();
             }
