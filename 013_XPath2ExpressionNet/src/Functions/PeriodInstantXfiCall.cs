@@ -49,6 +49,7 @@ namespace XPath2ExpressionNet.Functions
                 }
                 else
                 {
+                    throw new XfiException("Period instant date could not be parsed: " + res);
                 }
                 return (IXdmEnumerator)result.GetEnumerator();
             }
