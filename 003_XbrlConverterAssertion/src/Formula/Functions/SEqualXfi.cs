@@ -21,7 +21,7 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
         public override int MinimumNumberOfArguments
         {
-            get { return 1; }
+            get { return 2; }
         }
 
         public override int MaximumNumberOfArguments
@@ -33,8 +33,9 @@ namespace XbrlConverter.Assertion.Formula.Functions
         {
             get
             {
-                XdmSequenceType[] types = new XdmSequenceType[1];
-                types[0] = new XdmSequenceType(XdmNodeKind.Element, '?');
+                XdmSequenceType[] types = new XdmSequenceType[2];
+                types[0] = new XdmSequenceType(XdmAnyItemType.Instance, '*');
+                types[1] = new XdmSequenceType(XdmAnyItemType.Instance, '*');
                 return types;
             }
         }
