@@ -141,6 +141,9 @@ namespace XbrlConverter.Assertion.Formula.Functions
 
                 XElement A = ParseElement(unit1.OuterXml, mngr);
                 XElement B = XElement.Parse(treeItem2.OuterXml); 
+                // Units with the same measures are equal whatever their ids.
+                A.SetAttributeValue("id", null);
+                B.SetAttributeValue("id", null);
 
                 if (!XNode.DeepEquals(A, B))
                 {
