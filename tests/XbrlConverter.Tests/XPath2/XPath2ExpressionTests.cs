@@ -30,6 +30,10 @@ namespace XbrlConverter.Tests.XPath2
             Assert.Equal("c_typed", Evaluate("string(xfi:context(//ex:LoanAmount[@id='f_loan1'])/@id)").GetString());
             Assert.True(Evaluate("xfi:is-instant-period(xfi:period(//ex:Assets))").GetResult<bool>());
             Assert.True(Evaluate("xfi:s-equal(//ex:Assets, //ex:Assets)").GetResult<bool>());
+            Assert.True(Evaluate("xfi:u-equal(//ex:Assets, //ex:Liabilities)").GetResult<bool>());
+            Assert.True(Evaluate("xfi:s-equal((//ex:Assets, //ex:Liabilities), (//ex:Assets, //ex:Liabilities))").GetResult<bool>());
+            Assert.False(Evaluate("xfi:s-equal((//ex:Assets, //ex:Liabilities), (//ex:Liabilities, //ex:Assets))").GetResult<bool>());
+            Assert.True(Evaluate("xfi:s-equal(xfi:period(//ex:Assets), xfi:period(//ex:Liabilities))").GetResult<bool>());
             Assert.Equal("9", Evaluate("string(count(xfi:items-in-instance(/xbrli:xbrl)))").GetString());
         }
 
@@ -59,6 +63,25 @@ namespace XbrlConverter.Tests.XPath2
         public void DateWithOneDigitMonthIsRepaired()
         {
             Assert.Equal("2020-01-05", Evaluate("xs:date('2020-1-5')").GetString());
+            Assert.True(Evaluate("xs:date('2020-1-5') lt xs:date('2020-01-06')").GetResult<bool>());
+            Assert.True(Evaluate("xs:date('2025-1-5') lt xs:date(xfi:period(//ex:Assets)/xbrli:instant)").GetResult<bool>());
+        }
+
+        [Fact]
+        public void PeriodEndOfADateIsMidnightAfterThatDay()
+        {
+            Assert.Equal("2026-01-01T00:00:00", Evaluate("string(xfi:period-end(xfi:period(//ex:OrganizationName)))").GetString());
+        }
+
+        [Fact]
+        public void UnitsWithTheSameMeasuresAreUEqualWhateverTheirIds()
+        {
+            var report = new XmlDocument();
+            report.LoadXml("<xbrli:xbrl xmlns:xbrli='http://www.xbrl.org/2003/instance' xmlns:iso4217='http://www.xbrl.org/2003/iso4217' xmlns:ex='http://www.example.com/xbrl/test'>" +
+                "<xbrli:unit id='u1'><xbrli:measure>iso4217:RUB</xbrli:measure></xbrli:unit><xbrli:unit id='u2'><xbrli:measure>iso4217:RUB</xbrli:measure></xbrli:unit>" +
+                "<ex:Assets contextRef='c' unitRef='u1'>1</ex:Assets><ex:Liabilities contextRef='c' unitRef='u2'>2</ex:Liabilities></xbrli:xbrl>");
+            IExpressionContext context = new XPath2ExpressionContextFactory(null).GetExpressionContext(report);
+            Assert.True(_factory.GetExpression("xfi:u-equal(//ex:Assets, //ex:Liabilities)", "").EvaluateExpression(context).GetResult<bool>());
         }
     }
 }
