@@ -73,14 +73,14 @@ namespace XBRLConverter.Expression
                 else if (e.Message.StartsWith("Invalid date") && e.Message.EndsWith("must be two digits)"))
                 {
                     // The rejected date is the text between the first two double quotes of the
-                    // message. The selector is replaced by that date literal alone, with month and
-                    // day zero-padded, e.g. "2015-1-5" becomes xs:date("2015-01-05"). A value with
+                    // message. The whole expression is compiled again with that date zero-padded
+                    // in place, e.g. "2015-1-5" becomes "2015-01-05". A value with
                     // fewer than three dash-separated parts throws IndexOutOfRangeException.
                     var firstIndex = e.Message.IndexOf('\"');
                     var secondIndex = e.Message.IndexOf('\"',firstIndex + 1);
                     var value = e.Message.Substring(firstIndex + 1, secondIndex - firstIndex - 1);
                     var arr = value.Split('-');
-                    _selector = _compiler.Compile(string.Format("xs:date(\"{0}-{1}-{2}\")",arr[0],arr[1].PadLeft(2,'0'),arr[2].PadLeft(2,'0'))).Load();
+                    _selector = _compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(value, string.Format("{0}-{1}-{2}",arr[0],arr[1].PadLeft(2,'0'),arr[2].PadLeft(2,'0')))).Load();
                 }
                 else throw e;
             }
@@ -209,13 +209,14 @@ namespace XBRLConverter.Expression
                 else if (e.Message.StartsWith("Invalid date") && e.Message.EndsWith("must be two digits)"))
                 {
                     // This uses the same zero-padding as in GetSelector. Here a one-off selector
-                    // is compiled and given the matching variables, and _selector is left
-                    // unchanged.
+                    // is compiled and given the context item and the matching variables, and
+                    // _selector is left unchanged.
                     var firstIndex = e.Message.IndexOf('\"');
                     var secondIndex = e.Message.IndexOf('\"', firstIndex + 1);
                     var value = e.Message.Substring(firstIndex + 1, secondIndex - firstIndex - 1);
                     var arr = value.Split('-');
-                    var selector = _compiler.Compile(string.Format("xs:date(\"{0}-{1}-{2}\")", arr[0], arr[1].PadLeft(2, '0'), arr[2].PadLeft(2, '0'))).Load();
+                    var selector = _compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(value, string.Format("{0}-{1}-{2}", arr[0], arr[1].PadLeft(2, '0'), arr[2].PadLeft(2, '0')))).Load();
+                    selector.ContextItem = item;
                     XdmValue v = null;
                     if (expressionVariables != null)
                     {
