@@ -146,7 +146,7 @@ namespace XBRLConverter.Expression
                 // multi-item sequences fall through to Value.ToString().
                 if (value.NodeKind.ToString() == "Attribute" || value.NodeKind.ToString() == "Text")
                 {
-                    return (T)Convert.ChangeType((object)value.StringValue, typeof(T));
+                    return (T)Convert.ChangeType((object)value.StringValue, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
             return (T)Convert.ChangeType(this.Value.ToString(), typeof(T));
