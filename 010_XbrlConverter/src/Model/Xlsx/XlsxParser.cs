@@ -801,7 +801,7 @@ namespace XbrlConverter.Model.Xlsx
                             openAxisLabel = _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(menudimconc.href, "ru", "http://www.xbrl.org/2003/role/label")
                                 .FirstOrDefault() ?? "";
                             // Strips the label and its three separator characters from the value.
-                            if (openAspectValue.StartsWith(openAxisLabel))
+                            if (openAspectValue.StartsWith(openAxisLabel) && openAspectValue.Length >= openAxisLabel.Length + 3)
                             {
                                 openAspectValue = openAspectValue.Substring(openAxisLabel.Length + 3);
                             }

@@ -98,7 +98,7 @@ namespace XbrlConverter.Model.Xlsx
             {
                 return uiValue;
             }
-            if (uiValue?.StartsWith(openAxisLabel) == true)
+            if (uiValue?.StartsWith(openAxisLabel) == true && uiValue.Length >= openAxisLabel.Length + 3)
             {
                 // The label is expected in the form "<axis label> + 3 separator characters +
                 // value". Only the part after that prefix is kept, because the axis name is
