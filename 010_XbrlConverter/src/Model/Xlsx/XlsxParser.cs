@@ -198,11 +198,10 @@ namespace XbrlConverter.Model.Xlsx
             // With no label, or on the period axis, the value is only trimmed.
             if (string.IsNullOrWhiteSpace(openAxisLabel) || "Период".Equals(openAxisLabel))
                 return uiValue?.Trim();
-            else if (uiValue?.StartsWith(openAxisLabel) ?? false)
+            else if ((uiValue?.StartsWith(openAxisLabel) ?? false) && uiValue.Length >= openAxisLabel.Length + 3)
             {
                 // A value that starts with the label loses the label and the three separator
-                // characters after it. Such a value must be at least three characters longer than
-                // the label.
+                // characters after it. A shorter value is only trimmed.
                 return uiValue?.Substring(openAxisLabel.Length + 3)?.Trim();
             }
             else
@@ -802,7 +801,7 @@ namespace XbrlConverter.Model.Xlsx
                             openAxisLabel = _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(menudimconc.href, "ru", "http://www.xbrl.org/2003/role/label")
                                 .FirstOrDefault() ?? "";
                             // Strips the label and its three separator characters from the value.
-                            if (openAspectValue.StartsWith(openAxisLabel))
+                            if (openAspectValue.StartsWith(openAxisLabel) && openAspectValue.Length >= openAxisLabel.Length + 3)
                             {
                                 openAspectValue = openAspectValue.Substring(openAxisLabel.Length + 3);
                             }

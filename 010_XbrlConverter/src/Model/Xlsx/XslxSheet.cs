@@ -98,7 +98,7 @@ namespace XbrlConverter.Model.Xlsx
             {
                 return uiValue;
             }
-            if (uiValue?.StartsWith(openAxisLabel) == true)
+            if (uiValue?.StartsWith(openAxisLabel) == true && uiValue.Length >= openAxisLabel.Length + 3)
             {
                 // The label is expected in the form "<axis label> + 3 separator characters +
                 // value". Only the part after that prefix is kept, because the axis name is
@@ -610,8 +610,7 @@ namespace XbrlConverter.Model.Xlsx
                                 if (cellContent is TableCellValue tableCellValue)
                                 {
                                     XsdType elType = tableCellValue.ElType;
-                                    if (elType == XsdType.XsdString ||
-                                        elType == XsdType.XsdDecimal ||
+                                    if (elType == XsdType.XsdDecimal ||
                                         elType == XsdType.XsdMonetary ||
                                         elType == XsdType.XsdDouble ||
                                         elType == XsdType.XsdInteger ||
