@@ -55,21 +55,7 @@ namespace XbrlConverter.App.Views
             });
             Interaction.GetBehaviors(itemTextBlock).Add(roleTrigger);
 
-            var otherRoleTrigger = new DataTriggerBehavior
-            {
-                ComparisonCondition = ComparisonConditionType.NotEqual
-            };
-            otherRoleTrigger.Bind(DataTriggerBehavior.BindingProperty, new Binding("Role"));
-            otherRoleTrigger.Bind(DataTriggerBehavior.ValueProperty, new Binding("#MainViewControl.DataContext.SelectedTreeRole.Role")
-            {
-                NameScope = new WeakReference<INameScope?>(Avalonia.Controls.NameScope.GetNameScope(this))
-            });
-            otherRoleTrigger.Actions.Add(new RemoveClassAction
-            {
-                StyledElement = itemTextBlock,
-                ClassName = "isCurrentlySelected"
-            });
-            Interaction.GetBehaviors(itemTextBlock).Add(otherRoleTrigger);
+            RemoveClassWhileOtherRole(itemTextBlock, "#MainViewControl.DataContext.SelectedTreeRole.Role", Avalonia.Controls.NameScope.GetNameScope(this));
 
             // A separate tooltip block caps long labels at 1024 pixels and wraps them rather than
             // stretching the tooltip across the screen.

@@ -16,6 +16,30 @@ namespace XbrlConverter.App.Views
     /// </summary>
     public partial class MainView : UserControl
     {
+        /// <summary>
+        /// The adding trigger's RemoveIfExists never drops the class, so this second trigger drops
+        /// it while the item's Role differs from the selected role that the path names.
+        /// </summary>
+        private static void RemoveClassWhileOtherRole(TextBlock itemTextBlock, string selectedRolePath, INameScope nameScope)
+        {
+            var otherRoleTrigger = new DataTriggerBehavior
+            {
+                ComparisonCondition = ComparisonConditionType.NotEqual
+            };
+            otherRoleTrigger.Bind(DataTriggerBehavior.BindingProperty, new Binding("Role"));
+            otherRoleTrigger.Bind(DataTriggerBehavior.ValueProperty,
+                new Binding(selectedRolePath)
+                {
+                    NameScope = new WeakReference<INameScope>(nameScope)
+                });
+            otherRoleTrigger.Actions.Add(new RemoveClassAction
+            {
+                StyledElement = itemTextBlock,
+                ClassName = "isCurrentlySelected"
+            });
+            Interaction.GetBehaviors(itemTextBlock).Add(otherRoleTrigger);
+        }
+
         private static Control BuildItemTextBlock(INameScope nameScope)
         {
             // itemTextBlock
@@ -45,22 +69,7 @@ namespace XbrlConverter.App.Views
             });
             Interaction.GetBehaviors(itemTextBlock).Add(selectionTrigger);
 
-            var otherSelectionTrigger = new DataTriggerBehavior
-            {
-                ComparisonCondition = ComparisonConditionType.NotEqual
-            };
-            otherSelectionTrigger.Bind(DataTriggerBehavior.BindingProperty, new Binding("Role"));
-            otherSelectionTrigger.Bind(DataTriggerBehavior.ValueProperty,
-                new Binding("#MainViewControl.DataContext.SelectedTable.Role")
-                {
-                    NameScope = new WeakReference<INameScope>(nameScope)
-                });
-            otherSelectionTrigger.Actions.Add(new RemoveClassAction
-            {
-                StyledElement = itemTextBlock,
-                ClassName = "isCurrentlySelected"
-            });
-            Interaction.GetBehaviors(itemTextBlock).Add(otherSelectionTrigger);
+            RemoveClassWhileOtherRole(itemTextBlock, "#MainViewControl.DataContext.SelectedTable.Role", nameScope);
 
             var toolTipTextBlock = new TextBlock
             {
