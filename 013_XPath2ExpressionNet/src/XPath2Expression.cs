@@ -62,15 +62,23 @@ namespace XPath2ExpressionNet
 			}
 			catch (Exception e) when (e.Message.StartsWith("Invalid date") && e.Message.EndsWith("must be two digits)"))
 			{
-				// The message quotes the bad literal; its year, month and day are split on '-' and
-				// month and day are zero-padded, so "2020-1-5" becomes "2020-01-05".
-				int nQuote = e.Message.IndexOf('"');
-				int n2ndQuote = e.Message.IndexOf('"', nQuote + 1);
-				string[] components = e.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1).Split('-');
-
 				// The whole expression is compiled again with the repaired date literal in place of the bad one.
-				_selector = (_compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(e.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1), $"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}"))).Load();
+				_selector = (_compiler.Compile(WithRepairedDate(e.Message))).Load();
 			}
+		}
+
+		/// <summary>
+		/// The expression with the date literal that the error message quotes repaired: its year,
+		/// month and day are split on '-' and month and day are zero-padded, so "2020-1-5" becomes
+		/// "2020-01-05".
+		/// </summary>
+		private string WithRepairedDate(string message)
+		{
+			int nQuote = message.IndexOf('"');
+			int n2ndQuote = message.IndexOf('"', nQuote + 1);
+			string date = message.Substring(nQuote + 1, n2ndQuote - nQuote - 1);
+			string[] components = date.Split('-');
+			return _expression.InsertXsdate().CheckSelectorExpression().Replace(date, $"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}");
 		}
 		/// <summary>
 		/// Prefixed names resolve through the namespace manager; unprefixed names get no namespace.
@@ -170,13 +178,9 @@ namespace XPath2ExpressionNet
 			}
 			catch (DynamicError ex) when (ex.Message.StartsWith("Invalid date") && ex.Message.EndsWith("must be two digits)"))
 			{
-				int nQuote = ex.Message.IndexOf('"');
-				int n2ndQuote = ex.Message.IndexOf('"', nQuote + 1);
-				string[] components = ex.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1).Split('-');
-
 				// The date is rebuilt as in the compile-time retry, and the whole expression gets a
 				// new selector with the same context item.
-				XPathSelector testSelector = ( _compiler.Compile(_expression.InsertXsdate().CheckSelectorExpression().Replace(ex.Message.Substring(nQuote + 1, n2ndQuote - nQuote - 1), $"{components[0]}-{components[1].PadLeft(2, '0')}-{components[2].PadLeft(2, '0')}"))).Load();
+				XPathSelector testSelector = ( _compiler.Compile(WithRepairedDate(ex.Message))).Load();
 				testSelector.ContextItem = item;
 
 				XdmValue value = null;
