@@ -51,6 +51,10 @@ namespace XbrlConverter.Tests.Taxonomy
             }
         }
 
+        /// <summary>Loads a copy of the test taxonomy with the given resources and arcs added to its table link.</summary>
+        private static TaxonomyXBRL LoadWithTableLinkAdding(string added) => LoadEdited(test =>
+            Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + added));
+
         private static void Replace(string file, string text, string with)
         {
             string content = File.ReadAllText(file);
@@ -207,19 +211,16 @@ namespace XbrlConverter.Tests.Taxonomy
         [Fact]
         public void SModel_GivesEveryRowOfAnAxisWithThreeBreakdownsTheSameWidth()
         {
-            var taxonomy = LoadEdited(test =>
+            string breakdowns = "";
+            foreach (string n in new[] { "2", "3" })
             {
-                string breakdowns = "";
-                foreach (string n in new[] { "2", "3" })
-                {
-                    breakdowns += $"<table:tableBreakdownArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/table-breakdown\" xlink:from=\"tab_Loans\" xlink:to=\"brk_x{n}\" axis=\"x\" order=\"{n}\"/>\n" +
-                        $"<table:breakdown xlink:type=\"resource\" xlink:label=\"brk_x{n}\" id=\"brk_x{n}\" parentChildOrder=\"parent-first\"/>\n" +
-                        $"<table:breakdownTreeArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/breakdown-tree\" xlink:from=\"brk_x{n}\" xlink:to=\"x{n}_branches\" order=\"1\"/>\n" +
-                        $"<table:dimensionRelationshipNode xlink:type=\"resource\" xlink:label=\"x{n}_branches\" id=\"x{n}_branches\"><table:relationshipSource>ex:BranchDomain</table:relationshipSource>" +
-                        "<table:linkrole>http://www.example.com/xbrl/test/role/Loans</table:linkrole><table:formulaAxis>child</table:formulaAxis><table:dimension>ex:BranchAxis</table:dimension></table:dimensionRelationshipNode>\n";
-                }
-                Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + breakdowns);
-            });
+                breakdowns += $"<table:tableBreakdownArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/table-breakdown\" xlink:from=\"tab_Loans\" xlink:to=\"brk_x{n}\" axis=\"x\" order=\"{n}\"/>\n" +
+                    $"<table:breakdown xlink:type=\"resource\" xlink:label=\"brk_x{n}\" id=\"brk_x{n}\" parentChildOrder=\"parent-first\"/>\n" +
+                    $"<table:breakdownTreeArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2014/breakdown-tree\" xlink:from=\"brk_x{n}\" xlink:to=\"x{n}_branches\" order=\"1\"/>\n" +
+                    $"<table:dimensionRelationshipNode xlink:type=\"resource\" xlink:label=\"x{n}_branches\" id=\"x{n}_branches\"><table:relationshipSource>ex:BranchDomain</table:relationshipSource>" +
+                    "<table:linkrole>http://www.example.com/xbrl/test/role/Loans</table:linkrole><table:formulaAxis>child</table:formulaAxis><table:dimension>ex:BranchAxis</table:dimension></table:dimensionRelationshipNode>\n";
+            }
+            var taxonomy = LoadWithTableLinkAdding(breakdowns);
             var ip = new InformationProvider { Taxonomy = taxonomy };
 
             var x = new SModel(ip, LoansRole).GetTM(p => p == Axis.x).tableSet[0].table[0].Items.Cast<headerstype>().Single();
@@ -230,17 +231,14 @@ namespace XbrlConverter.Tests.Taxonomy
         [Fact]
         public void ExplicitDimensionFilter_TakesTheStartMemberOnlyOnTheChildOrSelfAxis()
         {
-            var taxonomy = LoadEdited(test =>
+            string filters = "";
+            foreach (string axis in new[] { "child", "child-or-self" })
             {
-                string filters = "";
-                foreach (string axis in new[] { "child", "child-or-self" })
-                {
-                    filters += $"<df:explicitDimension xmlns:df=\"http://xbrl.org/2008/filter/dimension\" xlink:type=\"resource\" xlink:label=\"flt_{axis}\" id=\"flt_{axis}\">" +
-                        "<df:dimension><df:qname>ex:BranchAxis</df:qname></df:dimension><df:member><df:qname>ex:BranchDomain</df:qname>" +
-                        $"<df:linkrole>{LoansRole}</df:linkrole><df:arcrole>http://xbrl.org/int/dim/arcrole/domain-member</df:arcrole><df:axis>{axis}</df:axis></df:member></df:explicitDimension>\n";
-                }
-                Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + filters);
-            });
+                filters += $"<df:explicitDimension xmlns:df=\"http://xbrl.org/2008/filter/dimension\" xlink:type=\"resource\" xlink:label=\"flt_{axis}\" id=\"flt_{axis}\">" +
+                    "<df:dimension><df:qname>ex:BranchAxis</df:qname></df:dimension><df:member><df:qname>ex:BranchDomain</df:qname>" +
+                    $"<df:linkrole>{LoansRole}</df:linkrole><df:arcrole>http://xbrl.org/int/dim/arcrole/domain-member</df:arcrole><df:axis>{axis}</df:axis></df:member></df:explicitDimension>\n";
+            }
+            var taxonomy = LoadWithTableLinkAdding(filters);
             var ip = new InformationProvider { Taxonomy = taxonomy };
             bool[] Check(string filter) => new[] { "BranchDomain", "HeadOffice" }.Select(member =>
                 taxonomy.Links.SelectMany(l => taxonomy.GetElementByLabel(l, filter)).OfType<XbrlTaxonomyNet.Filters.ExplicitDimensionFilter>().Single()
