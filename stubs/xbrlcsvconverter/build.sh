@@ -1,8 +1,8 @@
 #!/usr/bin/env bash
 # Builds the stand-in for the xBRL-CSV checker (src/, see XbrlCsvConverter.java) into
 # DIR/xbrlcsvconverter.jar and links DIR/jdk/bin/java to this machine's java: the two files
-# XbrlCsvValidator (004) runs from its programmWorkingDirectory, which for the program is its
-# own folder, e.g. `build.sh 010_XbrlConverter/bin/Debug/net10.0`. DIR defaults to ./bin here.
+# XbrlCsvValidator (XbrlConverter.XbrlCsv) runs from its programmWorkingDirectory, which for the program is its
+# own folder, e.g. `build.sh XbrlConverter.App/bin/Debug/net10.0`. DIR defaults to ./bin here.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 out="${1:-$here/bin}"

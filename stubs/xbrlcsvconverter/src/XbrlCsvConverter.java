@@ -1,5 +1,5 @@
 // Stands in for xbrlcsvconverter.jar, the outside xBRL-CSV checker that XbrlCsvValidator
-// (004_XbrlConverterXbrlCsv) starts as `java -jar -Dserver.port=N xbrlcsvconverter.jar -p package
+// (XbrlConverter.XbrlCsv) starts as `java -jar -Dserver.port=N xbrlcsvconverter.jar -p package
 // -s schema -x taxonomy [options]` and drives over HTTP on 127.0.0.1:N: /xbrl-csv/start,
 // /xbrl-csv/progress (a ProgressStatus), /xbrl-csv/log (the LogRecords not served yet) and
 // /xbrl-csv/stop. It checks the package for real: the zip, its xBRL-CSV metadata JSON

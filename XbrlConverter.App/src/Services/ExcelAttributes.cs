@@ -2,7 +2,7 @@ using System;
 
 namespace XbrlConverter.Services
 {
-    // ExcelTabAttribute and ExcelColumnAttribute are taken over from the older version's ExcelService.cs (009).
+    // ExcelTabAttribute and ExcelColumnAttribute are taken over from the older version's ExcelService.cs (XBRLConverter).
 
     /// <summary>
     /// Атрибут определяющий имя вкладки
