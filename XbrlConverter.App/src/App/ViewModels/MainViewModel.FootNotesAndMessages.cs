@@ -64,8 +64,7 @@ namespace XbrlConverter.App.ViewModels
 
                             if (log != null)
                             {
-                                var fileName = result;
-                                clv.ExportToXlsx(fileName, log);
+                                clv.ExportToXlsx(result, log);
                             }
                         });
                     }

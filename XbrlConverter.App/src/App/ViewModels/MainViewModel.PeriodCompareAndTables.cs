@@ -760,14 +760,14 @@ namespace XbrlConverter.App.ViewModels
             await Task.Factory.StartNew(() =>
             {
                 // Tables is built through the dispatcher because it feeds UI bindings.
-                _dispatcher.BeginInvoke((Action)(() =>
+                _dispatcher.BeginInvoke(() =>
                 {
                     Tables = new ObservableCollection<TableModel>(_data.TaxonomyInfo.ListTables.Select(t =>
                         {
                             // Non-breaking spaces in table names become ordinary spaces.
                             return new TableModel(t.Item2.Replace('\u00A0', ' '), t.Item1);
                         }));
-                }));
+                });
             });
         }
         #region TablesLoaded
@@ -857,11 +857,11 @@ namespace XbrlConverter.App.ViewModels
                 OnPropertyChanged("Columns");
                 // Each assignment to Columns rebuilds the table source and headers at once on the
                 // UI thread, including an assignment of null from ClearTable.
-                _dispatcher.Invoke((Action)(() =>
+                _dispatcher.Invoke(() =>
                 {
                     FillTableSource();
                     FillTableHeaders();
-                }));
+                });
             }
         }
 

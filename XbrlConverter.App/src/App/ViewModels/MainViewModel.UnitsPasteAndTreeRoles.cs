@@ -740,8 +740,7 @@ namespace XbrlConverter.App.ViewModels
                 // The children are copied into a new ObservableCollection on a worker thread.
                 // TreeItems therefore gets a snapshot and not the live child list.
                 await Task.Factory.StartNew(() => {
-                List<TreeItem> treeItems = _selectedTreeCube.Children;
-                treeItemsObservable = new ObservableCollection<TreeItem>(treeItems);
+                treeItemsObservable = new ObservableCollection<TreeItem>(_selectedTreeCube.Children);
                 }).ConfigureAwait(continueOnCapturedContext: false);
                 _dispatcher.Invoke(() =>
                 {

@@ -187,9 +187,7 @@ namespace XbrlConverter.App.Views
 
                 if (cellSelection is not null)
                 {
-                    TopLevel? topLevel = TopLevel.GetTopLevel(this);
-
-                    if (topLevel?.Clipboard is not { } provider)
+                    if (TopLevel.GetTopLevel(this)?.Clipboard is not { } provider)
                         return;
 
                     string? text = await provider.GetTextAsync();
@@ -257,9 +255,7 @@ namespace XbrlConverter.App.Views
                 }
                 else if (heirCellSelection is not null)
                 {
-                    TopLevel? topLevel = TopLevel.GetTopLevel(this);
-
-                    if (topLevel?.Clipboard is not { } provider)
+                    if (TopLevel.GetTopLevel(this)?.Clipboard is not { } provider)
                         return;
 
                     string? text = await provider.GetTextAsync();
@@ -402,7 +398,7 @@ namespace XbrlConverter.App.Views
                 for (int row = minRow.Value; row <= maxRow.Value; row++)
                 {
                     // Rows are read by display index, matching the converted bounds.
-                    var r = ((IReadOnlyList<IRow>)rows!)[row];
+                    var r = rows![row];
 
 
                     StringBuilder linebuilder = new StringBuilder();

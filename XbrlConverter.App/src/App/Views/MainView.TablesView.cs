@@ -25,7 +25,7 @@ namespace XbrlConverter.App.Views
             // controls registered below stay local to this subtree. With no parent scope a fresh
             // one is used, and "#MainViewControl" bindings then find nothing.
             INameScope parentScope = NameScope.GetNameScope(this);
-            INameScope nameScope = parentScope != null ? new ChildNameScope(parentScope) : (INameScope)new NameScope();
+            INameScope nameScope = parentScope != null ? new ChildNameScope(parentScope) : new NameScope();
 
             var root = new Grid();
             NameScope.SetNameScope(root, nameScope);
