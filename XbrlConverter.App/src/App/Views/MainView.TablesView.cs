@@ -106,8 +106,8 @@ namespace XbrlConverter.App.Views
             // this panel's DataContext is set to the grid itself on the line above.
             headersPanel.Bind(PanelAddContentBehavior.ContentProperty, CreateBinding("#tablesDataGrid.DataContext.TableHeaders", nameScope));
             headersPanel.DataTemplates.Add(new FuncDataTemplate<TableCellHeader>((_, _) => BuildTableCell()));
-            headersPanel.Styles.Add(CreateGridBackgroundStyle("cellHasFoundCellId", 0xFFFFFFE0));
-            headersPanel.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFoundCell", 0xFFFFFF00));
+            headersPanel.Styles.Add(CreateGridBackgroundStyle("cellHasFoundCellId", Colors.LightYellow));
+            headersPanel.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFoundCell", Colors.Yellow));
             headersScroll.Content = headersPanel;
             tablesGrid.Children.Add(headersScroll);
 
@@ -132,12 +132,12 @@ namespace XbrlConverter.App.Views
             // Each background style matches a Grid carrying the class, so the cell templates must
             // set these class names on their root Grid. The class name strings must stay spelled
             // exactly as the cell templates use them.
-            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsNotEdiatble", 0xFFD3D3D3));
-            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellHasFoundCellId", 0xFFFFFFE0));
-            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFoundCell", 0xFFFFFF00));
-            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFormulaErrorCell", 0xFFFFC0CB));
+            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsNotEdiatble", Colors.LightGray));
+            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellHasFoundCellId", Colors.LightYellow));
+            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFoundCell", Colors.Yellow));
+            tablesDataGrid.Styles.Add(CreateGridBackgroundStyle("cellIsSelectedFormulaErrorCell", Colors.Pink));
             var redBorderStyle = new Style(x => x.OfType<Border>().Class("redBorder"));
-            redBorderStyle.Setters.Add(new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(0xFFFF0000)));
+            redBorderStyle.Setters.Add(new Setter(Border.BorderBrushProperty, new ImmutableSolidColorBrush(Colors.Red)));
             redBorderStyle.Setters.Add(new Setter(Border.BorderThicknessProperty, new Thickness(1)));
             tablesDataGrid.Styles.Add(redBorderStyle);
             var columnHeaderStyle = new Style(x => x.OfType<TreeDataGridColumnHeader>());
@@ -232,7 +232,7 @@ namespace XbrlConverter.App.Views
             return button;
         }
 
-        private static Style CreateGridBackgroundStyle(string className, uint color)
+        private static Style CreateGridBackgroundStyle(string className, Color color)
         {
             // The style matches only a Grid that has this class, and it sets the background to the
             // given ARGB color.
