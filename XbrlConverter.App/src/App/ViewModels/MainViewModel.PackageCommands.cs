@@ -422,8 +422,7 @@ namespace XbrlConverter.App.ViewModels
                     // the exception handling has finished.
                     if(openException is TaxonomyVersionIsNotLoadedException)
                     {
-                        var toe = (TaxonomyVersionIsNotLoadedException)openException;
-                        await clu.ShowError(toe.Message);
+                        await clu.ShowError(openException.Message);
                     }
                 }
                 else
@@ -447,8 +446,7 @@ namespace XbrlConverter.App.ViewModels
                     }
                     if (openException is TaxonomyVersionIsNotLoadedException)
                     {
-                        var toe = (TaxonomyVersionIsNotLoadedException)openException;
-                        await clu.ShowError(toe.Message);
+                        await clu.ShowError(openException.Message);
                     }
 
                 }
