@@ -23,7 +23,7 @@ namespace XbrlAssertionNet
 
         public GeneralVariable(ITaxonomyXBRL taxonomy, Resource resource, Arc arc, Link link, IParentChild parent) : base(taxonomy, resource, arc, link, parent)
         {
-            generalVariable variableObject = ((GenericElement)resource).ElementObject as generalVariable;
+            generalVariable variableObject = resource.ElementObject as generalVariable;
             if (variableObject != null)
             {
                 object bas = variableObject.bindAsSequence;

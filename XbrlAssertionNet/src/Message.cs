@@ -18,7 +18,7 @@ namespace XbrlAssertionNet
 
         protected Message(ITaxonomyXBRL taxonomy, Resource resource, IParentChild parent) : base(taxonomy, resource, parent)
         {
-            message messageObject = ((GenericElement)resource).ElementObject as message;
+            message messageObject = resource.ElementObject as message;
             if (messageObject != null)
             {
                 // Text stays null when there are no child nodes, and becomes empty when the first
@@ -44,7 +44,7 @@ namespace XbrlAssertionNet
         /// </summary>
         public static Message CreateMessage(ITaxonomyXBRL taxonomy, Resource resource, IParentChild parent)
         {
-            message messageObject = ((GenericElement)resource).ElementObject as message;
+            message messageObject = resource.ElementObject as message;
             if (messageObject != null)
                 if ("http://www.xbrl.org/2010/role/message".Equals(messageObject.role))
                     return new StandardMessage(taxonomy, resource, parent);

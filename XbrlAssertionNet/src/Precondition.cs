@@ -18,7 +18,7 @@ namespace XbrlAssertionNet
         {
             this.arc = arc;
 
-            extendedPrecondition extNsPr = ((GenericElement)resource).ElementObject as extendedPrecondition;
+            extendedPrecondition extNsPr = resource.ElementObject as extendedPrecondition;
             if (extNsPr != null)
                 test = extNsPr.test;
             else

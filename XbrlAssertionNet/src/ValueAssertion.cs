@@ -26,7 +26,7 @@ namespace XbrlAssertionNet
         public ValueAssertion(ITaxonomyXBRL taxonomy, Resource resource, Link link, FormulaProcessor formulaProcessor,
             IParentChild parent) : base(taxonomy, resource, link, formulaProcessor, parent)
         {
-            if (((GenericElement)resource).ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_value_assertion.valueAssertion valueAssertion)
+            if (resource.ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_value_assertion.valueAssertion valueAssertion)
             {
                 if (string.IsNullOrEmpty(valueAssertion.test))
                 {

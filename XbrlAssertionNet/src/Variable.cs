@@ -40,7 +40,7 @@ namespace XbrlAssertionNet
           
             // The variable name is read from the arc rather than the resource; an arc that is not
             // a variableArc is rejected.
-            if (((GenericElement)arc).ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.variableArc variableArc)
+            if (arc.ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.variableArc variableArc)
             {
                 // A name without a colon becomes a qualified name with no namespace.
                 if (variableArc.name.Split(":").Length == 1)
@@ -76,12 +76,12 @@ namespace XbrlAssertionNet
          IParentChild parent)
         {
             // Only generalVariable and factVariable resources are accepted; anything else throws.
-            if (((GenericElement)resource).ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.generalVariable)
+            if (resource.ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.generalVariable)
             {
                 return new GeneralVariable(taxonomy, resource, arc, link, parent);
             }
             
-            if (((GenericElement)resource).ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.factVariable)
+            if (resource.ElementObject is XbrlTaxonomyNet.XML.xbrl_org_2008_variable.factVariable)
             {
                 return new FactVariable(taxonomy, resource, arc, link, parent);
             }

@@ -55,7 +55,7 @@ namespace XbrlAssertionNet {
 			this.link = link;
 			this.formulaProcessor = formulaProcessor;
 			// Any resource that is not a variable-set element throws ArgumentException.
-			variableSettype? variableSettype = ((GenericElement)resource).ElementObject as variableSettype;
+			variableSettype? variableSettype = resource.ElementObject as variableSettype;
 			if (variableSettype != null) {
 				aspectModel = variableSettype.aspectModel;
 				implicitFiltering = variableSettype.implicitFiltering;

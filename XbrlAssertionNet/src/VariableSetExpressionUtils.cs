@@ -130,10 +130,10 @@ namespace XbrlAssertionNet
                             // A value already placed in the row by the dependent re-evaluation
                             // takes precedence over the shared value.
                             var processedVar = oldFactVars.Where(p => p.Name.Equals(v.Name)).FirstOrDefault();
-                            XdmValue vals = ((IGetXdmValue)v).GetXdmValue();
+                            XdmValue vals = v.GetXdmValue();
                             if (processedVar != null)
                             {
-                                vals = ((IGetXdmValue)processedVar).GetXdmValue();
+                                vals = processedVar.GetXdmValue();
                             }
                             // Several values give one row per non-null item. A single value or an
                             // empty value keeps the row as is, adding the variable if it is
@@ -147,7 +147,7 @@ namespace XbrlAssertionNet
                                         var newLevelVars = oldFactVars.Where(p => !p.Name.Equals(v.Name)).ToList();
                                         if (val is XdmItem)
                                         {
-                                            var v2 = new XPath2ExpressionVariable(v.Name, new FactValue((XdmItem)val), v.BindAsSequence);
+                                            var v2 = new XPath2ExpressionVariable(v.Name, new FactValue(val), v.BindAsSequence);
                                             newLevelVars.Add(v2);
                                         }
                                         listOfFactVars.Add(newLevelVars);

@@ -52,7 +52,7 @@ namespace XbrlAssertionNet.Filters
             // exclusive within a group.
             if (filterResource.Item != null)
             {
-                if ((ItemChoiceType)filterResource.ItemElementName == ItemChoiceType.Qname)
+                if (filterResource.ItemElementName == ItemChoiceType.Qname)
                 {
                     if (filterResource.Item is XmlQualifiedName)
                     {
@@ -63,7 +63,7 @@ namespace XbrlAssertionNet.Filters
                         throw new ArgumentException();
                     }
                 }
-                else if ((ItemChoiceType)filterResource.ItemElementName == ItemChoiceType.QnameExpression)
+                else if (filterResource.ItemElementName == ItemChoiceType.QnameExpression)
                 {
                     if (filterResource.Item is string)
                     {
@@ -74,7 +74,7 @@ namespace XbrlAssertionNet.Filters
                         throw new ArgumentException();
                     }
                 }
-                else if ((ItemChoiceType)filterResource.ItemElementName == ItemChoiceType.Variable)
+                else if (filterResource.ItemElementName == ItemChoiceType.Variable)
                 {
                     if (filterResource.Item is string)
                     {
@@ -97,22 +97,22 @@ namespace XbrlAssertionNet.Filters
 
             if (filterResource.Item1 != null)
             {
-                if ((Item1ChoiceType)filterResource.Item1ElementName == Item1ChoiceType.Linkrole)
+                if (filterResource.Item1ElementName == Item1ChoiceType.Linkrole)
                 {
                     if (filterResource.Item1 is string)
                     {
-                        linkrole = (string)filterResource.Item1;
+                        linkrole = filterResource.Item1;
                     }
                     else
                     {
                         throw new ArgumentException();
                     }
                 }
-                else if ((Item1ChoiceType)filterResource.Item1ElementName == Item1ChoiceType.LinkroleExpression)
+                else if (filterResource.Item1ElementName == Item1ChoiceType.LinkroleExpression)
                 {
                     if (filterResource.Item1 is string)
                     {
-                        linkroleExpression = (string)filterResource.Item1;
+                        linkroleExpression = filterResource.Item1;
                     }
                     else
                     {
@@ -151,22 +151,22 @@ namespace XbrlAssertionNet.Filters
 
             if (filterResource.Item3 != null)
             {
-                if ((Item3ChoiceType)filterResource.Item3ElementName == Item3ChoiceType.Arcrole)
+                if (filterResource.Item3ElementName == Item3ChoiceType.Arcrole)
                 {
                     if (filterResource.Item3 is string)
                     {
-                        arcrole = (string)filterResource.Item3;
+                        arcrole = filterResource.Item3;
                     }
                     else
                     {
                         throw new ArgumentException();
                     }
                 }
-                else if ((Item3ChoiceType)filterResource.Item3ElementName == Item3ChoiceType.ArcroleExpression)
+                else if (filterResource.Item3ElementName == Item3ChoiceType.ArcroleExpression)
                 {
                     if (filterResource.Item3 is string)
                     {
-                        arcroleExpression = (string)filterResource.Item3;
+                        arcroleExpression = filterResource.Item3;
                     }
                     else
                     {
