@@ -26,7 +26,6 @@ namespace XbrlAssertionNet
             generalVariable variableObject = resource.ElementObject as generalVariable;
             if (variableObject != null)
             {
-                object bas = variableObject.bindAsSequence;
                 bindAsSequence = variableObject.bindAsSequence;
                 // A missing select becomes an empty string, so dependencies are computed from an
                 // empty expression.

@@ -172,14 +172,14 @@ namespace XbrlAssertionNet
                         log.Debug($"Перебор комбинаций завершен за {(end - start).TotalSeconds} сек ({start} - {end})");
                     }
                 }
-                catch (XbrAssertionTimeoutException toe)
+                catch (XbrAssertionTimeoutException)
                 {
                     // Timeout and user cancellation pass through without an error entry; every
                     // other failure is logged with the assertion id and test and rethrown with its
                     // stack intact.
                     throw;
                 }
-                catch (XbrAssertionUserCanceledException ucae)
+                catch (XbrAssertionUserCanceledException)
                 {
                     throw;
                 }
@@ -197,13 +197,13 @@ namespace XbrlAssertionNet
                         formulaProcessor.Taxonomy, instanceDocument, this, formulaProcessor, Test, new Dictionary<System.Xml.XmlQualifiedName, IFactItem>(), resultConsumer);
                 }
             }
-            catch (XbrAssertionTimeoutException toe)
+            catch (XbrAssertionTimeoutException)
             {
                 // These two exceptions skip the outer log too, while any other failure already
                 // logged by an inner block is logged a second time here before being rethrown.
                 throw;
             }
-            catch (XbrAssertionUserCanceledException ucae)
+            catch (XbrAssertionUserCanceledException)
             {
                 throw;
             }

@@ -188,16 +188,14 @@ namespace XbrlAssertionNet
 
                     if (variableSetAssertion.Preconditions.Any())
                     {
-                        var startTimePrecond = DateTime.Now;
                         foreach (var p in variableSetAssertion.Preconditions)
                         {
                             try
                             {
-                                var fv = factVarsI;
-                                match = xpath2ExpressionEvaluator.EvaluateBooleanExpression(p.Test, fv, instanceDocument.XdmNode);
+                                match = xpath2ExpressionEvaluator.EvaluateBooleanExpression(p.Test, factVarsI, instanceDocument.XdmNode);
                                 if (!match) break;
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 // The error is logged with the assertion id and the precondition,
                                 // then rethrown, so one failing row stops the whole evaluation.
@@ -214,11 +212,9 @@ namespace XbrlAssertionNet
 
                         try
                         {
-                            var startTime1 = DateTime.Now;
-                            var fv = factVarsI;
-                            exp = xpath2ExpressionEvaluator.EvaluateBooleanExpression(test, fv, instanceDocument.XdmNode);
+                            exp = xpath2ExpressionEvaluator.EvaluateBooleanExpression(test, factVarsI, instanceDocument.XdmNode);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             // Logged with the assertion id and the test, then rethrown. No result
                             // is produced for this or later rows.

@@ -59,9 +59,8 @@ public class ExplicitDimensionFilter : DimensionFilter
                         requiredVariables,
                         new List<IExpressionVariable>(), false);
 
-                XmlQualifiedName? oTo = xpath2ExpressionEvaluator.EvaluateExpression(memberModel.QnameExpression,
+                memberDimensionQname = xpath2ExpressionEvaluator.EvaluateExpression(memberModel.QnameExpression,
                         expressionVars, xpath2ExpressionEvaluator.InstanceDocument.XdmNode).GetXmlQName();
-                memberDimensionQname = oTo;
             }
             else
             {
