@@ -541,13 +541,13 @@ namespace XbrlAssertionNet {
 									if (hasNotFallbackValue && isNotIntersections) {
 										if (CheckVariableDependentFilters(xpath2ExpressionEvaluator, fo, fact_i, curVar)) {
 											fo.Add(fact_i);
-											List<IFactItem> mew = new List<IFactItem>(fo);
+											List<IFactItem> extendedCombination = new List<IFactItem>(fo);
 
 											if (!hasFallbackValue) {
-												combinationsWhithVars.Add(mew);
+												combinationsWhithVars.Add(extendedCombination);
 												newCombinationHasBeenFound = true;
 											} else {
-												toAdd.Add(mew);
+												toAdd.Add(extendedCombination);
 											}
 											intersectingIndx.Add(comb);
 										} 
@@ -603,9 +603,9 @@ namespace XbrlAssertionNet {
 					if (fallbackValueThis != null) {
 						for (int j = 0; j < combinationsWhithVarsBeforeIndex.Count; j++) {
 							if (!wholeIndxesSet.Contains(j)) {
-								List<IFactItem> nao = new List<IFactItem>(combinationsWhithVarsBeforeIndex[j]);
-								nao.Add(fallbackValueThis);
-								combinationsWhithVars.Add(nao);
+								List<IFactItem> combinationWithFallback = new List<IFactItem>(combinationsWhithVarsBeforeIndex[j]);
+								combinationWithFallback.Add(fallbackValueThis);
+								combinationsWhithVars.Add(combinationWithFallback);
 							}
 						}
 					}
