@@ -72,10 +72,10 @@ namespace XbrlConverter.App
 
         }
 
-        public static MainViewModel MainViewModel => (MainViewModel)Ioc.Default.GetService<MainViewModel>()!;
-        public static HanumanInstitute.MvvmDialogs.IDialogService DialogService => (HanumanInstitute.MvvmDialogs.IDialogService)Ioc.Default.GetService<HanumanInstitute.MvvmDialogs.IDialogService>()!;
+        public static MainViewModel MainViewModel => Ioc.Default.GetService<MainViewModel>()!;
+        public static HanumanInstitute.MvvmDialogs.IDialogService DialogService => Ioc.Default.GetService<HanumanInstitute.MvvmDialogs.IDialogService>()!;
 
-        public static InformationProgramControlViewModel InformationProgramControl => (InformationProgramControlViewModel)Ioc.Default.GetService<InformationProgramControlViewModel>()!;
+        public static InformationProgramControlViewModel InformationProgramControl => Ioc.Default.GetService<InformationProgramControlViewModel>()!;
 
     }
 }

@@ -37,7 +37,7 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
         }
         private void DataGrid_BeginningEdit(global::System.Object sender, global::Avalonia.Controls.DataGridBeginningEditEventArgs e)
         {
-            XbrlConverter.Model.IParameterValue paramValue = ((global::Avalonia.StyledElement)e.Row).DataContext as XbrlConverter.Model.IParameterValue;
+            XbrlConverter.Model.IParameterValue paramValue = e.Row.DataContext as XbrlConverter.Model.IParameterValue;
             if (paramValue == null)
             {
                 // Rows that are not parameter values cannot be edited.
@@ -48,14 +48,14 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
         }
         private void DataGrid_CellEditEnded(global::System.Object sender, global::Avalonia.Controls.DataGridCellEditEndedEventArgs e)
         {
-            global::System.ComponentModel.INotifyDataErrorInfo notify = ((global::Avalonia.StyledElement)e.Row).DataContext as global::System.ComponentModel.INotifyDataErrorInfo;
+            global::System.ComponentModel.INotifyDataErrorInfo notify = e.Row.DataContext as global::System.ComponentModel.INotifyDataErrorInfo;
             if (notify == null)
             {
                 return;
             }
             if (notify.HasErrors)
             {
-                XbrlConverter.Model.IParameterValue paramValue = ((global::Avalonia.StyledElement)e.Row).DataContext as XbrlConverter.Model.IParameterValue;
+                XbrlConverter.Model.IParameterValue paramValue = e.Row.DataContext as XbrlConverter.Model.IParameterValue;
                 if (paramValue == null)
                 {
                     return;
@@ -67,7 +67,7 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
         }
         private void DataGrid_CellEditEnding(global::System.Object sender, global::Avalonia.Controls.DataGridCellEditEndingEventArgs e)
         {
-            global::System.ComponentModel.INotifyDataErrorInfo notify = ((global::Avalonia.StyledElement)e.Row).DataContext as global::System.ComponentModel.INotifyDataErrorInfo;
+            global::System.ComponentModel.INotifyDataErrorInfo notify = e.Row.DataContext as global::System.ComponentModel.INotifyDataErrorInfo;
             if (notify == null)
             {
                 return;
