@@ -169,8 +169,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 // Entries only ever hold non-empty lists because an empty error removes the key,
                 // so any key means at least one error.
-                bool errors = _errorLookup.Count > 0;
-                return errors;
+                return _errorLookup.Count > 0;
             }
         }
 

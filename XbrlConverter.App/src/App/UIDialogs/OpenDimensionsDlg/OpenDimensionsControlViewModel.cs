@@ -724,12 +724,12 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							throw new Exception(conceptTD.Restrictions.ErrorInfo);
 						}
 
-						if ("integer".Equals(conceptTD?.Type?.Name) && !int.TryParse(label, out int k))
+						if ("integer".Equals(conceptTD?.Type?.Name) && !int.TryParse(label, out _))
 						{
 							throw new Exception("Значение должно быть целочисленным");
 						}
 
-						if ("date".Equals(conceptTD?.Type?.Name) && !DateTime.TryParseExact(label, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime tm))
+						if ("date".Equals(conceptTD?.Type?.Name) && !DateTime.TryParseExact(label, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out _))
 						{
 							throw new Exception("Значение должно быть датой");
 						}
