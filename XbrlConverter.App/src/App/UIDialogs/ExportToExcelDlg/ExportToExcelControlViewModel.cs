@@ -70,7 +70,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
         // The folder path limit leaves room for the longest role name plus the fixed part of the
         // exported file name. For example, if the names need 60 characters and the fixed part is
         // 20, then 248 - 80 = 168.
-        int maxPathLength = 248 - (ExportToExcelController.GetExportRoleNameMaxLength() + ExportToExcelController.FIXED_LENGTH_OF_PART_EXPORTED_FILE_NAME);
+        int maxPathLength = DirectoryOperations.MAX_LENGTH_PATH_STRING_TO_DIRECTORY - (ExportToExcelController.GetExportRoleNameMaxLength() + ExportToExcelController.FIXED_LENGTH_OF_PART_EXPORTED_FILE_NAME);
         ExportFolderPathMaxLength = maxPathLength;
 
         PopulateTables();
