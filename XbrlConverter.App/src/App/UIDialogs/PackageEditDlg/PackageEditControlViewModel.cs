@@ -243,14 +243,12 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
         // entry points may store just the short form, which is expanded here when it has no '#'.
         // Period types ending "#mods" are always kept.
         ObservableCollection<NFOType> itemsNFOTypes = new ObservableCollection<NFOType>(((_entryPointForEditPackage != null) ? entryPointLink.GetNFOTypes().Where((NFOType f) => f.Id == _entryPointForEditPackage.NFOType + "_" + _entryPointForEditPackage.NFOTypeRus) : entryPointLink.GetNFOTypes()));
-        foreach (NFOType nfotype in itemsNFOTypes)
+        foreach (NFOType nfoType in itemsNFOTypes)
         {
-            NFOType nfoType = nfotype;
             nfoType.ReportTypes = new List<ReportType>((_entryPointForEditPackage != null) ? entryPointLink.GetReportType(nfoType).Where((ReportType f) => f.Id == (((!_entryPointForEditPackage.ReportType.Contains("#")) ? $"{_entryPointForEditPackage.NFOType}_{_entryPointForEditPackage.NFOTypeRus}#{_entryPointForEditPackage.ReportTypeRus}" : _entryPointForEditPackage.ReportType))) : entryPointLink.GetReportType(nfoType));
             foreach (ReportType reportType in nfoType.ReportTypes)
             {
-                ReportType reportType2 = reportType;
-                reportType2.ReportPeriodTypes = new List<ReportPeriodType>((_entryPointForEditPackage != null) ? entryPointLink.GetReportPeriodType(nfoType, reportType).Where((ReportPeriodType f) => f.Id == (_entryPointForEditPackage.ReportPeriodType.Contains("#") ? _entryPointForEditPackage.ReportPeriodType : $"{_entryPointForEditPackage.NFOType}_{_entryPointForEditPackage.NFOTypeRus}#{_entryPointForEditPackage.ReportTypeRus}#{_entryPointForEditPackage.ReportPeriodType}") || f.Id.EndsWith("#mods")) : entryPointLink.GetReportPeriodType(nfoType, reportType));
+                reportType.ReportPeriodTypes = new List<ReportPeriodType>((_entryPointForEditPackage != null) ? entryPointLink.GetReportPeriodType(nfoType, reportType).Where((ReportPeriodType f) => f.Id == (_entryPointForEditPackage.ReportPeriodType.Contains("#") ? _entryPointForEditPackage.ReportPeriodType : $"{_entryPointForEditPackage.NFOType}_{_entryPointForEditPackage.NFOTypeRus}#{_entryPointForEditPackage.ReportTypeRus}#{_entryPointForEditPackage.ReportPeriodType}") || f.Id.EndsWith("#mods")) : entryPointLink.GetReportPeriodType(nfoType, reportType));
                 foreach (ReportPeriodType item in reportType.ReportPeriodTypes)
                 {
                     // Period lists depend on Year, so the tree is rebuilt whenever Year changes.
@@ -822,9 +820,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
             if (IsNew)
             {
                 package = new PackageModel(OgrnValue, PackageName, PackageFolderPath, currentPeriod, null, OpenModeEnum.package);
-                PackageModel packageModel = package;
-                DateTime? endDate = EndDate;
-                packageModel.EndPeriod = endDate.Value;
+                package.EndPeriod = EndDate.Value;
             }
             else
             {
@@ -834,9 +830,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 if (!package.CurrentContextPeriod.Equals(currentPeriod))
                 {
                     package.CurrentContextPeriod = currentPeriod;
-                    PackageModel packageModel2 = package;
-                    DateTime? endDate = EndDate;
-                    packageModel2.EndPeriod = endDate.Value;
+                    package.EndPeriod = EndDate.Value;
                     List<ContextPeriod> sameContextPeriods = package.ContextPeriodsManager.OthersPeriods.Where((ContextPeriod p) => p.Equals(currentPeriod)).ToList();
                     if (sameContextPeriods.Any())
                     {
@@ -1085,8 +1079,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 if (View.FirstOrDefault((IParameterValue p) => p.Name == "refPeriodEnd") is ParameterDateValue pdf)
                 {
                     DateTime value = EndDate.Value;
-                    DateTime dateTime = value;
-                    if (!pdf.Value.HasValue || dateTime != pdf.Value.GetValueOrDefault())
+                    if (!pdf.Value.HasValue || value != pdf.Value.GetValueOrDefault())
                     {
                         pdf.Value = value;
                     }
@@ -1107,8 +1100,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                         value = StartDate.Value;
                     }
 
-                    DateTime dateTime = value;
-                    if (!psd.Value.HasValue || dateTime != psd.Value.GetValueOrDefault())
+                    if (!psd.Value.HasValue || value != psd.Value.GetValueOrDefault())
                     {
                         psd.Value = value;
                     }
