@@ -63,12 +63,10 @@ public partial class PeriodCompareLogControlViewModel : XbrlConverterBaseViewMod
     [RelayCommand(CanExecute = (nameof(CanExecuteExportToXlsX)))]
     public async Task ExportToXlsx()
     {
-        var saveResult = await _dialogService.FileSave("Сравнение периодов", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
+        var path = await _dialogService.FileSave("Сравнение периодов", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
         // A null or empty result means the save dialog was cancelled, so nothing is written.
-        if (!string.IsNullOrEmpty(saveResult))
+        if (!string.IsNullOrEmpty(path))
         {
-            var path = saveResult;
-
             List<ExcelColumnAttribute> columns = new List<ExcelColumnAttribute>();
             // Each grid column becomes one Excel column with its header text and a fixed width of
             // 100.
