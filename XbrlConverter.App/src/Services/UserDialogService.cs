@@ -12,7 +12,7 @@ using XbrlConverter.App.ViewModels;
 namespace XbrlConverter.Services
 {
     /// <summary>
-    /// The program's dialogs (clu) on HanumanInstitute's dialog service; messages are shown over the main window.
+    /// The program's dialogs (SingletonDialogService) on HanumanInstitute's dialog service; messages are shown over the main window.
     /// </summary>
     public class UserDialogService : IDialogService
     {

@@ -111,7 +111,7 @@ namespace XbrlConverter.App.UIDialogs
         /// </summary>
         private async Task SaveCsvLoadLogToXlsx()
         {
-            string file = await clu.FileSave("Журнал загрузки", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
+            string file = await SingletonDialogService.FileSave("Журнал загрузки", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
             if (!string.IsNullOrEmpty(file))
             {
                 try
@@ -127,24 +127,24 @@ namespace XbrlConverter.App.UIDialogs
                         {
                             if (this.LogLoadCsv != null)
                             {
-                                clv.ExportToXlsx<LogLoadCsvRecord>(file, this.LogLoadCsv);
+                                SingletonExcelService.ExportToXlsx<LogLoadCsvRecord>(file, this.LogLoadCsv);
                             }
                         });
                     }
                     catch (ArgumentException ex)
                     {
                         _logger.Error($"Некорректный формат пути к каталогу выгрузки: {ex.Message}");
-                        await clu.ShowError("Некорректный формат пути к каталогу выгрузки.");
+                        await SingletonDialogService.ShowError("Некорректный формат пути к каталогу выгрузки.");
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         _logger.Error($"Попытка выполнить несакционированную операцию. {ex.Message}");
-                        await clu.ShowError($"Доступ к {file} запрещен.");
+                        await SingletonDialogService.ShowError($"Доступ к {file} запрещен.");
                     }
                     catch (DirectoryNotFoundException ex)
                     {
                         _logger.Error($"Ошибка при попытке найти/создать директорию. {file} {ex.Message}");
-                        await clu.ShowError($"Не удалось создать директорию {file}. Нет доступа.");
+                        await SingletonDialogService.ShowError($"Не удалось создать директорию {file}. Нет доступа.");
                     }
                     finally
                     {
@@ -155,7 +155,7 @@ namespace XbrlConverter.App.UIDialogs
                 catch (Exception ex)
                 {
                     _logger.Error($"Ошибка при выполнении выгрузки: {ex.Message}");
-                    await clu.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
+                    await SingletonDialogService.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
                 }
             }
         }
@@ -176,7 +176,7 @@ namespace XbrlConverter.App.UIDialogs
         /// </summary>
         private async Task SaveXlsxLoadLogToXlsx()
         {
-            string file = await clu.FileSave("Журнал загрузки", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
+            string file = await SingletonDialogService.FileSave("Журнал загрузки", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
             if (!string.IsNullOrEmpty(file))
             {
                 try
@@ -192,24 +192,24 @@ namespace XbrlConverter.App.UIDialogs
                             // so the export of LogLoadXlsx always runs.
                             if (this.LogLoadCsv != null)
                             {
-                                clv.ExportToXlsx<LogLoadXlsxRecord>(file, this.LogLoadXlsx);
+                                SingletonExcelService.ExportToXlsx<LogLoadXlsxRecord>(file, this.LogLoadXlsx);
                             }
                         });
                     }
                     catch (ArgumentException ex)
                     {
                         _logger.Error($"Некорректный формат пути к каталогу выгрузки: {ex.Message}");
-                        await clu.ShowError("Некорректный формат пути к каталогу выгрузки.");
+                        await SingletonDialogService.ShowError("Некорректный формат пути к каталогу выгрузки.");
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         _logger.Error($"Попытка выполнить несакционированную операцию. {ex.Message}");
-                        await clu.ShowError($"Доступ к {file} запрещен.");
+                        await SingletonDialogService.ShowError($"Доступ к {file} запрещен.");
                     }
                     catch (DirectoryNotFoundException ex)
                     {
                         _logger.Error($"Ошибка при попытке найти/создать директорию. {file} {ex.Message}");
-                        await clu.ShowError($"Не удалось создать директорию {file}. Нет доступа.");
+                        await SingletonDialogService.ShowError($"Не удалось создать директорию {file}. Нет доступа.");
                     }
                     finally
                     {
@@ -220,7 +220,7 @@ namespace XbrlConverter.App.UIDialogs
                 catch (Exception ex)
                 {
                     _logger.Error($"Ошибка при выполнении выгрузки: {ex.Message}");
-                    await clu.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
+                    await SingletonDialogService.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
                 }
             }
         }

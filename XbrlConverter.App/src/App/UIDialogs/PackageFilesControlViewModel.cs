@@ -100,7 +100,7 @@ namespace XbrlConverter.App.UIDialogs
             // which is the same value the add command passes.
             vm.Init(param as FileItem);
             vm.WindowTitle = "Редактирование файла";
-            await clu.ShowDialogWindow<PackageFileDlg.PackageFileControlViewModel>(_mvm, vm);
+            await SingletonDialogService.ShowDialogWindow<PackageFileDlg.PackageFileControlViewModel>(_mvm, vm);
         }
         #endregion
 
@@ -124,7 +124,7 @@ namespace XbrlConverter.App.UIDialogs
             // dialog opens empty for a new entry.
             vm.Init(null);
             vm.WindowTitle = "Добавление файлов";
-            await clu.ShowDialogWindow<PackageFileDlg.PackageFileControlViewModel>(_mvm, vm);
+            await SingletonDialogService.ShowDialogWindow<PackageFileDlg.PackageFileControlViewModel>(_mvm, vm);
         }
         #endregion
 
@@ -136,7 +136,7 @@ namespace XbrlConverter.App.UIDialogs
             FileItem? fileDel = param as FileItem;
             if (fileDel != null)
             {
-                bool isOk = await clu.AskUser("Вы уверены что хотите удалить прикрепленный файл?");
+                bool isOk = await SingletonDialogService.AskUser("Вы уверены что хотите удалить прикрепленный файл?");
                 if (isOk) _pkg.DeleteAttachment(fileDel.Name);
             }
             // The package is marked changed even when the user declines or the parameter is not a

@@ -108,7 +108,7 @@ namespace XbrlConverter.App.UIDialogs
             PackagePeriodContolViewModel vm = new PackagePeriodContolViewModel();
             vm.Init(param as ContextPeriod);
             vm.WindowTitle = "Редактирование периода";
-            await clu.ShowDialogWindow<PackagePeriodContolViewModel>(_mvm, vm);
+            await SingletonDialogService.ShowDialogWindow<PackagePeriodContolViewModel>(_mvm, vm);
 
         }
 
@@ -120,7 +120,7 @@ namespace XbrlConverter.App.UIDialogs
             // selected period.
             vm.Init(null);
             vm.WindowTitle = "Создание периода";
-            await clu.ShowDialogWindow<PackagePeriodContolViewModel>(_mvm, vm);
+            await SingletonDialogService.ShowDialogWindow<PackagePeriodContolViewModel>(_mvm, vm);
         }
 
 
@@ -144,7 +144,7 @@ namespace XbrlConverter.App.UIDialogs
                 if (this.Package?.ContextPeriods != null)
                 {
 
-                    var res = await clu.AskUser("Вы уверены что хотите удалить период?");
+                    var res = await SingletonDialogService.AskUser("Вы уверены что хотите удалить период?");
                     if (res)
                     {
                         try
@@ -177,7 +177,7 @@ namespace XbrlConverter.App.UIDialogs
                                     // This second question is asked only when the period has
                                     // filled-in values. Declining it leaves both the facts and the
                                     // period unchanged.
-                                    var res2 = await clu.AskUser("За удаляемый период присутствуют заполненные показатели. Данные будут удалены. Продолжить удаление?");
+                                    var res2 = await SingletonDialogService.AskUser("За удаляемый период присутствуют заполненные показатели. Данные будут удалены. Продолжить удаление?");
                                     if (res2)
                                     {
                                         foreach(var fact in factsToDel)
@@ -217,7 +217,7 @@ namespace XbrlConverter.App.UIDialogs
                         {
                             _mvm.IsBusy = false; _log.Write("DeletePeriodToPackageWithMessageCommandExecute", LogLevelEnum.Error, ex);
 
-                            await clu.ShowError("Ошибка при удалении периода: " + ex.Message);
+                            await SingletonDialogService.ShowError("Ошибка при удалении периода: " + ex.Message);
                         }
                         finally { _mvm.IsBusy = false; }
                     }

@@ -174,7 +174,7 @@ namespace XbrlConverter.App.UIDialogs
     {
       // The confirmation is skipped and nothing is saved when no dimension is selected; a negative
       // answer also leaves the filter untouched.
-      bool bANSWER = SelectedDimension != null && await clu.AskUser("Сохранить выбранное значение фильтра для оси " + SelectedDimension.DisplayName + " для всего пакета? Отменить действие будет невозможно.");
+      bool bANSWER = SelectedDimension != null && await SingletonDialogService.AskUser("Сохранить выбранное значение фильтра для оси " + SelectedDimension.DisplayName + " для всего пакета? Отменить действие будет невозможно.");
       if (bANSWER)
       {
         Filter?.SaveDefaultFilter(SelectedDimension);
@@ -310,10 +310,10 @@ namespace XbrlConverter.App.UIDialogs
         }
       }
 
-      OpenDimensionsControlViewModel openDim = clu.CreateDialogWindow<OpenDimensionsControlViewModel>();
+      OpenDimensionsControlViewModel openDim = SingletonDialogService.CreateDialogWindow<OpenDimensionsControlViewModel>();
       openDim.CurrentDimsQnames = CurrentDimsQnames;
 
-      await clu.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
+      await SingletonDialogService.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
       mvm.NotifyCanExecuteChanged();
     }
   }

@@ -269,10 +269,10 @@ namespace XbrlConverter.App.UIDialogs
         }
       }
 
-      OpenDimensionsControlViewModel openDim = clu.CreateDialogWindow<OpenDimensionsControlViewModel>();
+      OpenDimensionsControlViewModel openDim = SingletonDialogService.CreateDialogWindow<OpenDimensionsControlViewModel>();
       openDim.CurrentDimsQnames = CurrentDimsQnames;
 
-      await clu.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
+      await SingletonDialogService.ShowDialogWindow<OpenDimensionsControlViewModel>(mvm, openDim);
       mvm.NotifyCanExecuteChanged();
     }
 

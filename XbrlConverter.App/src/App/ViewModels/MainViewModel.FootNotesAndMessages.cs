@@ -32,11 +32,11 @@ namespace XbrlConverter.App.ViewModels
             //выполнить сохранение журнала
             if (XbrlCsvLog.Count > 1000000)
             {
-                await clu.ShowNotification("Количество строк журнала более 1 млн, будут выгружены только первые 1 млн строк");
+                await SingletonDialogService.ShowNotification("Количество строк журнала более 1 млн, будут выгружены только первые 1 млн строк");
             }
 
             string limitFolderName = "xbrlcsvlog";
-            var result = await clu.FileSave("xbrlcsvlog", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
+            var result = await SingletonDialogService.FileSave("xbrlcsvlog", "xlsx", "Файлы Excel (*.xlsx)|.xlsx");
             // An empty result means the user cancelled the save dialog, so nothing is exported.
             if (!string.IsNullOrEmpty(result))
             {
@@ -64,24 +64,24 @@ namespace XbrlConverter.App.ViewModels
 
                             if (log != null)
                             {
-                                clv.ExportToXlsx(result, log);
+                                SingletonExcelService.ExportToXlsx(result, log);
                             }
                         });
                     }
                     catch (ArgumentException ex)
                     {
                         _logger.Error(string.Format("Некорректный формат пути к каталогу выгрузки: {0}", ex.Message));
-                        await clu.ShowError("Некорректный формат пути к каталогу выгрузки.");
+                        await SingletonDialogService.ShowError("Некорректный формат пути к каталогу выгрузки.");
                     }
                     catch (UnauthorizedAccessException ex)
                     {
                         _logger.Error(string.Format("Попытка выполнить несакционированную операцию. {0}", ex.Message));
-                        await clu.ShowError(string.Format("Доступ к {0} запрещен.", limitFolderName));
+                        await SingletonDialogService.ShowError(string.Format("Доступ к {0} запрещен.", limitFolderName));
                     }
                     catch (DirectoryNotFoundException ex)
                     {
                         _logger.Error(string.Format("Ошибка при попытке найти/создать директорию. {0} {1}", limitFolderName, ex.Message));
-                        await clu.ShowError(string.Format("Не удалось создать директорию {0}. Нет доступа.", limitFolderName));
+                        await SingletonDialogService.ShowError(string.Format("Не удалось создать директорию {0}. Нет доступа.", limitFolderName));
                     }
                     finally
                     {
@@ -92,7 +92,7 @@ namespace XbrlConverter.App.ViewModels
                 catch (Exception ex)
                 {
                     _logger.Error(string.Format("Ошибка при выполнении выгрузки: {0}", ex.Message));
-                    await clu.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
+                    await SingletonDialogService.ShowError("Ошибка при выполнении выгрузки. Подробности в файле лога.");
                 }
             }
         }
@@ -317,7 +317,7 @@ namespace XbrlConverter.App.ViewModels
 
         private async Task DeleteFootNoteCommandExecute()
         {
-            if (await clu.AskUser("Удалить комментарий и все связи c данными?"))
+            if (await SingletonDialogService.AskUser("Удалить комментарий и все связи c данными?"))
             {
                 if (SelectedFootNoteItem != null)
                 {

@@ -172,18 +172,18 @@ namespace XbrlConverter.App.ViewModels
         /// </summary>
         private async Task TreeTaxonomyExportToExcelCommandExecute()
         {
-            var vm = clu.CreateDialogWindow<ExportToExcelControlViewModel>();
+            var vm = SingletonDialogService.CreateDialogWindow<ExportToExcelControlViewModel>();
             vm.SelectCurrentTable();
             vm.SelectCurrentRole();
-            var r = await clu.ShowDialogWindow<ExportToExcelControlViewModel>(this);
+            var r = await SingletonDialogService.ShowDialogWindow<ExportToExcelControlViewModel>(this);
         }
 
         private async Task SetDecimalsForReportCommandExecute()
         {
-            var vm = clu.CreateDialogWindow<DecimalsUnitsControlViewModel>();
+            var vm = SingletonDialogService.CreateDialogWindow<DecimalsUnitsControlViewModel>();
             vm.AllRolesMode = true;
             vm.SetParameters();
-            var r = await clu.ShowDialogWindow<DecimalsUnitsControlViewModel>(this, vm);
+            var r = await SingletonDialogService.ShowDialogWindow<DecimalsUnitsControlViewModel>(this, vm);
         }
 
         public AsyncRelayCommand SetSettingsCommand
@@ -279,7 +279,7 @@ namespace XbrlConverter.App.ViewModels
             bool answer = !(CurentAsyncOperationCancellationTokenSource is null || CurentAsyncOperationCancellationTokenSource.IsCancellationRequested);
             if (answer)
             {
-                answer = await clu.AskUser(CurrentAsyncOperationAbortConfirmationMessage);
+                answer = await SingletonDialogService.AskUser(CurrentAsyncOperationAbortConfirmationMessage);
             }
             // Re-checked after the await: the operation may have finished or cleared its source
             // while the question was open, and cancelling then would only mark an idle screen as
@@ -362,12 +362,12 @@ namespace XbrlConverter.App.ViewModels
                 Folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
             }
             //User mode
-            var dr = await clu.ShowDialogWindow<UIDialogs.OpenModeChoiceDlg.OpenModeChoiceDlgControlViewModel>(this);
+            var dr = await SingletonDialogService.ShowDialogWindow<UIDialogs.OpenModeChoiceDlg.OpenModeChoiceDlgControlViewModel>(this);
             if (dr is true)
             {
                 if (Package is not null)
                 {
-                    bool answer = await clu.AskUser("При открытии пакета из файла,текущий открытый пакет " + Package.Name + " будет закрыт. Продолжить?");
+                    bool answer = await SingletonDialogService.AskUser("При открытии пакета из файла,текущий открытый пакет " + Package.Name + " будет закрыт. Продолжить?");
                     if (!answer)
                     {
                         return;
@@ -377,7 +377,7 @@ namespace XbrlConverter.App.ViewModels
                     if (Package.OpenMode == OpenModeEnum.package && Package.IsChanged)
                     {
                         //Ask user about saving current package
-                        MessageBoxResult r = await clu.AskUserYesNoCancel("Пакет " + Package.Name + " не сохранен, сохранить? ");
+                        MessageBoxResult r = await SingletonDialogService.AskUserYesNoCancel("Пакет " + Package.Name + " не сохранен, сохранить? ");
                         if (r is MessageBoxResult.Cancel)
                         {
                             return;
@@ -397,7 +397,7 @@ namespace XbrlConverter.App.ViewModels
                     //OpenPackage
                     try
                     {
-                        string filename = await clu.FileOpen(Folder, "Пакет Конвертера(*.pkgx,*.pkg)|.pkgx;.pkg", false);
+                        string filename = await SingletonDialogService.FileOpen(Folder, "Пакет Конвертера(*.pkgx,*.pkg)|.pkgx;.pkg", false);
                         if (!string.IsNullOrEmpty(filename))
                         {
 
@@ -422,14 +422,14 @@ namespace XbrlConverter.App.ViewModels
                     // the exception handling has finished.
                     if(openException is TaxonomyVersionIsNotLoadedException)
                     {
-                        await clu.ShowError(openException.Message);
+                        await SingletonDialogService.ShowError(openException.Message);
                     }
                 }
                 else
                 {
                     try
                     {
-                        string filename = await clu.FileOpen(Folder, "Файл XBRL(*.xbrl,*.xml )|.xbrl;.xml", false);
+                        string filename = await SingletonDialogService.FileOpen(Folder, "Файл XBRL(*.xbrl,*.xml )|.xbrl;.xml", false);
                         if (!string.IsNullOrEmpty(filename))
                         {
                             FocusedTab = "";
@@ -446,7 +446,7 @@ namespace XbrlConverter.App.ViewModels
                     }
                     if (openException is TaxonomyVersionIsNotLoadedException)
                     {
-                        await clu.ShowError(openException.Message);
+                        await SingletonDialogService.ShowError(openException.Message);
                     }
 
                 }
@@ -485,7 +485,7 @@ namespace XbrlConverter.App.ViewModels
                 MessageBoxResult resultYesNo;
                 if (messAboutClosePackage)
                 {
-                    resultYesNo = await clu.AskUserYesNoCancel("Закрыть пакет \"" + Package.Name + "\" ? ");
+                    resultYesNo = await SingletonDialogService.AskUserYesNoCancel("Закрыть пакет \"" + Package.Name + "\" ? ");
                 }
                 else
                 {
@@ -499,7 +499,7 @@ namespace XbrlConverter.App.ViewModels
                     MessageBoxResult result = MessageBoxResult.Yes;
                     if (Package.OpenMode == OpenModeEnum.package && Package.IsChanged)
                     {
-                        result = await clu.AskUserYesNoCancel("Сохранить пакет \"" + Package.Name + "\" перед закрытием?");
+                        result = await SingletonDialogService.AskUserYesNoCancel("Сохранить пакет \"" + Package.Name + "\" перед закрытием?");
 
                         if (result is MessageBoxResult.Yes)
                         {
@@ -522,7 +522,7 @@ namespace XbrlConverter.App.ViewModels
 
                             // Package may already be null if the close got partway, hence the
                             // guard on the name.
-                            await clu.ShowError("Ошибка сохранения пакета \"" + (Package != null ? Package.Name : "") + "\" (Подробности в лог-файле)");
+                            await SingletonDialogService.ShowError("Ошибка сохранения пакета \"" + (Package != null ? Package.Name : "") + "\" (Подробности в лог-файле)");
                             _logger.Error("Ошибка сохранения пакета : ", er);
                         }
                     }
@@ -543,7 +543,7 @@ namespace XbrlConverter.App.ViewModels
         #region CreatePackage
         private async Task AddPackageExecute()
         {
-            await clu.ShowDialogWindow<PackageEditControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<PackageEditControlViewModel>(this);
         }
         private async Task CreatePackageCommandExecute()
         {
@@ -555,7 +555,7 @@ namespace XbrlConverter.App.ViewModels
 
                 if (Package is not null)
                 {
-                    MessageBoxResult result = await clu.AskUserYesNoCancel("При создании нового пакета, текущий открытый пакет \"" + Package.Name + "\" будет закрыт. Создать?");
+                    MessageBoxResult result = await SingletonDialogService.AskUserYesNoCancel("При создании нового пакета, текущий открытый пакет \"" + Package.Name + "\" будет закрыт. Создать?");
                     if (result is MessageBoxResult.Yes)
                     {
                         // false skips the "close package?" question, since the user has just
@@ -608,7 +608,7 @@ namespace XbrlConverter.App.ViewModels
             if (_data?.TreeHypercube?.Hypercube?.Filter is null || _data?.TreeHypercube?.Hypercube?.Filter.Dimensions.Count == 0) { return; }
             try
             {
-                if (await clu.AskUser("Запустить установку фильтра по фактическим данным?"))
+                if (await SingletonDialogService.AskUser("Запустить установку фильтра по фактическим данным?"))
                 {
                     IsSetFilterForFactData = true;
                     IsBusy = true;
@@ -623,7 +623,7 @@ namespace XbrlConverter.App.ViewModels
                         }
                         catch (NoFactsForSetFilterByData)
                         {
-                            await clu.ShowNotification("Факты для гиперкуба не найдены.");
+                            await SingletonDialogService.ShowNotification("Факты для гиперкуба не найдены.");
                         }
                         catch (Exception er)
                         {
@@ -641,7 +641,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 IsBusy = false;
                 IsSetFilterForFactData = false;
-                await clu.ShowError("Ошибка установки фильтра  (Подробности в лог-файле)");
+                await SingletonDialogService.ShowError("Ошибка установки фильтра  (Подробности в лог-файле)");
 
                 _logger.Error("Ошибка установки фильтра : ", er);
             }
@@ -658,7 +658,7 @@ namespace XbrlConverter.App.ViewModels
         #region EditOpenDimensions
         private async Task EditOpenDimensionsCommandExecute()
         {
-            await clu.ShowDialogWindow<UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<UIDialogs.OpenDimensionsDlg.OpenDimensionsControlViewModel>(this);
             // The dialog marks the package changed on a pool thread; Save is enabled from here.
             NotifyCanExecuteChanged();
         }
@@ -679,7 +679,7 @@ namespace XbrlConverter.App.ViewModels
             catch (Exception er)
             {
                 IsBusy = false;
-                await clu.ShowError("Ошибка сохранения пакета \"" + (Package != null ? Package.Name : "") + "\" (Подробности в лог-файле)");
+                await SingletonDialogService.ShowError("Ошибка сохранения пакета \"" + (Package != null ? Package.Name : "") + "\" (Подробности в лог-файле)");
 
                 _logger.Error("Ошибка сохранения пакета : ", er);
             }
@@ -689,7 +689,7 @@ namespace XbrlConverter.App.ViewModels
         #region LoadReportDataCommand
         private async Task LoadReportDataCommandExecute()
         {
-            await clu.ShowDialogWindow<UIDialogs.AddReportDataDlg.AddReportDataControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<UIDialogs.AddReportDataDlg.AddReportDataControlViewModel>(this);
         }
 
         #endregion
@@ -722,7 +722,7 @@ namespace XbrlConverter.App.ViewModels
         // Обновление таксономий
         private async Task UpdateTaxonomiesCommandExecute()
         {
-            await clu.ShowDialogWindow<UIDialogs.TaxonomyUpdateDlg.TaxonomyUpdateControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<UIDialogs.TaxonomyUpdateDlg.TaxonomyUpdateControlViewModel>(this);
             // Loaded taxonomies may have changed, and several commands depend on
             // IsAnyTaxonomyLoaded, so all guards are re-evaluated.
             NotifyCanExecuteChanged("");

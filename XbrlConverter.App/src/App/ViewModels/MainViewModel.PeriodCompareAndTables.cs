@@ -225,7 +225,7 @@ namespace XbrlConverter.App.ViewModels
             // Without a single period that names a file there is nothing to compare against.
             if(Package.ContextPeriods.FirstOrDefault(f => !String.IsNullOrEmpty(f.XbrlFileName)) == null)
             {
-                await clu.ShowError("Нет файла для сравнения с предыдущим периодом");
+                await SingletonDialogService.ShowError("Нет файла для сравнения с предыдущим периодом");
                 return;
             }
 
@@ -283,9 +283,9 @@ namespace XbrlConverter.App.ViewModels
             PeriodCompareLogControlVM.PeriodCompareTableColumns = new(userLogColumns ?? new List<DataGridColumn>());
             // An error takes priority over a cancel, and a cancel over the result message.
             if (internalException != null)
-                await clu.ShowError(internalException.Message);
+                await SingletonDialogService.ShowError(internalException.Message);
             else if (isCanceled)
-                await clu.ShowInformation("Операция прервана пользователем");
+                await SingletonDialogService.ShowInformation("Операция прервана пользователем");
             else
             {
                 absentFiles = String.IsNullOrEmpty(absentFiles) ? "" : $" Не проверялись следующие периоды {absentFiles}";
@@ -295,10 +295,10 @@ namespace XbrlConverter.App.ViewModels
                     // is focused again even if it was already the focused one.
                     FocusedTab = "";
                     FocusedTab = "PeriodsCompareLogTool";
-                    await clu.ShowInformation($"Сравнение закончено. Расхождений найдено: {log.Count} (см. \"Журнал сравнения предыдущих периодов\")"+ absentFiles);
+                    await SingletonDialogService.ShowInformation($"Сравнение закончено. Расхождений найдено: {log.Count} (см. \"Журнал сравнения предыдущих периодов\")"+ absentFiles);
                 }
                 else
-                    await clu.ShowInformation("Сравнение закончено. Ошибок не выявлено." + absentFiles);
+                    await SingletonDialogService.ShowInformation("Сравнение закончено. Ошибок не выявлено." + absentFiles);
             }
         }
         #endregion

@@ -840,7 +840,7 @@ namespace XbrlConverter.App.ViewModels
         // user confirms.
         private async Task SaveUnit()
         {
-            if (await clu.AskUser("Установить выбранную единицу измерения " + TableSelectedUnit.Id + " для всех монетарных значений текущей таблицы?"))
+            if (await SingletonDialogService.AskUser("Установить выбранную единицу измерения " + TableSelectedUnit.Id + " для всех монетарных значений текущей таблицы?"))
             {
                 foreach (TableRow row in View)
                 {
@@ -863,7 +863,7 @@ namespace XbrlConverter.App.ViewModels
         {
             if (TableDecimals != null)
             {
-                if (await clu.AskUser($"Установить значение разрядности равное {TableDecimals} для всех числовых значений текущей таблицы?"))
+                if (await SingletonDialogService.AskUser($"Установить значение разрядности равное {TableDecimals} для всех числовых значений текущей таблицы?"))
                 {
                     foreach (TableRow row in View)
                     {

@@ -420,7 +420,7 @@ namespace XbrlConverter.App.ViewModels
             bool isSet = false;
             bool isSave = CurrentTreeHypercube != null;
             if (isSave)
-                isSave = await clu.AskUser("Установить выбранную единицу измерения " + TreeSelectedUnit.Id
+                isSave = await SingletonDialogService.AskUser("Установить выбранную единицу измерения " + TreeSelectedUnit.Id
                     + " для всех монетарных значений текущей роли?");
             if (isSave)
             {
@@ -457,7 +457,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 var isSave = CurrentTreeHypercube != null;
                 if (isSave)
-                    isSave = await clu.AskUser($"Установить значение разрядности равное {TreeDecimals} для всех числовых значений текущей роли?");
+                    isSave = await SingletonDialogService.AskUser($"Установить значение разрядности равное {TreeDecimals} для всех числовых значений текущей роли?");
                 if (isSave)
                 {
                     var allFacts = Utility.GetFactsOfHypercube(_data.TaxonomyInfo.Taxonomy,

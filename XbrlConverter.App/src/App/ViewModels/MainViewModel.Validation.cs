@@ -92,7 +92,7 @@ namespace XbrlConverter.App.ViewModels
             stopXbrlCsvCheckCommand ??= new AsyncRelayCommand(
                 async () =>
                 {
-                    if (await clu.AskUser("Остановить проверку?")) 
+                    if (await SingletonDialogService.AskUser("Остановить проверку?")) 
                     {
                         Validator.StopValidation();
                     } 
@@ -275,7 +275,7 @@ namespace XbrlConverter.App.ViewModels
         
         private async Task ValidateInstanceCommandWindowExecute()
         {
-            await clu.ShowDialogWindow<ValidateControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<ValidateControlViewModel>(this);
         }
 
         /// <summary>
@@ -286,20 +286,20 @@ namespace XbrlConverter.App.ViewModels
         {
             if (Package == null)
             {
-                 await clu.ShowError("Не найден пакет.");
+                 await SingletonDialogService.ShowError("Не найден пакет.");
                 return;
             }
             
             if (Package.XBRLInstance.Facts.Any() == false)
             {
-                await clu.ShowInformation("Не заполнено ни одного значения показателя. Проверка формул не будет произведена.");
+                await SingletonDialogService.ShowInformation("Не заполнено ни одного значения показателя. Проверка формул не будет произведена.");
                 return;
             }
 
             // если пакет не сохранён, то предложить сначала его сохранить
             if (Package != null && Package.OpenMode == OpenModeEnum.package && Package.IsChanged)
             {
-                if (await clu.AskUser($"Пакет \"{Package.Name}\" не сохранен, сохранить?"))
+                if (await SingletonDialogService.AskUser($"Пакет \"{Package.Name}\" не сохранен, сохранить?"))
                 {
                     _pkg.SavePackage(true);
                 }
@@ -355,7 +355,7 @@ namespace XbrlConverter.App.ViewModels
                 {
                     _log.Write(internalException.Message,
                         LogLevelEnum.Error, internalException);
-                    await clu.ShowError(internalException.Message);
+                    await SingletonDialogService.ShowError(internalException.Message);
                     return;
                 }
 
@@ -394,12 +394,12 @@ namespace XbrlConverter.App.ViewModels
                     // the log tab is already focused.
                     FocusedTab = "";
                     FocusedTab = "AssertionLogTool";
-                    await clu.ShowInformation($"Проверка завершена за {elapsedTimeString}. Обнаружены {messagesCount} " +
+                    await SingletonDialogService.ShowInformation($"Проверка завершена за {elapsedTimeString}. Обнаружены {messagesCount} " +
                                                    $"{TextUtils.GetNoun(messagesCount, "ошибка", "ошибки", "ошибок")}. Подробности в окне \"Журнал проверки\"");
                 }
                 else
                 {
-                    await clu.ShowInformation($"Проверка завершена за {elapsedTimeString}. Ошибок не выявлено.");
+                    await SingletonDialogService.ShowInformation($"Проверка завершена за {elapsedTimeString}. Ошибок не выявлено.");
                 }
             }
             catch (OperationCanceledException)
@@ -413,12 +413,12 @@ namespace XbrlConverter.App.ViewModels
                 {
                     FocusedTab = "";
                     FocusedTab = "AssertionLogTool";
-                    await clu.ShowInformation($"Проверка прервана пользователем. Результаты могут быть неполными. Обнаружены {messagesCount} " +
+                    await SingletonDialogService.ShowInformation($"Проверка прервана пользователем. Результаты могут быть неполными. Обнаружены {messagesCount} " +
                                                    $"{TextUtils.GetNoun(messagesCount, "ошибка", "ошибки", "ошибок")}. Подробности в окне \"Журнал проверки\"");
                 }
                 else
                 {
-                    await clu.ShowInformation($"Проверка прервана пользователем. Ошибок не выявлено.");
+                    await SingletonDialogService.ShowInformation($"Проверка прервана пользователем. Ошибок не выявлено.");
                 }
             }
             finally
@@ -450,7 +450,7 @@ namespace XbrlConverter.App.ViewModels
 
         private async Task SetSettingsCommandExecute()
         {
-            await clu.ShowDialogWindow<SettingsControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<SettingsControlViewModel>(this);
         }
 
         /// <summary>
@@ -463,7 +463,7 @@ namespace XbrlConverter.App.ViewModels
             {
                 if (_data.Package.IsChanged == true)
                 {
-                    if (await clu.AskUser("Данные пакета изменены. Сохранить данные перед формированием пакета отчетности?"))
+                    if (await SingletonDialogService.AskUser("Данные пакета изменены. Сохранить данные перед формированием пакета отчетности?"))
                     {
                         _pkg.SavePackage(true);
                     }
@@ -471,7 +471,7 @@ namespace XbrlConverter.App.ViewModels
 
                 string path = Package.PathForPackage;
 
-                var folder = await clu.FolderOpen(path, "Выберите каталог для создания файла.");
+                var folder = await SingletonDialogService.FolderOpen(path, "Выберите каталог для создания файла.");
                 if (string.IsNullOrEmpty(folder))
                 {
                     return;
@@ -498,7 +498,7 @@ namespace XbrlConverter.App.ViewModels
                     }
                     catch (FileAlreadyExistsException fae)
                     {
-                        if (await clu.AskUser($"Файл {fae.FileName} уже существует. Перезаписать существующий файл?"))
+                        if (await SingletonDialogService.AskUser($"Файл {fae.FileName} уже существует. Перезаписать существующий файл?"))
                         {
                             overwrite = true;
                         }
@@ -511,7 +511,7 @@ namespace XbrlConverter.App.ViewModels
                 IsBusy = false;
                 if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 {
-                    if (await clu.AskUser($"Пакет отчетности сформирован. Открыть каталог с файлом?"))
+                    if (await SingletonDialogService.AskUser($"Пакет отчетности сформирован. Открыть каталог с файлом?"))
                     {
                         // On Windows, Explorer is started from the WINDIR folder with the target
                         // folder as its argument.
@@ -520,7 +520,7 @@ namespace XbrlConverter.App.ViewModels
                 }
                 else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                 {
-                    if (await clu.AskUser($"Пакет отчетности сформирован. Открыть каталог с файлом?"))
+                    if (await SingletonDialogService.AskUser($"Пакет отчетности сформирован. Открыть каталог с файлом?"))
                     {
                         // On Linux, the folder path itself is opened through the shell, which
                         // hands it to the default handler.
@@ -539,7 +539,7 @@ namespace XbrlConverter.App.ViewModels
             catch (FileNotFoundException fnfe)
             {
                 _logger.Error("Ошибка во время создания пакета отчетности.", fnfe);
-                await clu.ShowError("Пакет отчетности не сформирован.\r\nПричина :" +
+                await SingletonDialogService.ShowError("Пакет отчетности не сформирован.\r\nПричина :" +
                                          $"\r\nНе найден файл {fnfe.FileName}. Пакет не может быть сформирован.");
             }
             catch (Exception ex)
@@ -557,12 +557,12 @@ namespace XbrlConverter.App.ViewModels
 
         private async Task UpdateProgramCommandExecute()
         {
-            await clu.ShowDialogWindow<UpdateProgramControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<UpdateProgramControlViewModel>(this);
         }
 
         private async Task HelpProgramCommandExecute()
         {
-            await clu.ShowDialogWindow<InformationProgramControlViewModel>(this);
+            await SingletonDialogService.ShowDialogWindow<InformationProgramControlViewModel>(this);
         }
 
         public bool IsAnyTaxonomyLoaded()
@@ -575,9 +575,9 @@ namespace XbrlConverter.App.ViewModels
         {
             if (IsAnyTaxonomyLoaded() == false)
             {
-                if (await clu.AskUser("Нет ни одной загруженной таксономии. Загрузить таксономию?"))
+                if (await SingletonDialogService.AskUser("Нет ни одной загруженной таксономии. Загрузить таксономию?"))
                 {
-                    await clu.ShowDialogWindow<TaxonomyUpdateControlViewModel>(this);
+                    await SingletonDialogService.ShowDialogWindow<TaxonomyUpdateControlViewModel>(this);
                 }
             }
         }
@@ -598,12 +598,12 @@ namespace XbrlConverter.App.ViewModels
             e.Cancel = cancelClose;
             if (cancelClose)
             {
-                if (await clu.AskUser("Вы уверены, что хотите выйти из программы?"))
+                if (await SingletonDialogService.AskUser("Вы уверены, что хотите выйти из программы?"))
                 {
                     // если пакет не сохранён, то предложить сначала его сохранить
                     if (Package != null && Package.OpenMode == OpenModeEnum.package && Package.IsChanged)
                     {
-                        switch (await clu.AskUserYesNoCancel($"Пакет \"{Package.Name}\" не сохранен, сохранить?"))
+                        switch (await SingletonDialogService.AskUserYesNoCancel($"Пакет \"{Package.Name}\" не сохранен, сохранить?"))
                         {
                             case MessageBoxResult.Yes:
                                 _pkg.SavePackage(true);
@@ -645,7 +645,7 @@ namespace XbrlConverter.App.ViewModels
         private async Task ValidateXbrlCsv()
         {
             var vm = new CsvXmlValidationDlgViewModel(this);
-            await clu.ShowDialogWindow(this, vm);
+            await SingletonDialogService.ShowDialogWindow(this, vm);
         }
 
         #endregion

@@ -476,7 +476,7 @@ namespace XbrlConverter.App.ViewModels
         // changes. Other open modes are left as they are.
         if (Package.OpenMode == OpenModeEnum.package && Package.IsChanged)
         {
-          var answer = await clu.AskUser("Пакет \"" + Package.Name + "\" не сохранен, сохранить? ");
+          var answer = await SingletonDialogService.AskUser("Пакет \"" + Package.Name + "\" не сохранен, сохранить? ");
           if (answer)
           {
             // The save is started without awaiting it, so this method may return before the save
@@ -748,7 +748,7 @@ namespace XbrlConverter.App.ViewModels
         // The temporary update folder is cleared before the automatic update runs, within the same
         // task, so the two steps run in order.
         XbrlConverter.App.UIDialogs.UpdateProgramDlg.UpdateProgramControlViewModel.ClearUpdateDirectory(_path.TempFolderPath);
-        XbrlConverter.App.UIDialogs.UpdateProgramDlg.UpdateProgramControlViewModel.AutoUpdateSoftware(_config, clu, _path.TempFolderPath);
+        XbrlConverter.App.UIDialogs.UpdateProgramDlg.UpdateProgramControlViewModel.AutoUpdateSoftware(_config, SingletonDialogService, _path.TempFolderPath);
       });
       Task.Run(() =>
       {

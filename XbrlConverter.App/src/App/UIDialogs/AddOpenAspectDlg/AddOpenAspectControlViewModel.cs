@@ -699,7 +699,7 @@ namespace XbrlConverter.App.UIDialogs.AddOpenAspectDlg
     public AsyncRelayCommand OpenFileCommand => _openFileCommand ?? (_openFileCommand = new AsyncRelayCommand(async () =>
     {
       string res = FileName;
-      res = await clu.FileOpen(res, "Файлы c разделителями (*.csv)|.csv|Все файлы (*.*)|.*", false);
+      res = await SingletonDialogService.FileOpen(res, "Файлы c разделителями (*.csv)|.csv|Все файлы (*.*)|.*", false);
       if (!string.IsNullOrEmpty(res))
       {
         FileName = res;

@@ -419,7 +419,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectElementsFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "CSV файлы (*.csv)|.csv");
+            string result = await SingletonDialogService.FileOpen("", "CSV файлы (*.csv)|.csv");
             if (result != null)
             {
                 CsvValuesFileName = result;
@@ -428,7 +428,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectContextsFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "CSV файлы (*.csv)|.csv");
+            string result = await SingletonDialogService.FileOpen("", "CSV файлы (*.csv)|.csv");
             if (result != null)
             {
                 CsvContextsFileName = result;
@@ -437,7 +437,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectUnitsFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "CSV файлы (*.csv)|.csv");
+            string result = await SingletonDialogService.FileOpen("", "CSV файлы (*.csv)|.csv");
             if (result != null)
             {
                 CsvUnitsFileName = result;
@@ -446,7 +446,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectFootNotesFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "CSV файлы (*.csv)|.csv");
+            string result = await SingletonDialogService.FileOpen("", "CSV файлы (*.csv)|.csv");
             if (result != null)
             {
                 CsvFootNotesFileName = result;
@@ -455,7 +455,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectXbrlFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "Файл XBRL(*.xbrl,*.xml )|.xbrl;.xml");
+            string result = await SingletonDialogService.FileOpen("", "Файл XBRL(*.xbrl,*.xml )|.xbrl;.xml");
             if (result != null)
             {
                 XbrlDataFileName = result;
@@ -464,7 +464,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
 
         private async Task SelectXlsxFileCommandExecute()
         {
-            string result = await clu.FileOpen("", "XBRL файлы (*.xlsx)|.xlsx");
+            string result = await SingletonDialogService.FileOpen("", "XBRL файлы (*.xlsx)|.xlsx");
             if (result != null)
             {
                 XlsxDataFileName = result;
@@ -686,12 +686,12 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
                     // Otherwise the counts are reported, with the same text whether or not values
                     // were rejected.
                     if (warningsCount > 0)
-						await clu.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
+						await SingletonDialogService.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
 							$" Загружено {loadedCount}, не загружено {rejectedCount}. При загрузке обнаружены ошибки. Подробности в окне \"Журнал загрузки\"");
 					else if (rejectedCount > 0)
-						await clu.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
+						await SingletonDialogService.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
 							$" Загружено {loadedCount}, не загружено {rejectedCount}.");
-					else await clu.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
+					else await SingletonDialogService.ShowInformation($"Загрузка данных завершена за {elapsedTime}. Обработано {totalCount} {noun}. " +
 						$" Загружено {loadedCount}, не загружено {rejectedCount}.");
 
                     // Reached only after the load and the summary message complete. OKPressed
@@ -711,7 +711,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
                 if (ex is LoadOperationCancelledException || ex is XbrlLoaderUserCancelledException || ex is CsvReaderUserCancelledException || ex is OperationCanceledException)
                 {
 					string msg = "Загрузка данных отменена пользователем.";
-                    await clu.ShowNotification(msg);
+                    await SingletonDialogService.ShowNotification(msg);
 					_log.Write(msg, LogLevelEnum.Info);
                     // The views are refreshed only if the instance was replaced by the snapshot.
                     // Otherwise the shown data did not change.
@@ -725,7 +725,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
                 {
 					string msg = "Ошибка при загрузке файла отчетности: " + ex.Message;
                     _log.Write(msg, LogLevelEnum.Error, ex);
-                    await clu.ShowError(msg);
+                    await SingletonDialogService.ShowError(msg);
                 }
                 // Sent for both cancels and errors, after the user has closed the message.
                 CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Send(new DataFileLoadedErrorMessage());
@@ -754,7 +754,7 @@ namespace XbrlConverter.App.UIDialogs.AddReportDataDlg
         {
             // The question is asked only while a cancellable load runs. The short-circuit means no
             // prompt appears when idle or during the finishing stage.
-            bool userAnswer = IsBusy && IsCancelEnabled && await clu.AskUser("Вы уверены, что хотите прервать загрузку?");
+            bool userAnswer = IsBusy && IsCancelEnabled && await SingletonDialogService.AskUser("Вы уверены, что хотите прервать загрузку?");
             if (userAnswer)
             {
                 // Disabled before the token is cancelled, so a second Escape or Stop cannot ask

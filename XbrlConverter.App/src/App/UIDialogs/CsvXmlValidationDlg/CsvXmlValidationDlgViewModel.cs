@@ -45,15 +45,15 @@ namespace XbrlConverter.App.UIDialogs.CsvXmlValidationDlg
 
         private AsyncRelayCommand _selectPackageFileCommand;
         public AsyncRelayCommand SelectPackageFileCommand => _selectPackageFileCommand ??= new AsyncRelayCommand(async () =>
-            PackageFileName = await clu.FileOpen("", "Пакет xBRL-CSV (*.zip)|.zip") ?? PackageFileName);
+            PackageFileName = await SingletonDialogService.FileOpen("", "Пакет xBRL-CSV (*.zip)|.zip") ?? PackageFileName);
 
         private AsyncRelayCommand _selectSchemaFileCommand;
         public AsyncRelayCommand SelectSchemaFileCommand => _selectSchemaFileCommand ??= new AsyncRelayCommand(async () =>
-            SchemaFileName = await clu.FileOpen("", "Схема JSON (*.json)|.json|Все файлы (*.*)|.*") ?? SchemaFileName);
+            SchemaFileName = await SingletonDialogService.FileOpen("", "Схема JSON (*.json)|.json|Все файлы (*.*)|.*") ?? SchemaFileName);
 
         private AsyncRelayCommand _selectTaxonomyFileCommand;
         public AsyncRelayCommand SelectTaxonomyFileCommand => _selectTaxonomyFileCommand ??= new AsyncRelayCommand(async () =>
-            TaxonomyFileName = await clu.FileOpen("", "Таксономия (*.zip)|.zip") ?? TaxonomyFileName);
+            TaxonomyFileName = await SingletonDialogService.FileOpen("", "Таксономия (*.zip)|.zip") ?? TaxonomyFileName);
 
         private AsyncRelayCommand _okCommand;
         public AsyncRelayCommand OKCommand => _okCommand ??= new AsyncRelayCommand(() => _uex.Invoke(OKPressed),

@@ -228,7 +228,7 @@ public class DecimalsUnitsControlViewModel : XbrlConverterBaseViewModel
                             throw new Exception("Не выбрана роль");
                         }
                         role = _mvm.SelectedTable.Role;
-                        decimalsUnitsManager = new DecimalsUnitsManagerTableRole(_data, _log, clu, _dispatcher,
+                        decimalsUnitsManager = new DecimalsUnitsManagerTableRole(_data, _log, SingletonDialogService, _dispatcher,
                             new DummyCellSyncService(), _mvm.Tables);
                     }
                     else if (_mvm.UserEditMode == UserEditModeEnum.Tree)

@@ -147,7 +147,7 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
                     // Nothing is cleared or recalculated unless the user confirms. If they
                     // decline, the calc provider already holds the new value of the edited
                     // parameter, but its dependents keep their old values.
-                    if (await clu.AskUser($"{msgCaption} значения зависимых параметров:{rp.TrimStart(',')}?"))
+                    if (await SingletonDialogService.AskUser($"{msgCaption} значения зависимых параметров:{rp.TrimStart(',')}?"))
                     {
                         _isRecalcValuesInProgress = true;
                         // Dependents are cleared first, both in the calc provider and in the view.
@@ -384,7 +384,7 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
                 // The reporting-date warning is shown only when data is going to be moved.
                 if (!await CheckDateWhenMovePeriodes(newEndDate)) return;
                 //перенести данные
-                var pdm = new PeriodDataMover(_data, _log, clu, _dispatcher, _mvm.Tables);
+                var pdm = new PeriodDataMover(_data, _log, SingletonDialogService, _dispatcher, _mvm.Tables);
                 bool moved = false;
                 string oldBusyContent = BusyContent;
                 try
@@ -406,13 +406,13 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
                     }
                     );
                     moved = true;
-                    await clu.ShowNotification($"Перенос данных завершен. Перенесено {pdm.MovedVals} значений, не перенесено {pdm.SkippedVals} значений");
+                    await SingletonDialogService.ShowNotification($"Перенос данных завершен. Перенесено {pdm.MovedVals} значений, не перенесено {pdm.SkippedVals} значений");
                     _log.Write($"Перенос данных завершен. Перенесено {pdm.MovedVals} значений, не перенесено {pdm.SkippedVals} значений", LogLevelEnum.Info);
                 }
                 catch (Exception ex)
                 {
 					_log.Write("Ошибка при переносе данных", LogLevelEnum.Error, ex);
-					await clu.ShowError("Ошибка при переносе данных: " + ex.Message);
+					await SingletonDialogService.ShowError("Ошибка при переносе данных: " + ex.Message);
                 }
                 finally
                 {
@@ -522,7 +522,7 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
             // rejected.
             if (newStartDate > newEndDate)
             {
-                await clu.ShowError("Дата начала периода не должна быть больше даты окончания.");
+                await SingletonDialogService.ShowError("Дата начала периода не должна быть больше даты окончания.");
                 return false;
             }
             return true;
@@ -576,28 +576,28 @@ namespace XbrlConverter.App.UIDialogs.EditPeriodsDlg
            string dm = enteredDate.ToString("dd.MM");
            string y = enteredDate.ToString("yyyy");
             if (_data.Package.EntryPoint.ReportPeriodType == "m" && !getAppropriateDatesForM(y).Contains(dm)) {
-                if (!await clu.AskUser("Для месячной точки входа отчетная дата может быть только на 31.01, 28/29.02, 30.04, 31.05, 31.07,31.08, 31.10, 30.11, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
+                if (!await SingletonDialogService.AskUser("Для месячной точки входа отчетная дата может быть только на 31.01, 28/29.02, 30.04, 31.05, 31.07,31.08, 31.10, 30.11, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
                 {
                     return false;
                 }
             }
             if (_data.Package.EntryPoint.ReportPeriodType == "q" && !getAppropriateDatesForQ().Contains(dm))
             {
-                if (!await clu.AskUser("Для квартальной точки входа отчетная дата может быть только на 31.03, 30.06, 30.09, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
+                if (!await SingletonDialogService.AskUser("Для квартальной точки входа отчетная дата может быть только на 31.03, 30.06, 30.09, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
                 {
                     return false;
                 }
             }
             if (_data.Package.EntryPoint.ReportPeriodType == "y" && !getAppropriateDatesForY().Contains(dm))
             {
-                if (!await clu.AskUser("Для годовой точки входа отчетная дата может быть только на 31.12, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
+                if (!await SingletonDialogService.AskUser("Для годовой точки входа отчетная дата может быть только на 31.12, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
                 {
                     return false;
                 }
             }
             if (_data.Package.EntryPoint.ReportPeriodType == "half_year" && !getAppropriateDatesForHY().Contains(dm))
             {
-                if (!await clu.AskUser("Для полугодовой точки входа отчетная дата может быть только на 30.06, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
+                if (!await SingletonDialogService.AskUser("Для полугодовой точки входа отчетная дата может быть только на 30.06, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?"))
                 {
                     return false;
                 }

@@ -502,18 +502,18 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
     }
     private async Task SelectTreeExportePathFolderCommandExecute()
     {
-        ExportFolderPathTree = await clu.FolderOpen("");
+        ExportFolderPathTree = await SingletonDialogService.FolderOpen("");
     }
 
     private async Task SelectTableExportePathFolderCommandExecute()
     {
-        ExportFolderPathTable = await clu.FolderOpen("");
+        ExportFolderPathTable = await SingletonDialogService.FolderOpen("");
         OKCommand.NotifyCanExecuteChanged();
     }
 
     private async Task SelectFormsExportePathFolderCommandExecute()
     {
-        ExportFolderPathForms = await clu.FolderOpen("");
+        ExportFolderPathForms = await SingletonDialogService.FolderOpen("");
         OKCommand.NotifyCanExecuteChanged();
     }
 
@@ -895,7 +895,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             {
                 if (error != null)
                 {
-                    await clu.ShowError(error.ToString());
+                    await SingletonDialogService.ShowError(error.ToString());
                 }
                 // The return is inside the loop, so any single error entry aborts the export,
                 // whether or not it was null and shown.
@@ -910,7 +910,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             {
                 if (error != null)
                 {
-                    await clu.ShowError(error.ToString());
+                    await SingletonDialogService.ShowError(error.ToString());
                 }
                 return;
             }
@@ -923,7 +923,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             {
                 if (error != null)
                 {
-                    await clu.ShowError(error.ToString());
+                    await SingletonDialogService.ShowError(error.ToString());
                 }
                 return; 
             }
@@ -971,7 +971,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     try
                     {
                         ExportProcessResult result = await exporter.ProcessExportToExcel(
-                            _data, clu, _dispatcher, ExportFolderPathTree,
+                            _data, SingletonDialogService, _dispatcher, ExportFolderPathTree,
                             selectedRoles, exportMode, useFormat, maxLinesPerFile, IsFullExport, overwrite, TokenSourceForExportToExcel.Token);
 
                         _logger.Info($"FINISHED await ProcessExportToExcel");
@@ -985,12 +985,12 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                             if (result.Result == ExportProcessResultType.Ok ||
                                 result.Result == ExportProcessResultType.Cancel)
                             {
-                                await clu.ShowInformation(result.Message);
+                                await SingletonDialogService.ShowInformation(result.Message);
                             }
                             else if (result.Result == ExportProcessResultType.Error ||
                             result.Result == ExportProcessResultType.NotInProgress)
                             {
-                                await clu.ShowError(result.Message);
+                                await SingletonDialogService.ShowError(result.Message);
                             }
                             _logger.Info($"END IF");
                         }
@@ -1000,7 +1000,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (ExportToExcelErrorWhenDeletingFileException ex)
                     {
                         // Ошибка при удалении файла, попробовать ещё раз?
-                        if (!await clu.AskUser("Ошибка при удалении файла " + ex.FileName + ". Возможно файл открыт в другой программе. Повторить попытку удаления?"))
+                        if (!await SingletonDialogService.AskUser("Ошибка при удалении файла " + ex.FileName + ". Возможно файл открыт в другой программе. Повторить попытку удаления?"))
                         {
                             exportFinished = true;
                         }
@@ -1012,7 +1012,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (ExportToExcelFileExistsException ex)
                     {
                         // Файл уже существует, перезаписать?
-                        if (!await clu.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать?"))
+                        if (!await SingletonDialogService.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать?"))
                         {
                             exportFinished = true;
                         }
@@ -1080,11 +1080,11 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                             // The count is read only after Draw has finished on the worker task,
                             // so it reflects every value written in this run; the noun form is
                             // chosen from the same number (1, 2–4 or 5+ in Russian grammar).
-                            await clu.ShowInformation($"Выгрузка в Excel завершена. Выгружено {informationProvider.LoadedVals} {TextUtils.GetNoun(informationProvider.LoadedVals, "значение", "значения", "значений")}.");
+                            await SingletonDialogService.ShowInformation($"Выгрузка в Excel завершена. Выгружено {informationProvider.LoadedVals} {TextUtils.GetNoun(informationProvider.LoadedVals, "значение", "значения", "значений")}.");
                         }
                         catch (WriteOperationCancelledException)
                         {
-                            await clu.ShowInformation("Операция прервана пользователем");
+                            await SingletonDialogService.ShowInformation("Операция прервана пользователем");
                         }
                         changesApplied = true;
 
@@ -1096,7 +1096,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (RewritableFileOpenException ex)
                     {
                         // Файл уже существует, перезаписать?
-                        if (await clu.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать файл?"))
+                        if (await SingletonDialogService.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать файл?"))
                         {
                             // Permission is widened and the loop repeats with a newly built
                             // writer, because the builder captures allowOverWriteFiles at
@@ -1113,7 +1113,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (RewritableFileLockedException ex)
                     {
                         // Файл открыт в другой программе, повторить попытку?
-                        if (await clu.AskUser("Файл " + ex.FileName + " открыт в другой программе. Повторить попытку перезаписи?"))
+                        if (await SingletonDialogService.AskUser("Файл " + ex.FileName + " открыт в другой программе. Повторить попытку перезаписи?"))
                         {
                             allowOverWriteFiles = true;
                         }
@@ -1190,11 +1190,11 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                                     throw;
                                 }
                             });
-                            await clu.ShowInformation($"Выгрузка в Excel завершена. Выгружено {informationProvider.LoadedVals} {TextUtils.GetNoun(informationProvider.LoadedVals, "значение", "значения", "значений")}.");
+                            await SingletonDialogService.ShowInformation($"Выгрузка в Excel завершена. Выгружено {informationProvider.LoadedVals} {TextUtils.GetNoun(informationProvider.LoadedVals, "значение", "значения", "значений")}.");
                         }
                         catch (WriteOperationCancelledException)
                         {
-                            await clu.ShowInformation("Операция прервана пользователем");
+                            await SingletonDialogService.ShowInformation("Операция прервана пользователем");
                         }
                         changesApplied = true;
 
@@ -1203,7 +1203,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (RewritableFileOpenException ex)
                     {
                         // Файл уже существует, перезаписать?
-                        if (await clu.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать файл?"))
+                        if (await SingletonDialogService.AskUser("Файл " + ex.FileName + " уже существует на диске. Перезаписать файл?"))
                         {
                             allowOverWriteFiles = true;
                         }
@@ -1215,7 +1215,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
                     catch (RewritableFileLockedException ex)
                     {
                         // Файл открыт в другой программе, повторить попытку?
-                        if (await clu.AskUser("Файл " + ex.FileName + " открыт в другой программе. Повторить попытку перезаписи?"))
+                        if (await SingletonDialogService.AskUser("Файл " + ex.FileName + " открыт в другой программе. Повторить попытку перезаписи?"))
                         {
                             allowOverWriteFiles = true;
                         }
@@ -1235,7 +1235,7 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
         catch (Exception ex)
         {
             _logger.Error($"Ошибка в процессе выполнения выгрузки в Excel: {ex.Message} {ex.Source}");
-            await clu.ShowError($"Ошибка в процессе выполнения выгрузки в Excel: {ex.Message}");
+            await SingletonDialogService.ShowError($"Ошибка в процессе выполнения выгрузки в Excel: {ex.Message}");
         }
         finally
         {
@@ -1272,20 +1272,20 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             // missing is treated as an invalid path.
             if (!DirectoryOperations.CheckExistsDirectory(path, false))
             {
-                await clu.ShowError("Некорректный путь к каталогу выгрузки: " + path);
+                await SingletonDialogService.ShowError("Некорректный путь к каталогу выгрузки: " + path);
                 return false;
             }
         }
         catch (ArgumentException ex)
         {
             _logger.Error($"Некорректный формат пути к каталогу выгрузки: {ex.Message}");
-            await clu.ShowError("Некорректный формат пути к каталогу выгрузки.");
+            await SingletonDialogService.ShowError("Некорректный формат пути к каталогу выгрузки.");
             return false;
         }
         catch (UnauthorizedAccessException ulex)
         {
             _logger.Error($"Попытка выполнить несакционированную операцию. {ulex.Message}");
-            await clu.ShowError($"Доступ к {path} запрещен.");
+            await SingletonDialogService.ShowError($"Доступ к {path} запрещен.");
             return false;
         }
         catch (DirectoryNotFoundException dnex)
@@ -1293,13 +1293,13 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             // Такой вариант не должен сработат, т.к. до выгрузки директория проверяется на существование
             // в методе выше DirectoryOperations.CheckExistsDirectory(path)
             _logger.Error($"Ошибка при попытке найти/создать директорию. {path} {dnex.Message}");
-            await clu.ShowError($"Не удалось создать директорию {path}. Нет доступа.");
+            await SingletonDialogService.ShowError($"Не удалось создать директорию {path}. Нет доступа.");
             return false;
         }
         catch (Exception ex)
         {
             _logger.Error($"Ошибка при выполнении выгрузки: {ex.Message}");
-            await clu.ShowError($"Ошибка при выполнении выгрузки. Подробности в файле лога.");
+            await SingletonDialogService.ShowError($"Ошибка при выполнении выгрузки. Подробности в файле лога.");
             return false;
         }
 
@@ -1362,9 +1362,9 @@ public class ExportToExcelControlViewModel : XbrlConverterBaseViewModel, IDataEr
             System.Xml.XmlQualifiedName openAxisQname = openAxis.AxisQname;
             List<string> openAxisMembers = GetOpenAxisMembers(openAxisQname);
 
-            var vm = clu.CreateDialogWindow<SelectItemsControlViewModel>();
+            var vm = SingletonDialogService.CreateDialogWindow<SelectItemsControlViewModel>();
             vm.Init(openAxisMembers, SelectedOpenAxisMembers);
-            if (await clu.ShowDialogWindow(this, vm)==true)
+            if (await SingletonDialogService.ShowDialogWindow(this, vm)==true)
             {
                 // The list is copied so the chosen members do not depend on the selection dialog's
                 // collection after it closes.

@@ -743,17 +743,17 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 			try
 			{
-				var dialog = clu.CreateDialogWindow<InputBoxViewModel>();
+				var dialog = SingletonDialogService.CreateDialogWindow<InputBoxViewModel>();
 				dialog.Prompt = "Введите название элемента оси";
 
-				if ((await clu.ShowDialogWindow<InputBoxViewModel>(this, dialog)).GetValueOrDefault())
+				if ((await SingletonDialogService.ShowDialogWindow<InputBoxViewModel>(this, dialog)).GetValueOrDefault())
 				{
 					string? rez = dialog.Text;
 					if (!string.IsNullOrEmpty(rez))
 					{
 						if(rez.Length > 4000)
 						{
-							await clu.ShowError("Значение элемента открытой оси превышает допустимую длину 4000 символов");
+							await SingletonDialogService.ShowError("Значение элемента открытой оси превышает допустимую длину 4000 символов");
 							return;
 
 						}
@@ -782,7 +782,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							}
 							else
 							{
-								await clu.ShowError("Элемент с таким именем уже существует");
+								await SingletonDialogService.ShowError("Элемент с таким именем уже существует");
 								return;
 							}
 
@@ -797,7 +797,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 				var msg = "Ошибка при добавлении домена типизированной оси";
 				_logger.Error(msg, ex);
-				await clu.ShowError(msg + ": " + ex.Message);
+				await SingletonDialogService.ShowError(msg + ": " + ex.Message);
 
 			}
 
@@ -810,18 +810,18 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 				var member = SelectedItem as AxisMember;
 				if (member != null)
 				{
-					var dialog = clu.CreateDialogWindow<InputBoxViewModel>();
+					var dialog = SingletonDialogService.CreateDialogWindow<InputBoxViewModel>();
 					dialog.Prompt = "Введите новое название элемента оси";
 					dialog.Text = member.Label;
 
-					if ((await clu.ShowDialogWindow<InputBoxViewModel>(this, dialog)).GetValueOrDefault())
+					if ((await SingletonDialogService.ShowDialogWindow<InputBoxViewModel>(this, dialog)).GetValueOrDefault())
 					{
 						string? rez = dialog.Text?.Trim();
 						if (!string.IsNullOrEmpty(rez) && rez != member.Label)
 						{
 							if(rez.Length > 4000)
 							{
-								await clu.ShowError("Значение элемента открытой оси превышает допустимую длину 4000 символов");
+								await SingletonDialogService.ShowError("Значение элемента открытой оси превышает допустимую длину 4000 символов");
 								return;
 
 							}
@@ -831,7 +831,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 							var mem = axis.Members.FirstOrDefault(m => string.Equals(m.Label, rez, StringComparison.Ordinal));
 							if (mem != null)
 							{
-								await clu.ShowError("Элемент с таким именем уже существует");
+								await SingletonDialogService.ShowError("Элемент с таким именем уже существует");
 								return;
 							}
 
@@ -874,7 +874,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 				var msg = "Ошибка при изменении домена типизированной оси";
 				_logger.Error(msg, ex);
-				await clu.ShowError(msg + ": " + ex.Message);
+				await SingletonDialogService.ShowError(msg + ": " + ex.Message);
 			}
 
 		}
@@ -922,14 +922,14 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 					//Если факты есть, то спросим пользователя, действительно ли нужно удалять.
 					if (IsAnyFactExistForTypedDim(axis.Dimension, member.Domain.Domain_Label))
 					{
-						if (!(await clu.AskUser("Удаляемый домен имеет заполненные показатели, удалить?")))
+						if (!(await SingletonDialogService.AskUser("Удаляемый домен имеет заполненные показатели, удалить?")))
 						{
 							return;
 						}
 					}
 					else
 					{
-						if (!(await clu.AskUser("Вы уверены, что хотите удалить данный элемент оси?")))
+						if (!(await SingletonDialogService.AskUser("Вы уверены, что хотите удалить данный элемент оси?")))
 						{
 							return;
 						}
@@ -981,7 +981,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 			{
 				var msg = "Ошибка при удалении элемента типизированной оси";
 				_logger.Error(msg, ex);
-				await clu.ShowError(msg + ": " + ex.Message);
+				await SingletonDialogService.ShowError(msg + ": " + ex.Message);
 
 				// Unlike the other commands, this one rethrows the exception after showing it to
 				// the user.
@@ -1005,7 +1005,7 @@ namespace XbrlConverter.App.UIDialogs.OpenDimensionsDlg
 
 			if (axis != null)
 			{
-				var fileName = await clu.FileOpen("", "Текстовые файлы (*.txt)|.txt|Все файлы (*.*)|.*", false);
+				var fileName = await SingletonDialogService.FileOpen("", "Текстовые файлы (*.txt)|.txt|Все файлы (*.*)|.*", false);
 				if (!string.IsNullOrEmpty(fileName))
 				{
 					// The file is read as Windows-1251 unless a byte-order mark says otherwise.

@@ -783,7 +783,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
             }
             catch
             {
-                await clu.ShowError("Некорректный формат пути к папке хранения.");
+                await SingletonDialogService.ShowError("Некорректный формат пути к папке хранения.");
                 return;
             }
 
@@ -796,7 +796,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 {
                     if (Directory.GetFiles(PackageFolderPath).Length != 0)
                     {
-                        await clu.ShowError("Директория " + PackageFolderPath + " уже содержит файлы. Выберите пустую директорию для перемещения пакета.");
+                        await SingletonDialogService.ShowError("Директория " + PackageFolderPath + " уже содержит файлы. Выберите пустую директорию для перемещения пакета.");
                         return;
                     }
                 }
@@ -805,7 +805,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                     string packageFileName = PackageName + "." + _pkg.PackageFormat;
                     if (File.Exists(Path.Combine(PackageFolderPath, packageFileName)))
                     {
-                        if (!(await clu.AskUser("Директория уже содержит файл " + packageFileName + ". Перезаписать файл?")))
+                        if (!(await SingletonDialogService.AskUser("Директория уже содержит файл " + packageFileName + ". Перезаписать файл?")))
                         {
                             return;
                         }
@@ -1006,7 +1006,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
             }
             catch
             {
-                await clu.ShowError($"Недопустимый путь размещения пакета [{PackageFolderPath}]");
+                await SingletonDialogService.ShowError($"Недопустимый путь размещения пакета [{PackageFolderPath}]");
                 isFolderValid = false;
             }
         }
@@ -1035,7 +1035,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
         }
 #pragma warning restore ERP022 // Unobserved exception in a generic exception handler
 
-        string P_Path = await clu.FolderOpen(initFolderPath);
+        string P_Path = await SingletonDialogService.FolderOpen(initFolderPath);
         if (!string.IsNullOrEmpty(P_Path))
         {
             PackageFolderPath = P_Path;
@@ -1560,7 +1560,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
         }
 
         // The list is built as ", a, b", so TrimStart(',') leaves a leading space after the colon.
-        bool dialogRes = forceRecalcParameters || (await clu.AskUser("Пересчитать значения зависимых параметров:" + rd.TrimStart(',') + "?"));
+        bool dialogRes = forceRecalcParameters || (await SingletonDialogService.AskUser("Пересчитать значения зависимых параметров:" + rd.TrimStart(',') + "?"));
 
         if (!dialogRes)
         {
@@ -1830,7 +1830,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
                 return;
             }
 
-            PeriodDataMover pdm = new PeriodDataMover(_data, _log, clu, _dispatcher, _mvm.Tables);
+            PeriodDataMover pdm = new PeriodDataMover(_data, _log, SingletonDialogService, _dispatcher, _mvm.Tables);
             bool moved = false;
             string oldBusyContent = BusyContent;
             try
@@ -1854,7 +1854,7 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
             catch (Exception ex2)
             {
                 _log.Write("Ошибка при переносе данных", LogLevelEnum.Error, ex2);
-                await clu.ShowError("Ошибка при переносе данных: " + ex2.Message);
+                await SingletonDialogService.ShowError("Ошибка при переносе данных: " + ex2.Message);
             }
             finally
             {
@@ -2029,22 +2029,22 @@ public partial class PackageEditControlViewModel : XbrlConverterBaseViewModel, I
         // including leading zeros.
         string dateStr = date.ToString("dd.MM");
         string yearStr = date.ToString("yyyy");
-        if (_data.Package.EntryPoint.ReportPeriodType == "m" && !getAppropriateDatesForM(yearStr).Contains(dateStr) && !(await clu.AskUser("Для месячной точки входа отчетная дата может быть только на 31.01, 28/29.02, 30.04, 31.05, 31.07,31.08, 31.10, 30.11, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
+        if (_data.Package.EntryPoint.ReportPeriodType == "m" && !getAppropriateDatesForM(yearStr).Contains(dateStr) && !(await SingletonDialogService.AskUser("Для месячной точки входа отчетная дата может быть только на 31.01, 28/29.02, 30.04, 31.05, 31.07,31.08, 31.10, 30.11, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
         {
             return false;
         }
 
-        if (_data.Package.EntryPoint.ReportPeriodType == "q" && !getAppropriateDatesForQ().Contains(dateStr) && !(await clu.AskUser("Для квартальной точки входа отчетная дата может быть только на 31.03, 30.06, 30.09, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
+        if (_data.Package.EntryPoint.ReportPeriodType == "q" && !getAppropriateDatesForQ().Contains(dateStr) && !(await SingletonDialogService.AskUser("Для квартальной точки входа отчетная дата может быть только на 31.03, 30.06, 30.09, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
         {
             return false;
         }
 
-        if (_data.Package.EntryPoint.ReportPeriodType == "y" && !getAppropriateDatesForY().Contains(dateStr) && !(await clu.AskUser("Для годовой точки входа отчетная дата может быть только на 31.12, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
+        if (_data.Package.EntryPoint.ReportPeriodType == "y" && !getAppropriateDatesForY().Contains(dateStr) && !(await SingletonDialogService.AskUser("Для годовой точки входа отчетная дата может быть только на 31.12, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
         {
             return false;
         }
 
-        if (_data.Package.EntryPoint.ReportPeriodType == "half_year" && !getAppropriateDatesForHY().Contains(dateStr) && !(await clu.AskUser("Для полугодовой точки входа отчетная дата может быть только на 30.06, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
+        if (_data.Package.EntryPoint.ReportPeriodType == "half_year" && !getAppropriateDatesForHY().Contains(dateStr) && !(await SingletonDialogService.AskUser("Для полугодовой точки входа отчетная дата может быть только на 30.06, другие даты некорректны, отправленный в Банк России отчет принят не будет. Продолжить изменение?")))
         {
             return false;
         }

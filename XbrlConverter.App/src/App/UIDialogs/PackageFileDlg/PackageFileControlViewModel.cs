@@ -51,7 +51,7 @@ namespace XbrlConverter.App.UIDialogs.PackageFileDlg
         private AsyncRelayCommand _browseFileToPackageCommand;
         public AsyncRelayCommand BrowseFileToPackageCommand => _browseFileToPackageCommand ??= new AsyncRelayCommand(() => _uex.Invoke(async () =>
         {
-            string fileName = await clu.FileOpen("", "Все файлы (*.*)|.*", true);
+            string fileName = await SingletonDialogService.FileOpen("", "Все файлы (*.*)|.*", true);
             if (!string.IsNullOrEmpty(fileName) && !SelectedFilePaths.Contains(fileName))
             {
                 SelectedFilePaths.Add(fileName);

@@ -175,7 +175,7 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
         private async Task SelectFileXbrlExecute()
         {
             // The chosen path replaces any previous file name.
-            XbrlFileName = await clu.FileOpen( "", "", false );
+            XbrlFileName = await SingletonDialogService.FileOpen( "", "", false );
         }
 
         private async Task AddPeriodToPackageCommandExecute()
@@ -194,7 +194,7 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
 
                         if( ( !string.IsNullOrEmpty( Name ) ) && ( package.ContextPeriods.Any( p => ( p.Name == Name ) ) ) )
                         {
-                            await clu.ShowError( "Период с таким именем уже существует." );
+                            await SingletonDialogService.ShowError( "Период с таким именем уже существует." );
                             return;
                         }
 
@@ -204,7 +204,7 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
                             // matches only when both dates are equal.
                             if( ( period_item.StartDate == StartDate ) && ( period_item.EndDate == EndDate ) )
                             {
-                                await clu.ShowError( "Период с таким датами начала и конца уже существует." );
+                                await SingletonDialogService.ShowError( "Период с таким датами начала и конца уже существует." );
                                 return;
                             }
                         }
@@ -212,13 +212,13 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
                         // Earlier periods must not share dates with the package's main period.
                         if( ( package.CurrentContextPeriod.EndDate == EndDate ) && ( package.CurrentContextPeriod.StartDate == StartDate ) )
                         {
-                            await clu.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
+                            await SingletonDialogService.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
                             return;
                         }
                         // The additional period is checked only when the package needs one.
                         if( ( package.IsAdditionalPeriodNeeded ) && ( package.CurrentAdditionalContextPeriod.StartDate == StartDate ) && ( package.CurrentAdditionalContextPeriod.EndDate == EndDate ) )
                         {
-                            await clu.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
+                            await SingletonDialogService.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
                             return;
                         }
 
@@ -241,7 +241,7 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
 
                         if( ( !string.IsNullOrEmpty( Name ) ) && ( package.ContextPeriods.Any( p => ( ( p.Name == Name ) && ( !ReferenceEquals( p, PeriodEdit ) ) ) ) ) )
                         {
-                            await clu.ShowError( "Период с таким именем уже существует." );
+                            await SingletonDialogService.ShowError( "Период с таким именем уже существует." );
                             return;
                         }
 
@@ -251,7 +251,7 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
                             // passes.
                             if( ( period_item.StartDate == StartDate ) && ( period_item.EndDate == EndDate ) && ( !ReferenceEquals( period_item, PeriodEdit ) ) )
                             {
-                                await clu.ShowError( "Период с таким датами начала и конца уже существует." );
+                                await SingletonDialogService.ShowError( "Период с таким датами начала и конца уже существует." );
                                 return;
                             }
                         }
@@ -263,12 +263,12 @@ namespace XbrlConverter.App.UIDialogs.PackagePeriodDlg
                         {
                             if( ( package.CurrentContextPeriod.EndDate == EndDate ) && ( package.CurrentContextPeriod.StartDate == StartDate ) )
                             {
-                                await clu.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
+                                await SingletonDialogService.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
                                 return;
                             }
                             if( ( package.IsAdditionalPeriodNeeded ) && ( package.CurrentAdditionalContextPeriod.StartDate == StartDate ) && ( package.CurrentAdditionalContextPeriod.EndDate == EndDate ) )
                             {
-                                await clu.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
+                                await SingletonDialogService.ShowError( "Период совпадает по датам с основным или дополнительным периодом пакета." );
                                 return;
                             }
                         }

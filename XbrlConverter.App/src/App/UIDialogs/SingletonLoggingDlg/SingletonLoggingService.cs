@@ -4,11 +4,11 @@ using XbrlConverter.Services;
 namespace XbrlConverter.App.UIDialogs.SingletonLoggingDlg
 {
     /// <summary>
-    /// The program's dialog service (clu) and Excel service (clv), imported with "using static" by the view models.
+    /// The program's dialog service (SingletonDialogService) and Excel service (SingletonExcelService), imported with "using static" by the view models.
     /// </summary>
     public static class SingletonLoggingService
     {
-        public static IDialogService clu => Ioc.Default.GetService<IDialogService>();
-        public static IExcelService clv => Ioc.Default.GetService<IExcelService>();
+        public static IDialogService SingletonDialogService => Ioc.Default.GetService<IDialogService>();
+        public static IExcelService SingletonExcelService => Ioc.Default.GetService<IExcelService>();
     }
 }

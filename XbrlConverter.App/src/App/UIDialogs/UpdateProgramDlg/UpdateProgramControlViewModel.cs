@@ -101,24 +101,24 @@ namespace XbrlConverter.App.UIDialogs.UpdateProgramDlg
         /// <summary>
         /// Runs at start, when the setting IsAutoUpdateProgram is on.
         /// </summary>
-        public static async void AutoUpdateSoftware(IConfigurationService config, IDialogService clu, string tempPath)
+        public static async void AutoUpdateSoftware(IConfigurationService config, IDialogService dialogService, string tempPath)
         {
             try
             {
                 if (config.GetConfigurationValue("IsAutoUpdateProgram", false))
-                    await UpdateSoftware(config.GetConfigurationValue<string>("UpdateProgramUrl"), clu, tempPath, false);
+                    await UpdateSoftware(config.GetConfigurationValue<string>("UpdateProgramUrl"), dialogService, tempPath, false);
             }
             catch (Exception exc)
             {
                 _logger.Error("При попытке автообновления произошла ошибка", exc);
-                await Dispatcher.UIThread.InvokeAsync(() => clu.ShowError("При попытке автообновления произошла ошибка:\n" + exc.Message));
+                await Dispatcher.UIThread.InvokeAsync(() => dialogService.ShowError("При попытке автообновления произошла ошибка:\n" + exc.Message));
             }
         }
 
         /// <summary>
         /// The questions go to the UI thread, since the automatic update runs on a worker thread.
         /// </summary>
-        private static async Task UpdateSoftware(string url, IDialogService clu, string tempPath, bool reportNoUpdate)
+        private static async Task UpdateSoftware(string url, IDialogService dialogService, string tempPath, bool reportNoUpdate)
         {
             Uri updateUrl = new Uri(url.TrimEnd('/') + "/"); // нужно для разрешения относительного пути
             Uri pathToConfigFileRemote = new Uri(updateUrl, "ConfigUpdateProgRem.xml"); // ссылка на конфиг файл обновлений
@@ -142,10 +142,10 @@ namespace XbrlConverter.App.UIDialogs.UpdateProgramDlg
             {
                 _logger.Info("Программа не требует обновлений");
                 if (reportNoUpdate)
-                    await clu.ShowInformation("Программа не требует обновлений");
+                    await dialogService.ShowInformation("Программа не требует обновлений");
                 return;
             }
-            if (!await Dispatcher.UIThread.InvokeAsync(() => clu.AskUser("Обнаружена новая версия программы, загрузить сейчас?")))
+            if (!await Dispatcher.UIThread.InvokeAsync(() => dialogService.AskUser("Обнаружена новая версия программы, загрузить сейчас?")))
                 return;
 
             Uri downloadUri = UpdateProgramUtil.GetDownloadUri(updateUrl, remoteSettings); // ссылка на дистрибутив
@@ -156,7 +156,7 @@ namespace XbrlConverter.App.UIDialogs.UpdateProgramDlg
                 ExtractArchive(updateFilename, tempPath); // распаковка архива обновлений
 
             // если программа загружена, то запускаем установку обновлений и закрываем текущую программу
-            if (await Dispatcher.UIThread.InvokeAsync(() => clu.AskUser("Загружена новая версия программы, обновить сейчас?")))
+            if (await Dispatcher.UIThread.InvokeAsync(() => dialogService.AskUser("Загружена новая версия программы, обновить сейчас?")))
                 UpdateProgramUtil.RunUpdateProgram(tempPath);
         }
 
