@@ -39,8 +39,8 @@ namespace XbrlConverter.Model
 		{
 			// The package descriptor is read from META-INF/taxonomyPackage.xml under the taxonomy
 			// path for this version.
-			string taxonomyPackageFtaxonomyRootFolderath = path.GetPathToTaxonomy(ver);
-			string taxonomyPackageFilePath = Path.Combine(taxonomyPackageFtaxonomyRootFolderath, "META-INF", "taxonomyPackage.xml");
+			string taxonomyRootFolderPath = path.GetPathToTaxonomy(ver);
+			string taxonomyPackageFilePath = Path.Combine(taxonomyRootFolderPath, "META-INF", "taxonomyPackage.xml");
 			XmlSerializer xmlSerializerType = new XmlSerializer(typeof(taxonomyPackage));
 
 			taxonomyPackage tp;
