@@ -40,15 +40,13 @@ namespace XbrlConverter.Model
                 {
                     if (member is Load.Instance.ExplicitMember explicitMember)
                     {
-                        DimensionExplicitMember item = new DimensionExplicitMember(explicitMember.Dimension, explicitMember.Value);
-                        list.Add(item);
+                        list.Add(new DimensionExplicitMember(explicitMember.Dimension, explicitMember.Value));
                         continue;
                     }
 
                     if (member is Load.Instance.TypedMember typedMember)
                     {
-                        DimensionTypedMember item2 = new DimensionTypedMember(typedMember.Dimension, typedMember.Value);
-                        list.Add(item2);
+                        list.Add(new DimensionTypedMember(typedMember.Dimension, typedMember.Value));
                     }
                 }
 
@@ -57,19 +55,17 @@ namespace XbrlConverter.Model
 
             if (c.Entity != null && c.Entity.Segment != null && c.Entity.Segment.DimensionMembers.Members.Count > 0)
             {
-                foreach (Load.Instance.DimensionMember member2 in c.Entity.Segment.DimensionMembers.Members)
+                foreach (Load.Instance.DimensionMember member in c.Entity.Segment.DimensionMembers.Members)
                 {
-                    if (member2 is Load.Instance.ExplicitMember explicitMember2)
+                    if (member is Load.Instance.ExplicitMember explicitMember)
                     {
-                        DimensionExplicitMember item3 = new DimensionExplicitMember(explicitMember2.Dimension, explicitMember2.Value);
-                        list.Add(item3);
+                        list.Add(new DimensionExplicitMember(explicitMember.Dimension, explicitMember.Value));
                         continue;
                     }
 
-                    if (member2 is Load.Instance.TypedMember typedMember2)
+                    if (member is Load.Instance.TypedMember typedMember)
                     {
-                        DimensionTypedMember item4 = new DimensionTypedMember(typedMember2.Dimension, typedMember2.Value);
-                        list.Add(item4);
+                        list.Add(new DimensionTypedMember(typedMember.Dimension, typedMember.Value));
                     }
                 }
             }
@@ -299,8 +295,7 @@ namespace XbrlConverter.Model
                     IConcept concept2 = informationProvider.Taxonomy.GetElementByHref(concept.TypedDomainRef).FirstOrDefault() as IConcept;
                     if (!GetQnameWoPrefixFromMetric(typed.Domain).Equals(concept2?.Qname))
                     {
-                        IXbrlDataLoaderInformationProvider xbrlDataLoaderInformationProvider = informationProvider;
-                        xbrlDataLoaderInformationProvider.RegisterError($"Неверный контекст {context.Id}: использование домена, который не прописан для открытой оси. " + $"Обнаружен: {typed.Domain}; ожидалось: {concept2?.Qname} " + "Содержимое открытого измерения должно быть элементом, на который указывает @xbrldt:typedDomainRef " + "открытого измерения, указанного в атрибуте @dimension элемента xbrldi:typedMember (xbrldie:IllegalTypedDimensionContentError)", fileRelation);
+                        informationProvider.RegisterError($"Неверный контекст {context.Id}: использование домена, который не прописан для открытой оси. " + $"Обнаружен: {typed.Domain}; ожидалось: {concept2?.Qname} " + "Содержимое открытого измерения должно быть элементом, на который указывает @xbrldt:typedDomainRef " + "открытого измерения, указанного в атрибуте @dimension элемента xbrldi:typedMember (xbrldie:IllegalTypedDimensionContentError)", fileRelation);
                         result = false;
                         continue;
                     }
@@ -315,8 +310,7 @@ namespace XbrlConverter.Model
 
                     if (concept2.Restrictions?.Check(typed.Value) == false)
                     {
-                        IXbrlDataLoaderInformationProvider xbrlDataLoaderInformationProvider2 = informationProvider;
-                        xbrlDataLoaderInformationProvider2.RegisterError($"Неверный контекст {context.Id}: Содержимое элемента открытой оси не соответствует ограничениям концепта: {concept2.Restrictions?.ErrorInfo}; Значение= {typed.Value}", fileRelation);
+                        informationProvider.RegisterError($"Неверный контекст {context.Id}: Содержимое элемента открытой оси не соответствует ограничениям концепта: {concept2.Restrictions?.ErrorInfo}; Значение= {typed.Value}", fileRelation);
                         result = false;
                     }
 
@@ -327,15 +321,13 @@ namespace XbrlConverter.Model
                         int intValue;
                         if (!int.TryParse(typed.Value, out intValue))
                         {
-                            IXbrlDataLoaderInformationProvider xbrlDataLoaderInformationProvider3 = informationProvider;
-                            xbrlDataLoaderInformationProvider3.RegisterError($"Неверный контекст {context.Id}: Некорректное значение элемента открытой оси. Содержимое элемента открытой оси не соответствует типу: {concept2?.Type}; Значение= {typed.Value}", fileRelation);
+                            informationProvider.RegisterError($"Неверный контекст {context.Id}: Некорректное значение элемента открытой оси. Содержимое элемента открытой оси не соответствует типу: {concept2?.Type}; Значение= {typed.Value}", fileRelation);
                             result = false;
                         }
                     }
                     else if ("date".Equals(concept2?.Type?.Name) && !DateTime.TryParseExact(typed.Value, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var _))
                     {
-                        IXbrlDataLoaderInformationProvider xbrlDataLoaderInformationProvider4 = informationProvider;
-                        xbrlDataLoaderInformationProvider4.RegisterError($"Неверный контекст {context.Id}: Некорректное значение элемента открытой оси. Содержимое элемента открытой оси не соответствует типу: {concept2?.Type}; Значение= {typed.Value}", fileRelation);
+                        informationProvider.RegisterError($"Неверный контекст {context.Id}: Некорректное значение элемента открытой оси. Содержимое элемента открытой оси не соответствует типу: {concept2?.Type}; Значение= {typed.Value}", fileRelation);
                         result = false;
                     }
                 }
