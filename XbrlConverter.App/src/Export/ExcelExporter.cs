@@ -85,9 +85,9 @@ namespace XbrlConverter.Export
                 throw new ArgumentNullException(nameof(exportFoledPath));
             var result = new ExportProcessResult() { Result = ExportProcessResultType.Ok };
             var exportContext = new TreeExcelXBRLConverterTreeSystemContext(_data.Context);
-            var pixe = new TreeExcelDataService(_data, exportContext);
+            var dataService = new TreeExcelDataService(_data, exportContext);
             var dummySync = new DummyCellSyncService();
-            var tip = new TreeExcelInformationProvider(new TreeInformationProvider(pixe, _dialog, _dispatcher, dummySync), pixe, _dialog, dummySync);
+            var tip = new TreeExcelInformationProvider(new TreeInformationProvider(dataService, _dialog, _dispatcher, dummySync), dataService, _dialog, dummySync);
             var exportTree = new Tree(tip);
 
             return Task<ExportProcessResult>.Factory.StartNew(() =>

@@ -948,14 +948,14 @@ namespace XbrlConverter.Model
         /// </summary>
         public IEnumerable<string> SplitEnum2UIValues(string uiValue, ICollection<DomainElement> enumItems)
         {
-            var sloves = enumItems.Where(p => p.Label?.Contains(",") ?? false)
+            var itemsWithComma = enumItems.Where(p => p.Label?.Contains(",") ?? false)
                 .OrderByDescending(p => p.Label.Length);
             string result = uiValue ?? string.Empty;
-            if (sloves.Any())
+            if (itemsWithComma.Any())
             {
-                foreach (var slovo in sloves)
+                foreach (var item in itemsWithComma)
                 {
-                    result = result.Replace(slovo.Label, slovo.Label?.Replace(',', '\0'));
+                    result = result.Replace(item.Label, item.Label?.Replace(',', '\0'));
                 }
             }
 

@@ -104,16 +104,16 @@ namespace XbrlConverter.Services
                         measures.AddRange(cellValue.ConstraintsY);
                         measures.AddRange(cellValue.ConstraintsZ);
 
-                        foreach (constrainttype item2 in measures)
+                        foreach (constrainttype constraint in measures)
                         {
                             // Only dimension aspects carry axis and member documentation, so the
                             // four built-in aspects are skipped.
-                            if (item2.aspect != "concept" &&
-                                item2.aspect != "entityIdentifier" &&
-                                item2.aspect != "unit" &&
-                                item2.aspect != "period")
+                            if (constraint.aspect != "concept" &&
+                                constraint.aspect != "entityIdentifier" &&
+                                constraint.aspect != "unit" &&
+                                constraint.aspect != "period")
                             {
-                                var aspectQname = new System.Xml.XmlQualifiedName(item2.aspect.GetLocalName(), item2.aspect.GetPrefix());
+                                var aspectQname = new System.Xml.XmlQualifiedName(constraint.aspect.GetLocalName(), constraint.aspect.GetPrefix());
                                 var aspectConcept = _data.TaxonomyInfo.Taxonomy.GetConceptByQname(aspectQname);
 
                                 foreach (string cDoc in _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(aspectConcept.href, "ru", DocumentationRole2003))
@@ -128,7 +128,7 @@ namespace XbrlConverter.Services
                                 {
                                     // Only the first element of the constraint value is read as
                                     // the member QName.
-                                    string qname = item2.value.Any[0].Value;
+                                    string qname = constraint.value.Any[0].Value;
                                     System.Xml.XmlQualifiedName memberQname = new System.Xml.XmlQualifiedName(qname.GetLocalName(), qname.GetPrefix());
                                     var memberConcept = _data.TaxonomyInfo.Taxonomy.GetConceptByQname(memberQname);
 

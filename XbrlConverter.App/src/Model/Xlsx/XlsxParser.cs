@@ -797,8 +797,8 @@ namespace XbrlConverter.Model.Xlsx
                             null, false);
                             } else {
                             var aspectName = z.Headercell.nodeOpenAspectName;
-                            var menudimconc = _data.TaxonomyInfo.Taxonomy.GetConceptByQname(QnameExtension.GetQname(z.Headercell.nodeOpenAspectName));
-                            openAxisLabel = _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(menudimconc.href, "ru", "http://www.xbrl.org/2003/role/label")
+                            var aspectConcept = _data.TaxonomyInfo.Taxonomy.GetConceptByQname(QnameExtension.GetQname(z.Headercell.nodeOpenAspectName));
+                            openAxisLabel = _data.TaxonomyInfo.Taxonomy.GetConceptLabelByHref(aspectConcept.href, "ru", "http://www.xbrl.org/2003/role/label")
                                 .FirstOrDefault() ?? "";
                             // Strips the label and its three separator characters from the value.
                             if (openAspectValue.StartsWith(openAxisLabel) && openAspectValue.Length >= openAxisLabel.Length + 3)
@@ -994,8 +994,8 @@ namespace XbrlConverter.Model.Xlsx
                     }
                 }
                 //get aspects to's values
-                var prva = XlsxUtils.GetCellStringValue(xtab.Cells[level, i]);
-                if (!string.IsNullOrEmpty(prva)) aspectArray[level] = prva; 
+                var cellValue = XlsxUtils.GetCellStringValue(xtab.Cells[level, i]);
+                if (!string.IsNullOrEmpty(cellValue)) aspectArray[level] = cellValue; 
                 // A member is made only for a new path, a known aspect, and a non-empty value at
                 // this level.
                 if (!thisRecursion && !String.IsNullOrEmpty(nodeDimension) && !String.IsNullOrEmpty(aspectArray[level]))

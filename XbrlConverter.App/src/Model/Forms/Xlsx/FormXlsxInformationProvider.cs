@@ -149,16 +149,16 @@ public class FormXlsxInformationProvider : IFormXlsxInformationProvider
 
         // When no z header is given, the first combination is used; if there are none, FillTable
         // gets null.
-        var aziq = headers.GetAllHeaderCombinatons();
+        var combos = headers.GetAllHeaderCombinatons();
         if (context.SelectedZHeaders == null)
         {
-            context.SelectedZHeaders = aziq?.FirstOrDefault();
+            context.SelectedZHeaders = combos?.FirstOrDefault();
         }
 
         table.FillTable(context.SelectedZHeaders);
         // zHeaders is null when the combination list is null, so callers of GetZHeaders must
         // expect null.
-        zHeaders = aziq?.Select(t => new ZLevel(t.AxisZHeaders)).ToList();
+        zHeaders = combos?.Select(t => new ZLevel(t.AxisZHeaders)).ToList();
     }
 
     public int TotalVals { get; set; }
