@@ -365,7 +365,7 @@ namespace XbrlConverter.Model.Xlsx
             style.FillForegroundColor = IndexedColors.Grey25Percent.Index;
             style.FillPattern = FillPattern.SolidForeground;
             IFont font = sheet.Workbook.CreateFont();
-            font.FontHeightInPoints = (double)10;
+            font.FontHeightInPoints = 10;
             font.FontName = "Arial";
             font.Color = IndexedColors.Black.Index;
             font.IsItalic = false;

@@ -74,14 +74,14 @@ namespace XbrlConverter.Model.Forms.Xlsx
             XmlQualifiedName name = null;
             if (aspectNameString.Contains(":"))
             {
-                string[] s = ((string)aspectNameString).Split(':');
+                string[] s = aspectNameString.Split(':');
                 var localName = s[s.Length - 1];
-                var ns = ((string)aspectNameString).Substring(0, ((string)aspectNameString).Length - localName.Length - 1);
+                var ns = aspectNameString.Substring(0, aspectNameString.Length - localName.Length - 1);
                 name = new XmlQualifiedName(localName, ns);
             }
             else
             {
-                name = new XmlQualifiedName((string)aspectNameString);
+                name = new XmlQualifiedName(aspectNameString);
             }
             return name;
         }
