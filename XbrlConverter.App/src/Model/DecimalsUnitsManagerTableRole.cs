@@ -190,11 +190,9 @@ public class DecimalsUnitsManagerTableRole : DecimalsUnitsManager
         SourceContext.DefInstantPeriod = _data.Context.DefInstantPeriod;
         SourceContext.DefDurationPeriod = _data.Context.DefDurationPeriod;
 
-        var table = tableModel;
-
-        if (table != null)
+        if (tableModel != null)
         {
-            var zHeaders = GetZHeaders(SourceInformationProvider, SourceContext, table);
+            var zHeaders = GetZHeaders(SourceInformationProvider, SourceContext, tableModel);
 
             // With a z axis, every header combination is recalculated, not only the selected one.
             // Without one, there is a single pass with a null header.
@@ -202,11 +200,11 @@ public class DecimalsUnitsManagerTableRole : DecimalsUnitsManager
             {
                 foreach (var zh in zHeaders)
                 {
-                    ChangeDataTable(table, zh, parameters);
+                    ChangeDataTable(tableModel, zh, parameters);
                 }
             }
             else
-                ChangeDataTable(table, null, parameters);
+                ChangeDataTable(tableModel, null, parameters);
         }
 
     }

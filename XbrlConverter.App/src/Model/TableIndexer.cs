@@ -148,22 +148,21 @@ namespace XbrlConverter.Model
             this.SourceContext.DefInstantPeriod = this._data.Context.DefInstantPeriod;
             this.SourceContext.DefDurationPeriod = this._data.Context.DefDurationPeriod;
 
-            var tml = tableModel;
-            if (tml is { })
+            if (tableModel is { })
             {
                 // The instance may have changed since the last run, so combinations are rebuilt.
                 this.SourceContext.AllZHeaderCombinatons = null;
-                var zHeaders = this.GetZHeaders(this.SourceInformationProvider, this.SourceContext, tml);
+                var zHeaders = this.GetZHeaders(this.SourceInformationProvider, this.SourceContext, tableModel);
                 // Without z-axes the table is indexed once with a null header; with z-axes each
                 // combination is filled and indexed as its own slice.
                 if (this.SourceContext.ZHeadersCount > 0)
                 {
                     foreach (var zHeader in zHeaders)
-                        this.IndexTable(tml, zHeader);
+                        this.IndexTable(tableModel, zHeader);
                 }
                 else
                 {
-                    this.IndexTable(tml, null);
+                    this.IndexTable(tableModel, null);
                 }
             }
         }

@@ -143,19 +143,18 @@ namespace XbrlConverter.Model
         #region indexing
         public void IndexTable(TableModel tableModel)
         {
-            var tml = tableModel;
-            if (tml is { })
+            if (tableModel is { })
             {
-                var zHeaders = this.GetZHeaders(this.SourceInformationProvider, this.SourceContext, tml);
+                var zHeaders = this.GetZHeaders(this.SourceInformationProvider, this.SourceContext, tableModel);
                 // With no z-axes the table is indexed once with a null header.
                 if (this.SourceContext.ZHeadersCount > 0)
                 {
                     foreach (var zHeader in zHeaders)
-                        this.IndexTable(tml, zHeader);
+                        this.IndexTable(tableModel, zHeader);
                 }
                 else
                 {
-                    this.IndexTable(tml, null);
+                    this.IndexTable(tableModel, null);
                 }
             }
         }

@@ -63,11 +63,10 @@ namespace XbrlConverter.Model
             {
                 return model;
             }
-            var r = role;
             TableLinkbase tableLinkbase = null;
             // Sets ZHeadersCount on the shared context, so this must run before the count check
             // below.
-            var zHeaders = GetZHeaders(SourceInformationProvider, SourceContext, r);
+            var zHeaders = GetZHeaders(SourceInformationProvider, SourceContext, role);
             if (SourceContext.ZHeadersCount > 0)
             {
                 foreach (var zHeader in zHeaders)
