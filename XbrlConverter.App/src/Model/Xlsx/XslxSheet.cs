@@ -346,12 +346,12 @@ namespace XbrlConverter.Model.Xlsx
                         }
 
                         // Ширина столбцов
-                        sheet.SetColumnWidth(headerWidthIdx + leftX, 5100);
+                        sheet.SetColumnWidth(headerWidthIdx + leftX, SheetModel.COLUMN_WIDTH_DEFAULT);
 
                         // Ширина столбца заголовков с наименованиями размерностей
                         if (hasOpenNodesX && headerDepthIdx == 0 && headerWidthIdx == table.TableLengthX - 1)
                         {
-                            sheet.SetColumnWidth(table.TableLengthX + leftX, 5100);
+                            sheet.SetColumnWidth(table.TableLengthX + leftX, SheetModel.COLUMN_WIDTH_DEFAULT);
                         }
                     }
 

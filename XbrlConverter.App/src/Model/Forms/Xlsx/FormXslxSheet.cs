@@ -285,12 +285,12 @@ namespace XbrlConverter.Model.Forms.Xlsx
                             }
                             // 5100 is in 1/256 of a character width, which is about 20 characters
                             // per column.
-                            this.sheet.SetColumnWidth(i + leftX, 5100);
+                            this.sheet.SetColumnWidth(i + leftX, FormSheetModel.COLUMN_WIDTH_DEFAULT);
                        if (hasXAxisOpenLabels && j == 0 && i == table.TableLengthX -1)
                        { 
                             // The extra column added by the open-axis label also gets the standard
                             // width, on the first header row only.
-                            this.sheet.SetColumnWidth(table.TableLengthX + leftX, 5100);
+                            this.sheet.SetColumnWidth(table.TableLengthX + leftX, FormSheetModel.COLUMN_WIDTH_DEFAULT);
                        }                            
                         }
                         // This flushes the last run in the row, which the loop never reaches
