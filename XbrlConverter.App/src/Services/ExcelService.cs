@@ -107,9 +107,9 @@ namespace XbrlConverter.Services
                                 // column turns the attribute Width, given in pixels, into the
                                 // units SetColumnWidth expects.
                                 float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
-                                int val =
+                                int width =
                                 (int)(fieldsAttrs[j].Width * t);
-                                sheet1.SetColumnWidth(j, val);
+                                sheet1.SetColumnWidth(j, width);
                                 // A header row is written only if at least one column has a header
                                 // text. Columns without one then get an empty header cell.
                                 if (!createHeader && !string.IsNullOrEmpty(fieldsAttrs[j].Header))
@@ -226,8 +226,8 @@ namespace XbrlConverter.Services
                             for (int j = 0; j < columnAttrs.Count; j++)
                             {
                                 float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
-                                int val = (int)(columnAttrs[j].Item2.Width * t);
-                                sheet1.SetColumnWidth(j, val);
+                                int width = (int)(columnAttrs[j].Item2.Width * t);
+                                sheet1.SetColumnWidth(j, width);
                                 if (!createHeader && !string.IsNullOrEmpty(columnAttrs[j].Item2.Header))
                                 {
                                     createHeader = true;
@@ -349,8 +349,8 @@ namespace XbrlConverter.Services
                             for (int j = 0; j < columnAttrs.Count; j++)
                             {
                                 float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
-                                int val = (int)(columnAttrs[j].Item2.Width * t);
-                                sheet1.SetColumnWidth(j, val);
+                                int width = (int)(columnAttrs[j].Item2.Width * t);
+                                sheet1.SetColumnWidth(j, width);
                                 if (!createHeader && !string.IsNullOrEmpty(columnAttrs[j].Item2.Header))
                                 {
                                     createHeader = true;
@@ -447,10 +447,10 @@ namespace XbrlConverter.Services
                                             cell.SetCellValue(val2);
                                             cell.CellStyle = headerStyle;
                                             float t = (float)sheet1.GetColumnWidth(c) / (float)sheet1.GetColumnWidthInPixels(c);
-                                            int val3 = (int)(headers[c].Width * t);
-                                            if (val3 > sheet1.GetColumnWidth(c))
+                                            int width = (int)(headers[c].Width * t);
+                                            if (width > sheet1.GetColumnWidth(c))
                                             {
-                                                sheet1.SetColumnWidth(c, val3);
+                                                sheet1.SetColumnWidth(c, width);
                                             }
                                         }
                                         iRow2++;
@@ -558,8 +558,8 @@ namespace XbrlConverter.Services
                     for (var j = 0; j < columnAttrs.Count; j++)
                     {
                         float t = (float)sheet1.GetColumnWidth(j) / (float)sheet1.GetColumnWidthInPixels(j);
-                        int val = (int)(columnAttrs[j].Item2.Width * t);
-                        sheet1.SetColumnWidth(j, val);
+                        int width = (int)(columnAttrs[j].Item2.Width * t);
+                        sheet1.SetColumnWidth(j, width);
                     }
                     // The header row is written on every sheet, even when no column has header
                     // text.
@@ -618,18 +618,18 @@ namespace XbrlConverter.Services
 
                                     // Nested columns follow the record's own columns. With 3
                                     // record columns, nested column 0 goes to column 3 (D).
-                                    var val3 = columnAttrs.Count + c;
+                                    var column = columnAttrs.Count + c;
                                     if (string.IsNullOrEmpty(val2))
                                     {
                                         val2 = string.Empty;
                                     }
 
-                                    ICell cell = rowHeader.CreateCell(val3);
+                                    ICell cell = rowHeader.CreateCell(column);
                                     cell.SetCellValue(val2);
                                     cell.CellStyle = headerStyle;
-                                    float t = (float)sheet1.GetColumnWidth(val3) / (float)sheet1.GetColumnWidthInPixels(val3);
-                                    int val4 = (int)(headers[c].Width * t);
-                                    sheet1.SetColumnWidth(val3, val4);
+                                    float t = (float)sheet1.GetColumnWidth(column) / (float)sheet1.GetColumnWidthInPixels(column);
+                                    int width = (int)(headers[c].Width * t);
+                                    sheet1.SetColumnWidth(column, width);
                                 }
                             }
 
@@ -681,12 +681,12 @@ namespace XbrlConverter.Services
                                             val = val.Substring(0, 32767);
                                         }
 
-                                        var val2 = columnAttrs.Count + i2;
+                                        var column = columnAttrs.Count + i2;
                                         if (string.IsNullOrEmpty(val))
                                         {
                                             val = string.Empty;
                                         }
-                                        ICell cell = row.CreateCell(val2);
+                                        ICell cell = row.CreateCell(column);
                                         cell.SetCellValue(val);
                                         cell.CellStyle = defaultStyle;
                                     }
