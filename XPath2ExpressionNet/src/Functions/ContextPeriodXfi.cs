@@ -58,14 +58,14 @@ namespace XPath2ExpressionNet.Functions
 			IEnumerator ie = arguments[0];
 
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
 				// Read but not used in the lookup; the argument alone determines the result.
 				XdmNode contextItem = (XdmNode)context.ContextItem;
 
 				IEnumerator ienum;
 
-				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
 				// Only the first period child is taken even if several exist.
 				while (ienum.MoveNext()) {
 					node = (XdmNode)ienum.Current;

@@ -60,11 +60,11 @@ namespace XPath2ExpressionNet.Functions
 
 			// Without an argument the result is an empty sequence.
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
-				IEnumerator startDate = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")); 
-				IEnumerator endDate = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")); 
-				IEnumerator forever = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")); 
+				IEnumerator startDate = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")); 
+				IEnumerator endDate = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")); 
+				IEnumerator forever = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")); 
 
 				// forever is only probed when the start-end test fails; a period with startDate
 				// but no endDate and no forever is not a duration.

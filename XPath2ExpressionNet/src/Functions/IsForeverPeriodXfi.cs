@@ -61,9 +61,9 @@ namespace XPath2ExpressionNet.Functions
 
 			// No argument yields an empty sequence instead of false.
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
-				IEnumerator forever = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")); 
+				IEnumerator forever = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "forever")); 
 
 				// Presence of one forever child suffices; its content is not examined.
 				if (forever.MoveNext ()) {

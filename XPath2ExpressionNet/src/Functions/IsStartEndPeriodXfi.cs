@@ -59,10 +59,10 @@ namespace XPath2ExpressionNet.Functions
 
 			// An empty argument gives an empty sequence, not false.
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
-				IEnumerator startDate = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")); 
-				IEnumerator endDate = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")); 
+				IEnumerator startDate = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "startDate")); 
+				IEnumerator endDate = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "endDate")); 
 
 				// Short-circuit means endDate is checked only when a startDate exists; a lone
 				// startDate or lone endDate yields false.

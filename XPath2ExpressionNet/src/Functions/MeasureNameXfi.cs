@@ -60,11 +60,11 @@ namespace XPath2ExpressionNet.Functions
 
 			// An absent argument returns the empty sequence rather than an empty string.
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
-				measureName = enum0.StringValue.Trim();
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
+				measureName = argumentNode.StringValue.Trim();
 				// The prefix is resolved against the namespaces in scope on the measure element.
 				string prefix = measureName.Contains(':') ? measureName.Substring(0, measureName.IndexOf(':')) : "";
-				IEnumerator namespaces = enum0.EnumerateAxis(XdmAxis.Namespace, new QName(prefix));
+				IEnumerator namespaces = argumentNode.EnumerateAxis(XdmAxis.Namespace, new QName(prefix));
 				string uri = namespaces.MoveNext() ? ((XdmNode)namespaces.Current).StringValue : "";
 				XdmAtomicValue xav = new XdmAtomicValue(new QName(prefix, uri, measureName.Substring(measureName.IndexOf(':') + 1)));
 				return (IXdmEnumerator)xav.GetEnumerator();

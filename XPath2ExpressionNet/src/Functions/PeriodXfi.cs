@@ -61,12 +61,12 @@ namespace XPath2ExpressionNet.Functions
 			IEnumerator ie = arguments[0];
 			if (ie.MoveNext()) {
 
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
 				IEnumerator ienum;
 
 				//First, find id for contextRef attribute value
-				ienum = enum0.EnumerateAxis(XdmAxis.Attribute);
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Attribute);
 
 				// Stays empty when the fact has no contextRef, so only a context whose id equals
 				// the empty string could match.
@@ -100,9 +100,9 @@ namespace XPath2ExpressionNet.Functions
 
 				while (ienum.MoveNext()) {
 
-					XdmNode enumx = (XdmNode)ienum.Current;
+					XdmNode contextNode = (XdmNode)ienum.Current;
 
-					IEnumerator ienum0 = enumx.EnumerateAxis(XdmAxis.Attribute);
+					IEnumerator ienum0 = contextNode.EnumerateAxis(XdmAxis.Attribute);
 
 					while (ienum0.MoveNext()) {
 
@@ -116,7 +116,7 @@ namespace XPath2ExpressionNet.Functions
 							if (attrNode.StringValue == id) {
 								//We found the appropriate context
 
-								IEnumerator ienum1 = enumx.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
+								IEnumerator ienum1 = contextNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "period"));
 								while (ienum1.MoveNext()) {
 									node = (XdmNode)ienum1.Current;
 									// Takes the first period child only.

@@ -61,23 +61,23 @@ namespace XPath2ExpressionNet.Functions
 			// With no argument item the result is an empty sequence, matching the '?' occurrence
 			// declared on the definition.
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
 				IEnumerator ienum;
-				XdmNode enumTemp;
+				XdmNode divideNode;
 
 				// A simple unit (measure children only) has no denominator.
-				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
 				while (ienum.MoveNext()) {
 					return EmptyEnumerator.INSTANCE;
 				}
 
 				//divide mode
-				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
-				enumTemp = new XdmNode();
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+				divideNode = new XdmNode();
 				while (ienum.MoveNext()) {
-					enumTemp = (XdmNode)ienum.Current;
-					IEnumerator ienum0 = enumTemp.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitDenominator"));
+					divideNode = (XdmNode)ienum.Current;
+					IEnumerator ienum0 = divideNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitDenominator"));
 					while (ienum0.MoveNext()) {
 						// Rebinds ienum to the measure enumerator, so the outer divide loop
 						// continues over measures rather than further divide elements.

@@ -15,25 +15,25 @@ namespace XPath2ExpressionNet.Functions
 			IEnumerator ie = arguments[0];
 
 			if (ie.MoveNext()) {
-				Saxon.Api.XdmNode enum0 = (XdmNode)ie.Current; //this is the argument variable.
+				Saxon.Api.XdmNode argumentNode = (XdmNode)ie.Current;
 
 				IEnumerator ienum;
-				XdmNode enumTemp;
+				XdmNode divideNode;
 
 				// A unit with a direct measure child has no divide, so the first measure is
 				// returned at once and later measures are ignored.
-				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "measure"));
 				while (ienum.MoveNext()) {
 					node = (XdmNode)ienum.Current;
 					return (IXdmEnumerator)node.GetEnumerator();
 				}
 
 				//divide mode
-				ienum = enum0.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
-				enumTemp = new XdmNode();
+				ienum = argumentNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "divide"));
+				divideNode = new XdmNode();
 				while (ienum.MoveNext()) {
-					enumTemp = (XdmNode)ienum.Current;
-					IEnumerator ienum0 = enumTemp.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitNumerator"));
+					divideNode = (XdmNode)ienum.Current;
+					IEnumerator ienum0 = divideNode.EnumerateAxis(XdmAxis.Child, new QName("http://www.xbrl.org/2003/instance", "unitNumerator"));
 					while (ienum0.MoveNext()) {
 						// Reuses ienum for the inner measure scan; after this the outer divide
 						// loop advances that inner enumerator, so only the first divide is
