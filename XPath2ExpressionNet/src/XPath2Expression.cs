@@ -169,8 +169,8 @@ namespace XPath2ExpressionNet
 				var testVariables = new List<IExpressionVariable>();
 				foreach (var variable in variables)
 				{
-					var telVar = new XPath2ExpressionVariable(variable, new XPath2XdmValueAdapter(new XdmAtomicValue("")), false);
-					testVariables.Add(telVar);
+					var testVariable = new XPath2ExpressionVariable(variable, new XPath2XdmValueAdapter(new XdmAtomicValue("")), false);
+					testVariables.Add(testVariable);
 				}
 				BindVariables(testVariables);
 

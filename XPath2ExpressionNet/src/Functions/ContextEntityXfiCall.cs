@@ -25,10 +25,7 @@ namespace XPath2ExpressionNet.Functions
                 {
                     return EmptyEnumerator.INSTANCE;
                 }
-                IXdmEnumerator result = (IXdmEnumerator)resnode.GetEnumerator();
-
-
-                return result;
+                return (IXdmEnumerator)resnode.GetEnumerator();
             }
             else
             {

@@ -35,9 +35,7 @@ namespace XPath2ExpressionNet.Functions
                 {
                     return EmptyEnumerator.INSTANCE;
                 }
-                IXdmEnumerator positions = contextScenarioNode.GetEnumerator();
-
-                return positions;
+                return contextScenarioNode.GetEnumerator();
 
             }
 

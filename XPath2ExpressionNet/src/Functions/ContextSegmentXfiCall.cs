@@ -35,9 +35,7 @@ namespace XPath2ExpressionNet.Functions
                 {
                     return EmptyEnumerator.INSTANCE;
                 }
-                IXdmEnumerator positions = contextSegmentNode.GetEnumerator();
-
-                return positions;
+                return contextSegmentNode.GetEnumerator();
 
             }
 

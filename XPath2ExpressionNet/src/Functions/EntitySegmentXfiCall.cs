@@ -39,8 +39,7 @@ namespace XPath2ExpressionNet.Functions
                     return EmptyEnumerator.INSTANCE;
                 }
                 // Enumerates the segment node itself as a one-item sequence.
-                IXdmEnumerator positions = entitySegment.GetEnumerator();
-                return positions;
+                return entitySegment.GetEnumerator();
             }
 
 

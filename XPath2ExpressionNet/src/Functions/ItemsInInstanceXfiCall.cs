@@ -50,9 +50,7 @@ namespace XPath2ExpressionNet.Functions
 
                 // Items keep document order, and an instance with none yields an empty sequence.
                 itemsInInstanceCollection = new XdmValue(itemsInInstance);
-                IXdmEnumerator emitters = itemsInInstanceCollection.GetEnumerator();
-
-                return emitters;
+                return itemsInInstanceCollection.GetEnumerator();
             }
 
             else

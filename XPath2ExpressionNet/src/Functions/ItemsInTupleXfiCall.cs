@@ -45,9 +45,7 @@ namespace XPath2ExpressionNet.Functions
 
                 // Items keep document order, and a tuple without items gives an empty sequence.
                 itemsInTupleCollection = new XdmValue(itemsInInstance);
-                IXdmEnumerator emitters = itemsInTupleCollection.GetEnumerator();
-
-                return emitters;
+                return itemsInTupleCollection.GetEnumerator();
             }
 
             else

@@ -51,9 +51,7 @@ namespace XPath2ExpressionNet.Functions
                 // Tuples keep document order, and when there are none the result is an empty
                 // sequence.
                 tuplesInInstanceCollection = new XdmValue(itemsInInstance);
-                IXdmEnumerator emitters = tuplesInInstanceCollection.GetEnumerator();
-
-                return emitters;
+                return tuplesInInstanceCollection.GetEnumerator();
             }
 
             else

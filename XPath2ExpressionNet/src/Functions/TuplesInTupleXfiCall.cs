@@ -45,9 +45,7 @@ namespace XPath2ExpressionNet.Functions
                 // Results keep document order, and an empty sequence comes back when there are
                 // none.
                 tuplesInTupleCollection = new XdmValue(itemsInInstance);
-                IXdmEnumerator emitters = tuplesInTupleCollection.GetEnumerator();
-
-                return emitters;
+                return tuplesInTupleCollection.GetEnumerator();
             }
 
             else

@@ -50,8 +50,7 @@ namespace XPath2ExpressionNet.Functions
 				if (node == null) {
 					return EmptyEnumerator.INSTANCE;
 				}
-				IXdmEnumerator e = (IXdmEnumerator)node.GetEnumerator();
-				return e;
+				return (IXdmEnumerator)node.GetEnumerator();
 			}
 
 			return EmptyEnumerator.INSTANCE;
