@@ -163,9 +163,6 @@ namespace XbrlTaxonomyNet
             {
                 if (curRoot is T)
                 {
-                    // Попытка приведения к типу
-                    var tRoot = (T)curRoot;
-
                     // Родитель найден - выйти из цикла
                     isSucceed = true;
 

@@ -88,7 +88,7 @@ namespace XbrlTaxonomyNet.Aspect
         /// Omit stays false and QnameModel stays null when the item is of neither kind.
         /// </summary>
         protected AspectExplicitDimension(IInformationProvider taxonomy, XML.xbrl_org_2008_formula.explicitDimension aspect)
-            : base(taxonomy, (XML.xbrl_org_2008_formula.abstractdimensionaspecttype)aspect)
+            : base(taxonomy, aspect)
         {
             if (aspect.Item is XML.xbrl_org_2008_formula.explicitDimensionOmit)
             {

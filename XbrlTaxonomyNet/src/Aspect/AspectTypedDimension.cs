@@ -80,7 +80,7 @@ namespace XbrlTaxonomyNet.Aspect
         /// An item of none of the three kinds leaves Omit false and both value fields null.
         /// </summary>
         protected AspectTypedDimension(IInformationProvider taxonomy, XML.xbrl_org_2008_formula.typedDimension aspect)
-            : base(taxonomy, (XML.xbrl_org_2008_formula.abstractdimensionaspecttype)aspect)
+            : base(taxonomy, aspect)
         {
             if (aspect.Item is XML.xbrl_org_2008_formula.typedDimensionOmit)
             {
