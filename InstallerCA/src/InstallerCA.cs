@@ -20,27 +20,27 @@ namespace InstallerCA
 		{
 			base.Install(stateSaver);
 
-			string v_tar = Context.Parameters["targetdir"];
-			string v_inloc = "";
+			string targetDir = Context.Parameters["targetdir"];
+			string previousDir = "";
 
-			RegistryKey oCode = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
-			RegistryKey oMGC = oCode?.CreateSubKey("Welverio", RegistryKeyPermissionCheck.ReadWriteSubTree);
-			RegistryKey oShLib = oMGC?.CreateSubKey("Конвертер", RegistryKeyPermissionCheck.ReadWriteSubTree);
+			RegistryKey softwareKey = Registry.LocalMachine.OpenSubKey("SOFTWARE", true);
+			RegistryKey makerKey = softwareKey?.CreateSubKey("Welverio", RegistryKeyPermissionCheck.ReadWriteSubTree);
+			RegistryKey programKey = makerKey?.CreateSubKey("Конвертер", RegistryKeyPermissionCheck.ReadWriteSubTree);
 
 			//запрашиваем информацию о предыдущих установка
 			//InstLoc - предыдущий каталог установки
-			if (oShLib!=null)
+			if (programKey!=null)
             {
-				v_inloc = oShLib.GetValue("InstLoc","").ToString();
+				previousDir = programKey.GetValue("InstLoc","").ToString();
 			}
 
 			// An empty value means no earlier folder was recorded, so no question is asked.
-			if (!String.IsNullOrEmpty(v_inloc))
+			if (!String.IsNullOrEmpty(previousDir))
             {
 				//проверяем, что предыдущий каталог установки идентичен текущему
-				if (v_inloc.ToUpper() !=v_tar.ToUpper())
+				if (previousDir.ToUpper() !=targetDir.ToUpper())
                 {
-					if (System.Windows.Forms.MessageBox.Show("Каталог установки программы (\"" + v_tar.TrimEnd(new char[] { '\\' }) + "\") отличается от ранее использумого (\"" + v_inloc.TrimEnd(new char[] { '\\' }) + "\"). Предыдущие настройки программы не будут использованы."
+					if (System.Windows.Forms.MessageBox.Show("Каталог установки программы (\"" + targetDir.TrimEnd(new char[] { '\\' }) + "\") отличается от ранее использумого (\"" + previousDir.TrimEnd(new char[] { '\\' }) + "\"). Предыдущие настройки программы не будут использованы."
 											     + " Продолжить установку?", "Вопрос", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 					{
 						// Throwing from Install makes the framework roll back the installation,
@@ -52,11 +52,11 @@ namespace InstallerCA
 			}
 
 			//сохраняем информацию о каталоге установки
-			if (oShLib != null)
+			if (programKey != null)
 			{
 				// This is reached only when the folders match or the user agreed, so the next
 				// install compares against this folder.
-				oShLib.SetValue("InstLoc", Context.Parameters["targetdir"], RegistryValueKind.String);
+				programKey.SetValue("InstLoc", Context.Parameters["targetdir"], RegistryValueKind.String);
 			}
 		}
 	}
