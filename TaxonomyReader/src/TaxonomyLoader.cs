@@ -748,7 +748,7 @@ namespace TaxonomyReader
 
         }
         //Получить аттрибуты в цепочке ElementBOs<-www.w3.org/2001/XMLSchema:simpleType[@name=...]<-www.w3.org/2001/XMLSchema:restriction[base=...]
-        internal static void GetTypeAttributesForElement(ElementBO temp, IEnumerable<XElement> elements)
+        internal static void GetTypeAttributesForElement(ElementBO elementBO, IEnumerable<XElement> elements)
         {
             //рекурсый вызов получения требуемых аттрибутов
             foreach (XElement t in elements)
@@ -760,7 +760,7 @@ namespace TaxonomyReader
                         {
                             // The "xbrli:" prefix is removed so the base type maps to an XsdType
                             // name. A missing attribute or an unknown name leaves Type unchanged.
-                            temp.Type = (XsdType)Enum.Parse(typeof(XsdType), t.Attribute("base").Value.Replace("xbrli:", ""));
+                            elementBO.Type = (XsdType)Enum.Parse(typeof(XsdType), t.Attribute("base").Value.Replace("xbrli:", ""));
                         }
                         catch { }
                         break;
@@ -768,7 +768,7 @@ namespace TaxonomyReader
                     case "pattern":
                         try
                         {
-                            temp.Pattern = t.Attribute("value").Value;
+                            elementBO.Pattern = t.Attribute("value").Value;
                         }
                         catch { }
                         break;
@@ -777,14 +777,14 @@ namespace TaxonomyReader
                         try
                         {
                             // A missing or non-integer length value leaves Length unchanged.
-                            temp.Length = int.Parse(t.Attribute("value").Value);
+                            elementBO.Length = int.Parse(t.Attribute("value").Value);
                         }
                         catch { }
                         break;
                 }
                 // The walk recurses into every child, so nested restriction, pattern and length
                 // facets are also collected. A later facet overwrites an earlier one.
-                GetTypeAttributesForElement(temp, t.Elements());
+                GetTypeAttributesForElement(elementBO, t.Elements());
             }
         }
 
@@ -835,29 +835,29 @@ namespace TaxonomyReader
         }
 
         //выделено тело метода определения HyperCube
-        private void DefineCube(DataSet dsDefLin, int defLinkId, List<HyperCubeBO> hypercubes, HyperCubeBO temp, BackgroundWorker worker, IList mDtDefArcLocalDefaultView)
+        private void DefineCube(DataSet dsDefLin, int defLinkId, List<HyperCubeBO> hypercubes, HyperCubeBO hyperCubeBO, BackgroundWorker worker, IList mDtDefArcLocalDefaultView)
         {
-            temp.Dimensions = GetDimensions(dsDefLin, worker, mDtDefArcLocalDefaultView);
-            GetHycPrimaryElement(defLinkId, temp, worker);
-            hypercubes.Add(temp);
+            hyperCubeBO.Dimensions = GetDimensions(dsDefLin, worker, mDtDefArcLocalDefaultView);
+            GetHycPrimaryElement(defLinkId, hyperCubeBO, worker);
+            hypercubes.Add(hyperCubeBO);
         }
 
-        private void GetHycPrimaryElement(int defLinkId, HyperCubeBO temp, BackgroundWorker worker)
+        private void GetHycPrimaryElement(int defLinkId, HyperCubeBO hyperCubeBO, BackgroundWorker worker)
         {
             // RowFilter belongs to the table's shared DefaultView. Every helper here that sets a
             // filter replaces the one any enclosing loop over that same view is using.
             _mDtDefArc.DefaultView.RowFilter = "";
 
-            temp.HycPrimElement = new HycElement { Id_Label = temp.HypercubeDefinedOn };
+            hyperCubeBO.HycPrimElement = new HycElement { Id_Label = hyperCubeBO.HypercubeDefinedOn };
 
-            DataRowView dvPrimEl = GetRowFromFilter(_mDtLoc, "definitionLink_id=" + defLinkId + " and label='" + temp.HycPrimElement.Id_Label + "'", "label", temp.HycPrimElement.Id_Label);
+            DataRowView dvPrimEl = GetRowFromFilter(_mDtLoc, "definitionLink_id=" + defLinkId + " and label='" + hyperCubeBO.HycPrimElement.Id_Label + "'", "label", hyperCubeBO.HycPrimElement.Id_Label);
             if (dvPrimEl != null)
             {
-                temp.HycPrimElement.Href = GetHref(dvPrimEl["href"].ToString());
-                try { temp.HycPrimElement.Id_Title = (dvPrimEl["title"].ToString()); }
+                hyperCubeBO.HycPrimElement.Href = GetHref(dvPrimEl["href"].ToString());
+                try { hyperCubeBO.HycPrimElement.Id_Title = (dvPrimEl["title"].ToString()); }
                 catch { }
 
-                GetHycElements(temp.HycPrimElement, defLinkId, worker);
+                GetHycElements(hyperCubeBO.HycPrimElement, defLinkId, worker);
             }
         }
 
