@@ -377,11 +377,11 @@ namespace XbrlConverter.App.ViewModels
             {
                 foreach (var cell in SelectedTreeValues)
                 {
-                    if (cell is ITableCellValue format && format.Editable && format.ElType == XsdType.Monetary)
+                    if (cell is ITableCellValue tableCellValue && tableCellValue.Editable && tableCellValue.ElType == XsdType.Monetary)
                     {
-                        if (format.UnitRef != TreeSelectedUnit)
+                        if (tableCellValue.UnitRef != TreeSelectedUnit)
                         {
-                            format.UnitRef = TreeSelectedUnit;
+                            tableCellValue.UnitRef = TreeSelectedUnit;
                         }
                     }
                 }
@@ -397,11 +397,11 @@ namespace XbrlConverter.App.ViewModels
                 {
                     // Cells that do not allow a decimals change are skipped, even when they are
                     // selected.
-                    if (cell is ITableCellValue format && format.Editable && format.CanChangeDecimals)
+                    if (cell is ITableCellValue tableCellValue && tableCellValue.Editable && tableCellValue.CanChangeDecimals)
                     {
-                        if (format.FormatValue != value)
+                        if (tableCellValue.FormatValue != value)
                         {
-                            format.FormatValue = value;
+                            tableCellValue.FormatValue = value;
                         }
                     }
                 }

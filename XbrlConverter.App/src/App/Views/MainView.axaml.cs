@@ -51,14 +51,14 @@ namespace XbrlConverter.App.Views
             {
                 // Only double-taps whose source is a cell presenter are handled. Taps on other
                 // parts of the grid are ignored.
-                if ((e.Source is ContentPresenter cp) && (cp.Content is ITableCell tableCallAsCallBack))
+                if ((e.Source is ContentPresenter cp) && (cp.Content is ITableCell tableCell))
                 {
                     // Multi-select values are edited through a command rather than in place.
-                    if (tableCallAsCallBack.ItemType == TableCellItemTypeEnum.ComboBoxMultySelect)
+                    if (tableCell.ItemType == TableCellItemTypeEnum.ComboBoxMultySelect)
                     {
-                        if (tableCallAsCallBack is TableCellValue)
+                        if (tableCell is TableCellValue)
                         {
-                            (tableCallAsCallBack as TableCellValue)?.EditEnum2SetValueCommand.Execute(null);
+                            (tableCell as TableCellValue)?.EditEnum2SetValueCommand.Execute(null);
                         }
                     }
                 }
