@@ -20,8 +20,7 @@ namespace XBRLConverter.Config
         /// </summary>
         protected override ConfigurationElement CreateNewElement()
         {
-            TaxonomyDescription newUnitInfo = new TaxonomyDescription();
-            return newUnitInfo;
+            return new TaxonomyDescription();
         }
         protected override object GetElementKey(ConfigurationElement element)
         {
@@ -55,8 +54,7 @@ namespace XBRLConverter.Config
         {
             // Searches in stored order. Returns null when nothing matches, and SingleOrDefault
             // throws if two entries share the key.
-            TaxonomyDescription unitInfo = this.OfType<TaxonomyDescription>().Where(svc => svc.Version == key).SingleOrDefault();
-            return unitInfo;
+            return this.OfType<TaxonomyDescription>().Where(svc => svc.Version == key).SingleOrDefault();
         }
         public TaxonomyDescription this[int idx]
         {

@@ -29,8 +29,7 @@ namespace XBRLConverter.Helpers
                              .First().Description,
                 });
             // ToArray runs the lazy Select once here, so all attribute lookups happen now.
-            var values = valuesEnumeration.ToArray();
-            return (values);
+            return valuesEnumeration.ToArray();
         }
     }
 

@@ -55,9 +55,9 @@ namespace XBRLConverter.Model
             if (File.Exists(itemPath))
             {
                 var ser = new XmlSerializer(typeof(ConfigUpdateProg));
-                using (var dfg = new FileStream(itemPath, FileMode.Open, FileAccess.Read))
+                using (var stream = new FileStream(itemPath, FileMode.Open, FileAccess.Read))
                 {
-                    XmlReader rd = XmlReader.Create(dfg);
+                    XmlReader rd = XmlReader.Create(stream);
                     itm = (ConfigUpdateProg)ser.Deserialize(rd);
                     // _nameConf is private, so XmlSerializer does not fill it; it is set here so
                     // SaveObj writes back to the file it was read from.

@@ -48,10 +48,9 @@ namespace XBRLConverter.Model
 
         public static string FullNameLog(string pref)
         {
-            var LogsFolder = PathToLogsDir;
             // File name is the prefix followed by today's date under a Logs subfolder, e.g. prefix
             // "log" on 5 March 2024 gives Logs\log20240305.log, so each day starts a new file.
-            var logFileName = Path.Combine(LogsFolder,String.Format("Logs\\{1}{0}.log", DateTime.Now.ToString("yyyyMMdd"),pref)); 
+            var logFileName = Path.Combine(PathToLogsDir,String.Format("Logs\\{1}{0}.log", DateTime.Now.ToString("yyyyMMdd"),pref)); 
             Directory.CreateDirectory(Path.GetDirectoryName(logFileName));
             return logFileName;
         }
