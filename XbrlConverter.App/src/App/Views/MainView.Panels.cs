@@ -14,8 +14,8 @@ namespace XbrlConverter.App.Views
     using Grid = Avalonia.Controls.Grid;
 
     /// <summary>
-    /// The templates, resources and Dock panels BuildLayout names, put together from the pieces' builders
-    /// of the same job; each panel is bound to the main view model (or its panel view model).
+    /// The templates, resources and Dock panels BuildLayout names; each panel is bound to the main view
+    /// model (or its panel view model).
     /// </summary>
     public partial class MainView
     {
