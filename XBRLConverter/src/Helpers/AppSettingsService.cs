@@ -7,7 +7,7 @@ namespace XBRLConverter.Helpers
     {
         public string CustomFilterFileName {
             get {
-                return Properties.Settings.Default.CustomTmpFilterFileName;
+                return Properties.Settings.Default.CustomFilterFileName;
             }
         }
 
