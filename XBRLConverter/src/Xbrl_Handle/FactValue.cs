@@ -472,12 +472,12 @@ namespace XBRLConverter.Xbrl_Handle
             get
             {
                 // The first instance fact decides. Empty decimals fall back to the default.
-                // Non-numeric text makes Convert.ToInt64 throw.
+                // Text that is not a number, for example "INF", becomes 0.
                 if (TYPES_WITH_FORMAT_AND_CURRENCY.Contains(ElType))
                 {
                     foreach (var tmpVal in AllValues.Values)
                         if (tmpVal?.FactFromInstance != null)
-                            return string.IsNullOrEmpty(tmpVal.FactFromInstance.Decimals) ? GetDefDecimals() : Convert.ToInt64(tmpVal.FactFromInstance.Decimals, System.Globalization.CultureInfo.InvariantCulture);
+                            return string.IsNullOrEmpty(tmpVal.FactFromInstance.Decimals) ? GetDefDecimals() : long.TryParse(tmpVal.FactFromInstance.Decimals, System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out long decimals) ? decimals : 0;
                 }
                 return _formatValue;
             }
