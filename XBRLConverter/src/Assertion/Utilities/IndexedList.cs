@@ -101,7 +101,7 @@ namespace XBRLConverter.Assertion.Utilities
         }
 
         /// <summary>
-        /// The index is a position in the id list, while the indexer getter below takes an id key.
+        /// The index is a position in the id list, as in the indexer below.
         /// </summary>
         public void RemoveAt(int index)
         {
@@ -120,16 +120,14 @@ namespace XBRLConverter.Assertion.Utilities
 
         public T this[int index]
         {
-            // Reads by IdIndexable key, not by position, so a missing id throws
-            // KeyNotFoundException.
-            get { return _indexedCollectionById[index]; }
+            // Reads by position in the id list, as the setter and RemoveAt do.
+            get { return _mainCollectionById[index]; }
             set
             {
                 var prevItem = _mainCollectionById[index];
                 lock (_SyncRoot)
                 {
-                    // Same id: the item is replaced in place. Different id: the old item is
-                    // removed and the new one is appended at the end, so its position changes.
+                    // The item is replaced in place. A different id also replaces the old id key.
                     if (prevItem.IdIndexable == value.IdIndexable)
                     {                      
                         _mainCollectionById[index] = value;
@@ -141,8 +139,7 @@ namespace XBRLConverter.Assertion.Utilities
                         {
                             throw new ArgumentException(string.Format("Item with key '{0}' already exists.", value.IdIndexable));
                         }
-                        _mainCollectionById.Remove(prevItem);
-                        _mainCollectionById.Add(value);
+                        _mainCollectionById[index] = value;
                         _indexedCollectionById.Remove(prevItem.IdIndexable);
                         _indexedCollectionById.Add(value.IdIndexable, value);
                     }
