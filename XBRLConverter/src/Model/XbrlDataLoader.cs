@@ -195,10 +195,10 @@ namespace XBRLConverter.Model
                     return false;
             }
             
-            // An empty target schemaRef takes the required href. A different non-empty one stops
-            // the whole load. The comparison is exact and ordinal.
+            // A missing or empty target schemaRef takes the required href. A different non-empty
+            // one stops the whole load. The comparison is exact and ordinal.
             if (string.IsNullOrEmpty(xbrl.SchemaReference?.Value))
-                xbrl.SchemaReference.Value = ip.TargetSchemaReferenceHref;
+                xbrl.SchemaReference = new SchemaReference(xbrl.SchemaReference?.Type ?? "simple", ip.TargetSchemaReferenceHref);
             else if (!xbrl.SchemaReference.Value.Equals(ip.TargetSchemaReferenceHref))
                 throw new XbrlLoaderLoadErrorException("Элемент schemaRef документа в который производится загрузка (" + xbrl.SchemaReference.Value + ") отличается от требуемого параметрами загрузки " + ip.TargetSchemaReferenceHref);
 
