@@ -66,8 +66,8 @@ namespace XbrlConverter.Assertion.Formula.Filters
 
         public override bool CheckMatch(FactItem currentFact)
         {
-            // Complement is applied here, as ValueAssertion calls this directly; through
-            // MatchFilter.CheckMatch the result is inverted again.
+            // Complement is applied here, as ValueAssertion calls this directly;
+            // MatchFilter.CheckMatch returns the result unchanged.
             return _conceptId != null && currentFact.Concept.Id.Equals(_conceptId) != Complement;
         }
     }

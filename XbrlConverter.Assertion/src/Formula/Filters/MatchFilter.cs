@@ -40,12 +40,8 @@ namespace XbrlConverter.Assertion.Formula.Filters
             SetModelFact(factValue);
             isOk = CheckMatch(itemToFilter);
 
-            // The subclass CheckMatch already returns false under Complement, so flipping here
-            // means complemented filters accept the facts that do not match.
-            if (Complement)
-                return !isOk;
-            else
-                return isOk;
+            // The subclass CheckMatch already applies Complement, so it is not applied again here.
+            return isOk;
         }
     }
 }

@@ -62,8 +62,7 @@ namespace XbrlConverter.Assertion.Formula.Filters
         }
 
         /// <summary>
-        /// Complement is applied here as well as in MatchFilter.CheckMatch, so through that path
-        /// the two flips cancel out.
+        /// Complement is applied here only; MatchFilter.CheckMatch returns this result unchanged.
         /// </summary>
         public override bool CheckMatch(FactItem currentFact)
         {
