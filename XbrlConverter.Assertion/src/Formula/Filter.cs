@@ -843,14 +843,17 @@ namespace XbrlConverter.Assertion.Formula
             {
                 // Unlike the other axes, this one ignores explicitMemberValue. It succeeds when
                 // any explicit member in the fact's context names the start concept or a direct
-                // child. With no outgoing arcs the loop body never runs and the result is false.
+                // child. The start concept is checked before the arcs, so it counts even when it
+                // has no outgoing arcs.
                 case "child-or-self":
+                    if (HasDomainValue(conceptFrom.Name, itemToFilter))
+                        return true;
                     foreach (Arc arcLocFrom in locatorFrom.OutArcs)
                     {
                         Locator c = arcLocFrom.ToLocator;
                         Concept conceptTo = dts.GetConceptByID(c.HrefResourceId);
 
-                        if (HasDomainValue(conceptFrom.Name, itemToFilter) || HasDomainValue(conceptTo.Name, itemToFilter))
+                        if (HasDomainValue(conceptTo.Name, itemToFilter))
                             return true;
                     }
                     break;
