@@ -544,10 +544,12 @@ namespace XbrlConverter.Assertion.Formula.Filters
 
         /// <summary>
         /// Returns the first locator whose href points at the concept, whether it is the source or
-        /// the target of the arc. Throws if the network is null.
+        /// the target of the arc. A null network has no locator.
         /// </summary>
         public Locator GetLocator(string id, HashSet<Arc> networkRelationship)
         {
+            if (networkRelationship == null)
+                return null;
             foreach (Arc arc in networkRelationship)
             {
                 if (arc.FromLocator.HrefResourceId.Equals(id))
