@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using XbrlConverter.Assertion.Taxonomy;
 using XbrlConverter.Assertion.Linkbase;
 using System.Xml.Schema;
@@ -22,7 +23,7 @@ namespace XbrlConverter.Assertion.XbrlDimension
         private List<Concept> members;
 
         /// <summary>
-        /// Pairs of a key string and a concept. Equals compares this list through List.Equals.
+        /// Pairs of a key string and a concept. Equals compares this list pair by pair, in order.
         /// </summary>
         private List<KeyValuePair<string, Concept>> domainMemberSet;
 
@@ -186,7 +187,7 @@ namespace XbrlConverter.Assertion.XbrlDimension
 			if(this.typed != other.typed || this.concept != other.concept) {
 				return false;
             }
-			if(!this.domainMemberSet.Equals(other.domainMemberSet)) {
+			if(!this.domainMemberSet.SequenceEqual(other.domainMemberSet)) {
 				return false;
             }
 			if(this.typedElement!=null) {
