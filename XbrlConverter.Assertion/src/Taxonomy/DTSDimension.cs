@@ -5,6 +5,7 @@ using System.Reflection;
 using log4net;
 using XbrlConverter.Assertion;
 using XbrlConverter.Assertion.Linkbase;
+using XbrlConverter.Assertion.Utilities;
 using XbrlConverter.Assertion.XbrlDimension;
 
 namespace XbrlConverter.Assertion.Taxonomy
@@ -832,9 +833,9 @@ namespace XbrlConverter.Assertion.Taxonomy
             {
                 foreach (var dimensionDomain in this.DimensionDomains[itemDimensionDomain])
                 {
-                    // A name match on any dimension-domain target in any role is enough to answer
-                    // true.
-                    if (dimensionDomain.Domain.Concept.Qname.Name == member)
+                    // A name match on a dimension-domain target of this dimension, in any role, is
+                    // enough to answer true. Names are compared without their namespace.
+                    if (dimensionDomain.Domain.Concept.Qname.Name == member && dimensionDomain.Dimension.Concept.Qname.Name == dimension.GetLocalName())
                     {
                         SetMemberAppliedForDim(dimension, member, true);
                         return true;
@@ -847,7 +848,11 @@ namespace XbrlConverter.Assertion.Taxonomy
                 var domainMemberList = this.DomainMembers[itemDomainMember];
                 foreach (var domainMember in domainMemberList)
                 {
-                    if (domainMember.Member.Name == member)
+                    // The member counts only when one of its ancestors in this role is a
+                    // dimension-domain target of this dimension.
+                    if (domainMember.Member.Name == member &&
+                        GetAllAncestors(domainMember.Member, domainMemberList).Exists(ancestor => this.DimensionDomains.Keys.Any(role => this.DimensionDomains[role].Exists(dimensionDomain =>
+                            dimensionDomain.Domain.Concept.Id.Equals(ancestor.Id) && dimensionDomain.Dimension.Concept.Qname.Name == dimension.GetLocalName()))))
                     {
                         SetMemberAppliedForDim(dimension, member, true);
                         return true;
