@@ -298,6 +298,7 @@ namespace XbrlConverter.Model
             }
 
             // Задаем параметры отчетной системы
+            xbrl.SchemaReference ??= new SchemaReference("simple", ip.TargetSchemaReferenceHref);
             if (!"simple".Equals(xbrl.SchemaReference?.Type))
                 xbrl.SchemaReference.Type = "simple";
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Headless.XUnit;
@@ -120,6 +121,31 @@ namespace XbrlConverter.Tests.ImportExport
 
             Assert.Contains(main.LogLoadCsv, r => r.Comment == "Элемент <schemaRef> должен иметь атрибут xlink:href");
             Assert.Equal(9, data.Package.XBRLInstance.Facts.Count);
+        }
+
+        [AvaloniaFact]
+        public async Task ReportIsImportedIntoAPackageWhoseReportHasNoSchemaRef()
+        {
+            await CreatePackage("БезSchemaRef");
+            dialogs.Answers.Enqueue(MessageBoxResult.Yes); // Закрыть пакет?
+            await main.ClosePackageCommand.ExecuteAsync(null);
+            string file = Path.Combine(folder, "БезSchemaRef.pkgx");
+            using (ZipArchive zip = ZipFile.Open(file, ZipArchiveMode.Update)) // the package's report without its schemaRef
+            using (Stream entry = zip.GetEntry("xbrl.xml").Open())
+            {
+                string report = new StreamReader(entry).ReadToEnd();
+                entry.SetLength(0);
+                using (var writer = new StreamWriter(entry))
+                    writer.Write(System.Text.RegularExpressions.Regex.Replace(report, "<[^<]*schemaRef[^>]*>", ""));
+            }
+            await Open(false, file);
+            Assert.Null(data.Package.XBRLInstance.SchemaReference);
+
+            await Load(new AddReportDataControlViewModel(main) { IsReportDataXBRL = true, XbrlDataFileName = TestData.Path("report.xbrl") });
+
+            Assert.Empty(dialogs.Errors);
+            Assert.Equal(9, data.Package.XBRLInstance.Facts.Count);
+            Assert.Equal("http://www.example.com/xbrl/test/ep.xsd", data.Package.XBRLInstance.SchemaReference.Value);
         }
 
         [AvaloniaFact]
