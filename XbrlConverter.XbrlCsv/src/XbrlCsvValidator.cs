@@ -226,7 +226,7 @@ namespace XbrlConverter.XbrlCsv
                 processDiagnosticTools.StartInfo.FileName = "wmic";
                 processDiagnosticTools.StartInfo.RedirectStandardOutput = true;
                 processDiagnosticTools.StartInfo.UseShellExecute = false;
-                processDiagnosticTools.StartInfo.Arguments = "\"ParentProcessId=%pid%\" get processid /format:list";
+                processDiagnosticTools.StartInfo.Arguments = "process where \"ParentProcessId=" + pid.ToString() + "\" get processid /format:list";
                 processDiagnosticTools.Start();
                 // The child list is read only after the tool exits. With very large output the
                 // tool can block on a full pipe before it exits.
@@ -237,9 +237,10 @@ namespace XbrlConverter.XbrlCsv
                 while (!processDiagnosticTools.StandardOutput.EndOfStream)
                 {
                     string[] parts = processDiagnosticTools.StandardOutput.ReadLine().Split('=');
-                    // Each output line is split on '='. A line without '=' throws IndexOutOfRange
-                    // here.
-                    childPids.Add(parts[1]);
+                    // Each output line is split on '='. Lines without '=', such as the blank lines
+                    // of the list format, are skipped.
+                    if (parts.Length > 1)
+                        childPids.Add(parts[1]);
                 }
 
                 if (childPids.Count > 0)
@@ -355,7 +356,7 @@ namespace XbrlConverter.XbrlCsv
                     processDiagnosticTools.StartInfo.RedirectStandardOutput = true;
                     processDiagnosticTools.StartInfo.UseShellExecute = false;
                     // Finds java.exe processes whose command line mentions the checker jar.
-                    processDiagnosticTools.StartInfo.Arguments = "\"name='java.exe' and commandline like '%xbrlcsvconverter.jar%'-c \" get processid /format:list";
+                    processDiagnosticTools.StartInfo.Arguments = "process where \"name='java.exe' and commandline like '%xbrlcsvconverter.jar%'\" get processid /format:list";
                     processDiagnosticTools.Start();
                     processDiagnosticTools.WaitForExit();
 
@@ -364,7 +365,8 @@ namespace XbrlConverter.XbrlCsv
                     while (!processDiagnosticTools.StandardOutput.EndOfStream)
                     {
                         string[] parts = processDiagnosticTools.StandardOutput.ReadLine().Split('=');
-                        pids.Add(parts[1]);
+                        if (parts.Length > 1)
+                            pids.Add(parts[1]);
                     }
 
                     if (pids.Count > 0)
