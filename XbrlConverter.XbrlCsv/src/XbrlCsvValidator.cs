@@ -396,7 +396,7 @@ namespace XbrlConverter.XbrlCsv
                     // The pipeline reduces each matching ps line to a bare pid for
                     // Convert.ToInt32. A line it does not turn into a number throws here, and the
                     // outer catch ends the whole cleanup.
-                    processDiagnosticTools.StartInfo.Arguments = "-c \"ps -A --format='pid comm cmd' | grep java | grep xbrlcsvconverter.jar | cut -d' ' -f2-3| sed s/' '//g\"";
+                    processDiagnosticTools.StartInfo.Arguments = "-c \"ps -A --format='pid comm cmd' | grep java | grep xbrlcsvconverter.jar | awk '{print $1; }'\"";
                     processDiagnosticTools.Start();
                     processDiagnosticTools.WaitForExit();
 

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -29,6 +31,18 @@ namespace XbrlConverter.Tests.XbrlCsv
             Assert.Throws<ValidationProcessNotStartedException>(() =>
                 validator.Validate("package.zip", "schema.json", "taxonomy.zip", config, dir, dir));
             Assert.False(validator.IsRunning);
+        }
+
+        [Fact]
+        public void Validate_KillsALeftoverChecker()
+        {
+            // A checker left from an earlier run: a process whose command line names java and the checker jar.
+            using var leftover = Process.Start("/bin/sh", new[] { "-c", "sleep 60; true", "java", "xbrlcsvconverter.jar" });
+            var dir = Directory.CreateTempSubdirectory("xbrlcsv").FullName;
+
+            Assert.Throws<Win32Exception>(() =>
+                new XbrlCsvValidator(0).Validate("package.zip", "schema.json", "taxonomy.zip", XbrlCsvValidatorConfig.GetBuilder().build(), dir, dir));
+            Assert.True(leftover.WaitForExit(5000));
         }
     }
 }
