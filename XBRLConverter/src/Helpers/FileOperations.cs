@@ -63,7 +63,8 @@ namespace XBRLConverter.Helpers
 
         /// <summary>
         /// Queued copies run first, then queued deletes, so a file in both lists is copied before
-        /// it is removed. Failures are skipped and both queues are cleared.
+        /// it is removed. A failed copy is thrown, failed deletes are skipped, and both queues are
+        /// cleared.
         /// </summary>
         public static void CopyDeleteFileNatural()
         {
@@ -76,12 +77,16 @@ namespace XBRLConverter.Helpers
                 {
                     try
                     {
-                        // File.Copy without overwrite throws when the target exists, and that copy
-                        // is then dropped.
+                        // File.Copy without overwrite throws when the target exists. A failed copy
+                        // empties both queues, so no queued delete runs after it, and its error
+                        // reaches the caller.
                         File.Copy(oldFileName, Path.Combine(file.Directory, newFileName));
                     }
                     catch (Exception ex)
                     {
+                        _listAddFileCopyItem.Clear();
+                        _listDelFileCopyItem.Clear();
+                        throw;
                     }
                 }
             }

@@ -14,6 +14,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Dock.Avalonia.Controls;
 using XbrlConverter.App;
+using XbrlConverter.App.Helpers;
 using XbrlConverter.App.UIDialogs;
 using XbrlConverter.App.Views;
 using Xunit;
@@ -92,6 +93,19 @@ namespace XbrlConverter.Tests.App
             Dispatcher.UIThread.RunJobs();
 
             Assert.False(window.IsVisible);
+        }
+
+        [Fact]
+        public void QueuedCopyOntoAnExistingFileFailsToTheCaller()
+        {
+            string folder = Directory.CreateTempSubdirectory("copy").FullName;
+            string source = Path.Combine(folder, "report.xml");
+            File.WriteAllText(source, "new");
+            string target = FileOperations.CopyFile(new FileInfo(source), Directory.CreateDirectory(Path.Combine(folder, "to")).FullName);
+            File.WriteAllText(target, "old");
+
+            Assert.Throws<IOException>(FileOperations.CopyDeleteFileNatural);
+            FileOperations.CopyDeleteFileNatural(); // the failed copy is not queued any more
         }
 
         private static ClassicDesktopStyleApplicationLifetime Lifetime => (ClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime;

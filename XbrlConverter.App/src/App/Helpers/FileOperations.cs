@@ -71,7 +71,8 @@ namespace XbrlConverter.App.Helpers
     public static void CopyDeleteFileNatural()
     {
       // Copies run before deletions, so a file queued for both is copied before it is removed.
-      // File.Copy does not overwrite, and errors are swallowed.
+      // File.Copy does not overwrite. A failed copy empties both queues, so no queued deletion
+      // runs after it, and its error reaches the caller; deletion errors are swallowed.
       foreach (var addCopyFile in _listAddFileCopyItem)
       {
         string sourcePath = addCopyFile.File.FullName;
@@ -80,7 +81,7 @@ namespace XbrlConverter.App.Helpers
         if (File.Exists(sourcePath))
         {
           try { File.Copy(sourcePath, Path.Combine(addCopyFile.Directory, fileName)); }
-          catch (Exception) { }
+          catch (Exception) { _listAddFileCopyItem.Clear(); _listDelFileCopyItem.Clear(); throw; }
         }
       }
       // Both queues are emptied even when items failed, so failed work is not retried.
