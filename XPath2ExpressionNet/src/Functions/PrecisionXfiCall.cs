@@ -37,8 +37,9 @@ public class PrecisionXfiCall : ExtensionFunctionCall
                 }
                 precision = InferPrecision(fact.StringValue.Trim(), decimals.Trim());
             }
-            // Returns the attribute text as a string atomic value, not a parsed integer.
-            return new XdmAtomicValue(precision).GetEnumerator();
+            // A number is returned as the xs:integer the function declares; INF stays a string.
+            return (long.TryParse(precision, NumberStyles.Integer, CultureInfo.InvariantCulture, out long value)
+                ? new XdmAtomicValue(value) : new XdmAtomicValue(precision)).GetEnumerator();
         }
         else
         {

@@ -53,6 +53,12 @@ namespace XbrlConverter.Tests.XPath2
         }
 
         [Fact]
+        public void PrecisionComparesAsAnInteger()
+        {
+            Assert.True(Evaluate("xfi:precision(//ex:Assets) lt 10").GetResult<bool>());
+        }
+
+        [Fact]
         public void UnsuppliedVariableIsRetriedAsEmptyString()
         {
             Assert.Equal("v=", Evaluate("concat('v=', $missing)").GetString());
