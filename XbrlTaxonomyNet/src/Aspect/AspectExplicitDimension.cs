@@ -24,16 +24,15 @@ namespace XbrlTaxonomyNet.Aspect
                     return null;
                 }
 
-                // Throws a null reference if the dimension was parsed from an item of neither
-                // kind.
-                if (QnameModel.Qname != null)
+                // A dimension parsed from an item of neither kind has no QnameModel and no value.
+                if (QnameModel?.Qname != null)
                 {
                     XmlDocument document = new();
                     XmlText text = document.CreateTextNode(QnameModel.Qname.ToString());
 
                     return new XmlNode[] { text };
                 }
-                else if (QnameModel.QnameExpression != null && !QnameModel.QnameExpression.Equals(string.Empty))
+                else if (QnameModel?.QnameExpression != null && !QnameModel.QnameExpression.Equals(string.Empty))
                 {
                     throw new NotImplementedException("SMAspectExplicitDimension QnameExpression");
                 }
@@ -60,7 +59,7 @@ namespace XbrlTaxonomyNet.Aspect
                     if (!Omit)
                     {
                         List<string> newList = new List<string>();
-                        if (QnameModel.Qname != null && !QnameModel.Qname.Equals(string.Empty))
+                        if (QnameModel?.Qname != null && !QnameModel.Qname.Equals(string.Empty))
                         {
                             IConcept elementValue = Taxonomy.Taxonomy.GetConceptByQname(QnameModel.Qname);
                             IList<string> labelValue = GetConceptLabels(elementValue.href);

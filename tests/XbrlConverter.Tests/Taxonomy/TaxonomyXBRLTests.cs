@@ -249,6 +249,17 @@ namespace XbrlConverter.Tests.Taxonomy
         }
 
         [Fact]
+        public void ExplicitDimensionAspectWithoutMember_GivesTheDimensionLabelsAndNoValue()
+        {
+            var ip = new InformationProvider { Taxonomy = Load() };
+            var aspect = XbrlTaxonomyNet.Aspect.AspectDimension.Create(ip,
+                new XbrlTaxonomyNet.XML.xbrl_org_2008_formula.explicitDimension { dimension = new XmlQualifiedName("BranchAxis", Ns) });
+
+            Assert.Equal(new[] { "Подразделение" }, aspect.Labels);
+            Assert.Null(aspect.Value);
+        }
+
+        [Fact]
         public void Parameter_IsEvaluatedFromSelect()
         {
             var taxonomy = Load();
