@@ -46,6 +46,8 @@ namespace XbrlTaxonomyNet
 
         IList<Arc> GetArcByStartLabel(Link genlink, string label);
 
+        IList<Arc> GetArcByToLabel(Link genlink, string label);
+
         IConcept GetConceptByQname(XmlQualifiedName qname);
 
         /// <summary>

@@ -493,9 +493,7 @@ namespace XbrlAssertionNet.Filters
                     // For these axes the start concept is included itself, except for the descendant
                     // axis, and generations counts levels below it. For example, 0 gives all levels,
                     // and 2 gives the children and grandchildren.
-                    if (Axis == ConceptRelationAxisEnum.descendant || Axis == ConceptRelationAxisEnum.descendantorself ||
-                        Axis == ConceptRelationAxisEnum.siblingorself ||
-                        Axis == ConceptRelationAxisEnum.siblingordescendant)
+                    if (Axis == ConceptRelationAxisEnum.descendant || Axis == ConceptRelationAxisEnum.descendantorself)
                     {
                         if (Axis != ConceptRelationAxisEnum.descendant)
                         {
@@ -514,12 +512,55 @@ namespace XbrlAssertionNet.Filters
                             AddChildNodes(link, concept.Qname, -1);
                         }
                     }
+                    // The other -or-self axes add the start concept to what their own axis adds.
+                    if (Axis == ConceptRelationAxisEnum.childorself || Axis == ConceptRelationAxisEnum.parentorself ||
+                        Axis == ConceptRelationAxisEnum.ancestororself)
+                    {
+                        conceptQnames.Add(concept.Qname);
+                    }
                     // For the child axis the start concept is not included. Only direct children
-                    // are added, whatever generations is. No other axis adds concepts in this method.
-                    if (Axis == ConceptRelationAxisEnum.child)
+                    // are added, whatever generations is.
+                    if (Axis == ConceptRelationAxisEnum.child || Axis == ConceptRelationAxisEnum.childorself)
                     {
                         // Добавим дочерние концепции
                         AddChildNodes(link, concept.Qname, 0);
+                    }
+                    // Parent adds the direct parents only; ancestor goes up generations levels as
+                    // descendant goes down.
+                    if (Axis == ConceptRelationAxisEnum.parent || Axis == ConceptRelationAxisEnum.parentorself)
+                    {
+                        AddParentNodes(link, concept.Qname, 0);
+                    }
+                    if (Axis == ConceptRelationAxisEnum.ancestor || Axis == ConceptRelationAxisEnum.ancestororself)
+                    {
+                        AddParentNodes(link, concept.Qname, generations > 0 ? generations - 1 : -1);
+                    }
+                    // Siblings are the other targets of the arcs that leave a parent of the start
+                    // concept. Sibling-or-self adds the start concept too, and sibling-or-descendant
+                    // the descendants of each sibling, generations counting the siblings as the first
+                    // level: 1 gives the siblings only, 0 all levels below them.
+                    if (Axis == ConceptRelationAxisEnum.sibling || Axis == ConceptRelationAxisEnum.siblingorself ||
+                        Axis == ConceptRelationAxisEnum.siblingordescendant)
+                    {
+                        if (Axis == ConceptRelationAxisEnum.siblingorself)
+                        {
+                            conceptQnames.Add(concept.Qname);
+                        }
+                        foreach (Arc parentArc in Taxonomy.GetArcByToLabel(link, loc.label).Where(p => this.arcrole.Equals(p.arcrole)))
+                        {
+                            foreach (Arc siblingArc in Taxonomy.GetArcByStartLabel(link, parentArc.from).Where(p => this.arcrole.Equals(p.arcrole)))
+                            {
+                                foreach (Concept sibling in Taxonomy.GetElementByLabel(link, siblingArc.to).OfType<Concept>()
+                                    .Where(p => !p.Qname.Equals(concept.Qname)))
+                                {
+                                    conceptQnames.Add(sibling.Qname);
+                                    if (Axis == ConceptRelationAxisEnum.siblingordescendant && generations != 1)
+                                    {
+                                        AddChildNodes(link, sibling.Qname, generations > 1 ? generations - 2 : -1);
+                                    }
+                                }
+                            }
+                        }
                     }
                 }
 
@@ -567,6 +608,30 @@ namespace XbrlAssertionNet.Filters
                                     }
                                 }
                             }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds every Concept that is an arc source for a locator of startConceptId within the given
+        /// link, with the filter's arcrole, and goes up the way AddChildNodes goes down: each call
+        /// adds one level, and a negative generations means no depth limit.
+        /// </summary>
+        private void AddParentNodes(XbrlTaxonomyNet.Link link, XmlQualifiedName startConceptId, int generations)
+        {
+            XbrlTaxonomyNet.IConcept concept = Taxonomy.GetConceptByQname(startConceptId);
+            foreach (var loc in Taxonomy.GetLocatorByHref(link, concept.href))
+            {
+                foreach (Arc arc in Taxonomy.GetArcByToLabel(link, loc.label).Where(p => this.arcrole.Equals(p.arcrole)))
+                {
+                    foreach (Concept parent in Taxonomy.GetElementByLabel(link, arc.from).OfType<Concept>())
+                    {
+                        bool added = conceptQnames.Add(parent.Qname);
+                        if (generations > 0 || (generations < 0 && added))
+                        {
+                            AddParentNodes(link, parent.Qname, generations - 1);
                         }
                     }
                 }

@@ -6,6 +6,8 @@ using System.Linq;
 using System.Threading;
 using System.Xml;
 using XbrlAssertionNet.Facade;
+using XbrlAssertionNet.Filters;
+using XbrlAssertionNet.Instance;
 using XbrlAssertionNet.Log;
 using XbrlTaxonomyNet;
 using XPath2ExpressionNet;
@@ -100,6 +102,28 @@ namespace XbrlConverter.Tests.Assertion
             {
                 File.Delete(report);
             }
+        }
+
+        [Theory]
+        [InlineData("sibling", "CapitalRatio Liabilities OrganizationName ReportDate")]
+        [InlineData("sibling-or-self", "Assets CapitalRatio Liabilities OrganizationName ReportDate")]
+        [InlineData("sibling-or-descendant", "CapitalRatio Liabilities OrganizationName ReportDate")]
+        [InlineData("parent", "GeneralAbstract")]
+        [InlineData("ancestor-or-self", "Assets GeneralAbstract")]
+        public void ConceptRelationFilter_TakesTheConceptsOnTheAxisFromAssets(string axis, string expected)
+        {
+            var taxonomy = XbrlConverter.Tests.Taxonomy.TaxonomyXBRLTests.LoadEdited(test => XbrlConverter.Tests.Taxonomy.TaxonomyXBRLTests.Replace(
+                Path.Combine(test, "ep-for.xml"), "  </gen:link>", "<variable:factVariable xlink:type=\"resource\" xlink:label=\"v_rel\" id=\"v_rel\" bindAsSequence=\"false\"/>\n" +
+                "<crf:conceptRelation xmlns:crf=\"http://xbrl.org/2010/filter/concept-relation\" xlink:type=\"resource\" xlink:label=\"f_rel\" id=\"f_rel\"><crf:qname>ex:Assets</crf:qname>" +
+                "<crf:linkrole>http://www.example.com/xbrl/test/role/General</crf:linkrole><crf:linkname>link:presentationLink</crf:linkname>" +
+                $"<crf:arcrole>http://www.xbrl.org/2003/arcrole/parent-child</crf:arcrole><crf:arcname>link:presentationArc</crf:arcname><crf:axis>{axis}</crf:axis></crf:conceptRelation>\n" +
+                "<variable:variableFilterArc xlink:type=\"arc\" xlink:arcrole=\"http://xbrl.org/arcrole/2008/variable-filter\" xlink:from=\"v_rel\" xlink:to=\"f_rel\" complement=\"false\" cover=\"true\"/>\n  </gen:link>"));
+            var link = taxonomy.Links.Single(l => taxonomy.GetElementByLabelInsideLink(l, "f_rel").Any());
+            var filter = (ConceptRelationFilter)Filter.CreateFilter(taxonomy, (Resource)taxonomy.GetElementByLabelInsideLink(link, "f_rel").Single(),
+                taxonomy.GetArcByStartLabel(link, "v_rel").Single(), link, null);
+
+            filter.EvaluateFilter(null, new List<IFactItem>());
+            Assert.Equal(expected.Split(' '), filter.ConceptQnames.Select(q => q.Name).Order());
         }
 
         [Fact]

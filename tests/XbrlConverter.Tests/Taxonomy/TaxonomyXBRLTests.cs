@@ -31,7 +31,7 @@ namespace XbrlConverter.Tests.Taxonomy
             taxonomy.GetConceptByQname(new XmlQualifiedName(name, Ns));
 
         /// <summary>Loads a copy of the test taxonomy after edit has changed the files in its folder www.example.com/xbrl/test.</summary>
-        private static TaxonomyXBRL LoadEdited(Action<string> edit)
+        internal static TaxonomyXBRL LoadEdited(Action<string> edit)
         {
             string dir = Directory.CreateTempSubdirectory("taxonomy-").FullName;
             try
@@ -55,7 +55,7 @@ namespace XbrlConverter.Tests.Taxonomy
         private static TaxonomyXBRL LoadWithTableLinkAdding(string added) => LoadEdited(test =>
             Replace(Path.Combine(test, "ep-tab.xml"), "</table:dimensionRelationshipNode>\n", "</table:dimensionRelationshipNode>\n" + added));
 
-        private static void Replace(string file, string text, string with)
+        internal static void Replace(string file, string text, string with)
         {
             string content = File.ReadAllText(file);
             Assert.Contains(text, content);
