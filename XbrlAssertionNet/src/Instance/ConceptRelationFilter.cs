@@ -333,7 +333,7 @@ namespace XbrlAssertionNet.Instance
 
         /// <summary>
         /// Walks every link with the filter's role, starting from each locator of the start
-        /// concept. Only the axes tested below add anything; any other axis leaves the set empty.
+        /// concept. Only the axes tested below add anything; the descendant axis leaves the set empty.
         /// </summary>
         private void GetConcepts()
         {
@@ -349,13 +349,10 @@ namespace XbrlAssertionNet.Instance
                 // repeats.
                 foreach (Locator locator in Taxonomy.GetLocatorByHref(link, concept.href))
                 {
-                    // The axes that include self add the start concept, then go down generations
+                    // The descendant-or-self axis adds the start concept, then goes down generations
                     // levels. With generations 2 that is the start, its children and its
                     // grandchildren; with 0 it is the start only.
-                    if (axis == ConceptRelationAxisEnum.sibling ||
-                        axis == ConceptRelationAxisEnum.descendantorself ||
-                        axis == ConceptRelationAxisEnum.siblingorself ||
-                        axis == ConceptRelationAxisEnum.siblingordescendant)
+                    if (axis == ConceptRelationAxisEnum.descendantorself)
                     {
                         this.conceptQnames.Add(concept.Qname);
                         if (this.generations > 0)
@@ -364,10 +361,51 @@ namespace XbrlAssertionNet.Instance
                         }
                     }
 
+                    // The other -or-self axes add the start concept to what their own axis adds.
+                    if (axis == ConceptRelationAxisEnum.childorself || axis == ConceptRelationAxisEnum.parentorself ||
+                        axis == ConceptRelationAxisEnum.ancestororself || axis == ConceptRelationAxisEnum.siblingorself)
+                    {
+                        this.conceptQnames.Add(concept.Qname);
+                    }
+
                     // The child axis adds the direct children only, whatever generations is.
-                    if (axis == ConceptRelationAxisEnum.child)
+                    if (axis == ConceptRelationAxisEnum.child || axis == ConceptRelationAxisEnum.childorself)
                     {
                         this.AddChildNodes(link, concept.Qname, 0);
+                    }
+
+                    // The parent axis adds the direct parents only; the ancestor axis goes up
+                    // generations levels, and at least one.
+                    if (axis == ConceptRelationAxisEnum.parent || axis == ConceptRelationAxisEnum.parentorself)
+                    {
+                        this.AddParentNodes(link, concept.Qname, 0);
+                    }
+                    if (axis == ConceptRelationAxisEnum.ancestor || axis == ConceptRelationAxisEnum.ancestororself)
+                    {
+                        this.AddParentNodes(link, concept.Qname, this.generations - 1);
+                    }
+
+                    // Siblings are the other targets of the arcs that leave a parent of the start
+                    // concept. The sibling-or-descendant axis also goes down from each sibling,
+                    // generations counting the siblings as the first level.
+                    if (axis == ConceptRelationAxisEnum.sibling || axis == ConceptRelationAxisEnum.siblingorself ||
+                        axis == ConceptRelationAxisEnum.siblingordescendant)
+                    {
+                        foreach (Arc parentArc in Taxonomy.GetArcByToLabel(link, locator.label).Where(p => this.arcrole.Equals(p.arcrole)))
+                        {
+                            foreach (Arc siblingArc in Taxonomy.GetArcByStartLabel(link, parentArc.from).Where(p => this.arcrole.Equals(p.arcrole)))
+                            {
+                                foreach (Concept sibling in Taxonomy.GetElementByLabel(link, siblingArc.to).OfType<Concept>()
+                                    .Where(p => !p.Qname.Equals(concept.Qname)))
+                                {
+                                    this.conceptQnames.Add(sibling.Qname);
+                                    if (axis == ConceptRelationAxisEnum.siblingordescendant && this.generations > 1)
+                                    {
+                                        this.AddChildNodes(link, sibling.Qname, this.generations - 2);
+                                    }
+                                }
+                            }
+                        }
                     }
                 }
             }
@@ -402,6 +440,30 @@ namespace XbrlAssertionNet.Instance
                                     this.AddChildNodes(link, child.Qname, generations - 1);
                                 }
                             }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds the sources of arcs that end at any locator of the concept in this link and carry
+        /// the filter's arcrole. Then it goes up generations more levels, as AddChildNodes goes
+        /// down.
+        /// </summary>
+        private void AddParentNodes(Link link, System.Xml.XmlQualifiedName startConceptId, int generations)
+        {
+            var concept = Taxonomy.GetConceptByQname(startConceptId);
+            foreach (Locator locator in Taxonomy.GetLocatorByHref(link, concept.href))
+            {
+                foreach (Arc arc in Taxonomy.GetArcByToLabel(link, locator.label).Where(p => this.arcrole.Equals(p.arcrole)))
+                {
+                    foreach (Concept parent in Taxonomy.GetElementByLabel(link, arc.from).OfType<Concept>())
+                    {
+                        this.conceptQnames.Add(parent.Qname);
+                        if (generations > 0)
+                        {
+                            this.AddParentNodes(link, parent.Qname, generations - 1);
                         }
                     }
                 }
