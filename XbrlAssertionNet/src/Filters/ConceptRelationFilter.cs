@@ -514,7 +514,7 @@ namespace XbrlAssertionNet.Filters
                     }
                     // The other -or-self axes add the start concept to what their own axis adds.
                     if (Axis == ConceptRelationAxisEnum.childorself || Axis == ConceptRelationAxisEnum.parentorself ||
-                        Axis == ConceptRelationAxisEnum.ancestororself)
+                        Axis == ConceptRelationAxisEnum.ancestororself || Axis == ConceptRelationAxisEnum.siblingorself)
                     {
                         conceptQnames.Add(concept.Qname);
                     }
@@ -536,16 +536,12 @@ namespace XbrlAssertionNet.Filters
                         AddParentNodes(link, concept.Qname, generations > 0 ? generations - 1 : -1);
                     }
                     // Siblings are the other targets of the arcs that leave a parent of the start
-                    // concept. Sibling-or-self adds the start concept too, and sibling-or-descendant
-                    // the descendants of each sibling, generations counting the siblings as the first
-                    // level: 1 gives the siblings only, 0 all levels below them.
+                    // concept. Sibling-or-descendant also adds the descendants of each sibling,
+                    // generations counting the siblings as the first level: 1 gives the siblings only,
+                    // 0 all levels below them.
                     if (Axis == ConceptRelationAxisEnum.sibling || Axis == ConceptRelationAxisEnum.siblingorself ||
                         Axis == ConceptRelationAxisEnum.siblingordescendant)
                     {
-                        if (Axis == ConceptRelationAxisEnum.siblingorself)
-                        {
-                            conceptQnames.Add(concept.Qname);
-                        }
                         foreach (Arc parentArc in Taxonomy.GetArcByToLabel(link, loc.label).Where(p => this.arcrole.Equals(p.arcrole)))
                         {
                             foreach (Arc siblingArc in Taxonomy.GetArcByStartLabel(link, parentArc.from).Where(p => this.arcrole.Equals(p.arcrole)))
